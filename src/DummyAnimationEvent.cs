@@ -1,0 +1,7 @@
+public class DummyAnimationEvent : UnityEngine.MonoBehaviour
+{
+	public void AnimationEvent(string param)
+	{
+        
+	}
+}
