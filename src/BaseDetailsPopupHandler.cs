@@ -357,7 +357,7 @@ public class BaseDetailsPopupHandler : MonoBehaviour
                 
                 var buildInfo = BaseControllerRef.GetBuildingBeingBuilt();
 
-                if (buildInfo.BuildingType != BuildingTypes.BUILDING_NONE)
+                if (buildInfo.BuildingType != BaseBuildingType.BUILDING_NONE)
                 {
                     BuildingTimerText.text = string.Format(Localizer.text("BASE_BUILDING_TIME_LEFT"), Utils.timeInSecondsToDHMS(buildInfo.TimeLeft, 3, false));
                     BaseBuildingRawImage.gameObject.SetActive(false);

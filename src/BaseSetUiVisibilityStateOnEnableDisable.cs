@@ -18,7 +18,7 @@ public class BaseSetUiVisibilityStateOnEnableDisable : MonoBehaviour
     {
         // Only reported in building mode, so panels shown in other modes never change the UI
         // visibility state.
-        if (BaseBuildingController != null && BaseBuildingController.ControllerMode == BaseBuildingControllerMode.BUILDING_MODE)
+        if (BaseBuildingController != null && BaseBuildingController.ControllerMode == BaseControllerMode.MODE_GAME)
         {
             BaseBuildingController.SetOnUiPanelIsShownAction(true);
         }
@@ -26,7 +26,7 @@ public class BaseSetUiVisibilityStateOnEnableDisable : MonoBehaviour
 
     public void OnDisable()
     {
-        if (BaseBuildingController != null && BaseBuildingController.ControllerMode == BaseBuildingControllerMode.BUILDING_MODE)
+        if (BaseBuildingController != null && BaseBuildingController.ControllerMode == BaseControllerMode.MODE_GAME)
         {
             BaseBuildingController.SetOnUiPanelIsShownAction(false);
         }

@@ -249,7 +249,7 @@ public class BulletHandler : MonoBehaviour
     /// Must be called before the first Update, because it sets _movementHandler, the start position
     /// and the timestamp. A SelfExploder requires a non-null owner.
     /// </summary>
-    public void init(float speed, float bulletForce, float damage, DamageType type, AttackHandler owner, int bulletNr = 0)
+    public void init(float speed, float bulletForce, float damage, DamageType type, AttackHandler owner = null, int bulletNr = 0)
     {
         _timestamp = Time.time;
 

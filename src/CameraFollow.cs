@@ -93,7 +93,7 @@ public class CameraFollow : MonoBehaviour
     /// <summary>
     /// Does not stop an earlier stop coroutine, so the earliest pending stop wins.
     /// </summary>
-    public void stopShake(float delay)
+    public void stopShake(float delay = 0f)
     {
         _shakeRoutine = StartCoroutine(stopShaking(delay));
     }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Analytics;
-using I2.Loc;
 
 public class DataPrivacyUnityClicked : MonoBehaviour
 {

@@ -141,7 +141,7 @@ public class EnemyConfig : ListConfig<EnemySpecs, EnemyIds>
         return getEnemySpecsList(planet, level).ToArray();
     }
 
-    public static EnemyIds[] getEnemyIdsOnPlanet(PlanetIds planet, int level)
+    public static EnemyIds[] getEnemyIdsOnPlanet(PlanetIds planet, int level = -1)
     {
         List<EnemyIds> ids = new List<EnemyIds>();
         foreach (EnemySpecs specs in getEnemySpecsList(planet, level))

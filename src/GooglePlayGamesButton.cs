@@ -105,7 +105,7 @@ public class GooglePlayGamesButton : MonoBehaviour
         });
 
         msm.PopupScreen.ShowPopup(Localizer.text("GOOGLE_PLAY_FAIL_CAPTION"), Localizer.text("GOOGLE_PLAY_FAIL_MSG"),
-                                    "GOOGLE_FAIL", Localizer.text("OK"), confirmAction: () =>
+                                    "GOOGLE_FAIL", Localizer.text("OK"), null, null, null, _ok: () =>
                                     {
                                         TurnOffFade();
                                     });

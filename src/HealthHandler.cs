@@ -252,7 +252,7 @@ public class HealthHandler : MonoBehaviour, IResetable
     /// zero health it runs death handling and trophy progress once; later hits return early through
     /// isDead().
     /// </summary>
-    public virtual void getHit(Vector3 force, float damage, DamageType type, GameObject attacker, bool isDamageFromGear = false, string sourceId = "")
+    public virtual void getHit(Vector3 force, float damage, DamageType type, GameObject attacker = null, bool isDamageFromGear = false, string sourceId = "")
     {
         if (isDead())
         {

@@ -74,19 +74,19 @@ public class HordeEnemySpawner : MonoBehaviour
         // Add pre-instantiated objects to pool based on spawn definitions
         for (int i = 0; i < enemiesSpawnTable.Count; i++)
         {
-            EnemySpecs specs = EnemySpecs.getSpecs(enemiesSpawnTable[i].enemyId);
-            if (!EnemySpecs.PoolExists(specs))
+            EnemySpecs specs = EnemyConfig.getSpecs(enemiesSpawnTable[i].enemyId);
+            if (!EnemyConfig.PoolExists(specs))
             {
-                EnemySpecs.AddNewElementsToPool(specs);
+                EnemyConfig.AddNewElementsToPool(specs);
             }
         }
 
         if (eliteEnemyId != EnemyIds.ENEMY_NONE)
         {
-            EnemySpecs specs = EnemySpecs.getSpecs(eliteEnemyId);
-            if (!EnemySpecs.PoolExists(specs))
+            EnemySpecs specs = EnemyConfig.getSpecs(eliteEnemyId);
+            if (!EnemyConfig.PoolExists(specs))
             {
-                EnemySpecs.AddNewElementsToPool(specs);
+                EnemyConfig.AddNewElementsToPool(specs);
             }
         }
     }

@@ -58,14 +58,14 @@ public class HordeTurretHandler : MonoBehaviour
     {
         if (_objectiveCircle.isActivated())
         {
-            textHandler.showText(Localizer.text(ProgressText), 0);
+            textHandler.showText(Localizer.text(ProgressText), 0f);
             // Each frame adds deltaTime / timeToHeal to the fill. With timeToHeal set to 10, a
             // full repair takes 10 seconds of continuous presence in the circle.
             healTurret(Time.deltaTime / timeToHeal);
         }
         else
         {
-            textHandler.showText(Localizer.text(DisplayText), 0);
+            textHandler.showText(Localizer.text(DisplayText), 0f);
         }
     }
 

@@ -472,7 +472,7 @@ public class InGameTutorial : MonoBehaviour
 	/// Pause is blocked at once so the player cannot open the menu during the delay before the
 	/// freeze.
 	/// </summary>
-	protected void stopGame(float delay)
+	protected void stopGame(float delay = 0f)
 	{
 		pauseButton.interactable = false;
 		StartCoroutine(stopGameCoroutine(delay));

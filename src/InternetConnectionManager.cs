@@ -157,7 +157,7 @@ public class InternetConnectionManager : MonoBehaviour {
         }
 
         // Little hack to allow active connections to the swim backend to establish when restarting to game after exit.
-        _isConnected = SocialSDK.Instance == null || (_internetReachability && (SocialSDK.Instance.ConnectionState >= SocialSDK.ConnectionStates.Disconnected));
+        _isConnected = SocialSDK.Instance == null || (_internetReachability && (SocialSDK.Instance.ConnectionState >= EConnectionState.Disconnected));
 
         if (_isConnected && isOnlineAction != null) {
             isOnlineAction();

@@ -328,7 +328,7 @@ public class LevelInfo : MonoBehaviour
     /// Score is defaultPriority minus surface distance, so priority 5 at 3 units (score 2) beats
     /// priority 0 at 1 unit (score -1).
     /// </summary>
-    public GameObject findClosestPriorityAdjusted(Vector3 position, bool requireLoS, HealthType type, float maxRange)
+    public GameObject findClosestPriorityAdjusted(Vector3 position, bool requireLoS, HealthType type, float maxRange = float.MaxValue)
     {
         GameObject bestTarget = null;
         float shortestDistance = float.MaxValue;

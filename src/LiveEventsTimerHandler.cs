@@ -2,7 +2,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using SWIMManager;
+using static SWIMManager;
 
 /// <summary>
 /// Polls the live-event countdown and the tournament-result badge every 0.3 seconds while enabled.

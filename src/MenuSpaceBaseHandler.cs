@@ -98,7 +98,7 @@ public class MenuSpaceBaseHandler : MonoBehaviour {
 		// Shows the level being built, one above the stored Level; e.g. stored 2 shows level 3.
 		buildingLevel.text = Localizer.text("LEVEL_PREFIX") + " " + (currentBuildingBeingBuilt.Level + 1);
         // Hidden for the base building itself and while locked.
-        buildingName.transform.parent.gameObject.SetActive(currentBuildingBeingBuilt.BuildingType != BuildingType.BUILDING_BASE && !_spaceBaseLocked);
+        buildingName.transform.parent.gameObject.SetActive(currentBuildingBeingBuilt.BuildingType != BaseBuildingType.BUILDING_BASE && !_spaceBaseLocked);
 
         int resource = baseController.GetGrindedOffline(BuildingResourceType.RESOURCE_CRYSTAL);
         int resourceMax = baseController.GetMaximumStorageCapacity(BuildingResourceType.RESOURCE_CRYSTAL);

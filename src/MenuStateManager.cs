@@ -1,4 +1,3 @@
-using PrivacySettings;
 using Swim.Social;
 using System;
 using System.Collections;

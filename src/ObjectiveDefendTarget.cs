@@ -324,7 +324,7 @@ public class ObjectiveDefendTarget : MonoBehaviour, IObjectiveHandler
 
                     // A duration of 0 is passed here and in SetActive, the same as the other calls
                     // that show a lasting prompt.
-                    _ingameText.showText(Localizer.text(defendText), 0);
+                    _ingameText.showText(Localizer.text(defendText), 0f);
                     _spawner.setActive(true);
                 }
 

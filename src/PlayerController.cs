@@ -11,7 +11,7 @@ public class PlayerController : MonoBehaviour {
 
 	public GameObject respawnEffect;
 
-	private AttackHandler _attackHandler;
+	private ShootingHandler _attackHandler;
 	private MovementHandler _movementHandler;
 	private ThirdPersonCharacter _character;
 	private StatusEffectHandler _statusHandler;
@@ -47,7 +47,7 @@ public class PlayerController : MonoBehaviour {
 
 		ConsoleCommandManager.RegisterConsoleCommand("mobs", spawnEnemies, "Spawning x enemies around you");
 		
-		_attackHandler = GetComponent<AttackHandler>();
+		_attackHandler = GetComponent<ShootingHandler>();
 		_movementHandler = GetComponent<MovementHandler>();
 		_character = GetComponent<ThirdPersonCharacter>();
 		_statusHandler = GetComponent<StatusEffectHandler>();

@@ -114,7 +114,7 @@ public class ResultsScreenHandler : MonoBehaviour
 		this._wasCoinsMultipliedCount++;
 		// The base coins were already granted in displayCoinsResults, so only the extra is added.
 		// With 100 coins, x2 adds 100 and counts the display from 100 to 200.
-		GameData.Instance.addCoins(this._totalDisplayedCoins * (multiplication - 1), "GameplayAds", true, true);
+		GameData.Instance.addCoins(this._totalDisplayedCoins * (multiplication - 1), "GameplayAds", true);
 		GameData.Instance.savePlayerData();
 		iTween[] components = base.GetComponents<iTween>();
 		foreach (iTween iTween in components)
@@ -190,7 +190,7 @@ public class ResultsScreenHandler : MonoBehaviour
 		}
 		if (GameData.Instance.getSessionArtifactCollected())
 		{
-			List<TrophyData> artifactsTrophies = GameData.Instance.getTrophies().GetArtifactsTrophies;
+			List<Trophy> artifactsTrophies = GameData.Instance.getTrophies().GetArtifactsTrophies;
 			Dictionary<string, string> dictionary = null;
 			TrophiesManager.AddListTrophyProgress(artifactsTrophies, 1, dictionary);
 			string planetId = string.Empty;
@@ -213,13 +213,13 @@ public class ResultsScreenHandler : MonoBehaviour
 			{
 				planetId = "ICE";
 			}
-			List<TrophyData> planetTypeTrophies = GameData.Instance.getTrophies().GetArtifactsFromPlanetTypeTrophies;
+			List<Trophy> planetTypeTrophies = GameData.Instance.getTrophies().GetArtifactsFromPlanetTypeTrophies;
 			dictionary = new Dictionary<string, string>();
 			dictionary.Add("PLANET_ID", planetId);
 			TrophiesManager.AddListTrophyProgress(planetTypeTrophies, 1, dictionary);
 			// The session level is 0-based; the trophy key uses the 1-based planet number.
 			int planetNo = GameData.Instance.getSessionLevel() + 1;
-			List<TrophyData> planetTrophies = GameData.Instance.getTrophies().GetArtifactFromPlanetTrophies;
+			List<Trophy> planetTrophies = GameData.Instance.getTrophies().GetArtifactFromPlanetTrophies;
 			dictionary = new Dictionary<string, string>();
 			dictionary.Add("PLANET_NUMBER", planetNo.ToString());
 			TrophiesManager.SetListTrophyProgress(planetTrophies, 1, dictionary);
@@ -299,7 +299,7 @@ public class ResultsScreenHandler : MonoBehaviour
 		if (num > 0)
 		{
 			this._totalDisplayedCoins = num;
-			GameData.Instance.addCoins(num, "Gameplay", true, true);
+			GameData.Instance.addCoins(num, "Gameplay", true);
 			iTween.ValueTo(base.gameObject, iTween.Hash(new object[]
 			{
 				"from",
@@ -391,7 +391,7 @@ public class ResultsScreenHandler : MonoBehaviour
 		// The chapter trophy is granted only on first completion and with at least one star held.
 		if (flag && GameData.Instance.CompletedCurrentLevelFirstTime && flag2)
 		{
-			List<TrophyData> finishChapterTrophies = GameData.Instance.getTrophies().FinishChapterTrophies;
+			List<Trophy> finishChapterTrophies = GameData.Instance.getTrophies().FinishChapterTrophies;
 			int chapterNumber = num2;
 			Dictionary<string, string> dictionary = null;
 			TrophiesManager.SetListTrophyProgress(finishChapterTrophies, chapterNumber, dictionary);

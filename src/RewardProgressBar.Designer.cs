@@ -137,7 +137,7 @@ public class RewardProgressBar : MonoBehaviour
         StartCoroutine(scaleInRewardCoroutine(rewardIndex, delay));
     }
 
-    public void addReward(RewardType rewardType, int rewardAmount, TokenCurrencyChest chest, int RankPoints = -1)
+    public void addReward(RewardType rewardType, int rewardAmount, TokenCurrencyChest chest = null, int RankPoints = -1)
     {
         _rewards.Add(new RewardItem(rewardType, rewardAmount, chest, RankPoints));
         updateRewardList();

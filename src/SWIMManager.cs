@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.Remoting;
 using Facebook.Unity;
 using Swim.Social;
-using Swim.Social.Unity;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using UnityEngine.Scripting;
@@ -175,7 +174,7 @@ public class SWIMManager : MonoBehaviour
         /// we first have to start spawning the SDK
         SocialSDK.Instance.OnSocialEvent += InstanceOnOnSocialEvent;
         SocialSDK.Instance.OnConnectionStateChanged += SocialSDKOnConnectionStateChanged;
-        SocialSDK.Instance.Initialize(ESCLogLevel.None);
+        SocialSDK.Instance.Initialize(ESCLogLevel.None, false);
         ConnectionService = Swim.Social.SocialSDK.Instance.AttachService<Swim.Social.DefaultConnectionService>();
         LoginService = Swim.Social.SocialSDK.Instance.AttachService<Swim.Social.DefaultLoginService>();
 
@@ -527,7 +526,7 @@ public class SWIMManager : MonoBehaviour
                 MenuStateManager stateManager = GameObject.FindObjectOfType<MenuStateManager>();
                 if (stateManager != null) {
                     string text = stdMessage.prms.text;
-                    stateManager.PopupScreen.ShowPopup("INFO", text, "SWIMPOPUP", Localizer.text("OK"));
+                    stateManager.PopupScreen.ShowPopup("INFO", text, "SWIMPOPUP", Localizer.text("OK"), string.Empty, null, null);
                 }
 
             }

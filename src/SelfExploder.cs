@@ -1,6 +1,5 @@
 using System.Linq;
 using System;
-using I2.Loc;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -320,7 +319,7 @@ public class SelfExploder : BulletHitReaction, IResetable {
                         effect,
                         effectDuration,
                         dps: effectDps,
-                        source: _owner
+                        attacker: _owner
                     );
 				}
 			}

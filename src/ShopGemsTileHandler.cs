@@ -2,7 +2,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Collections.Generic;
 using UnityEngine;
-using TooltipExtensions;
 using UnityEngine.UI;
 using UnityEngine.Purchasing;
 using UnityEngine.Events;

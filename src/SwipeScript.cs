@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Scripting;
-using MiniJSON;
 
 public class SwipeScript : MonoBehaviour {
 	

@@ -18,7 +18,7 @@ public class TargetStatusEffect : BulletHitReaction {
 	public override void react(GameObject target) {
 		// Targets without a StatusEffectHandler are ignored.
 		if(target && target.GetComponent<StatusEffectHandler>()) {
-			target.GetComponent<StatusEffectHandler>().applyStatusEffect(status, duration, dps, source: bulletHandler.getOwner());
+			target.GetComponent<StatusEffectHandler>().applyStatusEffect(status, duration, dps, attacker: bulletHandler.getOwner());
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using MyLoader.ObjectDataModel.Planets;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

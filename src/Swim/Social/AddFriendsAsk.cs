@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Swim.Social.Internal;
+using UnityEngine;
 
 namespace Swim.Social
 {
@@ -32,7 +33,7 @@ namespace Swim.Social
 				Networks = new DataArray<SCNetworkData>(IntPtr.Zero);
 			}
 
-			NativeFriendsFunctions.AddFriends(AskID, Utils.NotNullString(Label), Callback_OnAddFriendsComplete,
+			NativeFriendsFunctions.AddFriends(AskID, Internal.Utils.NotNullString(Label), Callback_OnAddFriendsComplete,
 				accountIDs, AccountIDs.Count, Networks);
 		}
 

@@ -1,0 +1,93 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+/// <summary>
+/// The game's first scene as the engine would load it: the loading screen and the persistent
+/// managers that start with it. Only what the loading path reads is set up.
+/// </summary>
+public static class FirstScene
+{
+    public const string Name = "Loading";
+
+    public static void Register()
+    {
+        SceneManager.RegisterScene(Name, Build);
+        Resources.Register("Prefabs/Managers/SocialSDK", SocialSdkPrefab());
+    }
+
+    static void Build()
+    {
+        var gameData = Create("GameData", typeof(GameData), typeof(DifficultyManager));
+        Set(gameData.GetComponent<GameData>(), "playerNamesFile", Resources.Load<TextAsset>("PlayerNames"));
+        Create("Localizer", typeof(Localizer));
+        Create("ConsoleManager", typeof(ConsoleManager));
+        Create("InternetConnectionManager", typeof(InternetConnectionManager));
+        Create("DeviceMemoryVerification", typeof(DeviceMemoryVerification));
+        Create("SwrveComponent", typeof(SwrveComponent));
+        Create("SWIMManager", typeof(SWIMManager));
+        Create("SocialManager", typeof(SocialManager));
+        Create("AudioManager", typeof(AudioManager));
+        var transition = Create("TransitionManager", typeof(TransitionManager));
+        transition.GetComponent<TransitionManager>().fadeImage = Create("Fade", typeof(Image)).GetComponent<Image>();
+        transition.GetComponent<TransitionManager>().transitionTime = 0.5f;
+        Create("AdvertisementManager", typeof(AdvertisementManager));
+        Create("ShopOffersManager", typeof(ShopOffersManager));
+        Create("LiveEventsController", typeof(LiveEventsController));
+
+        var loading = Create("LoadingScreen", typeof(LoadSceneChange));
+        Set(loading.GetComponent<LoadSceneChange>(), "popupHandler", Popup(loading.transform));
+    }
+
+    /// <summary>The loading screen's popup: hidden until a connection error shows it.</summary>
+    static PopupHandler Popup(Transform parent)
+    {
+        var go = Create("Popup", typeof(PopupHandler), typeof(ErrorReporting));
+        go.transform.SetParent(parent);
+        var popup = go.GetComponent<PopupHandler>();
+        popup.BackButton = Child<Button>(go, "BackButton");
+        popup.OkButton = Child<Button>(go, "OkButton");
+        popup.AdditionalButton = Child<Button>(go, "AdditionalButton");
+        popup.BackButtonText = Child<Text>(go, "BackButtonText");
+        popup.OkButtonText = Child<Text>(go, "OkButtonText");
+        popup.AdditionalButtonText = Child<Text>(go, "AdditionalButtonText");
+        popup.HeaderText = Child<Text>(go, "HeaderText");
+        popup.PopupText = Child<Text>(go, "PopupText");
+        popup.CloseButton = new GameObject("CloseButton");
+        popup.CloseButton.transform.SetParent(go.transform);
+        go.SetActive(false);
+        return popup;
+    }
+
+    static GameObject SocialSdkPrefab()
+    {
+        var prefab = EngineLoop.CreatePrefab("SocialSDK");
+        prefab.AddComponent<Swim.Social.SocialSDK>();
+        return prefab;
+    }
+
+    static GameObject Create(string name, params Type[] components)
+    {
+        return new GameObject(name, components);
+    }
+
+    static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        var go = new GameObject(name, typeof(T));
+        go.transform.SetParent(parent.transform);
+        return go.GetComponent<T>();
+    }
+
+    /// <summary>Sets a serialized field as the engine does when it loads a scene.</summary>
+    static void Set(object target, string field, object value)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (f != null) { f.SetValue(target, value); return; }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
+    }
+}

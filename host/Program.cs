@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The start: plays the engine host's part. Loads the first scene, runs frames until the loading
+/// screen has loaded the starting scene, then hands each line typed on standard input to the
+/// game's developer console, as the on-screen console would. Ends at the end of input.
+/// </summary>
+public static class Program
+{
+    const int MaxLoadingFrames = 30 * 120;
+    const int FramesPerLine = 30;
+
+    public static int Main(string[] args)
+    {
+        string profile = Path.GetFullPath(args.Length > 0 ? args[0] : "profile");
+        Application.SetPersistentDataPath(profile);
+        Debug.Log("Profile and PlayerPrefs in " + profile);
+
+        FirstScene.Register();
+        SceneManager.LoadScene(FirstScene.Name);
+        if (!EngineLoop.RunUntil(StartingSceneLoaded, MaxLoadingFrames))
+        {
+            Debug.LogError("The starting scene did not load.");
+            return 1;
+        }
+
+        string line;
+        while (!EngineLoop.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            if (line.Trim().Length == 0) continue;
+            ConsoleCommandManager.CallConsoleCommand(line.Trim());
+            EngineLoop.RunFrames(FramesPerLine);
+        }
+        if (!EngineLoop.QuitRequested) EngineLoop.Quit();
+        return 0;
+    }
+
+    static bool StartingSceneLoaded()
+    {
+        string scene = SceneManager.GetActiveScene().name;
+        return scene == "Intro" || scene == "MainMenu";
+    }
+}

@@ -1,0 +1,11 @@
+// Base-building config row: what an armory (BUILDING_STANDARD_A) level gives the player in game.
+using System;
+
+[Serializable]
+public class BaseBuildingConfigArmoryBuildingParams
+{
+	public int Level;
+	public float XPBoost;
+	public float HPBoost;
+	public int VisualTier;
+}

@@ -1,0 +1,9 @@
+// Base-building config row: the coin drop bonus of a coin mint (BUILDING_STANDARD_C) level.
+using System;
+
+[Serializable]
+public class BaseBuildingConfigCoinDropBonusParams
+{
+	public int Level;
+	public float CoinDropBonus;
+}

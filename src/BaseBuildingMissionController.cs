@@ -1,0 +1,47 @@
+// The base defence's mission controller: a MissionController whose mission end also resolves the attack on the base.
+using UnityEngine;
+
+public class BaseBuildingMissionController : MissionController
+{
+	private static BaseBuildingMissionController _baseInstance;
+
+	public new static BaseBuildingMissionController Instance
+	{
+		get
+		{
+			if (_baseInstance == null)
+			{
+				_baseInstance = FindObjectOfType<BaseBuildingMissionController>();
+			}
+			return _baseInstance;
+		}
+	}
+
+	private bool missionEnded;
+
+	/// <summary>The defence was won: the attack counts as resolved (once).</summary>
+	public void EndBaseMission()
+	{
+		if (missionEnded)
+		{
+			return;
+		}
+		missionEnded = true;
+		GameObject baseControllerObject = GameObject.Find("BaseController");
+		BaseController baseController = baseControllerObject != null ? baseControllerObject.GetComponent<BaseController>() : null;
+		if (baseController != null)
+		{
+			baseController.FinishAttack();
+		}
+		SWRVE.SendEvent("base.defenceWon", new SWRVE.EventBuilder().AddParam("kills", GameData.Instance.getSessionKillCount()).AddParam("user_level", GameData.Instance.getPlayerLevel()));
+	}
+
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+		if (_baseInstance == this)
+		{
+			_baseInstance = null;
+		}
+	}
+}

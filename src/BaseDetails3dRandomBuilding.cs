@@ -1,0 +1,13 @@
+// Base details popup: how one building type is shown in the popup's 3D preview (prefab and its transform).
+using System;
+using UnityEngine;
+
+[Serializable]
+public class BaseDetails3dRandomBuilding
+{
+	public BaseBuildingType BuildingType;
+	public string PrefabPath;
+	public Vector3 Position;
+	public Vector3 Rotation;
+	public Vector3 Scale = Vector3.one;
+}

@@ -1,0 +1,9 @@
+// Base-building config row: a building level's maximum health.
+using System;
+
+[Serializable]
+public class BuildingHealthConfig
+{
+	public int Level;
+	public float MaxHealth = 100f;
+}

@@ -1,0 +1,10 @@
+// Base-building config row: what building a level costs in coins and crystals.
+using System;
+
+[Serializable]
+public class BuildingPriceConfig
+{
+	public int Level;
+	public int CoinAmount;
+	public int CrystalAmount;
+}

@@ -1,0 +1,9 @@
+// Base-building config row: how much of the produced resource a storage building level adds to the capacity.
+using System;
+
+[Serializable]
+public class BuildingStorageConfig
+{
+	public int Level;
+	public int GrindStorageCapacity;
+}

@@ -1,0 +1,10 @@
+// Base-building config row: how long building a level takes (TimeUnitsAmount units of TimeUnit).
+using System;
+
+[Serializable]
+public class BuildingTimeConfig
+{
+	public int Level;
+	public TimeUnit TimeUnit = TimeUnit.TIMEUNIT_MINUTE;
+	public int TimeUnitsAmount;
+}

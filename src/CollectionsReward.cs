@@ -1,0 +1,12 @@
+using System;
+
+/// <summary>
+/// A trophy-room collection reward: collecting amount trophies of the tier unlocks the skill.
+/// </summary>
+[Serializable]
+public class CollectionsReward
+{
+    public TrophyTier tier;
+    public int amount;
+    public Skill skill;
+}

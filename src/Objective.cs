@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// An objective of a mission: the prefab its scene object is made from (ObjectivePrefab, or the
+/// prefab at ObjectivePrefabPath under Resources) and whether it is optional. CreateObjective makes
+/// the scene object for a level; until the objectives it depends on are done (ParentObjectives,
+/// filled by the mission controller) it stays inactive.
+/// </summary>
+[Serializable]
+public class Objective
+{
+    public GameObject ObjectivePrefab;
+    public string ObjectivePrefabPath;
+    public bool IsOptional;
+
+    [NonSerialized]
+    public GameObject ObjectiveGameObject;
+    [NonSerialized]
+    public IObjectiveHandler Handler;
+    [NonSerialized]
+    public List<int> ParentObjectives = new List<int>();
+
+    public void CreateObjective()
+    {
+        GameObject prefab = ObjectivePrefab != null ? ObjectivePrefab : Resources.Load<GameObject>(ObjectivePrefabPath);
+        ObjectiveGameObject = UnityEngine.Object.Instantiate(prefab);
+        Handler = ObjectiveGameObject.GetComponent<IObjectiveHandler>();
+        if (Handler == null)
+            Handler = ObjectiveGameObject.GetComponentInChildren<IObjectiveHandler>();
+        ParentObjectives = new List<int>();
+    }
+}

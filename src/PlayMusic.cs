@@ -1,0 +1,15 @@
+// Plays a music piece (e.g. a results jingle) through AudioManager each time it is enabled.
+using UnityEngine;
+
+public class PlayMusic : MonoBehaviour
+{
+	public SoundIds Music = SoundIds.MUSIC_VICTORY_JINGLE;
+
+	void OnEnable()
+	{
+		if (AudioManager.Instance != null)
+		{
+			AudioManager.Instance.playMusic(Music);
+		}
+	}
+}

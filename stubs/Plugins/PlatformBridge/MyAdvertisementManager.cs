@@ -1,0 +1,54 @@
+// Stand-in for the platform bridge's ad calls (MyAdvertisementManager): with no fill (AdsStandIn.Fill false) every ad fails to load; with fill an ad plays and closes.
+using UnityEngine;
+
+public static class MyAdvertisementManager
+{
+    public static int VideoAdsShown { get; private set; }
+    public static int InnerAdsShown { get; private set; }
+    public static bool BannerVisible { get; private set; }
+
+    private static string videoCallbackObject, videoCallbackMethod, videoRewardId;
+
+    /// <summary>The bridge's registration of the object and method told when a rewarded video has been watched.</summary>
+    public static void SetVideoCompleteCallback(string objectName, string methodName, string rewardId)
+    {
+        videoCallbackObject = objectName;
+        videoCallbackMethod = methodName;
+        videoRewardId = rewardId;
+    }
+
+    /// <summary>A rewarded video: with fill it plays to its end and the registered callback is told; else it fails to load and nobody is called.</summary>
+    public static void OnShowVideoAds()
+    {
+        if (!AdsStandIn.Fill)
+        {
+            Debug.Log("MyAdvertisementManager: video ad failed to load (no fill)");
+            return;
+        }
+        VideoAdsShown++;
+        if (!AdsStandIn.WatchToEnd || string.IsNullOrEmpty(videoCallbackObject)) return;
+        var target = GameObject.Find(videoCallbackObject);
+        if (target != null) target.SendMessage(videoCallbackMethod, videoRewardId, SendMessageOptions.DontRequireReceiver);
+    }
+
+    /// <summary>An interstitial ("inner") ad: with fill it plays and closes; else it fails to load.</summary>
+    public static void OnShowInnerAds(int placement)
+    {
+        if (!AdsStandIn.Fill)
+        {
+            Debug.Log("MyAdvertisementManager: interstitial ad " + placement + " failed to load (no fill)");
+            return;
+        }
+        InnerAdsShown++;
+    }
+
+    public static void OnShowBannerAds(bool show)
+    {
+        BannerVisible = show && AdsStandIn.Fill;
+    }
+
+    public static void OnHideBannerAds()
+    {
+        BannerVisible = false;
+    }
+}

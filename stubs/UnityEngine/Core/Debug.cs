@@ -1,0 +1,82 @@
+// Stand-in for the Unity engine's Debug: logging to standard output, raising Application.logMessageReceived.
+using System;
+
+namespace UnityEngine
+{
+    public interface ILogger
+    {
+        bool logEnabled { get; set; }
+        LogType filterLogType { get; set; }
+        void Log(object message);
+        void Log(LogType logType, object message);
+        void LogWarning(string tag, object message);
+        void LogError(string tag, object message);
+        void LogException(Exception exception);
+    }
+
+    public class Logger : ILogger
+    {
+        public bool logEnabled { get; set; } = true;
+        public LogType filterLogType { get; set; } = LogType.Log;
+        public void Log(object message) => Log(LogType.Log, message);
+        public void Log(LogType logType, object message) { if (logEnabled) Debug.Write(logType, message); }
+        public void Log(string tag, object message) => Log(LogType.Log, tag + ": " + message);
+        public void LogWarning(string tag, object message) => Log(LogType.Warning, tag + ": " + message);
+        public void LogError(string tag, object message) => Log(LogType.Error, tag + ": " + message);
+        public void LogException(Exception exception) { if (logEnabled) Debug.LogException(exception); }
+        public void LogFormat(LogType logType, string format, params object[] args) => Log(logType, string.Format(format, args));
+    }
+
+    public static class Debug
+    {
+        public static ILogger unityLogger { get; } = new Logger();
+        public static ILogger logger => unityLogger;
+        public static bool isDebugBuild => true;
+        public static bool developerConsoleVisible { get; set; }
+
+        internal static void Write(LogType type, object message)
+        {
+            string text = message == null ? "Null" : message.ToString();
+            string prefix = type == LogType.Log ? "" : type == LogType.Warning ? "[Warning] " : "[" + type + "] ";
+            Console.WriteLine(prefix + text);
+            Application.RaiseLog(text, "", type);
+        }
+
+        public static void Log(object message) => Write(LogType.Log, message);
+        public static void Log(object message, Object context) => Write(LogType.Log, message);
+        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
+        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
+        public static void LogWarning(object message) => Write(LogType.Warning, message);
+        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
+        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
+        public static void LogWarningFormat(Object context, string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
+        public static void LogError(object message) => Write(LogType.Error, message);
+        public static void LogError(object message, Object context) => Write(LogType.Error, message);
+        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
+        public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
+        public static void LogException(Exception exception) => LogException(exception, null);
+        public static void LogException(Exception exception, Object context)
+        {
+            string text = exception == null ? "Null" : exception.GetType().Name + ": " + exception.Message;
+            Console.WriteLine("[Exception] " + exception);
+            Application.RaiseLog(text, exception?.StackTrace ?? "", LogType.Exception);
+        }
+        public static void LogAssertion(object message) => Write(LogType.Assert, message);
+        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
+        public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message); }
+        public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, message); }
+        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Write(LogType.Assert, string.Format(format, args)); }
+
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
+        public static void Break() { }
+        public static void ClearDeveloperConsole() { }
+    }
+}

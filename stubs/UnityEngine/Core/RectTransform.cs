@@ -1,0 +1,107 @@
+// Stand-in for the Unity engine's RectTransform: anchors, pivot, size and the rectangle they give, over Transform.
+using System;
+
+namespace UnityEngine
+{
+    public class RectTransform : Transform
+    {
+        public enum Axis { Horizontal = 0, Vertical = 1 }
+        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
+
+        Vector2 aMin = new Vector2(0.5f, 0.5f), aMax = new Vector2(0.5f, 0.5f), piv = new Vector2(0.5f, 0.5f), size = new Vector2(100f, 100f);
+
+        public RectTransform() { }
+
+        public Vector2 anchorMin { get => aMin; set { aMin = value; hasChanged = true; } }
+        public Vector2 anchorMax { get => aMax; set { aMax = value; hasChanged = true; } }
+        public Vector2 pivot { get => piv; set { piv = value; hasChanged = true; } }
+        public Vector2 sizeDelta { get => size; set { size = value; hasChanged = true; } }
+
+        Rect ParentRect => parent is RectTransform p ? p.rect : new Rect(0, 0, 0, 0);
+        // Point of the parent's rectangle the anchored position is measured from.
+        Vector2 AnchorReference
+        {
+            get
+            {
+                var pr = ParentRect;
+                float ax = aMin.x + (aMax.x - aMin.x) * piv.x, ay = aMin.y + (aMax.y - aMin.y) * piv.y;
+                return new Vector2(pr.x + pr.width * ax, pr.y + pr.height * ay);
+            }
+        }
+        public Vector2 anchoredPosition
+        {
+            get { var r = AnchorReference; var l = localPosition; return new Vector2(l.x - r.x, l.y - r.y); }
+            set { var r = AnchorReference; localPosition = new Vector3(value.x + r.x, value.y + r.y, localPosition.z); }
+        }
+        public Vector3 anchoredPosition3D
+        {
+            get { var a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
+            set { anchoredPosition = new Vector2(value.x, value.y); var l = localPosition; localPosition = new Vector3(l.x, l.y, value.z); }
+        }
+        public Rect rect
+        {
+            get
+            {
+                var pr = ParentRect;
+                float w = size.x + pr.width * (aMax.x - aMin.x), h = size.y + pr.height * (aMax.y - aMin.y);
+                return new Rect(-piv.x * w, -piv.y * h, w, h);
+            }
+        }
+        public Vector2 offsetMin
+        {
+            get => anchoredPosition - Vector2.Scale(size, piv);
+            set
+            {
+                var d = value - offsetMin;
+                var ap = anchoredPosition;
+                size -= d;
+                anchoredPosition = ap + Vector2.Scale(d, Vector2.one - piv);
+            }
+        }
+        public Vector2 offsetMax
+        {
+            get => anchoredPosition + Vector2.Scale(size, Vector2.one - piv);
+            set
+            {
+                var d = value - offsetMax;
+                var ap = anchoredPosition;
+                size += d;
+                anchoredPosition = ap + Vector2.Scale(d, piv);
+            }
+        }
+
+        public void SetSizeWithCurrentAnchors(Axis axis, float s)
+        {
+            var pr = ParentRect;
+            if (axis == Axis.Horizontal) size.x = s - pr.width * (aMax.x - aMin.x);
+            else size.y = s - pr.height * (aMax.y - aMin.y);
+            hasChanged = true;
+        }
+        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float s)
+        {
+            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
+            bool end = edge == Edge.Top || edge == Edge.Right;
+            float a = end ? 1f : 0f;
+            var ap = anchoredPosition;
+            if (axis == 0) { aMin.x = aMax.x = a; size.x = s; ap.x = end ? -inset - s * (1f - piv.x) : inset + s * piv.x; }
+            else { aMin.y = aMax.y = a; size.y = s; ap.y = end ? -inset - s * (1f - piv.y) : inset + s * piv.y; }
+            anchoredPosition = ap;
+        }
+        public void GetLocalCorners(Vector3[] corners)
+        {
+            var r = rect;
+            corners[0] = new Vector3(r.xMin, r.yMin, 0f);
+            corners[1] = new Vector3(r.xMin, r.yMax, 0f);
+            corners[2] = new Vector3(r.xMax, r.yMax, 0f);
+            corners[3] = new Vector3(r.xMax, r.yMin, 0f);
+        }
+        public void GetWorldCorners(Vector3[] corners)
+        {
+            GetLocalCorners(corners);
+            for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
+        }
+        public void ForceUpdateRectTransforms() { }
+
+        internal void CopyRect(RectTransform o) { aMin = o.aMin; aMax = o.aMax; piv = o.piv; size = o.size; }
+    }
+}

@@ -1,0 +1,198 @@
+// Stand-in for the Unity engine's Resources: assets read from files under a root folder, blank placeholders otherwise.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        /// <summary>Stand-in API: folder the assets are read from (default: Resources beside the program).</summary>
+        public static string RootPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        static readonly Dictionary<(string, Type), Object> cache = new Dictionary<(string, Type), Object>();
+        static readonly string[] textExt = { ".txt", ".json", ".bytes", ".csv", ".xml", ".html", ".htm", ".yaml", ".fnt" };
+
+        static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>();
+        internal static void ClearCache() { cache.Clear(); registered.Clear(); index = null; }
+
+        /// <summary>Stand-in API: makes Load(path) return this asset (e.g. a prefab built by EngineLoop.CreatePrefab).</summary>
+        public static void Register(string path, Object asset) { registered[path] = asset; foreach (var k in cache.Keys.Where(k => k.Item1 == path).ToList()) cache.Remove(k); }
+
+        static Dictionary<string, List<string>> index;
+        static string indexRoot;
+        // Files under the root by lower-case path without extension (asset paths match regardless of case).
+        static Dictionary<string, List<string>> Index()
+        {
+            if (index != null && indexRoot == RootPath) return index;
+            index = new Dictionary<string, List<string>>();
+            indexRoot = RootPath;
+            if (Directory.Exists(RootPath))
+                foreach (var f in Directory.GetFiles(RootPath, "*", SearchOption.AllDirectories))
+                {
+                    var rel = Path.GetRelativePath(RootPath, f).Replace('\\', '/');
+                    var key = rel.Substring(0, rel.Length - Path.GetExtension(rel).Length).ToLowerInvariant();
+                    if (!index.TryGetValue(key, out var l)) index[key] = l = new List<string>();
+                    l.Add(f);
+                }
+            return index;
+        }
+
+        static string FindFile(string path, params string[] exts)
+        {
+            var full = Path.Combine(RootPath, path.Replace('\\', '/'));
+            foreach (var e in exts)
+                if (File.Exists(full + e)) return full + e;
+            if (Index().TryGetValue(path.Replace('\\', '/').TrimStart('/').ToLowerInvariant(), out var files))
+                foreach (var e in exts)
+                    foreach (var f in files)
+                        if (string.Equals(Path.GetExtension(f), e, StringComparison.OrdinalIgnoreCase)) return f;
+            return null;
+        }
+
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (path == null) return null;
+            var type = systemTypeInstance ?? typeof(Object);
+            var key = (path, type);
+            if (registered.TryGetValue(path, out var reg) && reg != null)
+            {
+                if (type.IsInstanceOfType(reg)) return reg;
+                if (reg is GameObject rg && (typeof(Component).IsAssignableFrom(type) || type.IsInterface)) return rg.GetComponent(type);
+                return null;
+            }
+            if (cache.TryGetValue(key, out var hit) && hit != null) return hit;
+            var obj = Make(path, type);
+            if (obj != null) cache[key] = obj;
+            return obj;
+        }
+
+        static Object Make(string path, Type type)
+        {
+            string name = Path.GetFileName(path);
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+            {
+                var json = FindFile(path, ".json", ".asset");
+                var so = ScriptableObject.Make(type, s =>
+                {
+                    s.name = name;
+                    cache[(path, type)] = s; // so that assets referring back to this one get it
+                    if (json != null) JsonUtility.FromJsonOverwrite(File.ReadAllText(json), s);
+                });
+                so.name = name;
+                return so;
+            }
+            if (type == typeof(Object) || typeof(TextAsset).IsAssignableFrom(type))
+            {
+                var file = FindFile(path, textExt);
+                if (file != null)
+                {
+                    var bytes = File.ReadAllBytes(file);
+                    var soType = type == typeof(Object) && file.EndsWith(".json", StringComparison.OrdinalIgnoreCase) ? TypeHint(bytes) : null;
+                    if (soType != null) return Load(path, soType);
+                    return new TextAsset(bytes) { name = name };
+                }
+                if (typeof(TextAsset).IsAssignableFrom(type)) return null;
+                // an untyped load of a name without a file: the folder names the kind of art, else a prefab
+                var kind = KindFromFolder(path);
+                return kind != null ? Make(path, kind) : MakePrefab(name);
+            }
+            if (type == typeof(GameObject)) return MakePrefab(name);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                var g = MakePrefab(name);
+                return typeof(Transform).IsAssignableFrom(type) ? g.transform : g.AddComponent(type);
+            }
+            if (type.IsAbstract) return null;
+            try
+            {
+                var o = (Object)Activator.CreateInstance(type, true);
+                o.name = name;
+                return o;
+            }
+            catch (Exception) { return null; }
+        }
+        static GameObject MakePrefab(string name) => EngineLoop.CreatePrefab(name);
+
+        // Stand-in convention: a .json asset loaded without a type names its ScriptableObject class in "$type".
+        static Type TypeHint(byte[] bytes)
+        {
+            try
+            {
+                var node = System.Text.Json.Nodes.JsonNode.Parse(bytes) as System.Text.Json.Nodes.JsonObject;
+                if (node == null || !node.TryGetPropertyValue("$type", out var t) || t == null) return null;
+                string n = t.GetValue<string>();
+                foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
+                    foreach (var x in a.GetTypes())
+                        if ((x.Name == n || x.FullName == n) && typeof(ScriptableObject).IsAssignableFrom(x)) return x;
+            }
+            catch (Exception) { }
+            return null;
+        }
+        static readonly (string folder, string type)[] kinds =
+        {
+            ("materials", "Material"), ("sprites", "Sprite"), ("textures", "Texture2D"), ("audio", "AudioClip"), ("sounds", "AudioClip"), ("music", "AudioClip"),
+        };
+        static Type KindFromFolder(string path)
+        {
+            foreach (var seg in path.ToLowerInvariant().Split('/'))
+                foreach (var (folder, type) in kinds)
+                    if (seg == folder) return typeof(Object).Assembly.GetType("UnityEngine." + type);
+            return null;
+        }
+
+        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
+        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        {
+            var list = new List<Object>();
+            var dir = Path.Combine(RootPath, path ?? "");
+            if (Directory.Exists(dir))
+            {
+                foreach (var f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
+                {
+                    var ext = Path.GetExtension(f).ToLowerInvariant();
+                    if (ext == ".meta") continue;
+                    if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) && ext != ".json" && ext != ".asset") continue;
+                    if (typeof(TextAsset).IsAssignableFrom(systemTypeInstance) && !textExt.Contains(ext)) continue;
+                    var rel = Path.GetRelativePath(RootPath, f).Replace('\\', '/');
+                    rel = rel.Substring(0, rel.Length - Path.GetExtension(rel).Length);
+                    var o = Load(rel, systemTypeInstance);
+                    if (o != null && systemTypeInstance.IsInstanceOfType(o) && !list.Contains(o)) list.Add(o);
+                }
+            }
+            else if (File.Exists(dir) || FindFile(path, textExt) != null || FindFile(path, ".json") != null)
+            {
+                var o = Load(path, systemTypeInstance);
+                if (o != null) list.Add(o);
+            }
+            return list.ToArray();
+        }
+
+        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
+        public static ResourceRequest LoadAsync(string path, Type type)
+        {
+            var req = new ResourceRequest();
+            req.work = () => { req.result = Load(path, type); return true; };
+            req.Start();
+            return req;
+        }
+
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray();
+        public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindObjectsOfType(type, true)
+            .Concat(Engine.allObjects.Where(g => g.isPrefab && !g.destroyed).SelectMany(g => typeof(GameObject).IsAssignableFrom(type) ? new Object[] { g } : g.components.Where(type.IsInstanceOfType).Cast<Object>()))
+            .Distinct().ToArray();
+
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            var op = new AsyncOperation();
+            op.Start();
+            return op;
+        }
+        public static void UnloadAsset(Object assetToUnload) { }
+    }
+}

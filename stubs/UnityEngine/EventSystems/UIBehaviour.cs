@@ -1,0 +1,24 @@
+// Stand-in for the Unity engine's UIBehaviour: the base of the UI components, with the engine messages as overridable methods.
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+        protected virtual void OnEnable() { }
+        protected virtual void Start() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy() { }
+        protected virtual void OnValidate() { }
+        protected virtual void Reset() { }
+        protected virtual void OnRectTransformDimensionsChange() { }
+        protected virtual void OnBeforeTransformParentChanged() { }
+        protected virtual void OnTransformParentChanged() { }
+        protected virtual void OnDidApplyAnimationProperties() { }
+        protected virtual void OnCanvasGroupChanged() { }
+        protected virtual void OnCanvasHierarchyChanged() { }
+
+        /// <summary>True while the component is enabled and its object is active in the hierarchy.</summary>
+        public virtual bool IsActive() { return this != null && enabled && gameObject != null && gameObject.activeInHierarchy; }
+        public bool IsDestroyed() { return this == null; }
+    }
+}

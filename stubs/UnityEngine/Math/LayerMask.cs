@@ -1,0 +1,29 @@
+// Stand-in for the Unity engine's LayerMask: a 32-bit layer mask and the fixed table of the game's layer names.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct LayerMask
+    {
+        [SerializeField] int m_Bits;
+        // Built-in layers 0-5 and the game's own layers from 8 on (names the game asks for).
+        static readonly string[] names = new string[32];
+        static LayerMask()
+        {
+            names[0] = "Default"; names[1] = "TransparentFX"; names[2] = "Ignore Raycast"; names[4] = "Water"; names[5] = "UI";
+            string[] game = { "TerrainPlane", "Player", "Enemy", "ColliderPlayerOnly", "InvisibleCollider", "RobotFriend", "PathfinderIgnore" };
+            for (int i = 0; i < game.Length; i++) names[8 + i] = game[i];
+        }
+        public int value { get => m_Bits; set => m_Bits = value; }
+        public static implicit operator int(LayerMask m) => m.m_Bits;
+        public static implicit operator LayerMask(int i) => new LayerMask { m_Bits = i };
+        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
+        public static int NameToLayer(string layerName) { for (int i = 0; i < 32; i++) if (names[i] == layerName) return i; return -1; }
+        public static int GetMask(params string[] layerNames)
+        {
+            int m = 0; foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
+            return m;
+        }
+    }
+}

@@ -1,0 +1,88 @@
+// Stand-in for the Unity engine's web requests (UnityEngine.Networking.UnityWebRequest and its handlers) and WWW.EscapeURL: there is no network here, so every request ends, a frame after it is sent, with a connection error.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine.Networking
+{
+    public class DownloadHandler : IDisposable
+    {
+        public byte[] data => new byte[0];
+        public string text => "";
+        public void Dispose() { }
+    }
+    public sealed class DownloadHandlerBuffer : DownloadHandler { }
+
+    public class UploadHandler : IDisposable
+    {
+        internal byte[] payload;
+        public byte[] data => payload;
+        public string contentType { get; set; }
+        public void Dispose() { }
+    }
+    public sealed class UploadHandlerRaw : UploadHandler { public UploadHandlerRaw(byte[] data) { payload = data; } }
+
+    public sealed class UnityWebRequestAsyncOperation : AsyncOperation
+    {
+        public UnityWebRequest webRequest { get; internal set; }
+    }
+
+    public class UnityWebRequest : IDisposable
+    {
+        readonly Dictionary<string, string> headers = new Dictionary<string, string>();
+        bool sent;
+
+        public UnityWebRequest() { }
+        public UnityWebRequest(string url) { this.url = url; }
+        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
+        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
+        { this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler; }
+
+        public string url { get; set; }
+        public string method { get; set; } = "GET";
+        public DownloadHandler downloadHandler { get; set; }
+        public UploadHandler uploadHandler { get; set; }
+        public int timeout { get; set; }
+        public long responseCode { get; private set; }
+        public bool isDone { get; private set; }
+        public bool isNetworkError { get; private set; }
+        public bool isHttpError => false;
+        public string error { get; private set; }
+
+        public void SetRequestHeader(string name, string value) => headers[name] = value;
+        public string GetRequestHeader(string name) => headers.TryGetValue(name, out var v) ? v : null;
+
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            if (sent) throw new InvalidOperationException("UnityWebRequest has already been sent; its field cannot be altered");
+            sent = true;
+            Debug.Log("[UnityWebRequest] " + method + " " + url + " (no network in the stand-in)");
+            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            op.work = () => { isDone = true; isNetworkError = true; responseCode = 0; error = "Cannot resolve destination host"; return true; };
+            op.Start();
+            return op;
+        }
+        public void Dispose() { }
+    }
+}
+
+namespace UnityEngine
+{
+    public class WWW
+    {
+        /// Percent-encodes as the engine does (space as '+', lower-case hex).
+        public static string EscapeURL(string s)
+        {
+            if (s == null) return null;
+            var sb = new StringBuilder();
+            foreach (byte b in Encoding.UTF8.GetBytes(s))
+            {
+                char c = (char)b;
+                if ((c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z') || (c >= '0' && c <= '9') || c == '-' || c == '_' || c == '.' || c == '*') sb.Append(c);
+                else if (c == ' ') sb.Append('+');
+                else sb.Append('%').Append(b.ToString("x2"));
+            }
+            return sb.ToString();
+        }
+    }
+}

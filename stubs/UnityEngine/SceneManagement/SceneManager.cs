@@ -1,0 +1,224 @@
+// Stand-in for the Unity engine's SceneManager and Scene: scenes built by set-ups the host registers by name.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
+
+    public struct Scene
+    {
+        readonly int h;
+        internal Scene(int handle) { h = handle; }
+        public int handle => h;
+        internal SceneManager.Info info => SceneManager.Get(handle);
+        public string name => info?.name;
+        public string path => info == null ? null : "Assets/Scenes/" + info.name + ".unity";
+        public int buildIndex => info?.buildIndex ?? -1;
+        public bool isLoaded => info != null && info.loaded;
+        public bool isDirty => false;
+        public int rootCount => GetRootGameObjects().Length;
+        public bool IsValid() => info != null;
+        public GameObject[] GetRootGameObjects()
+        {
+            int h = handle;
+            if (!IsValid()) return new GameObject[0];
+            return Engine.allObjects.Where(g => !g.destroyed && g.transform.parentTr == null && g.sceneHandle == h).ToArray();
+        }
+        public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
+        public override int GetHashCode() => handle;
+        public override bool Equals(object o) => o is Scene s && s.handle == handle;
+        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
+        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
+    }
+
+    public static class SceneManager
+    {
+        internal sealed class Info { public int handle; public string name; public int buildIndex; public bool loaded; }
+
+        internal const int DontDestroyHandle = -1, AssetHandle = -2;
+        static readonly List<(string name, Action setup)> registered = new List<(string, Action)>();
+        static readonly List<Info> loaded = new List<Info>();
+        static readonly Info dontDestroy = new Info { handle = DontDestroyHandle, name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
+        static readonly List<(Info info, LoadSceneMode mode, AsyncOperation op)> pending = new List<(Info, LoadSceneMode, AsyncOperation)>();
+        static int nextHandle = 1;
+        static Info active, loading;
+        static SceneManager() { Reset(); }
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene> sceneUnloaded;
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
+
+
+
+        /// <summary>Stand-in API: registers the set-up that builds the named scene; build indices follow registration order.</summary>
+        public static void RegisterScene(string name, Action setup)
+        {
+            int i = registered.FindIndex(r => r.name == name);
+            if (i >= 0) registered[i] = (name, setup); else registered.Add((name, setup));
+        }
+
+        static readonly Dictionary<int, Info> all = new Dictionary<int, Info>();
+        internal static Info Get(int handle) => handle == DontDestroyHandle ? dontDestroy : all.TryGetValue(handle, out var i) ? i : null;
+        internal static int CurrentTargetHandle => (loading ?? active)?.handle ?? 0;
+
+        public static int sceneCount => loaded.Count;
+        public static int sceneCountInBuildSettings => registered.Count;
+        public static int loadedSceneCount => loaded.Count;
+        public static Scene GetActiveScene() => new Scene(active?.handle ?? 0);
+        public static bool SetActiveScene(Scene scene)
+        {
+            var i = loaded.FirstOrDefault(s => s.handle == scene.handle);
+            if (i == null) return false;
+            if (i == active) return true;
+            var old = GetActiveScene();
+            active = i;
+            activeSceneChanged?.Invoke(old, scene);
+            return true;
+        }
+        public static Scene GetSceneAt(int index) => new Scene(loaded[index].handle);
+        public static Scene GetSceneByName(string name) => new Scene(loaded.FirstOrDefault(s => s.name == name)?.handle ?? 0);
+        public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(loaded.FirstOrDefault(s => s.buildIndex == buildIndex)?.handle ?? 0);
+        public static Scene CreateScene(string sceneName)
+        {
+            var info = new Info { handle = nextHandle++, name = sceneName, buildIndex = -1, loaded = true };
+            all[info.handle] = info;
+            loaded.Add(info);
+            return new Scene(info.handle);
+        }
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            if (go != null && go.transform.parentTr == null) go.sceneHandle = scene.handle;
+        }
+
+        static Info NewInfo(string name, int buildIndex)
+        {
+            if (buildIndex < 0) buildIndex = registered.FindIndex(r => r.name == name);
+            if (name == null) name = buildIndex >= 0 && buildIndex < registered.Count ? registered[buildIndex].name : "";
+            var info = new Info { handle = nextHandle++, name = name, buildIndex = buildIndex };
+            all[info.handle] = info;
+            return info;
+        }
+        static string NameOf(int buildIndex)
+        {
+            if (buildIndex < 0 || buildIndex >= registered.Count) throw new ArgumentException("Scene with build index " + buildIndex + " couldn't be loaded because it has not been added to the build settings");
+            return registered[buildIndex].name;
+        }
+
+        // Loads at the end of the current frame (at once when called outside a frame).
+        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single);
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(NameOf(sceneBuildIndex), mode);
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            var info = NewInfo(sceneName, -1);
+            if (EngineLoop.InFrame) pending.Add((info, mode, null));
+            else DoLoad(info, mode);
+        }
+        public static Scene LoadScene(string sceneName, LoadSceneParameters p) { var info = NewInfo(sceneName, -1); if (EngineLoop.InFrame) pending.Add((info, p.loadSceneMode, null)); else DoLoad(info, p.loadSceneMode); return new Scene(info.handle); }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex), LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(NameOf(sceneBuildIndex), mode);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            var info = NewInfo(sceneName, -1);
+            var op = new AsyncOperation();
+            int frames = 0;
+            op.work = () =>
+            {
+                frames++;
+                op.SetProgress(Math.Min(0.9f, frames * 0.45f));
+                if (frames < 2 || !op.allowSceneActivation) return false;
+                DoLoad(info, mode);
+                return true;
+            };
+            op.Start();
+            return op;
+        }
+
+        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
+        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
+        {
+            var info = loaded.FirstOrDefault(s => s.handle == scene.handle);
+            if (info == null) return null;
+            var op = new AsyncOperation();
+            op.work = () => { Unload(info); return true; };
+            op.Start();
+            return op;
+        }
+        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) => UnloadSceneAsync(scene);
+        [Obsolete] public static bool UnloadScene(string sceneName) { var i = loaded.FirstOrDefault(s => s.name == sceneName); if (i == null) return false; Unload(i); return true; }
+
+        static void Unload(Info info)
+        {
+            if (!loaded.Contains(info)) return;
+            foreach (var g in new Scene(info.handle).GetRootGameObjects()) Engine.DestroyNow(g);
+            loaded.Remove(info);
+            info.loaded = false;
+            if (active == info)
+            {
+                var old = new Scene(info.handle);
+                active = loaded.FirstOrDefault();
+                if (active != null) activeSceneChanged?.Invoke(old, GetActiveScene());
+            }
+            try { sceneUnloaded?.Invoke(new Scene(info.handle)); } catch (Exception e) { Engine.ReportException(e); }
+        }
+
+        static void DoLoad(Info info, LoadSceneMode mode)
+        {
+            var oldActive = GetActiveScene();
+            if (mode == LoadSceneMode.Single)
+                foreach (var s in loaded.ToArray()) Unload(s);
+            loaded.Add(info);
+            info.loaded = true;
+            bool makeActive = mode == LoadSceneMode.Single || active == null;
+            if (makeActive) { active = info; Time.LevelLoaded(); }
+            var setup = registered.FirstOrDefault(r => r.name == info.name).setup;
+            var prevLoading = loading;
+            loading = info;
+            try { if (setup != null) Engine.Deferred(setup); }
+            catch (Exception e) { Engine.ReportException(e); }
+            finally { loading = prevLoading; }
+            var scene = new Scene(info.handle);
+            try
+            {
+                sceneLoaded?.Invoke(scene, mode);
+                if (makeActive) activeSceneChanged?.Invoke(oldActive, scene);
+            }
+            catch (Exception e) { Engine.ReportException(e); }
+        }
+
+        internal static void RunPendingLoads()
+        {
+            while (pending.Count > 0)
+            {
+                var (info, mode, _) = pending[0];
+                pending.RemoveAt(0);
+                DoLoad(info, mode);
+            }
+        }
+
+        internal static void Reset()
+        {
+            pending.Clear();
+            loaded.Clear();
+            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
+            loading = null;
+            all.Clear();
+            active = new Info { handle = nextHandle++, name = "", buildIndex = -1, loaded = true };
+            all[active.handle] = active;
+            loaded.Add(active);
+        }
+    }
+
+    public struct LoadSceneParameters
+    {
+        public LoadSceneMode loadSceneMode;
+        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; }
+    }
+}

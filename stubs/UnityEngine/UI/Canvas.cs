@@ -1,0 +1,75 @@
+// Stand-in for the Unity engine's Canvas and CanvasGroup, and the text enums and Font: they keep the settings the game gives them; nothing is drawn.
+using System;
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+
+    [RequireComponent(typeof(RectTransform))]
+    public sealed class Canvas : Behaviour
+    {
+        public Canvas() { }
+
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+        public Camera worldCamera { get; set; }
+        public bool pixelPerfect { get; set; }
+        public bool overrideSorting { get; set; }
+        public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
+
+        float m_ScaleFactor = 1f;
+        /// <summary>Set by a CanvasScaler; a nested canvas takes its root's factor.</summary>
+        public float scaleFactor
+        {
+            get { return isRootCanvas ? m_ScaleFactor : rootCanvas.scaleFactor; }
+            set { m_ScaleFactor = value; }
+        }
+
+        /// <summary>True when no parent object carries a Canvas.</summary>
+        bool isRootCanvas { get { return ParentCanvas() == null; } }
+
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas c = this;
+                for (Canvas p = ParentCanvas(); p != null; p = p.ParentCanvas()) c = p;
+                return c;
+            }
+        }
+
+        Canvas ParentCanvas()
+        {
+            for (Transform t = transform.parent; t != null; t = t.parent)
+            {
+                Canvas c = t.GetComponent<Canvas>();
+                if (c != null) return c;
+            }
+            return null;
+        }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public CanvasGroup() { }
+
+        float m_Alpha = 1f;
+        /// <summary>Opacity of the group, kept between 0 and 1.</summary>
+        public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+    }
+
+    public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
+
+    public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
+
+    public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
+
+    /// <summary>A font asset: a name only; no glyphs are loaded.</summary>
+    public sealed class Font : Object
+    {
+        public Font() { }
+    }
+}
