@@ -20,13 +20,13 @@ public static class FirstScene
 
     static void Build()
     {
-        var gameData = Create("GameData", typeof(GameData), typeof(DifficultyManager));
-        Set(gameData.GetComponent<GameData>(), "playerNamesFile", Resources.Load<TextAsset>("PlayerNames"));
+        Create("GameData", typeof(GameData), typeof(DifficultyManager), typeof(WeaponConfig), typeof(EnemyConfig),
+            typeof(SkillConfig), typeof(SkillGroupConfig), typeof(LevelConfig), typeof(PriceListConfig), typeof(PoolConfig),
+            typeof(SoundConfig), typeof(ColorConfig), typeof(SwrveComponent));
         Create("Localizer", typeof(Localizer));
         Create("ConsoleManager", typeof(ConsoleManager));
         Create("InternetConnectionManager", typeof(InternetConnectionManager));
         Create("DeviceMemoryVerification", typeof(DeviceMemoryVerification));
-        Create("SwrveComponent", typeof(SwrveComponent));
         Create("SWIMManager", typeof(SWIMManager));
         Create("SocialManager", typeof(SocialManager));
         Create("AudioManager", typeof(AudioManager));
@@ -68,9 +68,19 @@ public static class FirstScene
         return prefab;
     }
 
+    /// <summary>
+    /// An object of the scene with its components' serialized values, kept as the plainest scene
+    /// data: src/Resources/Scenes/Loading/TypeName.json (asset references by Resources path).
+    /// </summary>
     static GameObject Create(string name, params Type[] components)
     {
-        return new GameObject(name, components);
+        var go = new GameObject(name, components);
+        foreach (var type in components)
+        {
+            var data = Resources.Load<TextAsset>("Scenes/" + Name + "/" + type.Name);
+            if (data != null) JsonUtility.FromJsonOverwrite(data.text, go.GetComponent(type));
+        }
+        return go;
     }
 
     static T Child<T>(GameObject parent, string name) where T : Component

@@ -46,7 +46,8 @@ public class DeviceMemoryVerification : MonoBehaviour
         {
             minimumMemoryRequirements = memoryReqirementsFromSwrve;
         }
-        if (minimumMemoryRequirements > currentDeviceMemorySize)
+        // MemHelper answers 0 when it cannot read the device's memory: 0 means unknown, not too little.
+        if (currentDeviceMemorySize > 0 && minimumMemoryRequirements > currentDeviceMemorySize)
         {
             isRequirementsMet = false;
             OnInsufficientMemory.Invoke();

@@ -71,6 +71,7 @@ namespace UnityEngine
                     if (need != null && need != type && !need.IsAbstract && GetComponent(need) == null) AddComponent(need);
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
+            JsonUtility.InitSerializedDefaults(c);
             components.Add(c);
             Engine.Refresh(c);
             return c;

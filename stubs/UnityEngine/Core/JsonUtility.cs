@@ -50,6 +50,23 @@ namespace UnityEngine
             return t.IsDefined(typeof(SerializableAttribute), false);
         }
 
+        // The engine never leaves a serialized field null on an object it creates: strings, arrays,
+        // lists and [Serializable] classes (UnityEvent among them) start out empty.
+        internal static void InitSerializedDefaults(object obj, int depth = 0)
+        {
+            if (obj == null || depth > 7) return;
+            foreach (var f in Fields(obj.GetType()))
+            {
+                if (f.GetValue(obj) != null || typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                var t = f.FieldType;
+                object v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
+                    : IsList(t) || (!t.IsValueType && t != typeof(decimal) && !t.IsPrimitive && !t.IsEnum) ? NewInstance(t) : null;
+                if (v == null) continue;
+                f.SetValue(obj, v);
+                if (!t.IsArray && !IsList(t) && t != typeof(string)) InitSerializedDefaults(v, depth + 1);
+            }
+        }
+
         internal static bool IsSystem(Type t) => t.Namespace != null && (t.Namespace == "System" || t.Namespace.StartsWith("System."));
 
         // ---- writing ----

@@ -87,7 +87,7 @@ namespace UnityEngine
                 {
                     if (go.destroyed || go.isPrefab || !(includeInactive || go.activeInHierarchy)) continue;
                     foreach (var c in go.components.ToArray())
-                        if (!c.destroyed && type.IsInstanceOfType(c) && (includeInactive || !(c is Behaviour b) || b.enabled)) yield return c;
+                        if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
                 }
                 yield break;
             }

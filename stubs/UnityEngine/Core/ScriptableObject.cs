@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's ScriptableObject: data objects made by CreateInstance, with Awake/OnEnable.
+// Stand-in for the Unity engine's ScriptableObject (data objects made by CreateInstance, with Awake/OnEnable) and TextAsset.
 using System;
 using System.Collections.Generic;
 
@@ -23,6 +23,7 @@ namespace UnityEngine
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             so.name = "";
+            JsonUtility.InitSerializedDefaults(so);
             fill?.Invoke(so);
             live.Add(so);
             Engine.Call(so, "Awake");
