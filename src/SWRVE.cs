@@ -100,7 +100,6 @@ public static class SWRVE
 			return;
 		}
 		sdk.NamedEvent(name, payload != null ? payload.Build() : null);
-		sdk.SendQueuedEvents();
 	}
 
 	/// <summary>Currency the player was given ("HC" gems, "SC" coins), with where it came from and the player's level.</summary>
@@ -113,7 +112,6 @@ public static class SWRVE
 		}
 		sdk.CurrencyGiven(currency, amount);
 		sdk.NamedEvent("economy.currencyGiven", new EventBuilder().AddParam("currency", currency).AddParam("amount", amount).AddParam("where", sourceWhere).AddParam("level", level).Build());
-		sdk.SendQueuedEvents();
 	}
 
 	/// <summary>An in-game purchase of an item paid with in-game currency.</summary>
@@ -125,7 +123,6 @@ public static class SWRVE
 			return;
 		}
 		sdk.Purchase(item, currency, cost, quantity);
-		sdk.SendQueuedEvents();
 	}
 
 	/// <summary>A real-money purchase, with its receipt data and the rewards it gave.</summary>
@@ -138,7 +135,6 @@ public static class SWRVE
 		}
 		sdk.Iap(quantity, productId, price, currency);
 		sdk.NamedEvent("iap.details", new EventBuilder().AddParam("productId", productId).AddParam("transactionId", transactionId).AddParam("hasReceipt", !string.IsNullOrEmpty(receipt)).AddParam("hasSignature", !string.IsNullOrEmpty(signature)).AddParam("rewards", rewards).Build());
-		sdk.SendQueuedEvents();
 	}
 
 	/// <summary>Sends the user properties that changed since the last send (all of them when forced), with the player's basic state.</summary>
@@ -162,7 +158,6 @@ public static class SWRVE
 			return;
 		}
 		sdk.UserUpdate(attributes);
-		sdk.SendQueuedEvents();
 	}
 
 	/// <summary>Tells Swrve whether the player allows notifications.</summary>

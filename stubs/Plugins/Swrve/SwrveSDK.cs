@@ -1,5 +1,6 @@
 // Stand-in for the Swrve SDK: queues events and user properties and "sends" them to the log on SendQueuedEvents; remote resources answer what was set on them.
 using System;
+using System.Text.Json;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -65,6 +66,9 @@ namespace Swrve
                 }
             }
             Initialised = true;
+            // The remote config the Swrve server would send: src/Resources/Swrve/resources.json (resource, attribute, value).
+            var remote = Resources.Load<TextAsset>("Swrve/resources");
+            if (remote != null) ResourceManager.SetResources(JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, string>>>(remote.text));
             ResourceManager.MarkDownloaded();
         }
 
