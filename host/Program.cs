@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -20,6 +21,7 @@ public static class Program
         Debug.Log("Profile and PlayerPrefs in " + profile);
 
         FirstScene.Register();
+        SceneManager.sceneLoaded += (scene, mode) => Debug.Log("Scene loaded: " + scene.name);
         SceneManager.LoadScene(FirstScene.Name);
         if (!EngineLoop.RunUntil(StartingSceneLoaded, MaxLoadingFrames))
         {
@@ -38,8 +40,21 @@ public static class Program
         return 0;
     }
 
+    static readonly HashSet<string> traced = new HashSet<string>();
+
+    /// <summary>Logs each step of the loading path once, when the game has reached it.</summary>
+    static void Trace(bool reached, string step)
+    {
+        if (reached && traced.Add(step)) Debug.Log("Loading: " + step);
+    }
+
     static bool StartingSceneLoaded()
     {
+        Trace(InternetConnectionManager.Instance != null && InternetConnectionManager.Instance.isConnected(), "internet connection checked, online");
+        Trace(Utils.isSwrveInitializedAndDownloadedResources(), "Swrve initialized, resources downloaded");
+        Trace(SWIMManager.Instance != null && SWIMManager.Instance.IsProfileSyncFeaturesEnabled.HasValue, "SWIM connected");
+        Trace(DeviceMemoryVerification.Instance != null && DeviceMemoryVerification.Instance.IsRequirementsMet, "memory requirement met");
+        Trace(Facebook.Unity.FB.IsInitialized, "social init");
         string scene = SceneManager.GetActiveScene().name;
         return scene == "Intro" || scene == "MainMenu";
     }

@@ -196,10 +196,6 @@ public class BaseController : MonoBehaviour
 			BaseSlotActivityHandler handler = ActiveHandler(slot);
 			if (handler == null)
 			{
-				if (ControllerMode != BaseControllerMode.MODE_SPECTATOR)
-				{
-					UpdateSlotData(slot);
-				}
 				continue;
 			}
 			handler.BuildingUpdate();
@@ -403,169 +399,11 @@ public class BaseController : MonoBehaviour
 		return seconds;
 	}
 
-	/// <summary>The config of what can be built on the slot: the type asked for (or already standing there), else the first one of the slot's kind.</summary>
-	private BuildingConfig ConfigForSlot(BaseSlot slot, BaseBuildingType type)
-	{
-		BuildingConfig config = GetBuildingConfig(type != BaseBuildingType.BUILDING_NONE ? type : slot.BuildingType);
-		if (config == null && slot.Level == 0 && Config != null)
-		{
-			foreach (BuildingConfig candidate in Config.BuildingsConfiguration)
-			{
-				if (candidate.Enabled && candidate.SlotType == slot.Type)
-				{
-					return candidate;
-				}
-			}
-		}
-		return config;
-	}
-
-	/// <summary>Starts building on the slot: by its activity handler when it has one, otherwise on the slot's data (same rules: not at the top level, not already building).</summary>
+	/// <summary>Starts building on the slot by its activity handler (not at the top level, not already building).</summary>
 	private bool StartBuildingOnSlot(BaseSlot slot, BaseBuildingType type)
 	{
 		BaseSlotActivityHandler handler = ActiveHandler(slot);
-		if (handler != null)
-		{
-			return handler.StartBuilding(type);
-		}
-		BuildingConfig config = ConfigForSlot(slot, type);
-		if (config == null || slot.Level >= config.MaximumBuildLevel || slot.State == BaseSlotState.STATE_BUILDING)
-		{
-			return false;
-		}
-		slot.BuildingType = config.Type;
-		slot.MaxLevel = config.MaximumBuildLevel;
-		slot.BuildTimeStart = Utils.getSystemTimestamp();
-		slot.BuildTimeEnd = slot.BuildTimeStart + BuildSeconds(config, slot.Level);
-		slot.LastState = slot.State;
-		slot.State = BaseSlotState.STATE_BUILDING;
-		slot.Name = config.Type.ToString();
-		SaveBaseData();
-		return true;
-	}
-
-	/// <summary>Completes the build on a slot's data: the level goes up, health is full again, production restarts at the new level.</summary>
-	private void CompleteBuildingOnSlotData(BaseSlot slot, bool forced)
-	{
-		long now = Utils.getSystemTimestamp();
-		slot.State = BaseSlotState.STATE_COMPLETE;
-		slot.LastBuildTimeEnd = slot.Level == 0 ? -1 : (forced ? now : slot.BuildTimeEnd);
-		slot.BuildTimeEnd = -1;
-		slot.Level++;
-		slot.IsGrinding = false;
-		slot.GrindTimeStart = -1;
-		slot.GrindTimeEnd = -1;
-		BuildingConfig config = GetBuildingConfig(slot.BuildingType);
-		BuildingHealthConfig health = null;
-		if (config != null)
-		{
-			foreach (BuildingHealthConfig candidate in config.HealthLevels)
-			{
-				if (candidate.Level <= slot.Level && (health == null || candidate.Level > health.Level))
-				{
-					health = candidate;
-				}
-			}
-		}
-		slot.MaxHealth = health != null ? health.MaxHealth : 100f;
-		slot.CurrentHealth = slot.MaxHealth;
-		slot.IsDisabled = false;
-		if (slot.Type == BaseSlotType.TYPE_DRONE && Config != null)
-		{
-			DroneActiveStart = now;
-			DroneActiveEnd = now + TimeUnitToSeconds(Config.DroneActivityTimeUnit, Config.DroneActivityTimeLength);
-		}
-		if (ControllerMode == BaseControllerMode.MODE_MENU)
-		{
-			Data.BuildingCompletedSlotIdForNotification = slot.Id;
-		}
-		SaveBaseData();
-	}
-
-	/// <summary>
-	/// Production on a slot's data: a complete, working building produces its level's AmountPerTime for every
-	/// whole time unit that passed (paused seconds not counted); the part of a unit left over counts for the
-	/// next payment.
-	/// </summary>
-	private void GrindOnSlotData(BaseSlot slot, long now)
-	{
-		BuildingConfig config = GetBuildingConfig(slot.BuildingType);
-		if (config == null || config.GrindType == BuildingResourceType.WASTEAMOUNT_NONE || slot.State != BaseSlotState.STATE_COMPLETE || slot.Level < 1 || slot.IsDisabled || PauseStart != -1 || !GetTutorialSeen())
-		{
-			return;
-		}
-		BuildingGrindConfig grind = null;
-		foreach (BuildingGrindConfig candidate in config.GrindLevels)
-		{
-			if (candidate.Level <= slot.Level && (grind == null || candidate.Level > grind.Level))
-			{
-				grind = candidate;
-			}
-		}
-		if (grind == null)
-		{
-			return;
-		}
-		int unit = TimeUnitToSeconds(grind.TimeUnit, grind.TimeUnitsAmount);
-		if (unit <= 0)
-		{
-			return;
-		}
-		if (!slot.IsGrinding || slot.GrindTimeStart < 0)
-		{
-			slot.IsGrinding = true;
-			slot.GrindTimeStart = now;
-			slot.GrindTimeEnd = now + unit;
-			SaveBaseData();
-			return;
-		}
-		if (now < slot.GrindTimeEnd)
-		{
-			return;
-		}
-		long elapsed = Math.Max(0, now - slot.GrindTimeStart - slot.GrindPauseTotal);
-		long units = elapsed / unit;
-		int amount = Mathf.FloorToInt(grind.AmountPerTime * units);
-		slot.GrindPauseTotal = 0;
-		slot.GrindTimeStart = now - (elapsed - units * unit);
-		slot.GrindTimeEnd = slot.GrindTimeStart + unit;
-		if (ProcessOfflineResources)
-		{
-			AddCurrentResourceForProcessing(config.GrindType, amount, slot.Id);
-		}
-		else
-		{
-			AddAmountOfResourceToPlayer(config.GrindType, amount, slot.Id);
-		}
-		SaveBaseData();
-	}
-
-	/// <summary>Moves on the slots that have no activity handler (their objects are placeholders): builds finish, the drone window ends, production is paid.</summary>
-	private void UpdateSlotData(BaseSlot slot)
-	{
-		long now = Utils.getSystemTimestamp();
-		if (slot.State == BaseSlotState.STATE_BUILDING && PauseStart == -1 && now >= slot.BuildTimeEnd)
-		{
-			CompleteBuildingOnSlotData(slot, false);
-			if (SlotBeingBuiltIndex == slot.Id)
-			{
-				SlotBeingBuiltIndex = -1;
-			}
-		}
-		if (slot.Type == BaseSlotType.TYPE_DRONE && slot.BuildingType == BaseBuildingType.BUILDING_DRONE && DroneActiveEnd != -1 && now >= DroneActiveEnd)
-		{
-			slot.BuildingType = BaseBuildingType.BUILDING_NONE;
-			slot.State = BaseSlotState.STATE_EMPTY;
-			slot.Level = 0;
-			slot.BuildTimeEnd = -1;
-			slot.LastBuildTimeEnd = -1;
-			DroneActiveStart = -1;
-			DroneActiveEnd = -1;
-			AutoResourcePickup = false;
-			RemoveFromAlreadyBuilt(BaseBuildingType.BUILDING_DRONE);
-			SaveBaseData();
-		}
-		GrindOnSlotData(slot, now);
+		return handler != null && handler.StartBuilding(type);
 	}
 
 	/// <summary>Starts building the type on the selected slot; only one building is under construction at a time.</summary>
@@ -675,10 +513,6 @@ public class BaseController : MonoBehaviour
 			handler.CompleteBuilding(forced);
 			handler.MaxHealthRecalculation();
 		}
-		else
-		{
-			CompleteBuildingOnSlotData(SlotList[index], forced);
-		}
 		SlotBeingBuiltIndex = -1;
 		UpdateMenuNotification();
 	}
@@ -720,22 +554,6 @@ public class BaseController : MonoBehaviour
 			{
 				handler.MaxHealthRecalculation();
 			}
-		}
-		else
-		{
-			if (target.Level == 0 && !AlreadyBuilt.Contains(type))
-			{
-				AlreadyBuilt.Add(type);
-			}
-			target.BuildingType = type;
-			target.MaxLevel = config.MaximumBuildLevel;
-			target.Level = targetLevel;
-			target.LastState = target.State;
-			target.State = BaseSlotState.STATE_COMPLETE;
-			target.Name = type.ToString();
-			target.BuildTimeStart = target.BuildTimeEnd = Utils.getSystemTimestamp();
-			target.CurrentHealth = -1f;
-			SaveBaseData();
 		}
 	}
 
@@ -1571,32 +1389,10 @@ public class BaseController : MonoBehaviour
 
 	private void DamageSlot(BaseSlot slot)
 	{
-		float maxHealth = slot.MaxHealth > 0 ? slot.MaxHealth : 100f;
-		if (slot.CurrentHealth < 0)
+		BaseSlotActivityHandler handler = ActiveHandler(slot);
+		if (handler != null)
 		{
-			slot.CurrentHealth = maxHealth;
-		}
-		BaseSlotActivityHandler handler = slot.Handler;
-		if (handler != null && handler.IsActivated)
-		{
-			handler.ApplyDamage(maxHealth * 0.5f);
-			return;
-		}
-		slot.CurrentHealth = Mathf.Max(0f, slot.CurrentHealth - maxHealth * 0.5f);
-		if (slot.CurrentHealth <= 0f)
-		{
-			if (slot.Type == BaseSlotType.TYPE_PRODUCTION)
-			{
-				slot.IsDisabled = true;
-			}
-			else if (slot.Type == BaseSlotType.TYPE_DEFENSE)
-			{
-				slot.LastState = slot.State;
-				slot.State = BaseSlotState.STATE_DESTROYED;
-				slot.LastLevel = slot.Level;
-				slot.Level = 0;
-				RemoveFromAlreadyBuilt(slot.BuildingType);
-			}
+			handler.ApplyDamage(slot.MaxHealth * 0.5f);
 		}
 	}
 

@@ -91,6 +91,10 @@ public class ListConfig<TSpecs, TIds> : MonoBehaviour where TSpecs : IListItem<T
     {
         foreach (TSpecs s in getSpecsList())
         {
+            GameObject[] existing;
+            // A pool whose copies were destroyed (with the world they lived in) is made anew.
+            if (s != null && _pools.TryGetValue(s.id, out existing) && Array.Exists(existing, go => go == null))
+                _pools.Remove(s.id);
             if (s == null || _pools.ContainsKey(s.id))
                 continue;
             if (ids != null && Array.IndexOf(ids, s.id) < 0)

@@ -163,6 +163,10 @@ public class TransitionManager : MonoBehaviour
         if (transitionInProgress)
             return;
 
+        // The scene the loading screen opened was loaded without a transition, so the name kept in
+        // Start may be stale; the scene to leave is the active one.
+        activeScene = SceneManager.GetActiveScene().name;
+
         // "MainMenu" is replaced by the starting scene name, so the later check for "MainMenu" is
         // true only when that name is also "MainMenu".
         if (scene == "MainMenu")

@@ -9,6 +9,16 @@ public static class MyAdvertisementManager
 
     private static string videoCallbackObject, videoCallbackMethod, videoRewardId;
 
+    /// <summary>The bridge's Java class (org.roid.sharp.ILBridge) is answered here: its static setVideoCompleteCallback call registers the callback.</summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void JoinJavaBridge()
+    {
+        AndroidJavaStandIn.StaticCalls["org.roid.sharp.ILBridge"] = (method, args) =>
+        {
+            if (method == "setVideoCompleteCallback" && args.Length == 3) SetVideoCompleteCallback(args[0] as string, args[1] as string, args[2] as string);
+        };
+    }
+
     /// <summary>The bridge's registration of the object and method told when a rewarded video has been watched.</summary>
     public static void SetVideoCompleteCallback(string objectName, string methodName, string rewardId)
     {

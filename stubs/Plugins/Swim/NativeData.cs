@@ -69,7 +69,7 @@ namespace Swim.Social.Internal
     public sealed class NativePlayer
     {
         public uint AccountId;
-        public string PlayerName, State, CountryCode;
+        public string PlayerName, State;
         public bool IsOnline;
         public NativeNetwork[] Networks;
     }

@@ -15,6 +15,10 @@ namespace Swim.Social.Internal
             WaitingForReconnect = 4, WaitingForRenewingCredentials = 5, RenewingCredentials = 6, Reconnecting = 7,
             WaitingForManualReconnect = 8, Connected = 9, CheckedIn = 10;
 
+        public static readonly string[] StateNames = { "Disconnected", "Connecting", "WaitingForQuickReconnect", "QuickReconnecting",
+            "WaitingForReconnect", "WaitingForRenewingCredentials", "RenewingCredentials", "Reconnecting", "WaitingForManualReconnect",
+            "Connected", "CheckedIn" };
+
         public const int CheckInComplete = 0, CheckInFailed = 1;
 
         public const int NoError = 0, VersionTooOld = 1, Maintenance = 2, CheckInFromAnotherDevice = 3, PlayerBanned = 4;
@@ -76,7 +80,29 @@ namespace Swim.Social.Internal
         }
 
         public static bool IsSetup { get { return Settings != null; } }
-        public static string DeviceKey { get { return Settings == null || string.IsNullOrEmpty(Settings.UDID) ? "local-device" : Settings.UDID; } }
+        static string deviceKey, deviceKeyFolder;
+
+        /// <summary>
+        /// The game's UDID, or else the id the library made at its first start and keeps in the app's storage:
+        /// the same for every start from one profile folder, another for another folder (another device).
+        /// </summary>
+        public static string DeviceKey
+        {
+            get
+            {
+                if (Settings != null && !string.IsNullOrEmpty(Settings.UDID)) return Settings.UDID;
+                string Folder = Application.persistentDataPath;
+                if (deviceKeyFolder != Folder)
+                {
+                    string File = System.IO.Path.Combine(Folder, "swim_device_id");
+                    deviceKey = System.IO.File.Exists(File) ? System.IO.File.ReadAllText(File).Trim() : string.Empty;
+                    if (deviceKey.Length == 0)
+                        System.IO.File.WriteAllText(File, deviceKey = Guid.NewGuid().ToString("N"));
+                    deviceKeyFolder = Folder;
+                }
+                return deviceKey;
+            }
+        }
         public static GameServer.Player Player { get { return GameServer.FindPlayer(AccountId); } }
 
         public static string CountryCode
@@ -146,6 +172,9 @@ namespace Swim.Social.Internal
         {
             if (NewState == State) return;
             Log(Codes.LogInfo, "Connection state " + State + " -> " + NewState + (string.IsNullOrEmpty(Message) ? "" : " (" + Message + ")"));
+            // The native library writes its state changes to the device log whatever the SDK's log level.
+            Debug.Log("SocialSDK native: " + Codes.StateNames[NewState] + (string.IsNullOrEmpty(Message) ? "" : " (" + Message + ")")
+                      + (NewState == Codes.CheckedIn ? " as account " + AccountId : ""));
             if (!IsAnyConnecting(State) && IsAnyConnecting(NewState)) ConnectingTime = 0;
             State = NewState;
             StateTime = 0;

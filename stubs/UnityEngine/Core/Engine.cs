@@ -432,7 +432,7 @@ namespace UnityEngine
             Engine.allObjects.Clear(); Engine.behaviours.Clear(); Engine.pendingStarts.Clear(); Engine.pendingDestroys.Clear();
             Engine.coroutines.Clear(); Engine.invokes.Clear(); Engine.asyncOps.Clear();
             Engine.fixedSteps = 0; Engine.deferDepth = 0; Engine.deferred.Clear();
-            Time.Reset();
+            Time.Reset(); Input.ResetAll();
             SceneManager.Reset();
             Resources.ClearCache();
             PlayerPrefs.Reload();

@@ -93,6 +93,8 @@ namespace UnityEngine
                     var bytes = File.ReadAllBytes(file);
                     var soType = type == typeof(Object) && file.EndsWith(".json", StringComparison.OrdinalIgnoreCase) ? TypeHint(bytes) : null;
                     if (soType != null) return Load(path, soType);
+                    var filePrefab = type == typeof(Object) ? FilePrefab(path, name) : null;
+                    if (filePrefab != null) return filePrefab;
                     return new TextAsset(bytes) { name = name };
                 }
                 if (typeof(TextAsset).IsAssignableFrom(type)) return null;
@@ -100,7 +102,7 @@ namespace UnityEngine
                 var kind = KindFromFolder(path);
                 return kind != null ? Make(path, kind) : MakePrefab(name);
             }
-            if (type == typeof(GameObject)) return MakePrefab(name);
+            if (type == typeof(GameObject)) return FilePrefab(path, name) ?? MakePrefab(name);
             if (typeof(Component).IsAssignableFrom(type))
             {
                 var g = MakePrefab(name);
@@ -117,6 +119,34 @@ namespace UnityEngine
         }
         static GameObject MakePrefab(string name) => EngineLoop.CreatePrefab(name);
 
+        // Stand-in convention: a .json file whose "$prefab" lists component type names is a prefab with those components.
+        static GameObject FilePrefab(string path, string name)
+        {
+            var file = FindFile(path, ".json");
+            if (file == null) return null;
+            try
+            {
+                var node = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllBytes(file)) as System.Text.Json.Nodes.JsonObject;
+                if (node == null || !node.TryGetPropertyValue("$prefab", out var list) || !(list is System.Text.Json.Nodes.JsonArray names)) return null;
+                var prefab = MakePrefab(name);
+                foreach (var n in names)
+                {
+                    string typeName = n.GetValue<string>();
+                    var t = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes)
+                        .FirstOrDefault(x => (x.Name == typeName || x.FullName == typeName) && typeof(Component).IsAssignableFrom(x));
+                    if (t != null && prefab.GetComponent(t) == null) prefab.AddComponent(t);
+                }
+                return prefab;
+            }
+            catch (Exception) { return null; }
+        }
+        static IEnumerable<Type> LoadableTypes(System.Reflection.Assembly a)
+        {
+            try { return a.GetTypes(); }
+            catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
+            catch (Exception) { return new Type[0]; }
+        }
+
         // Stand-in convention: a .json asset loaded without a type names its ScriptableObject class in "$type".
         static Type TypeHint(byte[] bytes)
         {
@@ -126,7 +156,7 @@ namespace UnityEngine
                 if (node == null || !node.TryGetPropertyValue("$type", out var t) || t == null) return null;
                 string n = t.GetValue<string>();
                 foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
-                    foreach (var x in a.GetTypes())
+                    foreach (var x in LoadableTypes(a))
                         if ((x.Name == n || x.FullName == n) && typeof(ScriptableObject).IsAssignableFrom(x)) return x;
             }
             catch (Exception) { }

@@ -1,0 +1,55 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class Job01_StartTests
+{
+    /// <summary>Issue 12's start: a new player loads Intro; typed coins are kept and, after skiptut, the next start loads MainMenu with them.</summary>
+    [Fact]
+    public void NewPlayerLoadsIntroThenMainMenuWithTheCoinsTyped()
+    {
+        string folder = GameRun.NewProfileFolder();
+        Assert.Equal("Intro", GameRun.Start(folder));
+        Assert.True(Facebook.Unity.FB.IsInitialized);
+
+        GameRun.Type("addCoins 100");
+        GameRun.Type("addCoins 50");
+        GameRun.Type("addCoins");
+        Assert.Equal(150, GameData.Instance.getCoins());
+        GameRun.Type("sendSwrveEvents");
+        var given = SwrveComponent.Instance.SDK.SentEvents.Where(e => e.Type == "currency_given" && e.Name == "SC").Select(e => e.Payload["amount"]);
+        Assert.Equal(new[] { "100", "50" }, given);
+        GameRun.Type("skiptut");
+
+        Assert.Equal("MainMenu", GameRun.Start(folder));
+        Assert.Equal(150, GameData.Instance.getCoins());
+        Assert.True(GameData.Instance.isTutorialCompleted());
+    }
+
+    /// <summary>Offline, the loading screen holds; once the network is back the next poll lets it load the starting scene.</summary>
+    [Fact]
+    public void LoadingWaitsForTheInternetConnection()
+    {
+        EngineLoop.Reset();
+        Application.SetPersistentDataPath(GameRun.NewProfileFolder());
+        Application.SetInternetReachability(NetworkReachability.NotReachable);
+        try
+        {
+            FirstScene.Register();
+            SceneManager.LoadScene(FirstScene.Name);
+            EngineLoop.RunFrames(240);
+            Assert.Equal(FirstScene.Name, SceneManager.GetActiveScene().name);
+            Assert.False(InternetConnectionManager.Instance.isConnected());
+
+            Application.SetInternetReachability(NetworkReachability.ReachableViaCarrierDataNetwork);
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name != FirstScene.Name, 300));
+            EngineLoop.RunFrames(2);
+            Assert.Equal("Intro", SceneManager.GetActiveScene().name);
+        }
+        finally
+        {
+            Application.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
+        }
+    }
+}

@@ -1,0 +1,111 @@
+using System;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+/// <summary>Job 17: the shop — purchases through the store stand-in (unpaid), receipt checks, offers, coins for gems.</summary>
+public class Job17_ShopTests
+{
+    const string Prefix = "com.fennoren.outerpioneer.";
+
+    /// <summary>The shop's persistent object as a scene holds it: the SWIM-verifying store listener and its buy button.</summary>
+    static ShopPurchaser StartShop<TManager>() where TManager : ShopManager
+    {
+        GameRun.Start(GameRun.NewProfileFolder());
+        var shop = new GameObject("ShopManager", typeof(TManager), typeof(ShopPurchaser));
+        EngineLoop.RunUntil(() => ShopManager.Instance != null && ShopManager.Instance.IsInitialized(), 30);
+        Assert.True(ShopManager.Instance.IsInitialized());
+        var purchaser = shop.GetComponent<ShopPurchaser>();
+        purchaser.ChangeProductID(Prefix + "wel_off_3");
+        return purchaser;
+    }
+
+    [Fact]
+    public void PurchaseStartedByTheShopReachesItsFailureHandlingWithTheStoresReason()
+    {
+        var purchaser = StartShop<ShopVerificationOnSWIM>();
+        int gems = GameData.Instance.getGems();
+        string failedId = null; PurchaseFailureReason? reason = null;
+        purchaser.OnPurchaseFailed.AddListener((p, r) => { failedId = p.definition.id; reason = r; });
+
+        purchaser.BuyProduct();
+        EngineLoop.RunFrames(5);
+
+        Assert.Equal(Prefix + "wel_off_3", failedId);
+        Assert.Equal(PurchaseFailureReason.PaymentDeclined, reason);
+        Assert.True(purchaser.IsPurchaserReady);
+        Assert.Equal(gems, GameData.Instance.getGems());
+        Assert.False(GameData.Instance.IsPayingUser());
+    }
+
+    [Fact]
+    public void PaidPurchaseIsStillRefusedByTheReceiptChecks()
+    {
+        // Local check: the receipt fails validation, the purchase fails as SignatureInvalid, nothing is granted.
+        var purchaser = StartShop<ShopManager>();
+        var offer = ShopOffersManager.Instance.ShopOffersList[0];
+        ShopManager.Instance.GeneratePotencialPurchaseOffer("wel_off_3", Prefix + "wel_off_3", offer);
+        int gems = GameData.Instance.getGems(), coins = GameData.Instance.getCoins();
+        PurchaseFailureReason? reason = null; bool completed = false;
+        purchaser.OnPurchaseFailed.AddListener((p, r) => reason = r);
+        ShopManager.Instance.PurchaseCompleted += p => completed = true;
+
+        StandardPurchasingModule.StandIn.PayNextPurchase = true;
+        purchaser.BuyProduct();
+        EngineLoop.RunFrames(5);
+
+        Assert.Equal(PurchaseFailureReason.SignatureInvalid, reason);
+        Assert.False(completed);
+        Assert.Equal(gems, GameData.Instance.getGems());
+        Assert.Equal(coins, GameData.Instance.getCoins());
+        Assert.Empty(GameData.Instance.GetVerifiedPurchasesIds());
+
+        // Server check: the SWIM verifier's receipt validation refuses before any verification result is used.
+        purchaser = StartShop<ShopVerificationOnSWIM>();
+        completed = false;
+        ShopManager.Instance.PurchaseCompleted += p => completed = true;
+        StandardPurchasingModule.StandIn.PayNextPurchase = true;
+        purchaser.BuyProduct();
+        EngineLoop.RunFrames(10);
+
+        Assert.False(completed);
+        Assert.False(GameData.Instance.IsPayingUser());
+        Assert.Equal(gems, GameData.Instance.getGems());
+    }
+
+    [Fact]
+    public void WelcomeOfferComesFirstUntilSeenThenTheExtraOffer()
+    {
+        StartShop<ShopVerificationOnSWIM>();
+        var first = ShopOffersManager.Instance.GenerateSpecialOffer();
+        Assert.Equal(suffix.wel_off_1, first.ProductSuffix);
+        Assert.Equal("wel_off_1", first.TransactionIdSuffix);
+
+        GameData.Instance.AddSeenSpecialOfferId("wel_off_1");
+        Assert.Equal(suffix.ext_off_3, ShopOffersManager.Instance.GenerateSpecialOffer().ProductSuffix);
+    }
+
+    [Fact]
+    public void CoinsForGemsExchangesOnlyWhenThereAreEnoughGems()
+    {
+        GameRun.Start(GameRun.NewProfileFolder());
+        var tile = new GameObject("CoinsTile", typeof(ShopCoinsForGemsTileHandler)).GetComponent<ShopCoinsForGemsTileHandler>();
+        tile.ShopItem = Resources.Load<ShopItem>("Config/ShopItems/CoinsS");
+        tile.CoinsText = new GameObject("Coins", typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>();
+        tile.GemsText = new GameObject("Gems", typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>();
+        EngineLoop.RunFrames(2);
+        Assert.Equal("55", tile.GemsText.text);
+
+        GameData.Instance.spendGems(GameData.Instance.getGems());
+        GameData.Instance.addGems(54, "Test");
+        int coins = GameData.Instance.getCoins();
+        tile.ExchangeCurrency();
+        Assert.Equal(54, GameData.Instance.getGems());
+        Assert.Equal(coins, GameData.Instance.getCoins());
+
+        GameData.Instance.addGems(6, "Test");
+        tile.ExchangeCurrency();
+        Assert.Equal(5, GameData.Instance.getGems());
+        Assert.Equal(coins + tile.ShopItem.CoinsAmount, GameData.Instance.getCoins());
+    }
+}

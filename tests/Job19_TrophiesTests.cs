@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Job 19: trophies — progress from the game's own events, completion, claiming, tier locks.</summary>
+public class Job19_TrophiesTests
+{
+    [Fact]
+    public void CollectingCoinsCompletesTheTrophyWhichIsThenClaimed()
+    {
+        GameRun.Start(GameRun.NewProfileFolder());
+        var trophy = GameData.Instance.getTrophies().CollectCoins();
+        var completed = new List<string>();
+        System.Action<Trophy> onCompleted = t => completed.Add(t.Id);
+        TrophiesManager.TrophyCompleted += onCompleted;
+        try
+        {
+            GameData.Instance.addCoins(600, "Test");
+            Assert.Equal(600, TrophiesManager.GetPlayerTrophyProgress(trophy));
+            Assert.False(trophy.IsReadyToClaim());
+
+            GameData.Instance.addCoins(600, "Test");
+        }
+        finally { TrophiesManager.TrophyCompleted -= onCompleted; }
+
+        Assert.Equal(1000, TrophiesManager.GetPlayerTrophyProgress(trophy));
+        Assert.Equal(new[] { "COLLECT_COINS" }, completed);
+        Assert.True(trophy.IsReadyToClaim());
+        Assert.Contains("COLLECT_COINS", GameData.Instance.GetTrophiesNotificationsQueue());
+        Assert.False(trophy.IsFinished());
+
+        int finished = GameData.Instance.FinishedTrophiesAmount[trophy.Tier];
+        TrophiesManager.ClaimTrophy(trophy);
+        Assert.True(trophy.IsFinished());
+        Assert.Equal(finished + 1, GameData.Instance.FinishedTrophiesAmount[trophy.Tier]);
+    }
+
+    [Fact]
+    public void LockedTrophyAndOtherItemsGainNoProgressUntilItsTierUnlocks()
+    {
+        GameRun.Start(GameRun.NewProfileFolder());
+        var coins = GameData.Instance.getTrophies().CollectCoins();
+        var gems = GameData.Instance.getTrophies().TrophiesDictionary["COLLECT_GEMS"];
+
+        GameData.Instance.addGems(300, "Test"); // gems trophy locked, coins trophy's condition is COINS
+        Assert.True(gems.IsLocked());
+        Assert.Equal(0, TrophiesManager.GetPlayerTrophyProgress(gems));
+        Assert.Equal(0, TrophiesManager.GetPlayerTrophyProgress(coins));
+
+        GameData.Instance.addCoins(1000, "Test");
+        TrophiesManager.ClaimTrophy(coins);
+        Assert.False(gems.IsLocked());
+        GameData.Instance.addGems(300, "Test");
+        Assert.Equal(300, TrophiesManager.GetPlayerTrophyProgress(gems));
+        Assert.Equal(1000, TrophiesManager.GetPlayerTrophyProgress(coins));
+    }
+
+    static TrophyTileHandler Tile(Trophy trophy)
+    {
+        TrophyTileHandler tile = null;
+        EngineLoop.Batch(() =>
+        {
+            tile = JdPanel.Wire(new GameObject("TrophyTile", typeof(TrophyTileHandler)).GetComponent<TrophyTileHandler>());
+            tile.ActiveColors = new List<Color> { Color.white, Color.white, Color.white };
+            tile.InactiveColors = new List<Color> { Color.gray, Color.gray, Color.gray };
+        });
+        tile.setTrophy(trophy);
+        return tile;
+    }
+
+    [Fact]
+    public void TrophyTilesShowProgressClaimAndLockAndClaimFromTheTile()
+    {
+        GameRun.Start(GameRun.NewProfileFolder());
+        var coins = Tile(GameData.Instance.getTrophies().CollectCoins());
+        var gems = Tile(GameData.Instance.getTrophies().TrophiesDictionary["COLLECT_GEMS"]);
+        GameData.Instance.addCoins(400, "Test");
+        Assert.Equal("400/1000", coins.ProgressText.text);
+        Assert.True(coins.ProgressParent.activeSelf);
+        Assert.True(gems.LockedIcon.gameObject.activeSelf);
+
+        GameData.Instance.addCoins(600, "Test"); // completion refreshes the tile
+        Assert.True(coins.ClaimParent.activeSelf);
+        Assert.False(coins.ProgressParent.activeSelf);
+
+        coins.ClaimButtonPressed();
+        gems.Refresh();
+        Assert.True(coins.FinishParent.activeSelf);
+        Assert.False(coins.ClaimParent.activeSelf);
+        Assert.False(gems.LockedIcon.gameObject.activeSelf);
+    }
+}
+
+static class Job19Trophies
+{
+    public static Trophy CollectCoins(this PioneerTrophies trophies) => trophies.TrophiesDictionary["COLLECT_COINS"];
+}
