@@ -207,6 +207,9 @@ public class Pathfinder : MonoBehaviour
 					icNodes.Add(_nodes[i + 1,j + 1]);
 
 					PathNode icNode = combineNodes(icNodes);
+					// The surrounding nodes must lead to the merged node too, or a path to a merged cell is never found.
+					foreach (PathNode neighbour in icNode.neighbours)
+						neighbour.neighbours = new List<PathNode>(neighbour.neighbours) { icNode }.ToArray();
 					// All four cells point to the same merged node, so later isCombinable checks
 					// see isCombined and skip them.
 					_nodes[i,j] = icNode;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -21,7 +20,6 @@ public static class GameRun
     public static string Start(string profileFolder = null)
     {
         EngineLoop.Reset();
-        NewProcess();
         Application.SetPersistentDataPath(profileFolder ?? NewProfileFolder());
         FirstScene.Register();
         SceneManager.LoadScene(FirstScene.Name);
@@ -35,31 +33,5 @@ public static class GameRun
     {
         ConsoleCommandManager.CallConsoleCommand(line);
         EngineLoop.RunFrames(30);
-    }
-
-    static readonly Action fbInitialized = FBManager.OnFBSDKInitialized;
-
-    /// <summary>The game's statics of the start path as a new app process has them (they outlive EngineLoop.Reset).</summary>
-    static void NewProcess()
-    {
-        SetStatic(typeof(LoadSceneChange), "socialManagerInitCalled", false);
-        SetStatic(typeof(LoadSceneChange), "holdOnLoading", false);
-        SetStatic(typeof(LoadSceneChange), "interstitialStateSet", false);
-        SetStatic(typeof(SocialManager), "created", false);
-        SetStatic(typeof(SocialManager), "instance", null);
-        SetStatic(typeof(SWIMManager), "IsInitialized", false);
-        SetStatic(typeof(SWIMManager), "needGetMessages", true);
-        SetStatic(typeof(SWIMManager), "lastProfileSentDateTime", DateTime.MinValue);
-        SetStatic(typeof(SWIMManager), "getMessagesAntiFloodCounter", 0f);
-        SetStatic(typeof(FBManager), "fbSDKInitializedEventRaised", false);
-        FBManager.OnFBSDKInitialized = fbInitialized;
-    }
-
-    static void SetStatic(Type type, string name, object value)
-    {
-        const BindingFlags Flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-        var field = type.GetField(name, Flags);
-        if (field != null) field.SetValue(null, value);
-        else type.GetProperty(name, Flags).SetValue(null, value);
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -21,34 +22,39 @@ public class Job01_StartTests
         var given = SwrveComponent.Instance.SDK.SentEvents.Where(e => e.Type == "currency_given" && e.Name == "SC").Select(e => e.Payload["amount"]);
         Assert.Equal(new[] { "100", "50" }, given);
         GameRun.Type("skiptut");
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 120));
 
         Assert.Equal("MainMenu", GameRun.Start(folder));
         Assert.Equal(150, GameData.Instance.getCoins());
         Assert.True(GameData.Instance.isTutorialCompleted());
     }
 
-    /// <summary>Offline, the loading screen holds; once the network is back the next poll lets it load the starting scene.</summary>
+    /// <summary>Offline, the loading screen makes no social init and waits; after 5 s without SWIM it loads the starting scene anyway.</summary>
     [Fact]
-    public void LoadingWaitsForTheInternetConnection()
+    public void OfflineTheStartWaitsForSwimThenLoadsWithoutIt()
     {
         EngineLoop.Reset();
         Application.SetPersistentDataPath(GameRun.NewProfileFolder());
         Application.SetInternetReachability(NetworkReachability.NotReachable);
+        var log = new List<string>();
+        Application.LogCallback onLog = (text, trace, type) => log.Add(text);
+        Application.logMessageReceived += onLog;
         try
         {
             FirstScene.Register();
             SceneManager.LoadScene(FirstScene.Name);
-            EngineLoop.RunFrames(240);
+            EngineLoop.RunFrames(120);
             Assert.Equal(FirstScene.Name, SceneManager.GetActiveScene().name);
             Assert.False(InternetConnectionManager.Instance.isConnected());
 
-            Application.SetInternetReachability(NetworkReachability.ReachableViaCarrierDataNetwork);
-            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name != FirstScene.Name, 300));
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name != FirstScene.Name, 120));
             EngineLoop.RunFrames(2);
             Assert.Equal("Intro", SceneManager.GetActiveScene().name);
+            Assert.Contains("devlog--LoadSceneChange--CheckSWIMErrors--服务器维护中1", log);
         }
         finally
         {
+            Application.logMessageReceived -= onLog;
             Application.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
         }
     }

@@ -1,20 +1,23 @@
 using System;
 using UnityEngine;
+using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
 public class Job02_ProfileTests
 {
-    /// <summary>The profile goes to the cloud as the saved PlayerPrefs string, is reset from the console, and comes back from the cloud copy.</summary>
+    /// <summary>A new profile is created and saved; it goes to the cloud as the saved PlayerPrefs string, is reset from the console, and comes back from the cloud copy.</summary>
     [Fact]
     public void ProfileIsExportedResetAndRestoredFromTheCloudCopy()
     {
-        string folder = GameRun.NewProfileFolder();
-        GameRun.Start(folder);
+        GameRun.Start();
+        Assert.NotEmpty(PlayerPrefs.GetString("profile")); // a new profile is saved at once
         GameRun.Type("addCoins 70");
         GameRun.Type("addGems 5");
+        GameData.Instance.addTokens("GRENADE", 3);
         string name = GameData.Instance.getPlayerName();
         Assert.StartsWith("PLAYER", name);
         GameData.Instance.savePlayerData();
@@ -24,14 +27,17 @@ public class Job02_ProfileTests
         GameRun.Type("resetProfile");
         Assert.Equal(0, GameData.Instance.getCoins());
         Assert.Equal(0, GameData.Instance.getGems());
+        Assert.Equal(0, GameData.Instance.getTokenCount("GRENADE"));
 
         GameData.Instance.setPlayerDataFromBase64(cloud);
         Assert.Equal(70, GameData.Instance.getCoins());
         Assert.Equal(5, GameData.Instance.getGems());
+        Assert.Equal(3, GameData.Instance.getTokenCount("GRENADE"));
         Assert.Equal(name, GameData.Instance.getPlayerName());
     }
 
-    /// <summary>Saves older than version 10 go through the migrations (galaxy reset, items unlocked by level); a current save keeps its progress.</summary>
+    /// <summary>Saves older than version 10 go through the migrations (galaxy reset, items unlocked by level); a current save keeps
+    /// its progress; plain (unencrypted) LZ-packed saves and old XML saves load too.</summary>
     [Fact]
     public void OldSavesAreMigratedAndCurrentSavesKeepTheirProgress()
     {
@@ -50,6 +56,13 @@ public class Job02_ProfileTests
         Assert.DoesNotContain("HOMING_NEEDLE", GameData.Instance.GetBoughtSkillsIds());
         Assert.Equal(40, GameData.Instance.getCoins());
         Assert.Equal(GameData.Instance.getSaveVersion(), PlayerDataOf().saveDataVersion);
+
+        // The oldest saves are XML (DataContract); they load the same way.
+        var xml = new MemoryStream();
+        new DataContractSerializer(typeof(PlayerData)).WriteObject(xml, PlayerDataOf());
+        GameRun.Type("addCoins 5");
+        GameData.Instance.setPlayerDataFromBase64(Pack(xml.ToArray()));
+        Assert.Equal(40, GameData.Instance.getCoins());
     }
 
     static PlayerData PlayerDataOf() =>
@@ -62,7 +75,11 @@ public class Job02_ProfileTests
         json = Regex.Replace(json, "\"saveDataVersion\"\\s*:\\s*-?\\d+", "\"saveDataVersion\":" + version);
         json = Regex.Replace(json, "\"boughtSkillsIds\"\\s*:\\s*\\[[^\\]]*\\]", "\"boughtSkillsIds\":[]");
         json = Regex.Replace(json, "\"highestCompletedLevelIndex\"\\s*:\\s*-?\\d+", "\"highestCompletedLevelIndex\":" + highestCompletedLevel);
-        byte[] bytes = Encoding.UTF8.GetBytes(json);
+        return Pack(Encoding.UTF8.GetBytes(json));
+    }
+
+    static string Pack(byte[] bytes)
+    {
         int size = LZPacker.Encode(bytes, bytes.Length, out byte[] packed);
         return Convert.ToBase64String(packed, 0, size);
     }

@@ -5,8 +5,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Job 5: the galaxy map's chapter page and planet popup, joined to the engine stand-in as the main
-/// menu scene holds them, over the campaign the game loads (Config/GalaxyCampaign).
+/// Job 5: the galaxy map panel with its chapter pages, planets and planet popup, joined to the engine
+/// stand-in as the main menu scene holds them, over the campaign the game loads (Config/GalaxyCampaign).
 /// </summary>
 public class Job05_GalaxyMapTests
 {
@@ -161,15 +161,32 @@ public class Job05_GalaxyMapTests
         Assert.True(panel.NavigationDots.NavigationDots.activeSelf);
         Assert.True(panel.GalaxyBackground.MeshRendererBack.enabled);
 
-        // The centre page shows chapter 1: four planets, the first one playable.
-        var map = panel.ChaptersScrollView.ChapterContainerCenter.GetComponentInChildren<ChapterMapUIHandler>();
+        // A swipe to the next chapter shows chapter 2, locked until six stars; the first chapter
+        // has no chapter before it.
+        var scroll = panel.ChaptersScrollView;
+        scroll.StartScroll(1);
+        EngineLoop.RunFrames(15);
+        Assert.EndsWith(" 2", panel.ChapterHeaderText.text);
+        Assert.True(panel.NavigationDots.DotsLeftArrow.activeSelf);
+        var page = scroll.ChapterContainerCenter.GetComponentInChildren<ChapterMapUIHandler>();
+        Assert.Equal("0/6", page.LockedChapterInfo.LockedNeededStarsText.text);
+        Assert.False(page.GetPlanetHandler(1).PlanetNumberText.gameObject.activeSelf); // undiscovered: no numbers
+        scroll.StartScroll(-1);
+        EngineLoop.RunFrames(15);
+        scroll.StartScroll(-1);
+        EngineLoop.RunFrames(15);
+        Assert.EndsWith(" 1", panel.ChapterHeaderText.text);
+
+        // The centre page shows chapter 1: eight planets, the first one playable.
+        var map = scroll.ChapterContainerCenter.GetComponentInChildren<ChapterMapUIHandler>();
+        Assert.Equal(0f, scroll.ScrollContent.anchoredPosition.x);
         var first = map.GetPlanetHandler(1);
         var second = map.GetPlanetHandler(2);
         Assert.True(first.AvailableGlow.activeSelf);
         Assert.False(second.AvailableGlow.activeSelf);
         Assert.Equal("1", first.PlanetNumberText.text);
-        Assert.True(map.GetPlanetHandler(4).IconXeldar.activeSelf); // last planet of chapter 1: Xeldar's fight
-        Assert.False(map.GetPlanetHandler(5).gameObject.activeSelf);
+        Assert.True(map.GetPlanetHandler(8).IconXeldar.activeSelf); // last planet of chapter 1: Xeldar's fight
+        Assert.False(map.GetPlanetHandler(7).IconXeldar.activeSelf || map.GetPlanetHandler(7).IconBoss.activeSelf);
         // The ship waits at the player's current planet.
         Assert.True(panel.GalaxySpaceship.gameObject.activeSelf);
         Assert.Equal(first.PlanetMeshContainer.transform.position, panel.GalaxySpaceship.transform.position);
@@ -206,14 +223,14 @@ public class Job05_GalaxyMapTests
         Assert.False(map.GetPlanetHandler(1).AvailableGlow.activeSelf);
 
         // Chapter 1 finished with six stars (a star earned twice counts once) opens chapter 2.
-        for (int mission = 0; mission < 4; mission++) GameData.Instance.setLevelAsCompleted(mission);
+        for (int mission = 0; mission < 8; mission++) GameData.Instance.setLevelAsCompleted(mission);
         foreach (int mission in new[] { 0, 1, 2, 3 }) { GameData.Instance.setMissionStar(mission, 0); GameData.Instance.setMissionStar(mission, 0); }
         GameData.Instance.setMissionStar(0, 1);
         Assert.Equal(5, GameData.Instance.getStarsCount());
-        Assert.Equal(4, campaign.GetPlayerCurrentMissionNumber()); // one star short: still the last planet of chapter 1
+        Assert.Equal(8, campaign.GetPlayerCurrentMissionNumber()); // one star short: still the last planet of chapter 1
         GameData.Instance.setMissionStar(0, 2);
         Assert.Equal(6, GameData.Instance.getStarsCount());
-        Assert.Equal(5, campaign.GetPlayerCurrentMissionNumber());
+        Assert.Equal(9, campaign.GetPlayerCurrentMissionNumber());
         map.SetChapter(2);
         Assert.False(map.LockedChapterInfo.gameObject.activeSelf);
         Assert.True(map.GetPlanetHandler(1).AvailableGlow.activeSelf);
@@ -224,16 +241,29 @@ public class Job05_GalaxyMapTests
         Assert.True(map.GetPlanetHandler(2).MissionStars[0].CompletedStar.activeSelf);
         Assert.False(map.GetPlanetHandler(2).MissionStars[1].CompletedStar.activeSelf);
 
-        // Past the 8 defined missions the generator makes 8-mission chapters ending in a boss.
-        Assert.Equal(3, campaign.GetMissionChapterNumber(9));
-        Assert.Equal(9, campaign.GetChapterFirstPlanetNumber(3));
+        // A boss planet is played on the boss map size, with its chapter's boss fight.
+        GameData.Instance.setSessionDataForLevel(7, campaign.GetChapter(1).Missions[7], campaign.GetBossFightConfig(8));
+        Assert.True(GameData.Instance.isBossLevel());
+        Assert.Equal(new Vector2(12, 12), GameData.Instance.getSessionMapSize());
+
+        // Past the 16 defined missions the generator makes 8-mission chapters ending in a boss.
+        Assert.Equal(3, campaign.GetMissionChapterNumber(17));
+        Assert.Equal(4, campaign.GetMissionChapterNumber(25));
+        Assert.Equal(17, campaign.GetChapterFirstPlanetNumber(3));
+        Assert.Equal(25, campaign.GetChapterFirstPlanetNumber(4));
         Chapter generated = campaign.GetChapter(3);
         Assert.Equal(8, generated.Missions.Count);
         Assert.True(generated.Missions[7].IsBossFight());
-        Assert.True(campaign.IsBossFight(16));
-        Assert.False(campaign.IsBossFight(15));
+        Assert.True(campaign.IsBossFight(24));
+        Assert.False(campaign.IsBossFight(23));
         Assert.Same(generated, campaign.GetChapter(3));
-        Assert.Equal(generated.Missions[2].PlanetType, campaign.GetPlanetType(11));
+        Assert.Equal(generated.Missions[2].PlanetType, campaign.GetPlanetType(19));
+        // Generated boss fights take one action from each group, against an enemy of the planet.
+        BossFightConfig boss = campaign.GetBossFightConfig(24);
+        Assert.Null(campaign.GetBossFightConfig(23));
+        Assert.Collection(boss.ActionContainers, a => Assert.IsType<FragShotAction>(a.BossAction),
+            a => Assert.IsType<PistolsShotAction>(a.BossAction), a => Assert.IsType<LaserShotAction>(a.BossAction));
+        Assert.Contains(boss.EnemyType, EnemyConfig.getEnemyIdsOnPlanet(campaign.GetPlanetType(24)));
         Assert.Equal(12, campaign.GetAmountOfStarsToUnlockChapter(3));
     }
 }

@@ -88,13 +88,10 @@ public class Job06_LevelGenerationTests
         Assert.True(OnGround(player));
         Assert.NotEmpty(level.getCameraLimits());
 
-        Assert.NotEmpty(level.getSpawns(1, 2)); // open cells at least two pieces from the player
-
-        // A goal on open ground just beside a wall, far from the player: the pathfinder keeps
-        // the nodes that touch a gap unmerged, so the goal's node is a searchable one.
-        Vector3 goal = pieces.Where(p => p.connections.top == C && p.connections.bottom == C && p.connections.left == C && p.connections.right == C)
-            .Select(p => p.transform.position + new Vector3(6, 0, 0)).Where(OnGround)
-            .OrderByDescending(p => (p - player).sqrMagnitude).First();
+        // The farthest open cell (its whole 3x3 open) at least two pieces from the player.
+        List<Vector3> open = level.getSpawns(1, 2);
+        Assert.NotEmpty(open);
+        Vector3 goal = open.OrderByDescending(p => (p - player).sqrMagnitude).First();
         List<Vector3> path = Pathfinder.Instance.findPath(player, goal);
         Assert.NotNull(path);
         Assert.True((path.Last() - goal).magnitude < 3f, "the path ends at the goal's node");

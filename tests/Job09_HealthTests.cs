@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityStandardAssets.Characters.ThirdPerson;
 using Xunit;
-using Xunit.Abstractions;
 
 /// <summary>
 /// The Game scene's level objects as the scene holds them, over a started game (GameData from the
@@ -21,21 +20,23 @@ public static class GameScene
     static bool _listening;
 
     /// <summary>
-    /// The exceptions the game's code raised since Build. Those of the SWIM link are left out when
-    /// the link did not come up (the start's sign-in chain rests on statics that an earlier test's
-    /// run leaves set): the trophy fetches and the level's SWIM handler hook then fail.
+    /// The exceptions the game's code raised since Build, but for the trophy counts the start
+    /// fetches from the game server (the trophies' job, not these).
     /// </summary>
     public static List<string> Faults()
     {
-        bool linked = Swim.Social.SocialSDK.Instance != null;
-        return _exceptions.FindAll(e => linked || !(e.Contains("SocialSDK") || e.Contains("LevelController.Start()")));
+        return _exceptions.FindAll(e => !e.Contains("TrophiesManager.coroutineRedisCommand"));
     }
 
     /// <summary>
     /// Starts the game with levelIndex missions completed, registers the prefabs the level needs
     /// (assets), sets the session for the mission at levelIndex and builds the level on flat terrain.
     /// </summary>
-    public static LevelController Build(Mission mission, int levelIndex = 0, bool landPlayer = false, Action assets = null, params Vector3[] objectiveSpawns)
+    public static LevelController Build(Mission mission, int levelIndex = 0, bool landPlayer = false, Action assets = null)
+        => Build(() => mission, levelIndex, landPlayer, assets);
+
+    public static LevelController Build(Func<Mission> makeMission = null, int levelIndex = 0, bool landPlayer = false, Action assets = null,
+        Func<BossFightConfig> bossFight = null, params Vector3[] objectiveSpawns)
     {
         // the sign-in and SWIM start flags are static and outlive the engine reset of an earlier
         // test: clear them so the start makes its SDK object again, as on a fresh launch
@@ -43,6 +44,7 @@ public static class GameScene
         typeof(FBManager).GetField("fbSDKInitializedEventRaised", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         FBManager.OnFBSDKInitialized = () => { };
         typeof(SocialManager).GetField("created", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        typeof(LoadSceneChange).GetField("socialManagerInitCalled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         if (!_listening)
         {
             _listening = true;
@@ -52,7 +54,9 @@ public static class GameScene
         GameRun.Start(GameRun.NewProfileFolder());
         if (levelIndex > 0) GameData.Instance.setCompletedLevels(levelIndex);
         assets?.Invoke();
-        GameData.Instance.setSessionDataForLevel(levelIndex, mission);
+        // assets made before the start's engine reset would be destroyed by it
+        var mission = makeMission != null ? makeMission() : ScriptableObject.CreateInstance<Mission>();
+        GameData.Instance.setSessionDataForLevel(levelIndex, mission, bossFight?.Invoke());
         EngineLoop.Batch(() =>
         {
             // the level generator makes the mission's objectives as it places their spawns
@@ -74,6 +78,7 @@ public static class GameScene
             go.AddComponent<EnemySpawner>();
             Level = go.AddComponent<LevelController>();
             Level.player = Player;
+            Player.GetComponent<PlayerController>().levelController = Level;
             Level.tutorialMessageBox = new GameObject("TutorialMessageBox");
             Level.skillSlotsBase = new GameObject("SkillSlots");
             Level.playerBeacon = BuildBeacon(landPlayer);
@@ -92,9 +97,7 @@ public static class GameScene
         beacon.trail = new GameObject("Trail");
         beacon.HidePlayerBeacon = true;
         beacon.beaconSpeed = land ? 200 : 0;
-        var camera = new GameObject("Camera", typeof(Camera), typeof(CameraFollow));
-        beacon.cameraScript = camera.GetComponent<CameraFollow>();
-        beacon.cameraScript.player = Player.transform;
+        beacon.cameraScript = _camera;
         beacon.gameObject.SetActive(false);
         return beacon;
     }
@@ -116,7 +119,7 @@ public static class GameScene
     /// <summary>The mission controller with its objective tracker and the results screen of the HUD.</summary>
     static void BuildMissionUI()
     {
-        var tracker = new GameObject("ObjectivesTracker");
+        var tracker = new GameObject("ObjectivesTracker", typeof(RectTransform));
         tracker.SetActive(false);
         var list = tracker.AddComponent<ObjectivesTracker>();
         list.MandatoryObjectivesHeader = Row(tracker, "MandatoryHeader");
@@ -144,6 +147,10 @@ public static class GameScene
         Missions.OptionalObjectivesColor = Color.yellow;
         Missions.BossObjectiveColor = Color.magenta;
         Missions.ObjectivesTracker = tracker;
+        Missions.BossHealthUI = new GameObject("BossHealth");
+        Missions.BossHealthBar = Child<Image>(Missions.BossHealthUI, "Bar");
+        Child<Text>(Missions.BossHealthUI, "BossName");
+        Missions.BossHealthUI.SetActive(false);
 
         var crystals = new GameObject("CrystalsCounter", typeof(CrystalsGameplayHandler)).GetComponent<CrystalsGameplayHandler>();
         crystals.counter = Child<Image>(crystals.gameObject, "Counter");
@@ -151,6 +158,11 @@ public static class GameScene
         crystals.countText = Child<Text>(crystals.gameObject, "Count");
         crystals.crystalsTween = Child<Image>(crystals.gameObject, "Tween");
         Level.crystalsCounter = crystals;
+        var gems = new GameObject("GemsCounter", typeof(GemsGameplayHandler)).GetComponent<GemsGameplayHandler>();
+        gems.counter = Child<Image>(gems.gameObject, "Counter");
+        gems.countText = Child<Text>(gems.gameObject, "Count");
+        gems.CurrencySpentParticles = Child<ParticleSystem>(gems.gameObject, "Spent");
+        Level.hcCounter = gems;
         var starCounter = new GameObject("StarCounter", typeof(StarCounterHandler)).GetComponent<StarCounterHandler>();
         starCounter.proceedToPlanetText = Child<Text>(starCounter.gameObject, "Proceed");
         starCounter.starCounterText = Child<Text>(starCounter.gameObject, "Stars");
@@ -162,6 +174,7 @@ public static class GameScene
         Results.failureScreen.ReviveForVideoButton = Child<Button>(results, "ReviveForVideo");
         Results.failureScreen.ReviveForHCButton = Child<Button>(results, "ReviveForHC");
         Results.failureScreen.ReviveForHCButton.gameObject.AddComponent<CanvasGroup>();
+        Results.failureScreen.ReviveForHCButton.image = Results.failureScreen.ReviveForHCButton.gameObject.AddComponent<Image>();
         Results.failureScreen.ReviveForHCAmountText = Child<Text>(results, "ReviveAmount");
         Results.failureScreen.ReviveHCButtonImage = Child<Image>(results, "ReviveImage");
         Results.victoryPanel = new GameObject("VictoryPanel", typeof(Button), typeof(CanvasGroup));
@@ -208,24 +221,66 @@ public static class GameScene
         return s;
     }
 
+    static CameraFollow _camera;
+
+    static T Add<T>(GameObject go, string json) where T : Component
+    {
+        var c = go.AddComponent<T>();
+        JsonUtility.FromJsonOverwrite(json, c);
+        return c;
+    }
+
+    /// <summary>The pioneer as the player prefab holds it (movement, shooting, health), with its joystick and camera.</summary>
     static GameObject BuildPlayer()
     {
-        var player = new GameObject("Player");
+        var joystick = new GameObject("Joystick", typeof(RectTransform), typeof(Image));
+        joystick.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
+        new GameObject("Inner", typeof(RectTransform), typeof(Image)).transform.SetParent(joystick.transform, false);
+        joystick.AddComponent<JoystickHandler>();
+        var attackButton = new GameObject("AttackButton", typeof(Button)).AddComponent<AttackButton>();
+
+        var player = new GameObject("Player") { tag = "Player", layer = LayerMask.NameToLayer("Player") };
         player.SetActive(false);
-        player.tag = "Player";
-        var health = player.AddComponent<PlayerHealthHandler>();
-        health.type = HealthType.TYPE_FRIENDLY;
-        health.autoHealTickRate = 1;
+        var capsule = player.AddComponent<CapsuleCollider>();
+        capsule.center = new Vector3(0, 1, 0); capsule.height = 2; capsule.radius = 0.5f;
+        player.AddComponent<Rigidbody>();
+        player.AddComponent<Animator>();
+        var health = Add<PlayerHealthHandler>(player, "{\"type\":\"TYPE_FRIENDLY\",\"autoHealTickRate\":1}");
         health.shieldFill = Child<Image>(player, "ShieldFill");
         health.healthBarRoot = new GameObject("HealthBar");
         health.deathBloodEffect = Child<ParticleSystem>(player, "DeathBlood");
         health.deathBloodPuddle = Child<ParticleSystem>(player, "BloodPuddle");
         health.hitBloodEffect = Child<ParticleSystem>(player, "HitBlood");
-        health.bodyPosition = player.AddComponent<CapsuleCollider>();
+        health.bodyPosition = capsule;
         Child<SkinnedMeshRenderer>(player, "Body");
-        player.AddComponent<ThirdPersonCharacter>();
-        player.AddComponent<PlayerController>();
-        player.AddComponent<IngameTextHandler>().targetText = Child<Text>(player, "Text");
+        new GameObject("Biped_Shadow:Head").transform.SetParent(player.transform, false); // the model's head bone
+        player.AddComponent<StatusEffectHandler>();
+        Add<ThirdPersonCharacter>(player, "{\"walkSpeedMultiplier\":0.1,\"sprintSpeedMultiplier\":0.2,\"m_GroundCheckDistance\":0.3}");
+        player.AddComponent<OverheatHandler>().CoolingIndicator = new GameObject("CoolingIndicator").AddComponent<Image>();
+        var gun = new GameObject("Gun") { tag = "Weapon" };
+        gun.transform.SetParent(player.transform, false);
+        var spawn = new GameObject("BulletSpawn").transform;
+        spawn.SetParent(gun.transform, false);
+        spawn.localPosition = new Vector3(0, 1, 0.6f);
+        var shooting = Add<PlayerShootingHandler>(player, "{\"isOverheatSystemAvaible\":true,\"damageBase\":1}");
+        shooting.bulletSpawn = spawn;
+        shooting.attackButton = attackButton;
+        var text = player.AddComponent<IngameTextHandler>();
+        text.targetText = new GameObject("PlayerText", typeof(RectTransform)).AddComponent<Text>();
+        text.textBase = new GameObject("PlayerTextBase", typeof(RectTransform)).GetComponent<RectTransform>();
+        var controller = player.AddComponent<PlayerController>();
+        controller.heldGun = gun;
+        controller.standaloneGun = new GameObject("StandaloneGun");
+        controller.respawnEffect = EngineLoop.CreatePrefab("RespawnEffect");
+        controller.joystick = joystick;
+        var move = Add<TapToMove>(player, "{\"maxTrackedTouches\":5,\"shootingMovementModifier\":0.5,\"sprintDragDelay\":0.3}");
+        move.joystick = joystick;
+        var camera = new GameObject("MainCamera", typeof(Camera), typeof(CameraFollow));
+        var follow = camera.GetComponent<CameraFollow>();
+        follow.player = player.transform;
+        follow.playerObject = player;
+        move.cam = camera.GetComponent<Camera>();
+        _camera = follow;
         return player;
     }
 
@@ -267,7 +322,7 @@ public class Job09_HealthTests
     [Fact]
     public void StatusEffectDamageAndHitsKillAUnitOnce()
     {
-        GameScene.Build(ScriptableObject.CreateInstance<Mission>());
+        GameScene.Build();
         var enemy = GameScene.Unit("Enemy", HealthType.TYPE_HOSTILE, 100, new Vector3(3, 0, 0), StatusEffectIds.STATUS_FROZEN);
         var effects = enemy.GetComponent<StatusEffectHandler>();
         int deaths = 0;
@@ -296,7 +351,7 @@ public class Job09_HealthTests
     [Fact]
     public void AreaDamageHurtsOnlyFriendlyUnitsNearby()
     {
-        GameScene.Build(ScriptableObject.CreateInstance<Mission>());
+        GameScene.Build();
         var near = GameScene.Unit("Friend", HealthType.TYPE_FRIENDLY, 100, new Vector3(2, 0, 0));
         var far = GameScene.Unit("FarFriend", HealthType.TYPE_FRIENDLY, 100, new Vector3(10, 0, 0));
         var hostile = GameScene.Unit("Enemy", HealthType.TYPE_HOSTILE, 100, new Vector3(0, 0, 2));
@@ -317,7 +372,7 @@ public class Job09_HealthTests
     [Fact]
     public void HealsStopAtMaxAndGodModeOrMinimumHealthKeepAUnitAlive()
     {
-        GameScene.Build(ScriptableObject.CreateInstance<Mission>());
+        GameScene.Build();
         var unit = GameScene.Unit("Unit", HealthType.TYPE_HOSTILE, 100, Vector3.zero);
 
         unit.getHit(Vector3.zero, 30, DamageType.TYPE_DEFAULT);
@@ -334,5 +389,29 @@ public class Job09_HealthTests
         Assert.Equal(1f, unit.getHealth());
         Assert.False(unit.isDead());
         Assert.Equal(530f, unit.getTotalDamage()); // blocked and clamped hits still count
+    }
+
+    [Fact]
+    public void PlayerPassivesShieldLeechAndRegenerateHealth()
+    {
+        GameScene.Build(landPlayer: true);
+        EngineLoop.RunUntil(() => GameScene.Player.activeSelf, 60);
+        EngineLoop.RunFrames(3);
+        var player = GameScene.Player.GetComponent<PlayerHealthHandler>();
+        Assert.Equal(100, player.getMaxHealth()); // the increased-health passive at level 0
+        Assert.Equal(100f, player.getHealth());
+
+        var enemy = GameScene.Unit("Enemy", HealthType.TYPE_HOSTILE, 10, new Vector3(0, 0, 3));
+        player.getHit(Vector3.forward, 12, DamageType.TYPE_DEFAULT, enemy.gameObject);
+        Assert.Equal(93f, player.getHealth()); // the damage-absorption shield took 5
+        player.getHit(Vector3.forward, 10, DamageType.TYPE_DEFAULT, enemy.gameObject);
+        Assert.Equal(83f, player.getHealth());
+
+        enemy.getHit(Vector3.zero, 1000, DamageType.TYPE_DEFAULT, GameScene.Player);
+        Assert.Equal(88f, player.getHealth()); // life leech: 5% of max health per kill
+
+        EngineLoop.RunUntil(() => player.getHealth() != 88f, 45);
+        Assert.Equal(93f, player.getHealth()); // regeneration: 5% of max health per tick
+        Assert.Empty(GameScene.Faults());
     }
 }

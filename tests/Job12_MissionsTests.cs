@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -29,7 +30,7 @@ public class Job12_MissionsTests
     [Fact]
     public void KillingTheObjectiveCountWinsTheMissionAndPaysItsRewards()
     {
-        GameScene.Build(KillMission("Prefabs/Objectives/KillTwo"), 1, assets: () =>
+        GameScene.Build(() => KillMission("Prefabs/Objectives/KillTwo"), 1, assets: () =>
         {
             Job10_EnemiesTests.RegisterInfantry();
             RegisterKillObjective("Prefabs/Objectives/KillTwo", 2, 40);
@@ -57,5 +58,115 @@ public class Job12_MissionsTests
         Assert.True(GameScene.Results.successScreen.activeSelf);
         Assert.True(GameData.Instance.getPlayerXp() + 1000 * GameData.Instance.getPlayerLevel() > xpBefore);
         Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
+    public void ADependentObjectiveWaitsForItsParentAndAnOptionalOneIsRecorded()
+    {
+        GameScene.Build(() =>
+        {
+            var mission = KillMission("Prefabs/Objectives/KillOne", "Prefabs/Objectives/KillTwo");
+            mission.Objectives.Add(new Objective { ObjectivePrefabPath = "Prefabs/Objectives/KillOne", IsOptional = true });
+            mission.ObjectivesDependencies.Add(new ObjectiveDependency { ParentIndex = 0, ChildIndex = 1 });
+            return mission;
+        }, 1, assets: () =>
+        {
+            Job10_EnemiesTests.RegisterInfantry();
+            RegisterKillObjective("Prefabs/Objectives/KillOne", 1, 10);
+            RegisterKillObjective("Prefabs/Objectives/KillTwo", 2, 10);
+        });
+        EngineLoop.RunFrames(40);
+        var objectives = GameData.Instance.GetCurrentMission().Objectives.Select(o => o.Handler).ToList();
+        Assert.True(objectives[0].IsActive());
+        Assert.False(objectives[1].IsActive()); // waits for its parent
+        Assert.True(objectives[2].IsActive());
+        Assert.Equal(Color.red, objectives[0].GetColor());
+        Assert.Equal(Color.yellow, objectives[2].GetColor()); // the optional colour
+
+        var enemies = Object.FindObjectsOfType<SpiderAI>();
+        Kill(enemies[0].gameObject);
+        EngineLoop.RunFrames(2);
+        Assert.True(objectives[0].IsFinished() && objectives[2].IsFinished());
+        Assert.True(objectives[1].IsActive());
+        Assert.False(objectives[1].IsFinished());
+        Assert.Equal(Color.red, objectives[1].GetColor()); // the parent's freed colour
+        Assert.True(LevelController.Instance.gameRunning);
+
+        Kill(enemies[1].gameObject);
+        Kill(enemies[2].gameObject);
+        EngineLoop.RunFrames(30);
+        Assert.True(objectives[1].IsFinished());
+        Assert.False(LevelController.Instance.gameRunning);
+        Assert.True(GameData.Instance.isLevelCompleted(1));
+        Assert.True(GameData.Instance.isOptionalObjectiveOnMissionCompleted(1, 0));
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
+    public void DeathShowsTheFailureScreenAndTheVideoThenGemsReviveThePlayer()
+    {
+        AdsStandIn.Fill = true;
+        try
+        {
+            GameScene.Build(() => KillMission("Prefabs/Objectives/KillTwo"), 1, landPlayer: true, assets: () =>
+            {
+                Job10_EnemiesTests.RegisterInfantry();
+                RegisterKillObjective("Prefabs/Objectives/KillTwo", 2, 40);
+                GameData.Instance.completeTutorial();
+                GameData.Instance.addGems(7, "Test");
+            });
+            EngineLoop.RunUntil(() => GameScene.Player.activeSelf, 60);
+            EngineLoop.RunFrames(5);
+            var health = GameScene.Player.GetComponent<HealthHandler>();
+            var failure = GameScene.Results.failureScreen;
+
+            Die(health);
+            Assert.False(GameScene.Results.victoryPanel.activeSelf);
+            Assert.True(failure.ReviveForVideoButton.gameObject.activeSelf); // the first failure offers a video
+            Assert.False(failure.ReviveForHCButton.gameObject.activeSelf);
+            failure.reviveForVideo();
+            EngineLoop.RunFrames(60);
+            AssertRevived(health);
+            Assert.Equal(7, GameData.Instance.getGems());
+
+            Die(health);
+            Assert.True(failure.ReviveForHCButton.gameObject.activeSelf); // then only gems
+            Assert.False(failure.ReviveForVideoButton.gameObject.activeSelf);
+            failure.reviveForHC();
+            EngineLoop.RunFrames(40);
+            AssertRevived(health);
+            Assert.Equal(2, GameData.Instance.getGems());
+            Assert.Equal(2, GameData.Instance.getRevives());
+
+            Die(health);
+            failure.reviveForHC(); // not enough gems left: no revive
+            EngineLoop.RunFrames(10);
+            Assert.True(health.isDead());
+            Assert.Equal(2, GameData.Instance.getGems());
+            Assert.False(GameData.Instance.isLevelCompleted(1));
+            Assert.Empty(GameScene.Faults());
+        }
+        finally { AdsStandIn.Fill = false; }
+    }
+
+    static void Die(HealthHandler health)
+    {
+        health.getHit(Vector3.forward, 100000, DamageType.TYPE_DEFAULT);
+        EngineLoop.RunFrames(30 * 4); // the pioneer falls, the level ends 3.5 s later
+        Assert.True(health.isDead());
+        Assert.False(LevelController.Instance.gameRunning);
+        Assert.True(GameScene.Results.failureScreen.gameObject.activeSelf);
+    }
+
+    static void AssertRevived(HealthHandler health)
+    {
+        Assert.True(GameScene.Player.activeSelf); // back after the respawn effect
+        Assert.False(health.isDead());
+        Assert.Equal(health.getMaxHealth(), health.getHealth());
+        Assert.True(health.getGodMode()); // a few seconds of protection after the revive
+        Assert.True(LevelController.Instance.gameRunning);
+        Assert.False(GameScene.Results.failureScreen.gameObject.activeSelf);
+        EngineLoop.RunFrames(100);
+        Assert.False(health.getGodMode());
     }
 }

@@ -7,19 +7,23 @@ public class Job13_StarConditionsTests
     [Fact]
     public void KillsWithTheWeaponEarnAStarAndAHitLosesTheFlawlessOne()
     {
-        var mission = Job12_MissionsTests.KillMission("Prefabs/Objectives/KillThree");
-        var kills = ScriptableObject.CreateInstance<KillsWithWeaponStarCondition>();
-        var flawless = ScriptableObject.CreateInstance<AvoidGettingHitStarCondition>();
-        mission.starConditionsList.Add(new StarCondition { starConditionScript = kills, value = "ASSAULT_RIFLE 0 2" });
-        mission.starConditionsList.Add(new StarCondition { starConditionScript = flawless });
-        GameScene.Build(mission, 1, assets: () =>
+        KillsWithWeaponStarCondition kills = null;
+        AvoidGettingHitStarCondition flawless = null;
+        GameScene.Build(() =>
+        {
+            var mission = Job12_MissionsTests.KillMission("Prefabs/Objectives/KillThree");
+            kills = ScriptableObject.CreateInstance<KillsWithWeaponStarCondition>();
+            flawless = ScriptableObject.CreateInstance<AvoidGettingHitStarCondition>();
+            mission.starConditionsList.Add(new StarCondition { starConditionScript = kills, value = "ASSAULT_RIFLE 0 2" });
+            mission.starConditionsList.Add(new StarCondition { starConditionScript = flawless });
+            return mission;
+        }, 1, assets: () =>
         {
             Job10_EnemiesTests.RegisterInfantry();
             Job12_MissionsTests.RegisterKillObjective("Prefabs/Objectives/KillThree", 3, 10);
         });
         EngineLoop.RunFrames(40);
 
-        System.Console.WriteLine("DBG handlers " + Object.FindObjectsOfType<StarConditionHandler>().Length + " tracker active " + GameScene.Missions.ObjectivesTracker.activeSelf + " displays " + Object.FindObjectsOfType<ObjectiveDisplay>().Length + " stars " + mission.starConditionsList.Count + " cur " + GameData.Instance.GetCurrentMission().starConditionsList.Count);
         var rows = Object.FindObjectsOfType<StarConditionHandler>().Where(h => h.getStarConditionScript() != null).ToList();
         Assert.Equal(2, rows.Count);
         int starsBefore = GameData.Instance.getStarsCount();

@@ -142,4 +142,34 @@ public class Job14_SkillsTests
         Assert.Equal(prices.getRequiredTokensAtLevel(0), GameData.Instance.getTokenCount(skill.Id));
         Assert.Equal(prices.getPriceAtLevel(0) - 1, GameData.Instance.getCoins());
     }
+
+    [Fact]
+    public void LockedSkillIsUnlockedFromThePanelOnlyWithEnoughCoins()
+    {
+        GameRun.Start(GameRun.NewProfileFolder());
+        var skill = GameData.Instance.getSkills().PassiveLifeLeech;
+        int requirement = skill.LevelRequirement, cost = skill.BuyCost;
+        string currency = skill.BuyCurrency;
+        try
+        {
+            skill.LevelRequirement = 50; skill.BuyCost = 300; skill.BuyCurrency = "SC";
+            GameData.Instance.spendCoins(GameData.Instance.getCoins());
+            GameData.Instance.addCoins(299, "Test");
+            var panel = Panel(skill);
+            Assert.True(panel.LockedSkillPanel.activeSelf);
+            Assert.True(panel.UnlockButton.activeSelf);
+
+            panel.UnlockSkillClicked();
+            Assert.True(skill.IsLocked());
+            Assert.Equal(299, GameData.Instance.getCoins());
+
+            GameData.Instance.addCoins(1, "Test");
+            panel.UnlockSkillClicked();
+            Assert.False(skill.IsLocked());
+            Assert.Equal(0, GameData.Instance.getCoins());
+            Assert.False(panel.LockedSkillPanel.activeSelf);
+            Assert.Contains(skill.Id, GameData.Instance.GetBoughtSkillsIds());
+        }
+        finally { skill.LevelRequirement = requirement; skill.BuyCost = cost; skill.BuyCurrency = currency; }
+    }
 }

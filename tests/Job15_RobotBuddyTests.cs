@@ -1,7 +1,8 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 15: the robot buddy and the drones, in a built level (GameScene of the Job 09 tests).</summary>
+/// <summary>Job 15: the robot buddy and the drones, in a built level (the shared GameScene helper of the Job 09 tests).</summary>
 public class Job15_RobotBuddyTests
 {
     static GameObject Robot(Vector3 position)
@@ -29,7 +30,7 @@ public class Job15_RobotBuddyTests
     [Fact]
     public void RobotBuddyFollowsThePlayerFasterWhenFarAndItsDeathIsRecorded()
     {
-        GameScene.Build(ScriptableObject.CreateInstance<Mission>());
+        GameScene.Build();
         var robot = Robot(new Vector3(30, 0, 0));
         var chase = robot.GetComponent<TargetChaseHandler>();
         EngineLoop.RunFrames(2);
@@ -49,7 +50,7 @@ public class Job15_RobotBuddyTests
     [Fact]
     public void HealingDroneHealsItsTargetUntilTheTargetIsGone()
     {
-        GameScene.Build(ScriptableObject.CreateInstance<Mission>());
+        GameScene.Build();
         var ally = GameScene.Unit("Ally", HealthType.TYPE_FRIENDLY, 100, new Vector3(2, 0, 0));
         ally.getHit(Vector3.zero, 50, DamageType.TYPE_DEFAULT, null);
         float hurt = ally.getHealth();
@@ -78,5 +79,92 @@ public class Job15_RobotBuddyTests
         ally.gameObject.SetActive(false);
         EngineLoop.RunFrames(2);
         Assert.False(droneHealth.gameObject.activeSelf); // killed
+    }
+
+    /// <summary>The robot buddy's prefab as the skill pool loads it (SkillConfig: Prefabs/Skills/RobotFriend).</summary>
+    static void RegisterRobotPrefab()
+    {
+        var prefab = EngineLoop.CreatePrefab("RobotFriend");
+        prefab.AddComponent<Rigidbody>();
+        prefab.AddComponent<BoxCollider>();
+        var health = prefab.AddComponent<HealthHandler>();
+        health.type = HealthType.TYPE_FRIENDLY;
+        health.healthBase = 100;
+        health.useGenericDeath = true;
+        health.deathEffect = PoolIds.POOLED_UNNASSIGNED;
+        health.healthBarRoot = new GameObject("HealthBar");
+        health.healthBarRoot.transform.SetParent(prefab.transform);
+        prefab.AddComponent<TargetChaseHandler>().speed = 4;
+        prefab.AddComponent<MeleeHandler>();
+        prefab.AddComponent<RobotFriendController>().commentDeltaTime = -1;
+        Resources.Register("Prefabs/Skills/RobotFriend", prefab);
+    }
+
+    [Fact]
+    public void SpawnerWarpsTheRobotInBesideThePlayerAndRespawnsItAfterItsDeath()
+    {
+        GameScene.Build(assets: RegisterRobotPrefab);
+        RoboBuddySpawner spawner = null;
+        EngineLoop.Batch(() =>
+        {
+            var ground = new GameObject("Terrain", typeof(BoxCollider));
+            ground.layer = LayerMask.NameToLayer("TerrainPlane");
+            ground.GetComponent<BoxCollider>().size = new Vector3(200, 1, 200);
+            ground.transform.position = new Vector3(0, -0.5f, 0);
+            spawner = GameScene.Level.gameObject.AddComponent<RoboBuddySpawner>();
+            spawner.respawnTime = 2;
+            spawner.warpEffect = new GameObject("Warp");
+            spawner.roboBuddyTimer = new GameObject("Timer", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+            spawner.roboBuddyTimerFill = new GameObject("TimerFill", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+        });
+        EngineLoop.RunFrames(2);
+
+        spawner.StartCoroutine(spawner.spawnRoboBuddy(1f));
+        EngineLoop.RunFrames(75); // a second to choose the spot, a second of warp
+        var robot = Object.FindObjectsOfType<RobotFriendController>().Single(r => r.gameObject.activeInHierarchy);
+        Assert.InRange(Vector3.Distance(robot.transform.position, GameScene.Player.transform.position), 3f, 5.5f);
+
+        robot.GetComponent<HealthHandler>().kill();
+        EngineLoop.RunFrames(2);
+        Assert.False(robot.gameObject.activeSelf);
+        Assert.True(spawner.roboBuddyTimer.gameObject.activeSelf); // the respawn countdown
+        EngineLoop.RunFrames(30 * 4);
+        Assert.True(robot.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AssistantDroneDischargesThreeBoltsWithItsSkillDamageAtAnEnemyInRange()
+    {
+        GameScene.Build(assets: () =>
+        {
+            var bolt = EngineLoop.CreatePrefab("ElectricBullet");
+            bolt.AddComponent<LinearMovementHandler>();
+            bolt.AddComponent<BulletHandler>().maxLife = 2;
+            Resources.Register("Weapons/Bullets/ElectricBullet", bolt);
+        });
+        var enemy = GameScene.Unit("Enemy", HealthType.TYPE_HOSTILE, 1000, new Vector3(5, 0, 0));
+        AssistantDroneAI drone = null;
+        EngineLoop.Batch(() =>
+        {
+            var go = new GameObject("AssistantDrone");
+            go.transform.position = new Vector3(1, 0, 0);
+            go.AddComponent<TargetChaseHandler>();
+            drone = go.AddComponent<AssistantDroneAI>();
+            drone.DroneSkill = GameData.Instance.getSkills().AssistantDrone;
+            drone.ModelTransform = new GameObject("Model").transform;
+            drone.ModelTransform.SetParent(go.transform);
+        });
+        EngineLoop.RunFrames(2);
+
+        var bolts = Object.FindObjectsOfType<BulletHandler>().Where(b => b.gameObject.activeInHierarchy).ToList();
+        float damage = GameData.Instance.getSkills().AssistantDrone.GetSkillValue(GameData.Instance.getSkills().DamageIncreaseUpgrade);
+        Assert.Equal(3, bolts.Count);
+        Assert.All(bolts, b => Assert.Equal(damage, b.damage));
+
+        // Out of range (9 units): no new bolts at the next discharge.
+        foreach (var b in bolts) b.gameObject.SetActive(false);
+        enemy.transform.position = new Vector3(30, 0, 0);
+        EngineLoop.RunFrames(35);
+        Assert.Empty(Object.FindObjectsOfType<BulletHandler>().Where(b => b.gameObject.activeInHierarchy));
     }
 }

@@ -6,7 +6,7 @@ using Xunit;
 public class Job18_AdsTests
 {
     /// <summary>A start as in a new app process (the SWIM sign-in statics outlive EngineLoop.Reset); the menu interstitials need the SWIM connection.</summary>
-    static void StartNewProcess()
+    static void StartNewProcess(string folder = null)
     {
         const System.Reflection.BindingFlags Flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
         typeof(SWIMManager).GetProperty("IsInitialized", Flags).SetValue(null, false);
@@ -15,7 +15,7 @@ public class Job18_AdsTests
         typeof(SocialManager).GetField("created", Flags).SetValue(null, false);
         typeof(SocialManager).GetField("instance", Flags).SetValue(null, null);
         typeof(LoadSceneChange).GetField("socialManagerInitCalled", Flags).SetValue(null, false);
-        GameRun.Start(GameRun.NewProfileFolder());
+        GameRun.Start(folder ?? GameRun.NewProfileFolder());
     }
 
     [Fact]
@@ -89,6 +89,44 @@ public class Job18_AdsTests
         {
             AdvertisementManager.DebugAdMode = false;
             BackFromGameplayInterstitial.RequestShow = false;
+            AudioListener.pause = false;
+        }
+    }
+
+    [Fact]
+    public void FirstInterstitialShowsOncePerRunRightAfterTheMenuLoadsFromTheSecondSession()
+    {
+        string profile = GameRun.NewProfileFolder();
+        StartNewProcess(profile);
+        GameRun.Type("skiptut");
+        EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 300);
+        var interstitialShown = typeof(FirstInterstitial).GetField("interstitialShown", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+        interstitialShown.SetValue(null, false);
+        int shown = AdvertisementManager.NumberOfInterstitialsShownThisSession;
+        AdvertisementManager.DebugAdMode = true;
+        new GameObject("FirstInterstitial", typeof(FirstInterstitial)).GetComponent<FirstInterstitial>().MaximumTimeToShow = 30;
+        EngineLoop.RunFrames(10);
+        AdvertisementManager.DebugAdMode = false;
+        Assert.Equal(shown, AdvertisementManager.NumberOfInterstitialsShownThisSession); // not in the first session
+
+        StartNewProcess(profile);
+        Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+        interstitialShown.SetValue(null, false);
+        try
+        {
+            AdvertisementManager.DebugAdMode = true;
+            new GameObject("FirstInterstitial", typeof(FirstInterstitial)).GetComponent<FirstInterstitial>().MaximumTimeToShow = 30;
+            EngineLoop.RunFrames(10);
+            Assert.Equal(shown + 1, AdvertisementManager.NumberOfInterstitialsShownThisSession);
+
+            // Once per app run: a second menu spot shows nothing more.
+            new GameObject("FirstInterstitial", typeof(FirstInterstitial)).GetComponent<FirstInterstitial>().MaximumTimeToShow = 30;
+            EngineLoop.RunFrames(10);
+            Assert.Equal(shown + 1, AdvertisementManager.NumberOfInterstitialsShownThisSession);
+        }
+        finally
+        {
+            AdvertisementManager.DebugAdMode = false;
             AudioListener.pause = false;
         }
     }

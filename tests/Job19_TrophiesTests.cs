@@ -75,6 +75,7 @@ public class Job19_TrophiesTests
         var coins = Tile(GameData.Instance.getTrophies().CollectCoins());
         var gems = Tile(GameData.Instance.getTrophies().TrophiesDictionary["COLLECT_GEMS"]);
         GameData.Instance.addCoins(400, "Test");
+        coins.Refresh(); // as the trophy room does when it opens
         Assert.Equal("400/1000", coins.ProgressText.text);
         Assert.True(coins.ProgressParent.activeSelf);
         Assert.True(gems.LockedIcon.gameObject.activeSelf);

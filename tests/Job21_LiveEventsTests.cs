@@ -12,7 +12,7 @@ public class Job21_LiveEventsTests
     /// remote (Swrve) resources, and the LeaderboardController the main menu holds. Returns the
     /// tournament id.
     /// </summary>
-    internal static int StartWithHordeTournament(string rewards = "[0,0]=100 gems;[1,9]=500 coins", string rankPoints = "", string weaponRequirement = "")
+    internal static int StartWithHordeTournament(string rewards = "[0,0]=100 gems;[1,9]=500 coins", string rankPoints = "", string weaponRequirement = "", string eventType = "horde", string mapConfig = "HordeLevel1")
     {
         int tid = 0;
         StartWithSwim(() => tid = GameServer.AddTournament(GameServer.Now - 60, 3600, new[] { 1 },
@@ -22,7 +22,7 @@ public class Job21_LiveEventsTests
         resources["LiveEvents"] = new Swrve.SwrveResource("LiveEvents", new Dictionary<string, string> {
             { prefix + "LiveEventConfig", "HordeEvent1" }, { prefix + "Rewards", rewards }, { prefix + "RankPointsRewards", rankPoints } });
         resources["HordeEvent1"] = new Swrve.SwrveResource("HordeEvent1", new Dictionary<string, string> {
-            { "EventType", "horde" }, { "EventLevel", "1" }, { "MapConfig", "HordeLevel1" }, { "EventRewards", "100 coins, 5 gems" },
+            { "EventType", eventType }, { "EventLevel", "1" }, { "MapConfig", mapConfig }, { "EventRewards", "100 coins, 5 gems" },
             { "WeaponRequirement", weaponRequirement } });
         new GameObject("LeaderboardController", typeof(LeaderboardController));
         return tid;
@@ -136,7 +136,7 @@ public class Job21_LiveEventsTests
     }
 
     [Fact]
-    public void EventWeaponRequirementCountsLockedAsLevelZeroAndTheConsoleCanLiftIt()
+    public void EventWeaponRequirementComparesTheOneBasedWeaponLevelAndTheConsoleCanLiftIt()
     {
         StartWithHordeTournament(weaponRequirement: "laser_gun 2");
         FetchTournaments();
@@ -145,14 +145,30 @@ public class Job21_LiveEventsTests
         Assert.Equal(WeaponIds.WEAPON_PLAYER_LASER_GUN, horde.requiredWeaponId);
 
         var laser = GameData.Instance.getSkills().LaserGun;
-        Assert.True(laser.IsLocked());
-        Assert.False(LiveEventsController.Instance.isWeaponRequirementsMet(horde));
         GameData.Instance.AddBoughtSkillId(laser.Id);
-        Assert.False(LiveEventsController.Instance.isWeaponRequirementsMet(horde)); // level 1 of 2
-
+        Assert.False(LiveEventsController.Instance.isWeaponRequirementsMet(horde)); // skill level 0 is weapon level 1 of 2
         GameRun.Type("eventWepReq 0");
         Assert.True(LiveEventsController.Instance.isWeaponRequirementsMet(horde));
         GameRun.Type("eventWepReq 1");
         Assert.False(LiveEventsController.Instance.isWeaponRequirementsMet(horde));
+
+        GameData.Instance.increaseSkillLevel(laser.Id);
+        Assert.True(LiveEventsController.Instance.isWeaponRequirementsMet(horde));
+    }
+
+    [Fact]
+    public void BossFightEventStartsABossSessionWithItsLevelConfig()
+    {
+        StartWithHordeTournament(eventType: "bossfight", mapConfig: "BossFight1");
+        FetchTournaments();
+        var boss = Assert.Single(LiveEventsController.Instance.getEvents(true));
+        Assert.Equal("BOSSFIGHT", boss.eventType);
+        Assert.False(LiveEventsController.Instance.isPlayingHordeEventPossible());
+
+        LiveEventsController.Instance.playLiveEvent(boss);
+        Assert.True(GameData.Instance.isLiveEventSession());
+        Assert.False(GameData.Instance.isHordeSession());
+        Assert.Equal(1000f, GameData.Instance.getSessionLiveEvent().levelConfig.bossBaseHealth);
+        Assert.True(GameData.Instance.GetCurrentMission().IsBossFight());
     }
 }

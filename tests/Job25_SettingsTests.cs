@@ -104,14 +104,17 @@ public class Job25_SettingsTests
         Assert.True(Shader.IsKeywordEnabled("FANCY_OFF"));
         Assert.False(Shader.IsKeywordEnabled("FANCY_ON"));
 
-        Screen.SetSize(1280, 720);
-        GameRun.Type("setLowResolution");
-        Assert.Equal(1280, Screen.width);
-        Screen.SetSize(2560, 1440);
-        GameRun.Type("setLowResolution");
-        Assert.Equal(1280, Screen.width);
-        Assert.Equal(720, Screen.height);
-        Screen.SetSize(1080, 1920);
+        try
+        {
+            Screen.SetSize(1280, 720);
+            GameRun.Type("setLowResolution");
+            Assert.Equal(1280, Screen.width);
+            Screen.SetSize(2560, 1440);
+            GameRun.Type("setLowResolution");
+            Assert.Equal(1280, Screen.width);
+            Assert.Equal(720, Screen.height);
+        }
+        finally { Screen.SetSize(1080, 1920); }
     }
 
     static SettingsScreenHandler SettingsPanel()

@@ -20,7 +20,6 @@ public class Job26_ConsoleAndDeeplinkTests
         Assert.Equal(coins + 100, GameData.Instance.getCoins());
         Assert.Equal(gems + 5, GameData.Instance.getGems());
         Assert.Equal(0.5f, Time.timeScale);
-        GameRun.Type("timeScale 1");
     }
 
     [Fact]

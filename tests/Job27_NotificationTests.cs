@@ -10,10 +10,9 @@ public class Job27_NotificationTests
     static TimeSpan Until(int hour) => DateTime.Today.AddDays(1).AddHours(hour) - DateTime.Now;
 
     [Fact]
-    public void LocalNotificationIsScheduledWithItsChannelKeptInPrefsAndCancelled()
+    public void LocalNotificationIsScheduledForDaytimeOnlyWithItsChannelAndCanBeCancelled()
     {
-        string profile = GameRun.NewProfileFolder();
-        GameRun.Start(profile);
+        GameRun.Start();
         var push = new GameObject("PushNotificationsManager").AddComponent<PushNotificationsManager>();
         EngineLoop.RunFrames(2);
         NotificationManager.CancelAll();

@@ -406,7 +406,8 @@ namespace Swim.Social.Internal
                     string Field = Arg0, Old;
                     Hash.TryGetValue(Field, out Old);
                     if (Command.ToUpperInvariant() == "HGETALL")
-                        return Hash.SelectMany(KV => new[] { KV.Key, KV.Value }).ToArray();
+                        // The whole hash as one map string, "{field=value, ...}", the form the game parses.
+                        return new[] { "{" + string.Join(", ", Hash.Select(KV => KV.Key + "=" + KV.Value)) + "}" };
                     if (Command.ToUpperInvariant() == "HGET")
                         return Old == null ? new string[0] : new[] { Old };
                     if (Arguments.Length < 2) break;

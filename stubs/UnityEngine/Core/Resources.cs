@@ -108,7 +108,13 @@ namespace UnityEngine
                 var g = MakePrefab(name);
                 return typeof(Transform).IsAssignableFrom(type) ? g.transform : g.AddComponent(type);
             }
-            if (type.IsAbstract) return null;
+            if (type.IsAbstract)
+            {
+                // An asset of an abstract ScriptableObject type is read as the subclass its JSON names in "$type".
+                var file = typeof(ScriptableObject).IsAssignableFrom(type) ? FindFile(path, ".json") : null;
+                var hint = file != null ? TypeHint(File.ReadAllBytes(file)) : null;
+                return hint != null && type.IsAssignableFrom(hint) ? Load(path, hint) : null;
+            }
             try
             {
                 var o = (Object)Activator.CreateInstance(type, true);

@@ -1,0 +1,120 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class Job11_BossesTests
+{
+    /// <summary>The elite enemy prefabs that bosses are made from, as the game ships them.</summary>
+    static void RegisterElites()
+    {
+        foreach (var name in new[] { "DesertElite", "IceElite", "JungleElite" })
+        {
+            var p = EngineLoop.CreatePrefab(name);
+            p.layer = LayerMask.NameToLayer("Enemy");
+            p.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
+            p.AddComponent<Animator>();
+            var health = p.AddComponent<HealthHandler>();
+            health.type = HealthType.TYPE_HOSTILE;
+            health.healthBase = 200;
+            var body = new GameObject("Body", typeof(MeshRenderer));
+            body.transform.SetParent(p.transform);
+            Resources.Register("Prefabs/Enemies/" + name, p);
+        }
+        var objective = EngineLoop.CreatePrefab("KillBossObjective");
+        objective.AddComponent<ObjectiveKillBoss>().ObjectiveName = "OBJECTIVE_KILL_BOSS";
+        Resources.Register("Prefabs/Objectives/KillBoss", objective);
+    }
+
+    static BossActionContainer MoveToPlayer(float distance)
+    {
+        var action = ScriptableObject.CreateInstance<RhinoMoveToPlayerAction>();
+        action.TargetDistance = distance;
+        action.MovementSpeed = 4;
+        return new BossActionContainer { BossAction = action };
+    }
+
+    [Fact]
+    public void GeneratedBossFightSpawnsABossThatHuntsThePlayerAndEndsTheMission()
+    {
+        const int level = 23; // planet 24: the first boss of the generated chapters
+        GameScene.Build(() => Job12_MissionsTests.KillMission("Prefabs/Objectives/KillBoss"), level, landPlayer: true, assets: RegisterElites,
+            bossFight: () =>
+            {
+                var generator = ScriptableObject.CreateInstance<BossFightsGenerator>();
+                generator.BossActionsGoupA = new System.Collections.Generic.List<BossActionContainer> { MoveToPlayer(3) };
+                generator.BossActionsGoupB = new System.Collections.Generic.List<BossActionContainer> { MoveToPlayer(3) };
+                generator.BossActionsGoupC = new System.Collections.Generic.List<BossActionContainer> { MoveToPlayer(3) };
+                return generator.GenerateRandomBossFight(level + 1);
+            },
+            objectiveSpawns: new Vector3(0, 0, 20));
+        Assert.True(GameData.Instance.isBossLevel(level));
+        Assert.False(LevelController.Instance.GetComponent<EnemySpawner>().isActive());
+        EngineLoop.RunFrames(30);
+
+        var boss = Object.FindObjectOfType<BossBehaviour>();
+        Assert.NotNull(boss);
+        Assert.Equal(3, boss.BossFightConfig.ActionContainers.Count);
+        Assert.True(GameScene.Missions.BossHealthUI.activeSelf);
+        var bossHealth = boss.GetComponent<HealthHandler>();
+        Assert.Equal(1000f * GameData.Instance.getHealthDifficultyMultiplier(), bossHealth.getMaxHealth(), 0);
+        Assert.True(GameScene.Player.activeSelf);
+        float start = Vector3.Distance(boss.transform.position, GameScene.Player.transform.position);
+        EngineLoop.RunFrames(150);
+        float end = Vector3.Distance(boss.transform.position, GameScene.Player.transform.position);
+        Assert.True(start > 15f && end < 5f, "the boss moves to the player: " + start + " -> " + end);
+
+        bossHealth.getHit(Vector3.zero, 100000, DamageType.TYPE_DEFAULT, GameScene.Player);
+        EngineLoop.RunFrames(40);
+        Assert.False(bossHealth.gameObject.activeSelf);
+        Assert.True(GameScene.Results.victoryPanel.activeSelf);
+        Assert.True(GameData.Instance.isLevelCompleted(level));
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
+    public void BulletPatternActionFiresAPolygonOfBulletsThatHitsThePlayer()
+    {
+        GameScene.Build(() => Job12_MissionsTests.KillMission("Prefabs/Objectives/KillBoss"), 23, landPlayer: true,
+            assets: () =>
+            {
+                RegisterElites();
+                var bullet = EngineLoop.CreatePrefab("BossDesertBullet");
+                bullet.tag = "Bullet";
+                var handler = bullet.AddComponent<BulletHandler>();
+                handler.type = HealthType.TYPE_HOSTILE;
+                handler.removeOnHit = true;
+                bullet.AddComponent<LinearMovementHandler>();
+                var sphere = bullet.AddComponent<SphereCollider>();
+                sphere.isTrigger = true; sphere.radius = 0.2f;
+                var body = bullet.AddComponent<Rigidbody>();
+                body.isKinematic = true; body.useGravity = false;
+                Resources.Register("Weapons/Bullets/BossDesertBullet", bullet);
+            },
+            bossFight: () =>
+            {
+                var shoot = ScriptableObject.CreateInstance<BulletPatternShootAction>();
+                shoot.PatternSidesCount = 3;
+                shoot.PatternBulletsCount = 3;
+                shoot.NumberOfShots = 1;
+                shoot.ShootInterval = 3;
+                var config = ScriptableObject.CreateInstance<BossFightConfig>();
+                config.EnemyType = EnemyIds.ENEMY_DESERT_ELITE;
+                config.ActionContainers.Add(new BossActionContainer { BossAction = shoot });
+                return config;
+            },
+            objectiveSpawns: new Vector3(0, 0, 8));
+        EngineLoop.RunUntil(() => GameScene.Player.activeSelf, 60);
+        var pattern = GameObject.Find("BulletsParent");
+        EngineLoop.RunUntil(() => (pattern = GameObject.Find("BulletsParent")) != null, 30);
+        Assert.NotNull(pattern);
+        var bullets = pattern.GetComponentsInChildren<BulletHandler>();
+        Assert.Equal(9, bullets.Length); // 3 corners and 2 more bullets along each side
+        var boss = Object.FindObjectOfType<BossBehaviour>().transform.position;
+        Assert.All(bullets, b => Assert.InRange(Vector3.Distance(new Vector3(b.transform.position.x, 0, b.transform.position.z), boss), 1.4f, 3.01f));
+
+        var player = GameScene.Player.GetComponent<HealthHandler>();
+        EngineLoop.RunUntil(() => player.getHealth() < player.getMaxHealth(), 90);
+        Assert.True(player.getHealth() < player.getMaxHealth(), "the pattern reaches the player");
+        Assert.Empty(GameScene.Faults());
+    }
+}
