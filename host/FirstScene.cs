@@ -31,11 +31,16 @@ public static class FirstScene
         Create("SocialManager", typeof(SocialManager));
         Create("AudioManager", typeof(AudioManager));
         var transition = Create("TransitionManager", typeof(TransitionManager));
-        transition.GetComponent<TransitionManager>().fadeImage = Create("Fade", typeof(Image)).GetComponent<Image>();
+        transition.GetComponent<TransitionManager>().fadeImage = Child<Image>(transition, "Fade");
         transition.GetComponent<TransitionManager>().transitionTime = 0.5f;
         Create("AdvertisementManager", typeof(AdvertisementManager));
         Create("ShopOffersManager", typeof(ShopOffersManager));
         Create("LiveEventsController", typeof(LiveEventsController));
+        Create("ShopManager", typeof(ShopVerificationOnSWIM), typeof(ShopPurchaser));
+        Create("ChestsConfig", typeof(ChestsConfig));
+        Create("PushNotificationsManager", typeof(PushNotificationsManager));
+        Create("AndroidBackButtonManager", typeof(AndroidBackButtonManager));
+        Create("AppsFlyerIntegration", typeof(SelroVex.AppsFlyerIntegration));
 
         var loading = Create("LoadingScreen", typeof(LoadSceneChange));
         Set(loading.GetComponent<LoadSceneChange>(), "popupHandler", Popup(loading.transform));
@@ -53,6 +58,10 @@ public static class FirstScene
         popup.BackButtonText = Child<Text>(go, "BackButtonText");
         popup.OkButtonText = Child<Text>(go, "OkButtonText");
         popup.AdditionalButtonText = Child<Text>(go, "AdditionalButtonText");
+        popup.OkButtonImage = popup.OkButton.gameObject.AddComponent<Image>();
+        popup.BackButtonImage = popup.BackButton.gameObject.AddComponent<Image>();
+        popup.AdditionalButtonImage = popup.AdditionalButton.gameObject.AddComponent<Image>();
+        popup.BackgroundImage = go.AddComponent<Image>();
         popup.HeaderText = Child<Text>(go, "HeaderText");
         popup.PopupText = Child<Text>(go, "PopupText");
         popup.CloseButton = new GameObject("CloseButton");

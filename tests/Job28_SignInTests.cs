@@ -72,8 +72,14 @@ public class Job28_SignInTests
         popup.CloseButton = new GameObject("CloseButton");
         popup.CloseButton.transform.SetParent(popupObject.transform);
 
-        var menu = new GameObject("MenuStateManager", typeof(MainMenuState)).GetComponent<MainMenuState>();
+        var menuObject = new GameObject("MenuStateManager");
+        menuObject.SetActive(false);
+        var menu = menuObject.AddComponent<MainMenuState>();
         menu.PopupScreen = popup;
+        var shop = new GameObject("ShopPanel");
+        shop.SetActive(false);
+        menu.ShopPanelHandler = shop.AddComponent<ShopPanelHandler>();
+        menuObject.SetActive(true);
         return menu;
     }
 
