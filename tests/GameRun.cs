@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -26,6 +27,33 @@ public static class GameRun
         EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name != FirstScene.Name, 30 * 60);
         EngineLoop.RunFrames(2);
         return SceneManager.GetActiveScene().name;
+    }
+
+    /// <summary>
+    /// A start as in a new app process: the game's statics of the start path (sign-in and SWIM
+    /// flags) back as at launch, since they outlive EngineLoop.Reset. Returns the starting scene.
+    /// </summary>
+    public static string StartNewProcess(string profileFolder = null)
+    {
+        SetStatic(typeof(SWIMManager), "IsInitialized", false);
+        SetStatic(typeof(SWIMManager), "needGetMessages", true);
+        SetStatic(typeof(SWIMManager), "lastProfileSentDateTime", DateTime.MinValue);
+        SetStatic(typeof(SWIMManager), "getMessagesAntiFloodCounter", 0f);
+        SetStatic(typeof(FBManager), "fbSDKInitializedEventRaised", false);
+        FBManager.OnFBSDKInitialized = () => { };
+        SetStatic(typeof(SocialManager), "created", false);
+        SetStatic(typeof(SocialManager), "instance", null);
+        SetStatic(typeof(LoadSceneChange), "socialManagerInitCalled", false);
+        SetStatic(typeof(LoadSceneChange), "holdOnLoading", false);
+        return Start(profileFolder);
+    }
+
+    static void SetStatic(Type type, string name, object value)
+    {
+        const BindingFlags Flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        var field = type.GetField(name, Flags);
+        if (field != null) field.SetValue(null, value);
+        else type.GetProperty(name, Flags).SetValue(null, value);
     }
 
     /// <summary>Types a line into the developer console and lets the game run a second.</summary>

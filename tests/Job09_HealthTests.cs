@@ -38,20 +38,13 @@ public static class GameScene
     public static LevelController Build(Func<Mission> makeMission = null, int levelIndex = 0, bool landPlayer = false, Action assets = null,
         Func<BossFightConfig> bossFight = null, params Vector3[] objectiveSpawns)
     {
-        // the sign-in and SWIM start flags are static and outlive the engine reset of an earlier
-        // test: clear them so the start makes its SDK object again, as on a fresh launch
-        typeof(SWIMManager).GetProperty("IsInitialized").SetValue(null, false);
-        typeof(FBManager).GetField("fbSDKInitializedEventRaised", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        FBManager.OnFBSDKInitialized = () => { };
-        typeof(SocialManager).GetField("created", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        typeof(LoadSceneChange).GetField("socialManagerInitCalled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         if (!_listening)
         {
             _listening = true;
             Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception) _exceptions.Add(text + "\n" + stack); };
         }
         _exceptions.Clear();
-        GameRun.Start(GameRun.NewProfileFolder());
+        GameRun.StartNewProcess();
         if (levelIndex > 0) GameData.Instance.setCompletedLevels(levelIndex);
         assets?.Invoke();
         // assets made before the start's engine reset would be destroyed by it

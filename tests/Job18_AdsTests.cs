@@ -5,19 +5,6 @@ using Xunit;
 /// <summary>Job 18: rewarded videos and interstitials through the ad stand-in.</summary>
 public class Job18_AdsTests
 {
-    /// <summary>A start as in a new app process (the SWIM sign-in statics outlive EngineLoop.Reset); the menu interstitials need the SWIM connection.</summary>
-    static void StartNewProcess(string folder = null)
-    {
-        const System.Reflection.BindingFlags Flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
-        typeof(SWIMManager).GetProperty("IsInitialized", Flags).SetValue(null, false);
-        typeof(FBManager).GetField("fbSDKInitializedEventRaised", Flags).SetValue(null, false);
-        FBManager.OnFBSDKInitialized = () => { };
-        typeof(SocialManager).GetField("created", Flags).SetValue(null, false);
-        typeof(SocialManager).GetField("instance", Flags).SetValue(null, null);
-        typeof(LoadSceneChange).GetField("socialManagerInitCalled", Flags).SetValue(null, false);
-        GameRun.Start(folder ?? GameRun.NewProfileFolder());
-    }
-
     [Fact]
     public void RewardedVideoWatchedToTheEndReportsSuccessThroughTheBridgeCallback()
     {
@@ -61,7 +48,7 @@ public class Job18_AdsTests
     [Fact]
     public void BackFromGameplayInterstitialShowsOnlyWhenOneIsAvailable()
     {
-        StartNewProcess();
+        GameRun.StartNewProcess();
         GameRun.Type("skiptut");
         EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 300);
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
@@ -97,7 +84,7 @@ public class Job18_AdsTests
     public void FirstInterstitialShowsOncePerRunRightAfterTheMenuLoadsFromTheSecondSession()
     {
         string profile = GameRun.NewProfileFolder();
-        StartNewProcess(profile);
+        GameRun.StartNewProcess(profile);
         GameRun.Type("skiptut");
         EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 300);
         var interstitialShown = typeof(FirstInterstitial).GetField("interstitialShown", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
@@ -109,7 +96,7 @@ public class Job18_AdsTests
         AdvertisementManager.DebugAdMode = false;
         Assert.Equal(shown, AdvertisementManager.NumberOfInterstitialsShownThisSession); // not in the first session
 
-        StartNewProcess(profile);
+        GameRun.StartNewProcess(profile);
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         interstitialShown.SetValue(null, false);
         try

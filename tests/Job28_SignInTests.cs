@@ -20,30 +20,6 @@ public class Job28_SignInTests
         protected override void Start() { }
     }
 
-    static void SetStatic(Type type, string name, object value)
-    {
-        const System.Reflection.BindingFlags Flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
-        var field = type.GetField(name, Flags);
-        if (field != null) field.SetValue(null, value);
-        else type.GetProperty(name, Flags).SetValue(null, value);
-    }
-
-    /// <summary>A start in a new app process: the game's statics of the start path as at launch (they outlive EngineLoop.Reset).</summary>
-    internal static string StartNewProcess(string folder)
-    {
-        SetStatic(typeof(SWIMManager), "IsInitialized", false);
-        SetStatic(typeof(SWIMManager), "needGetMessages", true);
-        SetStatic(typeof(SWIMManager), "lastProfileSentDateTime", DateTime.MinValue);
-        SetStatic(typeof(SWIMManager), "getMessagesAntiFloodCounter", 0f);
-        SetStatic(typeof(FBManager), "fbSDKInitializedEventRaised", false);
-        FBManager.OnFBSDKInitialized = () => { };
-        SetStatic(typeof(SocialManager), "created", false);
-        SetStatic(typeof(SocialManager), "instance", null);
-        SetStatic(typeof(LoadSceneChange), "socialManagerInitCalled", false);
-        SetStatic(typeof(LoadSceneChange), "holdOnLoading", false);
-        return GameRun.Start(folder);
-    }
-
     static T Child<T>(GameObject parent, string name) where T : Component
     {
         var go = new GameObject(name, typeof(T));
@@ -95,7 +71,7 @@ public class Job28_SignInTests
         {
             // Device 1: the start connects and checks in as a guest.
             string device1 = GameRun.NewProfileFolder();
-            Assert.Equal("Intro", StartNewProcess(device1));
+            Assert.Equal("Intro", GameRun.StartNewProcess(device1));
             Assert.Equal(EConnectionState.CheckedIn, SocialSDK.Instance.ConnectionState);
             int guest = SocialSDK.Instance.AccountID;
             Assert.True(guest > 0);
@@ -131,7 +107,7 @@ public class Job28_SignInTests
 
             // Device 2: a fresh install checks in as another guest; the Facebook account is someone else's.
             FB.LogOut();
-            Assert.Equal("Intro", StartNewProcess(GameRun.NewProfileFolder()));
+            Assert.Equal("Intro", GameRun.StartNewProcess(GameRun.NewProfileFolder()));
             Assert.NotEqual(guest, SocialSDK.Instance.AccountID);
             Assert.Equal(0, GameData.Instance.getCoins());
             menu = MainMenu();
@@ -148,7 +124,7 @@ public class Job28_SignInTests
 
             // Device 1 again: its Facebook session is still on, so the start checks in with the Facebook network.
             FB.LogInWithReadPermissions();
-            Assert.Equal("MainMenu", StartNewProcess(device1));
+            Assert.Equal("MainMenu", GameRun.StartNewProcess(device1));
             Assert.True(FBManager.IsLoggedIn);
             Assert.Equal("fb-job28", SWIMManager.Instance.ConnectionService.DefaultNetworkIdToCheckin);
             Assert.Equal(guest, SocialSDK.Instance.AccountID);
@@ -164,7 +140,7 @@ public class Job28_SignInTests
     public void AnotherDeviceTakingTheAccountShowsThePopupAndReconnectChecksInAgain()
     {
         GameServer.Reset();
-        StartNewProcess(GameRun.NewProfileFolder());
+        GameRun.StartNewProcess(GameRun.NewProfileFolder());
         GameRun.Type("unLvl 1");
         var menu = MainMenu();
         EngineLoop.RunFrames(2);
@@ -194,7 +170,7 @@ public class Job28_SignInTests
         FBStandIn.UserId = "fb-job28-retry";
         try
         {
-            StartNewProcess(GameRun.NewProfileFolder());
+            GameRun.StartNewProcess(GameRun.NewProfileFolder());
             GameRun.Type("skiptut");
             var menu = MainMenu();
             int account = SocialSDK.Instance.AccountID;
@@ -230,7 +206,7 @@ public class Job28_SignInTests
     public void ServerMessagesAreDeletedThenCarriedOutByTheGame()
     {
         GameServer.Reset();
-        StartNewProcess(GameRun.NewProfileFolder());
+        GameRun.StartNewProcess(GameRun.NewProfileFolder());
         var me = Me();
         int coins = GameData.Instance.getCoins();
         GameServer.PostMessage(me.AccountId, "gift", "{\"op\":\"add-gold\",\"prms\":{\"v\":50}}", true);
@@ -253,16 +229,16 @@ public class Job28_SignInTests
         try
         {
             string folder = GameRun.NewProfileFolder();
-            StartNewProcess(folder);
+            GameRun.StartNewProcess(folder);
             Assert.False(PlayGamesPlatform.Instance.IsAuthenticated());
             Assert.True(GameData.Instance.GetDoNotAutomaticallyAuthGooglePlay());
 
             // Once failed, the next start does not sign in by itself even where it would work.
             PlayGamesStandIn.AllowSignIn = true;
-            StartNewProcess(folder);
+            GameRun.StartNewProcess(folder);
             Assert.False(PlayGamesPlatform.Instance.IsAuthenticated());
 
-            StartNewProcess(GameRun.NewProfileFolder());
+            GameRun.StartNewProcess(GameRun.NewProfileFolder());
             Assert.True(PlayGamesPlatform.Instance.IsAuthenticated());
             Assert.False(GameData.Instance.GetDoNotAutomaticallyAuthGooglePlay());
             GameRun.Type("unlockAchievement rookie");
