@@ -29,21 +29,13 @@ public class Job21_LiveEventsTests
     }
 
     /// <summary>
-    /// GameRun.Start on an empty game server. The game connects to SWIM once the loading screen has
-    /// had SocialManager raise Facebook's start-up event and SWIMManager has set the SDK up, all of
-    /// which happen once per process (static flags): re-armed here so that a later run in the same
-    /// test process connects again, as a fresh process would.
+    /// A new-process start on an empty (or given) game server, connected to SWIM.
     /// </summary>
     internal static void StartWithSwim(System.Action fillServer = null)
     {
         GameServer.Reset();
         fillServer?.Invoke();
-        typeof(FBManager).GetField("fbSDKInitializedEventRaised", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        typeof(SocialManager).GetField("created", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        typeof(SWIMManager).GetProperty("IsInitialized").SetValue(null, false);
-        typeof(LoadSceneChange).GetField("socialManagerInitCalled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        FBManager.OnFBSDKInitialized = delegate { };
-        GameRun.Start(GameRun.NewProfileFolder());
+        GameRun.StartNewProcess();
         Assert.True(Swim.Social.SocialSDK.Instance != null && Swim.Social.SocialSDK.Instance.IsCheckedIn);
     }
 
