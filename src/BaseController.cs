@@ -936,15 +936,6 @@ public class BaseController : MonoBehaviour
 		PauseBase();
 	}
 
-	public void CloseGemsShop()
-	{
-		if (GemsShopPanel != null)
-		{
-			GemsShopPanel.SetActive(false);
-		}
-		ResumeBase();
-	}
-
 	public void SetGemsShopBackgroundFullBlack()
 	{
 		if (GemsShopBackground != null)

@@ -4,7 +4,7 @@ using System;
 /// A trophy-room collection reward: collecting amount trophies of the tier unlocks the skill.
 /// </summary>
 [Serializable]
-public class CollectionsReward
+public struct CollectionsReward
 {
     public TrophyTier tier;
     public int amount;

@@ -8,7 +8,8 @@ using UnityEngine.Purchasing;
 
 public class ShopManager : MonoBehaviour, IStoreListener
 {
-	private const string ProductIdPrefix = "com.fennoren.outerpioneer.";
+	// A store product id is the app's own id followed by the product's suffix.
+	private static string ProductIdPrefix => Application.identifier + ".";
 
 	public static ShopManager Instance { get; private set; }
 

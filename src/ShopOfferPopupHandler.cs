@@ -88,12 +88,4 @@ public class ShopOfferPopupHandler : MonoBehaviour
 		ShopManager.Instance.SavePotencialPurchaseOffer("POPUP_OFFER", displayedOffer.ShopItems);
 		activePurchaser.BuyProduct();
 	}
-
-	public void ClosePressed()
-	{
-		if (MainObject != null)
-		{
-			MainObject.SetActive(false);
-		}
-	}
 }

@@ -142,27 +142,10 @@ public static class Utils
 		return result.ToArray();
 	}
 
-	public static string NotNullString(string text)
-	{
-		return text ?? string.Empty;
-	}
+	// The SWIM SDK's files (src/Swim) call these by the plain name Utils, which finds this class: they are the SDK's own.
+	public static string NotNullString(string text) => Swim.Social.Internal.Utils.NotNullString(text);
 
-	public static T DeserializeData<T>(string data) where T : class
-	{
-		if (string.IsNullOrEmpty(data))
-		{
-			return null;
-		}
-		try
-		{
-			return JsonUtility.FromJson<T>(data);
-		}
-		catch (Exception e)
-		{
-			Debug.LogWarning("Utils.DeserializeData failed: " + e.Message);
-			return null;
-		}
-	}
+	public static T DeserializeData<T>(string data) where T : class => Swim.Social.Internal.Utils.DeserializeData<T>(data);
 
 	/// <summary>Maps value from [fromMin, fromMax] to [toMin, toMax] linearly (no clamping).</summary>
 	public static float ScaleValue(float value, float fromMin, float fromMax, float toMin, float toMax)

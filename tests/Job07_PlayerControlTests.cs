@@ -156,4 +156,36 @@ public class Job07_PlayerControlTests
         EngineLoop.RunFrames(5);
         Assert.Equal(stopped, player.position);
     }
+
+    [Fact]
+    public void DebugKeyATriggersTheFirstSkillSlotWhoseHealthPackHealsThePlayer()
+    {
+        PioneerScene.Build();
+        var health = PioneerScene.Player.GetComponent<HealthHandler>();
+        ListConfig<SkillSpecs, SkillIds>.createPools(new[] { SkillIds.PLAYER_SKILL_HEALTH_PACK }); // as the level's start does
+        var slot = new GameObject("SkillSlot1", typeof(RectTransform), typeof(Button)).AddComponent<SkillSlot>();
+        slot.playerHealthHandler = health;
+        slot.init(ListConfig<SkillSpecs, SkillIds>.getSpecs(SkillIds.PLAYER_SKILL_HEALTH_PACK), PioneerScene.Player);
+        var keys = new GameObject("KeyboardInput").AddComponent<KeyboardInput>();
+        keys.skillActionNr1 = slot.GetComponent<Button>();
+        EngineLoop.RunFrames(1);
+        health.setHealth(10);
+        int used = GameData.Instance.getUsedItemsCount();
+
+        try
+        {
+            Input.SetKey("a", true);
+            EngineLoop.RunFrames(1);
+            Assert.Equal(used, GameData.Instance.getUsedItemsCount()); // the skill fires on release
+            Input.SetKey("a", false);
+            EngineLoop.RunFrames(1);
+        }
+        finally { Input.ResetAll(); }
+        Assert.Equal(used + 1, GameData.Instance.getUsedItemsCount());
+        float healed = 10 + 0.5f * health.getMaxHealth(); // HealIncrease level 0: 50% of max health, over 2 s
+        EngineLoop.RunFrames(10);
+        Assert.True(health.getHealth() > 10 && health.getHealth() < healed, "healing " + health.getHealth());
+        EngineLoop.RunUntil(() => health.getHealth() >= healed - 0.01f, 300);
+        Assert.Equal(healed, health.getHealth(), 1);
+    }
 }

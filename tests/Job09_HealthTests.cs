@@ -110,7 +110,7 @@ public static class GameScene
     public static ResultsScreenHandler Results;
 
     /// <summary>The mission controller with its objective tracker and the results screen of the HUD.</summary>
-    static void BuildMissionUI()
+    internal static void BuildMissionUI()
     {
         var tracker = new GameObject("ObjectivesTracker", typeof(RectTransform));
         tracker.SetActive(false);

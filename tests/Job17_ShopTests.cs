@@ -6,7 +6,7 @@ using Xunit;
 /// <summary>Job 17: the shop — purchases through the store stand-in (unpaid), receipt checks, offers, coins for gems.</summary>
 public class Job17_ShopTests
 {
-    const string Prefix = "com.fennoren.outerpioneer.";
+    static string Prefix => ShopManager.GetProductIdPrefix();
 
     /// <summary>The shop's persistent object as a scene holds it: the SWIM-verifying store listener and its buy button.</summary>
     static ShopPurchaser StartShop<TManager>() where TManager : ShopManager

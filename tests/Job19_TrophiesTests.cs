@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Job 19: trophies — progress from the game's own events, completion, claiming, tier locks.</summary>
@@ -89,6 +91,57 @@ public class Job19_TrophiesTests
         Assert.True(coins.FinishParent.activeSelf);
         Assert.False(coins.ClaimParent.activeSelf);
         Assert.False(gems.LockedIcon.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ClaimingInTheTrophyRoomFinishesTheTrophyAndShowsItsCards()
+    {
+        GameRun.Start(GameRun.NewProfileFolder());
+        var trophies = GameData.Instance.getTrophies();
+        var coins = trophies.CollectCoins();
+        TrophyRoomPanelHandler room = null;
+        EngineLoop.Batch(() =>
+        {
+            var go = new GameObject("TrophyRoom");
+            go.SetActive(false);
+            go.AddComponent<DisableWhenInvisibleOnScroll>();
+            room = go.AddComponent<TrophyRoomPanelHandler>();
+            var template = JdPanel.Prefab<TrophyTileHandler>("TrophyTile").GetComponent<TrophyTileHandler>();
+            template.ActiveColors = new List<Color> { Color.white, Color.white, Color.white };
+            template.InactiveColors = new List<Color> { Color.gray, Color.gray, Color.gray };
+            template.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
+            room.TrophyTileTemplate = template;
+            room.scrollTo = new GameObject("Scroll", typeof(ScrollRect), typeof(ScrollToObjectHandler)).GetComponent<ScrollToObjectHandler>();
+            var reward = new GameObject("TrophyReward");
+            reward.SetActive(false);
+            room.trophyRewardPanel = reward.AddComponent<AchievementRewardPanel>();
+            var cards = new GameObject("Cards");
+            cards.SetActive(false);
+            room.trophyRewardPanel.cardsGivingPanel = cards.AddComponent<CardsGivingPanelHandler>();
+            room.trophyRewardPanel.cardsGivingPanel.SkillCardPrefab = JdPanel.Prefab<SkillCardHandler>("SkillCard");
+            JdPanel.Wire(room.trophyRewardPanel.cardsGivingPanel);
+            JdPanel.Wire(room.trophyRewardPanel);
+            room.TrophyTilesParent = new GameObject("Tiles", typeof(RectTransform)).transform;
+            room.TrophyTilesParent.SetParent(go.transform);
+            JdPanel.Wire(room);
+            room.scrollTo.GetComponent<ScrollRect>().content = room.TrophyTilesParent.GetComponent<RectTransform>();
+            for (int i = 0; i < 3; i++)
+                room.navigationBar.NavigationButtons.Add(JdPanel.Wire(new GameObject("Tier" + i, typeof(NavigationButton)).GetComponent<NavigationButton>()));
+            room.DisplayedTrophies = new List<Trophy> { trophies.ChangePlayerName, coins, trophies.TrophiesDictionary["COLLECT_GEMS"], trophies.TrophiesDictionary["TROPHY_BUY_CARDS_GOLD"] };
+            JdPanel.Wire(go.GetComponent<DisableWhenInvisibleOnScroll>()).Viewport.sizeDelta = new Vector2(5000, 1000);
+        });
+        room.gameObject.SetActive(true);
+        EngineLoop.RunFrames(2);
+        GameData.Instance.addCoins(1000, "Test");
+        var tile = room.TrophyTilesParent.GetComponentsInChildren<TrophyTileHandler>(true).Single(t => t.Trophy == coins);
+        Assert.True(tile.ClaimParent.activeSelf);
+        Assert.Equal(400, room.TrophyTilesParent.GetComponent<RectTransform>().sizeDelta.x); // four tiles: two columns of 200
+
+        tile.ClaimButtonPressed();
+        EngineLoop.RunFrames(2);
+        Assert.True(coins.IsFinished());
+        Assert.True(tile.FinishParent.activeSelf);
+        Assert.True(room.trophyRewardPanel.cardsGivingPanel.gameObject.activeSelf);
     }
 }
 

@@ -15,8 +15,18 @@ public class Job21_LiveEventsTests
     internal static int StartWithHordeTournament(string rewards = "[0,0]=100 gems;[1,9]=500 coins", string rankPoints = "", string weaponRequirement = "", string eventType = "horde", string mapConfig = "HordeLevel1")
     {
         int tid = 0;
-        StartWithSwim(() => tid = GameServer.AddTournament(GameServer.Now - 60, 3600, new[] { 1 },
-            new Dictionary<string, string> { { "group", "0" }, { "eventType", "HORDE" }, { "eventLevel", "1" } }));
+        StartWithSwim(() => tid = AddTournament());
+        SetEventResources(tid, rewards, rankPoints, weaponRequirement, eventType, mapConfig);
+        new GameObject("LeaderboardController", typeof(LeaderboardController));
+        return tid;
+    }
+
+    static int AddTournament() => GameServer.AddTournament(GameServer.Now - 60, 3600, new[] { 1 },
+        new Dictionary<string, string> { { "group", "0" }, { "eventType", "HORDE" }, { "eventLevel", "1" } });
+
+    /// <summary>The tournament's live-event config in the remote (Swrve) resources.</summary>
+    static void SetEventResources(int tid, string rewards, string rankPoints, string weaponRequirement, string eventType, string mapConfig)
+    {
         var resources = SwrveComponent.Instance.SDK.ResourceManager.UserResources;
         string prefix = "Tournament" + tid.ToString("00") + "_";
         resources["LiveEvents"] = new Swrve.SwrveResource("LiveEvents", new Dictionary<string, string> {
@@ -24,8 +34,6 @@ public class Job21_LiveEventsTests
         resources["HordeEvent1"] = new Swrve.SwrveResource("HordeEvent1", new Dictionary<string, string> {
             { "EventType", eventType }, { "EventLevel", "1" }, { "MapConfig", mapConfig }, { "EventRewards", "100 coins, 5 gems" },
             { "WeaponRequirement", weaponRequirement } });
-        new GameObject("LeaderboardController", typeof(LeaderboardController));
-        return tid;
     }
 
     /// <summary>
@@ -162,5 +170,161 @@ public class Job21_LiveEventsTests
         Assert.False(GameData.Instance.isHordeSession());
         Assert.Equal(1000f, GameData.Instance.getSessionLiveEvent().levelConfig.bossBaseHealth);
         Assert.True(GameData.Instance.GetCurrentMission().IsBossFight());
+    }
+
+    static T Ui<T>(GameObject parent, string name, bool active = true) where T : Component
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.SetActive(active);
+        go.transform.SetParent(parent.transform);
+        return typeof(T) == typeof(RectTransform) ? go.GetComponent<T>() : go.AddComponent<T>();
+    }
+
+    /// <summary>A reward bar of the HUD with two reward slots.</summary>
+    static T Bar<T>(string name) where T : RewardProgressBar
+    {
+        var bar = new GameObject(name, typeof(RectTransform)).AddComponent<T>();
+        bar.fillbar = Ui<UnityEngine.UI.Image>(bar.gameObject, "Fill");
+        for (int i = 0; i < 2; i++)
+        {
+            var slot = Ui<RectTransform>(bar.gameObject, "Reward" + i).gameObject;
+            bar.rewardContainers.Add(new RewardProgressBar.RewardContainer
+            {
+                rewardContainer = slot, rewardBG = Ui<UnityEngine.UI.Image>(slot, "Bg"), rewardIcon = Ui<UnityEngine.UI.Image>(slot, "Icon"),
+                rewardAmount = Ui<UnityEngine.UI.Text>(slot, "Amount"), archievedParticle = new GameObject("Particle"), checkmark = new GameObject("Check"),
+            });
+        }
+        return bar;
+    }
+
+    /// <summary>The horde parts of the Game scene: the horde controller with its spawner prefab, its objective,
+    /// the event timer, the HUD reward bar and the live-event results screen.</summary>
+    static LiveEventResultsScreen BuildHordeHud(bool horde = true)
+    {
+        LiveEventResultsScreen screen = null;
+        EngineLoop.Batch(() =>
+        {
+            if (!horde)
+            {
+                GameScene.BuildMissionUI();
+                new GameObject("BossFightObjective", typeof(BossFightEventObjectiveHandler));
+                Bar<BossFightEventRewardProgressBar>("BossRewards");
+                new GameObject("BossFightEventController", typeof(BossFightEventController));
+            }
+            var timer = new GameObject("LiveEventTimer", typeof(RectTransform)).AddComponent<LiveEventTimer>();
+            timer.timerText = Ui<UnityEngine.UI.Text>(timer.gameObject, "Text");
+            if (horde) GameScene.Level.rewardProgressbar = Bar<RewardProgressBar>("HudRewards");
+
+            // the screen's root stays active in the HUD; its panels start hidden
+            var go = new GameObject("LiveEventResults", typeof(RectTransform));
+            screen = go.AddComponent<LiveEventResultsScreen>();
+            go.AddComponent<PlayMusic>();
+            screen.liveEventTimer = timer;
+            screen.victoryPanel = Ui<UnityEngine.UI.Button>(go, "VictoryPanel", false).gameObject;
+            screen.victoryPanel.AddComponent<CanvasGroup>();
+            Ui<ParticleSystem>(screen.victoryPanel, "Particles");
+            screen.resultsPanel = Ui<RectTransform>(go, "ResultsPanel", false).gameObject;
+            screen.resultsScreenRewards = Bar<RewardProgressBar>("ResultsRewards");
+            screen.resultsScreenRewards.transform.SetParent(screen.resultsPanel.transform);
+            var send = go.AddComponent<LiveEventSendLeaderboardScore>();
+            send.liveEventTimer = timer;
+            // the popup's leaderboard stays asleep until the popup opens
+            send.leaderboardsResultPopup = Ui<RectTransform>(go, "LeaderboardsPopup", false).gameObject;
+            send.leaderboardHandler = Ui<LeaderboardHandler>(send.leaderboardsResultPopup, "Leaderboard");
+            send.leaderboardsTournamentOverInfo = new GameObject("TournamentOver");
+            send.continueButton = Ui<DelayedButton>(go, "Continue");
+            send.continueButtonImage = Ui<UnityEngine.UI.Image>(go, "ContinueImage");
+            send.continueButtonImageTop = Ui<UnityEngine.UI.Image>(go, "ContinueImageTop");
+            GameScene.Level.liveEventResultsScreen = screen;
+            if (horde)
+            {
+                new GameObject("HordeObjective", typeof(HordeModeObjectiveHandler));
+                var controller = new GameObject("HordeModeController").AddComponent<HordeModeController>();
+                controller.hordeSpawnerPrefab = EngineLoop.CreatePrefab("HordeSpawner").AddComponent<HordeEnemySpawner>();
+            }
+        });
+        return screen;
+    }
+
+    [Fact]
+    public void HordeEventWavesRunAndEndWithTheEventResults()
+    {
+        GameServer.Reset();
+        int tid = AddTournament();
+        LiveEvent horde = null;
+        GameScene.Build(landPlayer: true, assets: () =>
+        {
+            Job10_EnemiesTests.RegisterInfantry();
+            Resources.Load<GameObject>("Prefabs/Enemies/DesertInfantry").AddComponent<MeleeHandler>(); // its bite
+            SetEventResources(tid, "[0,0]=100 gems;[1,9]=500 coins", "[0,0]=30;[1,9]=10", "", "horde", "HordeLevel1");
+            new GameObject("LeaderboardController", typeof(LeaderboardController));
+            FetchTournaments();
+            horde = Assert.Single(LiveEventsController.Instance.getEvents(true));
+        });
+        // as playLiveEvent sets the session before the Game scene loads
+        GameData.Instance.setLiveEventEndTimestamp(horde.endTimestamp);
+        GameData.Instance.setHordeSession(horde);
+        var screen = BuildHordeHud();
+
+        // the break before the only wave (5 s + 3 s), then its 3 enemies come one by one
+        EngineLoop.RunUntil(() => Object.FindObjectsOfType<SpiderAI>().Length == 3, 400);
+        Assert.False(LevelController.Instance.GetComponent<EnemySpawner>().enabled); // only horde spawners spawn
+        var enemies = Object.FindObjectsOfType<SpiderAI>();
+        Assert.Equal(3, enemies.Length);
+        Assert.False(screen.victoryPanel.activeSelf);
+
+        foreach (var e in enemies) e.GetComponent<HealthHandler>().getHit(Vector3.zero, 1000, DamageType.TYPE_DEFAULT, GameScene.Player);
+        EngineLoop.RunFrames(5);
+
+        Assert.True(screen.victoryPanel.activeSelf);
+        Assert.False(LevelController.Instance.gameRunning);
+        Assert.Equal(1, screen.resultsScreenRewards.getNumberOfGainedRewards());
+        Assert.Equal(100, screen.resultsScreenRewards.getCoinsReward(0)); // the event's reward for wave 1 ("100 coins, 5 gems")
+
+        // the event time goes to the tournament's leaderboard, and the player's place comes back
+        var time = screen.liveEventTimer.getTime();
+        Assert.InRange(time, 1f, 30f);
+        Assert.True(EngineLoop.RunUntil(() => GameData.Instance.getLastLiveEventTournamentResult(horde.eventLevel).tournamentId == tid, 120));
+        var last = GameData.Instance.getLastLiveEventTournamentResult(horde.eventLevel);
+        Assert.Equal((int)(time * 100f), last.playerScore);
+        Assert.Equal(0, last.playerPosition);
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
+    public void BossFightEventSpawnsItsBossAndEndsWithTheEventResultsWhenItFalls()
+    {
+        GameServer.Reset();
+        int tid = AddTournament();
+        LiveEvent boss = null;
+        GameScene.Build(landPlayer: true, assets: () =>
+        {
+            var p = EngineLoop.CreatePrefab("Boss1");
+            p.layer = LayerMask.NameToLayer("Enemy");
+            p.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
+            p.AddComponent<Animator>();
+            p.AddComponent<HealthHandler>().type = HealthType.TYPE_HOSTILE;
+            new GameObject("Body", typeof(MeshRenderer)).transform.SetParent(p.transform);
+            Resources.Register("Prefabs/Bosses/Boss1", p);
+            SetEventResources(tid, "[0,0]=100 gems", "[0,0]=30", "", "bossfight", "BossFight1");
+            new GameObject("LeaderboardController", typeof(LeaderboardController));
+            FetchTournaments();
+            boss = Assert.Single(LiveEventsController.Instance.getEvents(true));
+        });
+        GameData.Instance.setLiveEventEndTimestamp(boss.endTimestamp);
+        GameData.Instance.setBossFightEventSession(boss);
+        var screen = BuildHordeHud(horde: false);
+        EngineLoop.RunFrames(3);
+
+        var spawned = Object.FindObjectOfType<BossEnemyHandler>();
+        Assert.NotNull(spawned);
+        var health = spawned.GetComponent<HealthHandler>();
+        Assert.Equal(1000, health.getMaxHealth()); // the event's boss base health
+        Assert.False(LevelController.Instance.GetComponent<EnemySpawner>().enabled);
+
+        health.getHit(Vector3.zero, 5000, DamageType.TYPE_DEFAULT, GameScene.Player);
+        Assert.True(EngineLoop.RunUntil(() => screen.victoryPanel.activeSelf, 200)); // after 3.5 s
+        Assert.Equal(2, Object.FindObjectOfType<BossFightEventRewardProgressBar>().getNumberOfGainedRewards());
+        Assert.Empty(GameScene.Faults());
     }
 }

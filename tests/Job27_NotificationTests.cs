@@ -17,15 +17,15 @@ public class Job27_NotificationTests
         EngineLoop.RunFrames(2);
         NotificationManager.CancelAll();
 
-        push.ScheduleLocalNotification(LocalPushNotificationIds.NOTIFY_CHEST, Until(12), "Space Pioneer", "Your chest is ready");
+        push.ScheduleLocalNotification(LocalPushNotificationIds.NOTIFY_CHEST, Until(12), "Chest", "Your chest is ready");
         var chest = Assert.Single(NotificationManager.Scheduled);
         Assert.Equal((int)LocalPushNotificationIds.NOTIFY_CHEST, chest.Id);
         Assert.Equal("Your chest is ready", chest.Message);
-        Assert.Equal("com.fennoren.outerpioneer.rewards", chest.ChannelId);
+        Assert.EndsWith(".rewards", chest.ChannelId);
         Assert.Equal("Rewards", chest.ChannelName);
-        Assert.Equal("Space Pioneer", chest.GroupSummary);
+        Assert.Equal("News", chest.GroupSummary);
 
-        push.ScheduleLocalNotification(LocalPushNotificationIds.NOTIFY_EVENTS, Until(3), "Space Pioneer", "At night");
+        push.ScheduleLocalNotification(LocalPushNotificationIds.NOTIFY_EVENTS, Until(3), "Events", "At night");
         Assert.Single(NotificationManager.Scheduled);
 
         Assert.False(string.IsNullOrEmpty(PlayerPrefs.GetString("ANDROIDNOTS")));

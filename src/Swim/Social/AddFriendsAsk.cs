@@ -33,7 +33,7 @@ namespace Swim.Social
 				Networks = new DataArray<SCNetworkData>(IntPtr.Zero);
 			}
 
-			NativeFriendsFunctions.AddFriends(AskID, Internal.Utils.NotNullString(Label), Callback_OnAddFriendsComplete,
+			NativeFriendsFunctions.AddFriends(AskID, Utils.NotNullString(Label), Callback_OnAddFriendsComplete,
 				accountIDs, AccountIDs.Count, Networks);
 		}
 

@@ -25,7 +25,7 @@ namespace Swim.Social
 		{
 			// All three callbacks are handed over. Each one looks the ask up by AskID and logs an
 			// error if none matches.
-			NativeCheckInFunctions.AddNetwork(AskID, NetworkType, Internal.Utils.NotNullString(NetworkID), ForceAdd, ForceReplace,
+			NativeCheckInFunctions.AddNetwork(AskID, NetworkType, Utils.NotNullString(NetworkID), ForceAdd, ForceReplace,
 				Callback_OnAddNetworkComplete,
 				Callback_OnAddNetworkFailedDuplicate,
 				Callback_OnAddNetworkFailedConflict);

@@ -71,7 +71,7 @@ namespace Swim.Social
 				Scores = new DataArray<SCAddScoreData>(IntPtr.Zero);
 			}
 
-			NativeScoreAndTournamentFunctions.AddScores(AskID, Internal.Utils.NotNullString(Label), Callback_OnAddOrSetScoreComplete, Scores);
+			NativeScoreAndTournamentFunctions.AddScores(AskID, Utils.NotNullString(Label), Callback_OnAddOrSetScoreComplete, Scores);
 		}
 
 		#endregion
@@ -86,7 +86,7 @@ namespace Swim.Social
 
 		protected override void OnExecutionStart()
 		{
-			NativeScoreAndTournamentFunctions.AddScore(AskID, Internal.Utils.NotNullString(Label), Callback_OnAddOrSetScoreComplete, BoardKey, Score);
+			NativeScoreAndTournamentFunctions.AddScore(AskID, Utils.NotNullString(Label), Callback_OnAddOrSetScoreComplete, BoardKey, Score);
 		}
 
 		#endregion
@@ -106,7 +106,7 @@ namespace Swim.Social
 				Scores = new DataArray<SCAddScoreData>(IntPtr.Zero);
 			}
 
-			NativeScoreAndTournamentFunctions.SetScores(AskID, Internal.Utils.NotNullString(Label), Callback_OnAddOrSetScoreComplete, Scores);
+			NativeScoreAndTournamentFunctions.SetScores(AskID, Utils.NotNullString(Label), Callback_OnAddOrSetScoreComplete, Scores);
 		}
 
 		#endregion
@@ -121,7 +121,7 @@ namespace Swim.Social
 
 		protected override void OnExecutionStart()
 		{
-			NativeScoreAndTournamentFunctions.SetScore(AskID, Internal.Utils.NotNullString(Label), Callback_OnAddOrSetScoreComplete, BoardKey, Score);
+			NativeScoreAndTournamentFunctions.SetScore(AskID, Utils.NotNullString(Label), Callback_OnAddOrSetScoreComplete, BoardKey, Score);
 		}
 
 		#endregion

@@ -19,7 +19,7 @@ namespace Swim.Social
 		protected override void OnExecutionStart()
 		{
 			// A null Label is passed on as a non-null string, as in the other asks.
-			NativeMessageFunctions.DeleteMessages(AskID, Internal.Utils.NotNullString(Label), Callback_OnDeleteMessagesComplete);
+			NativeMessageFunctions.DeleteMessages(AskID, Utils.NotNullString(Label), Callback_OnDeleteMessagesComplete);
 		}
 
 		internal void OnDeleteMessagesComplete(string Label, bool Succeded)

@@ -22,7 +22,7 @@ namespace Swim.Social
 		{
 			// Both strings go through NotNullString so the native side never receives null for
 			// them.
-			NativeCoreFunctions.Echo(AskID, Internal.Utils.NotNullString(Label), Callback_OnEchoComplete, Internal.Utils.NotNullString(Message));
+			NativeCoreFunctions.Echo(AskID, Utils.NotNullString(Label), Callback_OnEchoComplete, Utils.NotNullString(Message));
 		}
 
 		/// <summary>

@@ -31,7 +31,7 @@ namespace Swim.Social
 			var NamesArray = Names.ToArray();
 
 			// An empty Names list is still sent, as a zero-length array with count 0.
-			NativeConfigsAndEventsFunctions.GetConfigs(AskID, Internal.Utils.NotNullString(Label), Callback_OnGetConfigsComplete, NamesArray, NamesArray.Length);
+			NativeConfigsAndEventsFunctions.GetConfigs(AskID, Utils.NotNullString(Label), Callback_OnGetConfigsComplete, NamesArray, NamesArray.Length);
 		}
 
 		internal void OnGetConfigsComplete(string Label, DataArray<SCConfigsTypeMap> ConfigArray, bool Succeded)

@@ -20,7 +20,7 @@ namespace Swim.Social
 		protected override void OnExecutionStart()
 		{
 			// Unlike most asks, the time value comes before the callback in this argument list.
-			NativeConfigsAndEventsFunctions.GetEvents(AskID, Internal.Utils.NotNullString(Label), EndTime, Callback_OnGetEventsComplete);
+			NativeConfigsAndEventsFunctions.GetEvents(AskID, Utils.NotNullString(Label), EndTime, Callback_OnGetEventsComplete);
 		}
 
 		internal void OnGetEventsComplete(string Label, DataArray<SCEventData> EventsArray, bool Succeded)

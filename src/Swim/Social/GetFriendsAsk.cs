@@ -20,7 +20,7 @@ namespace Swim.Social
 		protected override void OnExecutionStart()
 		{
 			// A null Label becomes a non-null string before crossing into native code.
-			NativeFriendsFunctions.GetFriends(AskID, Internal.Utils.NotNullString(Label), Callback_OnGetFriendsComplete);
+			NativeFriendsFunctions.GetFriends(AskID, Utils.NotNullString(Label), Callback_OnGetFriendsComplete);
 		}
 
 		internal void OnGetFriendsComplete(string Label, DataArray<SCPlayerData> FriendsArray, bool Succeded)

@@ -19,7 +19,7 @@ namespace Swim.Social
 		protected override void OnExecutionStart()
 		{
 			// A null Label becomes a non-null string before crossing into native code.
-			NativeMessageFunctions.GetMessages(AskID, Internal.Utils.NotNullString(Label), Callback_OnGetMessagesComplete);
+			NativeMessageFunctions.GetMessages(AskID, Utils.NotNullString(Label), Callback_OnGetMessagesComplete);
 		}
 
 		internal void OnGetMessagesComplete(string Label, DataArray<SCMessage> Messages, bool Succeded)

@@ -39,12 +39,12 @@ namespace Swim.Social
 			{
 				// A single ID uses the single-package call; two or more use the array call with an
 				// explicit count.
-				NativePlayerProfileFunctions.GetPackage(AskID, Internal.Utils.NotNullString(Label), Callback_OnGetPackagesComplete, AccountIDs[0]);
+				NativePlayerProfileFunctions.GetPackage(AskID, Utils.NotNullString(Label), Callback_OnGetPackagesComplete, AccountIDs[0]);
 			}
 			else
 			{
 				var AccountsArray = AccountIDs.ToArray();
-				NativePlayerProfileFunctions.GetPackages(AskID, Internal.Utils.NotNullString(Label), Callback_OnGetPackagesComplete, AccountsArray, AccountsArray.Length);
+				NativePlayerProfileFunctions.GetPackages(AskID, Utils.NotNullString(Label), Callback_OnGetPackagesComplete, AccountsArray, AccountsArray.Length);
 			}
 		}
 

@@ -38,7 +38,7 @@ namespace Swim.Social
 			}
 
 			// Unlike GetPackagesAsk, an empty AccountIDs list is still sent, with count 0.
-			NativePlayerProfileFunctions.GetPlayerData(AskID, Internal.Utils.NotNullString(Label), Callback_OnGetPlayerDataComplete, AccountsArray, AccountIDs.Count, Networks);
+			NativePlayerProfileFunctions.GetPlayerData(AskID, Utils.NotNullString(Label), Callback_OnGetPlayerDataComplete, AccountsArray, AccountIDs.Count, Networks);
 		}
 
 		internal void OnGetPlayerDataComplete(string Label, DataArray<SCPlayerData> PlayerDataArray, bool Succeded)

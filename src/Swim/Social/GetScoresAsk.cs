@@ -28,7 +28,7 @@ namespace Swim.Social
 		{
 			// The whole collection is passed as it stands at start, so fill it before calling
 			// StartExecution.
-			NativeScoreAndTournamentFunctions.GetScores(AskID, Internal.Utils.NotNullString(Label), Callback_OnGetScoresComplete, RequestCollection);
+			NativeScoreAndTournamentFunctions.GetScores(AskID, Utils.NotNullString(Label), Callback_OnGetScoresComplete, RequestCollection);
 		}
 
 		/// <summary>

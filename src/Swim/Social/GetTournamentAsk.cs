@@ -20,7 +20,7 @@ namespace Swim.Social
 		protected override void OnExecutionStart()
 		{
 			// A null Label becomes a non-null string before crossing into native code.
-			NativeScoreAndTournamentFunctions.GetTournament(AskID, Internal.Utils.NotNullString(Label), Callback_OnGetTournament, TournamentID);
+			NativeScoreAndTournamentFunctions.GetTournament(AskID, Utils.NotNullString(Label), Callback_OnGetTournament, TournamentID);
 		}
 
 		internal void OnGetTournamentComplete(string Label, SCTournamentData Tournament, bool Succeded)

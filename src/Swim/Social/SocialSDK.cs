@@ -686,7 +686,7 @@ namespace Swim.Social
         {
             // A null username becomes a non-null string before marshalling, since the parameter
             // defaults to an empty string but callers may pass null.
-            NativeCheckInFunctions.CheckIn(Internal.Utils.NotNullString(WithUserName));
+            NativeCheckInFunctions.CheckIn(Utils.NotNullString(WithUserName));
         }
 
         /// <summary>
@@ -703,7 +703,7 @@ namespace Swim.Social
         /// </param>
         public void CheckInWithNetwork(byte NetworkTypeForCheckin = 0, string NetworkIdForCheckin = "", string WithUserName = "")
         {
-            NativeCheckInFunctions.CheckInWithNetwork(NetworkTypeForCheckin, NetworkIdForCheckin, Internal.Utils.NotNullString(WithUserName));
+            NativeCheckInFunctions.CheckInWithNetwork(NetworkTypeForCheckin, NetworkIdForCheckin, Utils.NotNullString(WithUserName));
         }
 
         /// <summary>
@@ -785,7 +785,7 @@ namespace Swim.Social
             var X = NativePlayerProfileFunctions.GetCustomData();
             var NewString = Marshal.PtrToStringAnsi(X);
 
-            return Internal.Utils.DeserializeData<T>(NewString);
+            return Utils.DeserializeData<T>(NewString);
         }
 
         #endregion

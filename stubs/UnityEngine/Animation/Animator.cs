@@ -35,16 +35,12 @@ namespace UnityEngine
 
         public Animator() { }
 
-        // The engine's name hash (CRC-32 of the UTF-8 name).
+        // A stable name hash of our own (32-bit FNV-1a over the UTF-8 name).
         public static int StringToHash(string name)
         {
-            uint crc = 0xFFFFFFFF;
-            foreach (byte by in System.Text.Encoding.UTF8.GetBytes(name ?? ""))
-            {
-                crc ^= by;
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
-            }
-            return unchecked((int)~crc);
+            uint h = 2166136261;
+            foreach (byte by in System.Text.Encoding.UTF8.GetBytes(name ?? "")) h = (h ^ by) * 16777619;
+            return unchecked((int)h);
         }
 
         public float speed { get => spd; set { Advance(); spd = value; } }

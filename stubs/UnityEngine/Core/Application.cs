@@ -76,7 +76,7 @@ namespace UnityEngine
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
         public static SystemLanguage systemLanguage => language;
         public static bool genuineCheckAvailable => false;
-        public static bool genuine => true;
+        public static bool genuine => false;
         public static string absoluteURL => "";
         public static string cloudProjectId => "";
 

@@ -1,4 +1,4 @@
-// The game's local (Android) notification helper: keeps the notifications scheduled with SendCustom until they are due or CancelAll removes them.
+// Stand-in for the Simple Android Notifications plugin (local notifications): keeps the notifications scheduled with SendCustom until they are due or CancelAll removes them.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
