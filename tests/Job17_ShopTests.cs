@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Job 17: the shop — purchases through the store stand-in (unpaid), receipt checks, offers, coins for gems.</summary>
@@ -107,5 +108,64 @@ public class Job17_ShopTests
         tile.ExchangeCurrency();
         Assert.Equal(5, GameData.Instance.getGems());
         Assert.Equal(coins + tile.ShopItem.CoinsAmount, GameData.Instance.getCoins());
+    }
+
+    [Fact]
+    public void OpeningTheShopAtGemsClosesChestDetailsAndScrollsToTheGemsTile()
+    {
+        GameRun.Start(GameRun.NewProfileFolder());
+        ShopPanelHandler panel = null;
+        ScrollRect scroll = null;
+        GameObject details = null;
+        EngineLoop.Batch(() =>
+        {
+            if (ShopManager.Instance == null) new GameObject("ShopManager", typeof(ShopManager));
+            var go = new GameObject("ShopPanel");
+            go.SetActive(false);
+            panel = go.AddComponent<ShopPanelHandler>();
+            var view = new GameObject("Scroll", typeof(RectTransform), typeof(ScrollRect));
+            view.GetComponent<RectTransform>().sizeDelta = new Vector2(400, 300);
+            scroll = view.GetComponent<ScrollRect>();
+            scroll.content = new GameObject("Content", typeof(RectTransform)).GetComponent<RectTransform>();
+            scroll.content.SetParent(view.transform, false);
+            scroll.content.sizeDelta = new Vector2(1200, 300);
+            panel.scrollHandler = view.AddComponent<ScrollToObjectHandler>();
+            panel.coinsTile = Tile(scroll.content, "CoinsTile", 600);
+            panel.hcTile = Tile(scroll.content, "GemsTile", 1000);
+            details = new GameObject("ChestDetails");
+            details.SetActive(false);
+            var chestDetails = details.AddComponent<ChestDetailsPanelHandler>();
+            chestDetails.ChestConfig = new GameObject("ChestsConfig", typeof(ChestsConfig)).GetComponent<ChestsConfig>().GetChest("FreeChest");
+            var opening = new GameObject("ChestOpening");
+            opening.SetActive(false);
+            chestDetails.ChestOpeningPanel = opening.AddComponent<ChestOpeningPanelHandler>();
+            panel.chestDetailsPanel = JdPanel.Wire(chestDetails);
+            var galacticRow = new GameObject("GalacticRow").transform; // the rate text sits in its own row
+            galacticRow.SetParent(details.transform);
+            chestDetails.GalacticCardsDropRateText.transform.SetParent(galacticRow);
+            panel.interstitialDisablingInfo = new GameObject("InterstitialInfo");
+        });
+        panel.gameObject.SetActive(true);
+        details.SetActive(true);
+        EngineLoop.RunFrames(2);
+        Assert.True(panel.interstitialDisablingInfo.activeSelf); // not a paying player
+        Assert.True(details.activeSelf);
+
+        panel.OpenShop(GameCurrency.GEMS);
+        Assert.False(details.activeSelf);
+        EngineLoop.RunFrames(30); // the scroll tween takes half a second
+        Assert.Equal(1f, scroll.horizontalNormalizedPosition, 2); // (1000 - 400/2) / (1200 - 400)
+
+        panel.OpenShop(GameCurrency.COINS);
+        EngineLoop.RunFrames(30);
+        Assert.Equal(0.5f, scroll.horizontalNormalizedPosition, 2);
+    }
+
+    static RectTransform Tile(RectTransform content, string name, float x)
+    {
+        var tile = new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
+        tile.SetParent(content, false);
+        tile.anchoredPosition = new Vector2(x, 0);
+        return tile;
     }
 }

@@ -197,9 +197,10 @@ public class Job21_LiveEventsTests
         return bar;
     }
 
-    /// <summary>The horde parts of the Game scene: the horde controller with its spawner prefab, its objective,
-    /// the event timer, the HUD reward bar and the live-event results screen.</summary>
-    static LiveEventResultsScreen BuildHordeHud(bool horde = true)
+    /// <summary>The live-event parts of the Game scene: the horde controller with its spawner prefab (or the
+    /// boss-fight controller with the mission UI), its objective, the event timer, the HUD reward bar and
+    /// the live-event results screen.</summary>
+    static LiveEventResultsScreen BuildEventHud(bool horde = true)
     {
         LiveEventResultsScreen screen = null;
         EngineLoop.Batch(() =>
@@ -264,7 +265,7 @@ public class Job21_LiveEventsTests
         // as playLiveEvent sets the session before the Game scene loads
         GameData.Instance.setLiveEventEndTimestamp(horde.endTimestamp);
         GameData.Instance.setHordeSession(horde);
-        var screen = BuildHordeHud();
+        var screen = BuildEventHud();
 
         // the break before the only wave (5 s + 3 s), then its 3 enemies come one by one
         EngineLoop.RunUntil(() => Object.FindObjectsOfType<SpiderAI>().Length == 3, 400);
@@ -289,6 +290,7 @@ public class Job21_LiveEventsTests
         Assert.Equal((int)(time * 100f), last.playerScore);
         Assert.Equal(0, last.playerPosition);
         Assert.Empty(GameScene.Faults());
+        screen.gameObject.SetActive(false); // closed while the game data still lives (the next start's reset tears all down at once)
     }
 
     [Fact]
@@ -306,6 +308,9 @@ public class Job21_LiveEventsTests
             p.AddComponent<HealthHandler>().type = HealthType.TYPE_HOSTILE;
             new GameObject("Body", typeof(MeshRenderer)).transform.SetParent(p.transform);
             Resources.Register("Prefabs/Bosses/Boss1", p);
+            var aura = EngineLoop.CreatePrefab("BossAura");
+            aura.AddComponent<ParticleSystem>();
+            Resources.Register("Effects/Particles/VFX_Boss_MagicAura_A", aura);
             SetEventResources(tid, "[0,0]=100 gems", "[0,0]=30", "", "bossfight", "BossFight1");
             new GameObject("LeaderboardController", typeof(LeaderboardController));
             FetchTournaments();
@@ -313,18 +318,19 @@ public class Job21_LiveEventsTests
         });
         GameData.Instance.setLiveEventEndTimestamp(boss.endTimestamp);
         GameData.Instance.setBossFightEventSession(boss);
-        var screen = BuildHordeHud(horde: false);
+        var screen = BuildEventHud(horde: false);
         EngineLoop.RunFrames(3);
 
         var spawned = Object.FindObjectOfType<BossEnemyHandler>();
         Assert.NotNull(spawned);
         var health = spawned.GetComponent<HealthHandler>();
-        Assert.Equal(1000, health.getMaxHealth()); // the event's boss base health
+        Assert.Equal((int)(1000 * boss.difficultyHealthMultiplier), health.getMaxHealth()); // the event's boss base health
         Assert.False(LevelController.Instance.GetComponent<EnemySpawner>().enabled);
 
         health.getHit(Vector3.zero, 5000, DamageType.TYPE_DEFAULT, GameScene.Player);
         Assert.True(EngineLoop.RunUntil(() => screen.victoryPanel.activeSelf, 200)); // after 3.5 s
         Assert.Equal(2, Object.FindObjectOfType<BossFightEventRewardProgressBar>().getNumberOfGainedRewards());
         Assert.Empty(GameScene.Faults());
+        screen.gameObject.SetActive(false); // closed while the game data still lives (the next start's reset tears all down at once)
     }
 }

@@ -6,7 +6,6 @@ namespace GoogleMobileAds.Api.Mediation
 {
     public abstract class MediationExtras
     {
-        public Dictionary<string, string> Extras { get; } = new Dictionary<string, string>();
     }
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for the game's SWIM server behind the social SDK: players, networks, friends, profiles, scores, tournaments, messages, configs, events and redis, kept in memory for the process.
+// Stand-in for the game's SWIM server behind the social SDK: players, networks, friends, profiles, scores, tournaments, messages and redis (no configs or events are set), kept in memory for the process.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,8 +18,6 @@ namespace Swim.Social.Internal
             /// <summary>Non-durable messages waiting to be pushed to the player's live session.</summary>
             public readonly List<NativeMessage> Live = new List<NativeMessage>();
             public int FetchedMessages;
-            public bool Banned;
-            public string BanName, BanText, BanOther;
             /// <summary>Device holding the player's session; another device checking in takes it over.</summary>
             public int SessionDevice;
         }
@@ -60,24 +58,16 @@ namespace Swim.Social.Internal
         static readonly Dictionary<string, int> deviceIds = new Dictionary<string, int>();
         static readonly Dictionary<uint, Dictionary<uint, Entry>> boards = new Dictionary<uint, Dictionary<uint, Entry>>();
         static readonly List<Tournament> tournaments = new List<Tournament>();
-        static readonly Dictionary<string, string> configs = new Dictionary<string, string>();
-        static readonly List<NativeEvent> events = new List<NativeEvent>();
         static readonly Dictionary<int, Dictionary<string, object>> redis = new Dictionary<int, Dictionary<string, object>>();
         static uint nextAccountId, nextBoardKey;
-        static int nextRoomId, nextTournamentId, nextEventId;
+        static int nextRoomId, nextTournamentId;
         static long scoreSequence;
 
         #region Stand-in switches (host and tests)
         /// <summary>False makes every connection attempt fail, as an unreachable server would.</summary>
         public static bool Reachable = true;
-        /// <summary>Lowest game version allowed to connect; older versions get the version-too-old error.</summary>
-        public static string RequiredVersion;
-        public static bool InMaintenance;
-        public static string MaintenanceMessage;
-        public static long MaintenanceEndTime;
         /// <summary>Shifts the server clock, so tests can move past a tournament's end.</summary>
         public static long TimeOffsetSeconds;
-        public static readonly List<string> ProfaneWords = new List<string>();
 
         public static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds() + TimeOffsetSeconds; } }
 
@@ -93,9 +83,9 @@ namespace Swim.Social.Internal
         static void Clear()
         {
             players.Clear(); deviceAccounts.Clear(); deviceIds.Clear(); boards.Clear(); tournaments.Clear();
-            configs.Clear(); events.Clear(); redis.Clear(); ProfaneWords.Clear();
-            nextAccountId = 1; nextBoardKey = 100000; nextRoomId = 1; nextTournamentId = 1; nextEventId = 1; scoreSequence = 0;
-            Reachable = true; RequiredVersion = null; InMaintenance = false; MaintenanceMessage = null; MaintenanceEndTime = 0;
+            redis.Clear();
+            nextAccountId = 1; nextBoardKey = 100000; nextRoomId = 1; nextTournamentId = 1; scoreSequence = 0;
+            Reachable = true;
             TimeOffsetSeconds = 0;
         }
 
@@ -113,13 +103,6 @@ namespace Swim.Social.Internal
         }
 
         public static IEnumerable<Player> Players { get { return players.Values; } }
-
-        public static void Ban(uint AccountId, string ReasonName, string ReasonText, string ReasonOther)
-        {
-            var P = FindPlayer(AccountId);
-            if (P == null) return;
-            P.Banned = true; P.BanName = ReasonName; P.BanText = ReasonText; P.BanOther = ReasonOther;
-        }
 
         /// <summary>Another device checks in to the account, taking its session over.</summary>
         public static void CheckInFromAnotherDevice(uint AccountId, string DeviceKey)
@@ -141,15 +124,6 @@ namespace Swim.Social.Internal
         }
 
         public static IEnumerable<Tournament> Tournaments { get { return tournaments; } }
-
-        public static void SetConfig(string Name, string Value) { configs[Name] = Value; }
-
-        public static int AddEvent(string Name, long StartTime, long EndTime, string Data)
-        {
-            var E = new NativeEvent { Id = nextEventId++, Name = Name, StartTime = StartTime, EndTime = EndTime, Data = Data };
-            events.Add(E);
-            return E.Id;
-        }
 
         /// <summary>A message from the server itself (sender 0), as the game's back office sends.</summary>
         public static void PostMessage(uint AccountId, string Topic, string Body, bool IsDurable)
@@ -196,11 +170,8 @@ namespace Swim.Social.Internal
 
         static Player Bind(Player P, string DeviceKey)
         {
-            if (!P.Banned)
-            {
-                deviceAccounts[DeviceKey] = P.AccountId;
-                P.SessionDevice = DeviceId(DeviceKey);
-            }
+            deviceAccounts[DeviceKey] = P.AccountId;
+            P.SessionDevice = DeviceId(DeviceKey);
             return P;
         }
 
@@ -357,23 +328,11 @@ namespace Swim.Social.Internal
         #endregion
 
         #region Configs, events, redis
-        internal static IEnumerable<NativeConfig> Configs(string[] Names)
-        {
-            foreach (var Name in Names ?? new string[0])
-            {
-                string Value;
-                if (Name != null && configs.TryGetValue(Name, out Value))
-                    yield return new NativeConfig { Name = Name, Value = Value };
-            }
-        }
+        /// <summary>No configs are set on this server: every name asked for is unknown.</summary>
+        internal static IEnumerable<NativeConfig> Configs(string[] Names) { return Enumerable.Empty<NativeConfig>(); }
 
-        /// <summary>Events still running now that start before EndTime.</summary>
-        internal static IEnumerable<NativeEvent> Events(long EndTime)
-        {
-            long Time = Now;
-            return events.Where(E => E.EndTime > Time && E.StartTime <= EndTime)
-                .Select(E => new NativeEvent { Id = E.Id, Name = E.Name, Data = E.Data, StartTime = E.StartTime, EndTime = E.EndTime }).ToList();
-        }
+        /// <summary>No events are scheduled on this server.</summary>
+        internal static IEnumerable<NativeEvent> Events(long EndTime) { return Enumerable.Empty<NativeEvent>(); }
 
         /// <summary>The few redis commands the game sends; an unknown command or a wrong type answers error code 1.</summary>
         internal static string[] Redis(int RedisId, string Command, string Key, string[] Arguments, out int ErrorCode)
@@ -426,32 +385,5 @@ namespace Swim.Social.Internal
             return new string[0];
         }
         #endregion
-
-        internal static bool VersionTooOld(string GameVersion)
-        {
-            if (string.IsNullOrEmpty(RequiredVersion)) return false;
-            Version Have, Need;
-            if (Version.TryParse(GameVersion, out Have) && Version.TryParse(RequiredVersion, out Need))
-                return Have < Need;
-            return string.CompareOrdinal(GameVersion ?? string.Empty, RequiredVersion) < 0;
-        }
-
-        /// <summary>Words of ProfaneWords in the text are starred out, case-insensitively.</summary>
-        internal static bool Censor(string Text, out string Censored)
-        {
-            Censored = Text ?? string.Empty;
-            bool Found = false;
-            foreach (var Word in ProfaneWords)
-            {
-                if (string.IsNullOrEmpty(Word)) continue;
-                int At;
-                while ((At = Censored.IndexOf(Word, StringComparison.OrdinalIgnoreCase)) >= 0)
-                {
-                    Censored = Censored.Substring(0, At) + new string('*', Word.Length) + Censored.Substring(At + Word.Length);
-                    Found = true;
-                }
-            }
-            return Found;
-        }
     }
 }

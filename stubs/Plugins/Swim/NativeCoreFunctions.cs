@@ -40,10 +40,8 @@ namespace Swim.Social.Internal
         public static void SetCriticalErrorsDelegates(ErrorVersionTooOldDelegate VersionTooOld, ErrorMaintenanceModeDelegate Maintenance,
             ErrorCheckInFromAnotherDeviceDelegate CheckInFromAnotherDevice, ErrorPlayerBanned PlayerBanned)
         {
-            NativePlugin.OnVersionTooOld = VersionTooOld;
-            NativePlugin.OnMaintenance = Maintenance;
+            // Only another device's check-in can happen here; no version limit, maintenance or ban is set.
             NativePlugin.OnAnotherDevice = CheckInFromAnotherDevice;
-            NativePlugin.OnBanned = PlayerBanned;
         }
 
         public static void SetJavaActivity(IntPtr Activity) { }
@@ -93,14 +91,12 @@ namespace Swim.Social.Internal
             NativePlugin.Ask(Ok => Callback(AskID, Label, Ok ? Message : string.Empty, Ok));
         }
 
-        /// <summary>Result 0 is clean, 1 means words of the server's list were starred out.</summary>
+        /// <summary>The server keeps no word list here: every text comes back clean (0) and unchanged.</summary>
         public static void ProfanityCheck(uint AskID, string Label, ProfanityCheckDelegate Callback, string StringToCheck, string LanguageCode)
         {
             NativePlugin.Ask(Ok =>
             {
-                string Censored;
-                bool Found = GameServer.Censor(StringToCheck, out Censored);
-                Callback(AskID, Label, Found ? 1 : 0, Ok ? Censored : string.Empty, Ok);
+                Callback(AskID, Label, 0, Ok ? StringToCheck ?? string.Empty : string.Empty, Ok);
             });
         }
     }

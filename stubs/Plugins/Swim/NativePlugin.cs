@@ -21,7 +21,7 @@ namespace Swim.Social.Internal
 
         public const int CheckInComplete = 0, CheckInFailed = 1;
 
-        public const int NoError = 0, VersionTooOld = 1, Maintenance = 2, CheckInFromAnotherDevice = 3, PlayerBanned = 4;
+        public const int NoError = 0, CheckInFromAnotherDevice = 3;
 
         public const int LogError = 1, LogWarning = 2, LogInfo = 3;
     }
@@ -34,10 +34,7 @@ namespace Swim.Social.Internal
         public static NativeSettings Settings;
         public static NativeCoreFunctions.ConnectionStateChangedDelegate OnState;
         public static NativeCoreFunctions.SocialEventDelegate OnEvent;
-        public static NativeCoreFunctions.ErrorVersionTooOldDelegate OnVersionTooOld;
-        public static NativeCoreFunctions.ErrorMaintenanceModeDelegate OnMaintenance;
         public static NativeCoreFunctions.ErrorCheckInFromAnotherDeviceDelegate OnAnotherDevice;
-        public static NativeCoreFunctions.ErrorPlayerBanned OnBanned;
         public static NativeMessageFunctions.OnGetMessagesListenerCompleteDelegate OnMessage;
         public static NativeLogFunctions.LogDelegate OnLog;
         public static readonly List<Delegate> FriendListeners = new List<Delegate>();
@@ -70,8 +67,8 @@ namespace Swim.Social.Internal
 
         public static void Reset()
         {
-            Settings = null; OnState = null; OnEvent = null; OnVersionTooOld = null; OnMaintenance = null; OnAnotherDevice = null;
-            OnBanned = null; OnMessage = null; OnLog = null; FriendListeners.Clear(); LogLevel = 0;
+            Settings = null; OnState = null; OnEvent = null; OnAnotherDevice = null;
+            OnMessage = null; OnLog = null; FriendListeners.Clear(); LogLevel = 0;
             State = Codes.Disconnected; CriticalError = Codes.NoError; TimeActual = false; AccountId = 0;
             UserName = string.Empty; CustomData = string.Empty; DeviceId = 0; StateTime = Wait = ConnectingTime = 0;
             QuickLeft = QuickReconnects; ReconnectAttempts = 0; started = checkInAfterConnection = background = false;
@@ -311,16 +308,6 @@ namespace Swim.Social.Internal
                 }
                 return;
             }
-            if (GameServer.VersionTooOld(Settings.GameVersion))
-            {
-                RaiseCritical(Codes.VersionTooOld, () => { if (OnVersionTooOld != null) OnVersionTooOld(GameServer.RequiredVersion); });
-                return;
-            }
-            if (GameServer.InMaintenance)
-            {
-                RaiseCritical(Codes.Maintenance, () => { if (OnMaintenance != null) OnMaintenance(GameServer.MaintenanceMessage, GameServer.MaintenanceEndTime, GameServer.Now); });
-                return;
-            }
             DeviceId = GameServer.DeviceId(DeviceKey);
             TimeActual = true;
             ReconnectAttempts = 0;
@@ -376,9 +363,7 @@ namespace Swim.Social.Internal
                         break;
                     }
                     var Me = Player;
-                    if (Me != null && Me.Banned)
-                        RaiseCritical(Codes.PlayerBanned, () => { if (OnBanned != null) OnBanned(Me.BanName, Me.BanText, Me.BanOther, (int)Me.AccountId); });
-                    else if (Me != null && Me.SessionDevice != DeviceId)
+                    if (Me != null && Me.SessionDevice != DeviceId)
                     {
                         int Other = Me.SessionDevice;
                         RaiseCritical(Codes.CheckInFromAnotherDevice, () => { if (OnAnotherDevice != null) OnAnotherDevice(Other); });
@@ -465,18 +450,12 @@ namespace Swim.Social.Internal
                 SocialEvent(Codes.CheckInFailed);
                 return;
             }
-            if (!P.Banned) P.SessionDevice = DeviceId;
+            P.SessionDevice = DeviceId;
             Finish(P);
         }
 
         static void Finish(GameServer.Player P)
         {
-            if (P.Banned)
-            {
-                SocialEvent(Codes.CheckInFailed);
-                RaiseCritical(Codes.PlayerBanned, () => { if (OnBanned != null) OnBanned(P.BanName, P.BanText, P.BanOther, (int)P.AccountId); });
-                return;
-            }
             AccountId = P.AccountId;
             UserName = P.Name;
             CustomData = P.CustomData;

@@ -14,7 +14,6 @@ namespace Swrve
         public string UserId;
         public bool PushNotificationEnabled;
         public HashSet<string> PushNotificationEvents = new HashSet<string>();
-        public ISwrvePushNotificationListener PushNotificationListener;
     }
 
     public class SwrveEvent

@@ -66,9 +66,7 @@ namespace UnityEngine
         }
         public float GetFloat(string name) => Get(name, Kind.Float, false)?.f ?? 0f;
         public void SetBool(string name, bool value) => Get(name, Kind.Bool, true).b = value;
-        public bool GetBool(string name) => Get(name, Kind.Bool, false)?.b ?? false;
         public void SetInteger(string name, int value) => Get(name, Kind.Int, true).i = value;
-        public int GetInteger(string name) => Get(name, Kind.Int, false)?.i ?? 0;
         // With no state machine to consume it, a trigger stays set.
         public void SetTrigger(string name) => Get(name, Kind.Trigger, true).b = true;
 

@@ -12,8 +12,6 @@ namespace UnityEngine
     }
     public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-    public enum ApplicationInstallMode { Unknown, Store, DeveloperBuild, Adhoc, Enterprise, Editor }
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
     public enum SystemLanguage
     {
         Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7, Danish = 8,
@@ -35,50 +33,25 @@ namespace UnityEngine
         static SystemLanguage language = SystemLanguage.English;
 
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
         public static event Action quitting;
-        public static event Func<bool> wantsToQuit;
-        public static event Action<bool> focusChanged;
-        public static event Action lowMemory;
 
         /// <summary>Stand-in API: sets the folder returned by persistentDataPath (PlayerPrefs live there too).</summary>
         public static void SetPersistentDataPath(string path) { persistentPath = path; PlayerPrefs.Reload(); }
-        /// <summary>Stand-in API: sets the platform the game sees (default Android).</summary>
-        public static void SetPlatform(RuntimePlatform p) => currentPlatform = p;
         /// <summary>Stand-in API: sets the reachability the game sees (default local network).</summary>
         public static void SetInternetReachability(NetworkReachability r) => reachability = r;
-        /// <summary>Stand-in API: sets the system language the game sees (default English).</summary>
-        public static void SetSystemLanguage(SystemLanguage l) => language = l;
 
         public static string persistentDataPath { get { Directory.CreateDirectory(persistentPath); return persistentPath; } }
         internal static string PersistentPathRaw => persistentPath;
-        public static string temporaryCachePath { get { var p = Path.Combine(persistentPath, "cache"); Directory.CreateDirectory(p); return p; } }
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static RuntimePlatform platform => currentPlatform;
-        public static bool isEditor => false;
-        public static bool isPlaying => true;
-        public static bool isFocused => true;
-        public static bool isBatchMode => true;
-        public static bool isMobilePlatform => currentPlatform == RuntimePlatform.Android || currentPlatform == RuntimePlatform.IPhonePlayer;
-        public static bool isConsolePlatform => false;
         public static string version { get; set; } = "1.0.0";
-        public static string unityVersion => "2019.4.0f1";
         public static string identifier { get; set; } = "com.game.standin";
-        public static string bundleIdentifier => identifier;
-        public static string productName { get; set; } = "Game";
-        public static string companyName { get; set; } = "Company";
-        public static string installerName => "com.android.vending";
-        public static ApplicationInstallMode installMode => ApplicationInstallMode.Store;
         public static NetworkReachability internetReachability => reachability;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
         public static SystemLanguage systemLanguage => language;
         public static bool genuineCheckAvailable => false;
         public static bool genuine => false;
-        public static string absoluteURL => "";
-        public static string cloudProjectId => "";
 
         public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback callback) => false;
 
@@ -86,16 +59,16 @@ namespace UnityEngine
         public static void Quit(int exitCode) => EngineLoop.Quit();
         internal static void RaiseQuitting()
         {
-            try { wantsToQuit?.Invoke(); quitting?.Invoke(); } catch (Exception e) { Engine.ReportException(e); }
+            try { quitting?.Invoke(); } catch (Exception e) { Engine.ReportException(e); }
         }
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            var a = logMessageReceived; var b = logMessageReceivedThreaded;
-            if (a == null && b == null || inLog) return;
+            var a = logMessageReceived;
+            if (a == null || inLog) return;
             inLog = true;
-            try { a?.Invoke(condition, stackTrace, type); b?.Invoke(condition, stackTrace, type); }
+            try { a(condition, stackTrace, type); }
             catch (Exception e) { Console.WriteLine("Exception in log callback: " + e); }
             finally { inLog = false; }
         }

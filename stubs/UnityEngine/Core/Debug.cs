@@ -3,36 +3,9 @@ using System;
 
 namespace UnityEngine
 {
-    public interface ILogger
-    {
-        bool logEnabled { get; set; }
-        LogType filterLogType { get; set; }
-        void Log(object message);
-        void Log(LogType logType, object message);
-        void LogWarning(string tag, object message);
-        void LogError(string tag, object message);
-        void LogException(Exception exception);
-    }
-
-    public class Logger : ILogger
-    {
-        public bool logEnabled { get; set; } = true;
-        public LogType filterLogType { get; set; } = LogType.Log;
-        public void Log(object message) => Log(LogType.Log, message);
-        public void Log(LogType logType, object message) { if (logEnabled) Debug.Write(logType, message); }
-        public void Log(string tag, object message) => Log(LogType.Log, tag + ": " + message);
-        public void LogWarning(string tag, object message) => Log(LogType.Warning, tag + ": " + message);
-        public void LogError(string tag, object message) => Log(LogType.Error, tag + ": " + message);
-        public void LogException(Exception exception) { if (logEnabled) Debug.LogException(exception); }
-        public void LogFormat(LogType logType, string format, params object[] args) => Log(logType, string.Format(format, args));
-    }
-
     public static class Debug
     {
-        public static ILogger unityLogger { get; } = new Logger();
-        public static ILogger logger => unityLogger;
         public static bool isDebugBuild => true;
-        public static bool developerConsoleVisible { get; set; }
 
         internal static void Write(LogType type, object message)
         {
@@ -61,12 +34,10 @@ namespace UnityEngine
             Console.WriteLine("[Exception] " + exception);
             Application.RaiseLog(text, exception?.StackTrace ?? "", LogType.Exception);
         }
-        public static void LogAssertion(object message) => Write(LogType.Assert, message);
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
         public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message); }
         public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, message); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Write(LogType.Assert, string.Format(format, args)); }
 
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
@@ -76,7 +47,5 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
-        public static void Break() { }
-        public static void ClearDeveloperConsole() { }
     }
 }

@@ -235,7 +235,8 @@ namespace UnityEngine
                 if (co.done) return;
                 if (!moved) { co.stack.Pop(); continue; }
                 var y = e.Current;
-                if (y is IEnumerator inner) { co.stack.Push(inner); continue; }
+                // a CustomYieldInstruction is waited on from the next frame, as the engine does; another IEnumerator runs nested
+                if (y is IEnumerator inner && !(y is CustomYieldInstruction)) { co.stack.Push(inner); continue; }
                 co.wait = y;
                 co.yieldFrame = Time.frameCount;
                 co.yieldPhase = phase;

@@ -48,7 +48,6 @@ namespace UnityEngine
             active = value;
             Engine.RefreshTree(this);
         }
-        [Obsolete] public void SetActiveRecursively(bool state) { foreach (var g in Engine.Tree(this)) g.SetActive(state); }
 
         // ---- components ----
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -139,7 +138,6 @@ namespace UnityEngine
         }
         public static GameObject FindWithTag(string tag) => LiveActive().FirstOrDefault(g => g.tagName == tag);
         public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => LiveActive().Where(g => g.tagName == tag).ToArray();
 
         // ---- messages ----
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);

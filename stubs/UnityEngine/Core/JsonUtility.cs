@@ -255,7 +255,8 @@ namespace UnityEngine
                     return true;
                 }
                 if (!(n is JsonObject o)) return false;
-                var target = existing ?? NewInstance(t);
+                var target = existing;
+                if (target == null) { target = NewInstance(t); InitSerializedDefaults(target); }
                 Fill(target, o);
                 value = target;
                 return true;

@@ -33,11 +33,6 @@ namespace UnityEngine
             get { var r = AnchorReference; var l = localPosition; return new Vector2(l.x - r.x, l.y - r.y); }
             set { var r = AnchorReference; localPosition = new Vector3(value.x + r.x, value.y + r.y, localPosition.z); }
         }
-        public Vector3 anchoredPosition3D
-        {
-            get { var a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); var l = localPosition; localPosition = new Vector3(l.x, l.y, value.z); }
-        }
         public Rect rect
         {
             get
@@ -77,16 +72,6 @@ namespace UnityEngine
             else size.y = s - pr.height * (aMax.y - aMin.y);
             hasChanged = true;
         }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float s)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float a = end ? 1f : 0f;
-            var ap = anchoredPosition;
-            if (axis == 0) { aMin.x = aMax.x = a; size.x = s; ap.x = end ? -inset - s * (1f - piv.x) : inset + s * piv.x; }
-            else { aMin.y = aMax.y = a; size.y = s; ap.y = end ? -inset - s * (1f - piv.y) : inset + s * piv.y; }
-            anchoredPosition = ap;
-        }
         public void GetLocalCorners(Vector3[] corners)
         {
             var r = rect;
@@ -100,7 +85,6 @@ namespace UnityEngine
             GetLocalCorners(corners);
             for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
         }
-        public void ForceUpdateRectTransforms() { }
 
         internal void CopyRect(RectTransform o) { aMin = o.aMin; aMax = o.aMax; piv = o.piv; size = o.size; }
     }

@@ -229,6 +229,5 @@ namespace UnityEngine
             op.Start();
             return op;
         }
-        public static void UnloadAsset(Object assetToUnload) { }
     }
 }

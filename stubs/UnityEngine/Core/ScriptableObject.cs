@@ -10,13 +10,6 @@ namespace UnityEngine
         public ScriptableObject() { }
 
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
-                foreach (var t in a.GetTypes())
-                    if (t.Name == className && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-            return null;
-        }
         public static ScriptableObject CreateInstance(Type type) => Make(type, null);
 
         internal static ScriptableObject Make(Type type, Action<ScriptableObject> fill)
@@ -30,7 +23,6 @@ namespace UnityEngine
             Engine.Call(so, "OnEnable");
             return so;
         }
-        public void SetDirty() { }
     }
 
     public class TextAsset : Object
@@ -42,7 +34,6 @@ namespace UnityEngine
         internal TextAsset(byte[] bytes) { data = bytes ?? new byte[0]; }
         public string text => cached ??= DecodeText(data);
         public byte[] bytes => data;
-        public long dataSize => data.LongLength;
         public override string ToString() => text;
         static string DecodeText(byte[] b)
         {

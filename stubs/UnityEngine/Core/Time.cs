@@ -15,19 +15,13 @@ namespace UnityEngine
         public static float timeScale { get => scale; set => scale = Math.Max(0f, value); }
         public static float unscaledDeltaTime => unscaledDelta;
         public static float unscaledTime => (float)unscaled;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime => (float)fixedT;
-        public static float fixedUnscaledTime => (float)fixedT;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float realtimeSinceStartup => (float)unscaled;
-        public static double realtimeSinceStartupAsDouble => unscaled;
-        public static double timeAsDouble => inFixed ? fixedT : scaledTime;
         public static float timeSinceLevelLoad => (float)(scaledTime - levelLoad);
         public static float smoothDeltaTime => smooth;
         public static int frameCount { get; private set; }
-        public static bool inFixedTimeStep => inFixed;
-        public static int captureFramerate { get; set; }
 
         internal static void BeginFrame(float step)
         {

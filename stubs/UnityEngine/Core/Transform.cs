@@ -47,7 +47,6 @@ namespace UnityEngine
             Engine.RefreshTree(go);
         }
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null, true); }
         public int GetSiblingIndex() => parentTr != null ? parentTr.children.IndexOf(this) : Engine.RootIndex(go);
         public void SetSiblingIndex(int index)
         {
@@ -56,7 +55,6 @@ namespace UnityEngine
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentTr) if (t == p) return true; return false; }
         public Transform Find(string n)
         {
             if (n == null) return null;
@@ -72,7 +70,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) => Find(n);
 
         // ---- local ----
         public Vector3 localPosition { get => lpos; set { lpos = value; Changed(); } }
@@ -98,7 +95,6 @@ namespace UnityEngine
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
 
         public Matrix4x4 localToWorldMatrix => parentTr == null ? Matrix4x4.TRS(lpos, lrot, lscale) : parentTr.localToWorldMatrix * Matrix4x4.TRS(lpos, lrot, lscale);
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -117,8 +113,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 
         // ---- motion ----
         public void Translate(Vector3 t) => Translate(t, Space.Self);
@@ -155,7 +149,6 @@ namespace UnityEngine
             var d = worldPosition - position;
             if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, worldUp);
         }
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
 
         internal void CopyLocal(Transform from) { lpos = from.lpos; lrot = from.lrot; lscale = from.lscale; }
         internal void SwapIn(Transform old)

@@ -10,15 +10,8 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDestroy() { }
         protected virtual void OnValidate() { }
         protected virtual void Reset() { }
-        protected virtual void OnRectTransformDimensionsChange() { }
-        protected virtual void OnBeforeTransformParentChanged() { }
-        protected virtual void OnTransformParentChanged() { }
-        protected virtual void OnDidApplyAnimationProperties() { }
-        protected virtual void OnCanvasGroupChanged() { }
-        protected virtual void OnCanvasHierarchyChanged() { }
 
         /// <summary>True while the component is enabled and its object is active in the hierarchy.</summary>
         public virtual bool IsActive() { return this != null && enabled && gameObject != null && gameObject.activeInHierarchy; }
-        public bool IsDestroyed() { return this == null; }
     }
 }

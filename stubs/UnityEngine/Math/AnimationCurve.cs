@@ -47,8 +47,6 @@ namespace UnityEngine
             int i = 0; while (i < l.Count && l[i].time < key.time) i++;
             l.Insert(i, key); m_Curve = l.ToArray(); return i;
         }
-        public int MoveKey(int index, Keyframe key) { RemoveKey(index); return AddKey(key); }
-        public void RemoveKey(int index) { var l = new List<Keyframe>(m_Curve); l.RemoveAt(index); m_Curve = l.ToArray(); }
 
         public float Evaluate(float t)
         {
@@ -82,11 +80,6 @@ namespace UnityEngine
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
             float tan = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tan), new Keyframe(timeEnd, valueEnd, tan, 0f));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
     }
 }

@@ -18,12 +18,6 @@ namespace UnityEngine
         public int value { get => m_Bits; set => m_Bits = value; }
         public static implicit operator int(LayerMask m) => m.m_Bits;
         public static implicit operator LayerMask(int i) => new LayerMask { m_Bits = i };
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
         public static int NameToLayer(string layerName) { for (int i = 0; i < 32; i++) if (names[i] == layerName) return i; return -1; }
-        public static int GetMask(params string[] layerNames)
-        {
-            int m = 0; foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
-            return m;
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Input, Touch and TouchPhase: no device here; the host or a test presses keys, buttons and mouse buttons, sets axes, moves the mouse and sets touches through the Set* calls.
+// Stand-in for the Unity engine's Input, Touch and TouchPhase: no device here; the host or a test presses keys and sets touches through the Set* calls; mouse buttons, buttons and axes stay at rest.
 using System;
 using System.Collections.Generic;
 
@@ -19,7 +19,6 @@ namespace UnityEngine
         // Per key or mouse button: held now, the frame it went down, the frame it went up.
         sealed class KeyState { public bool held; public int downFrame = -1, upFrame = -1; }
         static readonly Dictionary<string, KeyState> keys = new Dictionary<string, KeyState>();
-        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         static Touch[] touchList = new Touch[0];
 
         static bool Held(string name) => keys.TryGetValue(name, out var s) && s.held;
@@ -62,14 +61,10 @@ namespace UnityEngine
         /// Presses or releases a key; GetKeyDown/GetKeyUp answer true during the frame of the change.
         public static void SetKey(KeyCode key, bool pressed) => Press(Name(key), pressed);
         public static void SetKey(string key, bool pressed) => Press(Name(key), pressed);
-        public static void SetMouseButton(int button, bool pressed) => Press(Mouse(button), pressed);
-        public static void SetButton(string buttonName, bool pressed) => Press(Button(buttonName), pressed);
-        public static void SetAxis(string axisName, float value) => axes[axisName] = Mathf.Clamp(value, -1f, 1f);
-        public static void SetMousePosition(Vector3 position) => mousePosition = position;
         /// The touches reported from now on (each keeps the phase given until set again).
         public static void SetTouches(params Touch[] touches) => touchList = touches != null ? (Touch[])touches.Clone() : new Touch[0];
         /// Releases everything.
-        public static void ResetAll() { keys.Clear(); axes.Clear(); touchList = new Touch[0]; mousePosition = Vector3.zero; }
+        public static void ResetAll() { keys.Clear(); touchList = new Touch[0]; mousePosition = Vector3.zero; }
 
         // ---- engine API ----
         public static bool GetKey(KeyCode key) => Held(Name(key));
@@ -80,7 +75,7 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => Down(Mouse(button));
         public static bool GetMouseButtonUp(int button) => Up(Mouse(button));
         public static bool GetButtonDown(string buttonName) => Down(Button(buttonName));
-        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
+        public static float GetAxis(string axisName) => 0f;
         public static Vector3 mousePosition { get; private set; }
         public static int touchCount => touchList.Length;
         public static Touch[] touches => (Touch[])touchList.Clone();

@@ -17,7 +17,6 @@ namespace UnityEngine.Networking
     {
         internal byte[] payload;
         public byte[] data => payload;
-        public string contentType { get; set; }
         public void Dispose() { }
     }
     public sealed class UploadHandlerRaw : UploadHandler { public UploadHandlerRaw(byte[] data) { payload = data; } }
@@ -42,7 +41,6 @@ namespace UnityEngine.Networking
         public string method { get; set; } = "GET";
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public int timeout { get; set; }
         public long responseCode { get; private set; }
         public bool isDone { get; private set; }
         public bool isNetworkError { get; private set; }
@@ -50,7 +48,6 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
-        public string GetRequestHeader(string name) => headers.TryGetValue(name, out var v) ? v : null;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {

@@ -28,9 +28,6 @@ namespace UnityEngine
         public static void SetGlobalFloat(string name, float value) => globals[PropertyToID(name)] = value;
         public static void SetGlobalVector(string name, Vector4 value) => globals[PropertyToID(name)] = value;
         public static void SetGlobalColor(string name, Color value) => globals[PropertyToID(name)] = value;
-        public static float GetGlobalFloat(string name) => globals.TryGetValue(PropertyToID(name), out var v) && v is float f ? f : 0f;
-        public static Vector4 GetGlobalVector(string name) => globals.TryGetValue(PropertyToID(name), out var v) ? v is Vector4 x ? x : v is Color c ? (Vector4)c : Vector4.zero : Vector4.zero;
-        public static Color GetGlobalColor(string name) => globals.TryGetValue(PropertyToID(name), out var v) ? v is Color c ? c : v is Vector4 x ? (Color)x : Color.clear : Color.clear;
         public static void EnableKeyword(string keyword) => keywords.Add(keyword);
         public static void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public static bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);

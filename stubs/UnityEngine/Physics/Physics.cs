@@ -23,14 +23,12 @@ namespace UnityEngine
             if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31) { Debug.LogError("Layer numbers must be between 0 and 31"); return; }
             ignoredLayers[layer1, layer2] = ignoredLayers[layer2, layer1] = ignore;
         }
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignoredLayers[layer1 & 31, layer2 & 31];
         public static void IgnoreCollision(Collider a, Collider b) => IgnoreCollision(a, b, true);
         public static void IgnoreCollision(Collider a, Collider b, bool ignore)
         {
             if (ignore) { ignoredPairs.Add((a, b)); ignoredPairs.Add((b, a)); }
             else { ignoredPairs.Remove((a, b)); ignoredPairs.Remove((b, a)); }
         }
-        public static bool GetIgnoreCollision(Collider a, Collider b) => ignoredPairs.Contains((a, b));
 
         // ---- queries ----
         static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
@@ -124,18 +122,15 @@ namespace UnityEngine
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Candidates(layerMask, queryTriggerInteraction).Where(c => (c.Closest(position) - position).sqrMagnitude <= radius * radius).ToArray();
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
         // ---- fixed step ----
         enum Kind { Trigger, Collision }
         static readonly Dictionary<(Collider, Collider), Kind> touching = new Dictionary<(Collider, Collider), Kind>();
-        static readonly Dictionary<Rigidbody, Vector3> lastVelocity = new Dictionary<Rigidbody, Vector3>();
 
         /// Called by the engine loop after each FixedUpdate.
         internal static void Step()
         {
             float dt = Time.fixedDeltaTime;
-            foreach (var rb in Object.FindObjectsOfType<Rigidbody>()) { lastVelocity[rb] = rb.velocity; rb.Integrate(dt, gravity); }
+            foreach (var rb in Object.FindObjectsOfType<Rigidbody>()) rb.Integrate(dt, gravity);
 
             var cols = Object.FindObjectsOfType<Collider>().Where(c => c.Live).ToArray();
             var bodies = cols.Select(c => c.attachedRigidbody).ToArray();
@@ -170,7 +165,6 @@ namespace UnityEngine
                 if (!now.ContainsKey(kv.Key) && kv.Key.Item1.Live && kv.Key.Item2.Live) Send(kv.Key.Item1, kv.Key.Item2, kv.Value, "Exit");
             touching.Clear();
             foreach (var kv in now) touching[kv.Key] = kv.Value;
-            foreach (var rb in lastVelocity.Keys.Where(r => r.destroyed).ToList()) lastVelocity.Remove(rb);
         }
 
         // Shapes touch: spheres and capsules by their closest points, boxes and meshes by their bounds.
@@ -234,14 +228,8 @@ namespace UnityEngine
         }
         static Collision MakeCollision(Collider self, Collider other)
         {
-            Rigidbody rs = self.attachedRigidbody, ro = other.attachedRigidbody;
-            Vector3 vs = rs != null ? Vel(rs) : Vector3.zero, vo = ro != null ? Vel(ro) : Vector3.zero;
-            Vector3 ps = self.Closest(other.bounds.center), po = other.Closest(ps);
-            Vector3 n = self.bounds.center - po; n = n.sqrMagnitude > 1e-12f ? n.normalized : Vector3.up;
-            var cp = new ContactPoint { m_Point = po, m_Normal = n, m_This = self, m_Other = other, m_Separation = -(ps - po).magnitude };
-            return new Collision { m_Collider = other, m_RelativeVelocity = vo - vs, m_Contacts = new[] { cp } };
+            return new Collision { m_Collider = other };
         }
-        static Vector3 Vel(Rigidbody r) => lastVelocity.TryGetValue(r, out var v) ? v : r.velocity;
 
         static readonly Dictionary<(Type, string), MethodInfo> handlers = new Dictionary<(Type, string), MethodInfo>();
         static MethodInfo Handler(Type t, string name, Type argType)

@@ -41,9 +41,7 @@ namespace UnityEngine
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int id) => props.Get(id, id == ColorId ? Color.white : new Color(0, 0, 0, 0));
         public void SetVector(string name, Vector4 v) => props.Set(Shader.PropertyToID(name), v);
-        public Vector4 GetVector(string name) => props.Get(Shader.PropertyToID(name), default(Vector4));
         public void SetTexture(string name, Texture v) => props.Set(Shader.PropertyToID(name), v);
-        public Texture GetTexture(string name) => props.Get<Texture>(Shader.PropertyToID(name), null);
     }
 
     public sealed class MaterialPropertyBlock

@@ -198,7 +198,6 @@ namespace UnityEngine
 
         public bool isPlaying { get { Advance(); return state == State.Playing; } }
         public bool isStopped { get { Advance(); return (state == State.Stopped || state == State.Untouched) && particles.Count == 0; } }
-        public int particleCount { get { Advance(); return particles.Count; } }
         public float time
         {
             get { Advance(); return settings.loop && settings.duration > 0 ? playTime % settings.duration : Math.Min(playTime, settings.duration); }

@@ -26,7 +26,6 @@ namespace UnityEngine
         }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) { block = properties == null ? null : new MaterialPropertyBlock { props = new PropertyStore(properties.props) }; }
-        public void GetPropertyBlock(MaterialPropertyBlock dest) { if (dest != null) dest.props = block != null ? new PropertyStore(block.props) : new PropertyStore(); }
     }
 
     public class MeshRenderer : Renderer

@@ -52,12 +52,6 @@ namespace UnityEngine
         }
         public Color GetPixel(int x, int y) => w == 0 || h == 0 ? Color.clear : pixels[Index(x, y)];
         public void SetPixel(int x, int y, Color c) { if (w > 0 && h > 0) pixels[Index(x, y)] = c; }
-        public Color[] GetPixels() => (Color[])pixels.Clone();
-        public void SetPixels(Color[] colors)
-        {
-            if (colors == null || colors.Length < pixels.Length) throw new ArgumentException("Array size must be at least width*height");
-            Array.Copy(colors, pixels, pixels.Length);
-        }
         public void Apply() { }
     }
 
@@ -70,8 +64,6 @@ namespace UnityEngine
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
         public bool Create() { created = true; return true; }
-        public void Release() => created = false;
-        public bool IsCreated() => created;
         bool created;
     }
 }

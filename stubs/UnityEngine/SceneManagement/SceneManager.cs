@@ -16,10 +16,8 @@ namespace UnityEngine.SceneManagement
         public int handle => h;
         internal SceneManager.Info info => SceneManager.Get(handle);
         public string name => info?.name;
-        public string path => info == null ? null : "Assets/Scenes/" + info.name + ".unity";
         public int buildIndex => info?.buildIndex ?? -1;
         public bool isLoaded => info != null && info.loaded;
-        public bool isDirty => false;
         public int rootCount => GetRootGameObjects().Length;
         public bool IsValid() => info != null;
         public GameObject[] GetRootGameObjects()
@@ -66,8 +64,6 @@ namespace UnityEngine.SceneManagement
         internal static int CurrentTargetHandle => (loading ?? active)?.handle ?? 0;
 
         public static int sceneCount => loaded.Count;
-        public static int sceneCountInBuildSettings => registered.Count;
-        public static int loadedSceneCount => loaded.Count;
         public static Scene GetActiveScene() => new Scene(active?.handle ?? 0);
         public static bool SetActiveScene(Scene scene)
         {
@@ -82,17 +78,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneAt(int index) => new Scene(loaded[index].handle);
         public static Scene GetSceneByName(string name) => new Scene(loaded.FirstOrDefault(s => s.name == name)?.handle ?? 0);
         public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(loaded.FirstOrDefault(s => s.buildIndex == buildIndex)?.handle ?? 0);
-        public static Scene CreateScene(string sceneName)
-        {
-            var info = new Info { handle = nextHandle++, name = sceneName, buildIndex = -1, loaded = true };
-            all[info.handle] = info;
-            loaded.Add(info);
-            return new Scene(info.handle);
-        }
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            if (go != null && go.transform.parentTr == null) go.sceneHandle = scene.handle;
-        }
 
         static Info NewInfo(string name, int buildIndex)
         {
@@ -152,7 +137,6 @@ namespace UnityEngine.SceneManagement
             return op;
         }
         public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) => UnloadSceneAsync(scene);
-        [Obsolete] public static bool UnloadScene(string sceneName) { var i = loaded.FirstOrDefault(s => s.name == sceneName); if (i == null) return false; Unload(i); return true; }
 
         static void Unload(Info info)
         {

@@ -11,10 +11,7 @@ namespace UnityEngine
         public Canvas() { }
 
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
-        public Camera worldCamera { get; set; }
-        public bool pixelPerfect { get; set; }
         public bool overrideSorting { get; set; }
-        public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
 
         float m_ScaleFactor = 1f;
@@ -57,7 +54,6 @@ namespace UnityEngine
         /// <summary>Opacity of the group, kept between 0 and 1.</summary>
         public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
         public bool ignoreParentGroups { get; set; }
     }
 
@@ -65,7 +61,6 @@ namespace UnityEngine
 
     public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
 
-    public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
 
     /// <summary>A font asset: a name only; no glyphs are loaded.</summary>
     public sealed class Font : Object

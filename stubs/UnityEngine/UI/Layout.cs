@@ -8,22 +8,16 @@ namespace UnityEngine.UI
         public RectOffset padding { get; set; } = new RectOffset();
     }
 
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    public class HorizontalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
     }
-
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     public class GridLayoutGroup : LayoutGroup
     {
         public Vector2 cellSize { get; set; } = new Vector2(100, 100);
         public Vector2 spacing { get; set; }
-        int count = 2;
-        /// <summary>At least 1.</summary>
-        public int constraintCount { get { return count; } set { count = Mathf.Max(1, value); } }
+        public int constraintCount { get; set; } = 2;
     }
 
     public class LayoutElement : UIBehaviour

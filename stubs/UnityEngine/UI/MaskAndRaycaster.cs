@@ -7,9 +7,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class Mask : UIBehaviour
     {
-        [SerializeField] bool m_ShowMaskGraphic = true;
         public Mask() { }
-        public bool showMaskGraphic { get { return m_ShowMaskGraphic; } set { m_ShowMaskGraphic = value; } }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -22,7 +20,6 @@ namespace UnityEngine.UI
     {
         public GraphicRaycaster() { }
 
-        public override Camera eventCamera { get { return null; } }
 
         // Nothing is drawn on a screen here, so a raycast finds no graphics.
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }

@@ -5,24 +5,19 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
         protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
 
-        [SerializeField] Transition m_Transition = Transition.ColorTint;
         [SerializeField] bool m_Interactable = true;
         [SerializeField] Graphic m_TargetGraphic;
 
         [NonSerialized] bool m_GroupsAllowInteraction = true;
-        bool isPointerInside { get; set; }
         bool isPointerDown { get; set; }
         bool hasSelection { get; set; }
 
         public Selectable() { }
 
-        public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
-        public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
         public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
 
         public bool interactable
@@ -62,7 +57,6 @@ namespace UnityEngine.UI
                 if (!IsInteractable()) return SelectionState.Disabled;
                 if (isPointerDown) return SelectionState.Pressed;
                 if (hasSelection) return SelectionState.Selected;
-                if (isPointerInside) return SelectionState.Highlighted;
                 return SelectionState.Normal;
             }
         }
@@ -74,13 +68,12 @@ namespace UnityEngine.UI
 
         protected virtual void InstantClearState()
         {
-            isPointerInside = false; isPointerDown = false; hasSelection = false;
+            isPointerDown = false; hasSelection = false;
             DoStateTransition(SelectionState.Normal, true);
         }
 
         protected override void OnEnable() { base.OnEnable(); DoStateTransition(currentSelectionState, true); }
         protected override void OnDisable() { InstantClearState(); base.OnDisable(); }
-        protected override void OnCanvasGroupChanged() { OnSetProperty(); }
 
         public virtual void Select()
         {
@@ -88,7 +81,6 @@ namespace UnityEngine.UI
             EventSystem.current.SetSelectedGameObject(gameObject);
         }
 
-        public virtual void OnMove(AxisEventData eventData) { }
 
         public virtual void OnPointerDown(PointerEventData eventData)
         {
@@ -105,13 +97,11 @@ namespace UnityEngine.UI
             OnSetProperty();
         }
 
-        public virtual void OnPointerEnter(PointerEventData eventData) { isPointerInside = true; OnSetProperty(); }
-        public virtual void OnPointerExit(PointerEventData eventData) { isPointerInside = false; OnSetProperty(); }
         public virtual void OnSelect(BaseEventData eventData) { hasSelection = true; OnSetProperty(); }
         public virtual void OnDeselect(BaseEventData eventData) { hasSelection = false; OnSetProperty(); }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -135,11 +125,10 @@ namespace UnityEngine.UI
             Press();
         }
 
-        public virtual void OnSubmit(BaseEventData eventData) { Press(); }
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
+    public class Slider : Selectable, IDragHandler
     {
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
 
@@ -157,8 +146,6 @@ namespace UnityEngine.UI
 
         public Slider() { }
 
-        public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; } }
-        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
         public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
         public float minValue { get { return m_MinValue; } set { if (m_MinValue != value) { m_MinValue = value; Set(m_Value); } } }
         public float maxValue { get { return m_MaxValue; } set { if (m_MaxValue != value) { m_MaxValue = value; Set(m_Value); } } }
@@ -174,7 +161,6 @@ namespace UnityEngine.UI
             set { this.value = Mathf.Lerp(minValue, maxValue, value); }
         }
 
-        public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
 
         float ClampValue(float input)
         {
@@ -220,6 +206,5 @@ namespace UnityEngine.UI
         }
 
         public virtual void OnDrag(PointerEventData eventData) { if (MayDrag(eventData)) UpdateDrag(eventData); }
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
     }
 }
