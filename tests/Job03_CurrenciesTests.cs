@@ -11,13 +11,6 @@ public class Job03_CurrenciesTests
         protected override void Start() { }
     }
 
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var go = new GameObject(name, typeof(T));
-        go.transform.SetParent(parent.transform);
-        return go.GetComponent<T>();
-    }
-
     /// <summary>The menu's coin counter as the scene holds it.</summary>
     static CurrencyDisplayHandler Counter(bool gems)
     {
@@ -25,10 +18,10 @@ public class Job03_CurrenciesTests
         go.SetActive(false);
         var counter = go.AddComponent<CurrencyDisplayHandler>();
         counter.isGems = gems;
-        counter.CurrencyText = Child<Text>(go, "Amount");
-        counter.CurrencyGainedParticles = Child<ParticleSystem>(go, "Gained");
-        counter.CurrencySpentParticles = Child<ParticleSystem>(go, "Spent");
-        counter.NotEnoughCurrencyParticles = Child<ParticleSystem>(go, "NotEnough");
+        counter.CurrencyText = GameScene.Child<Text>(go, "Amount");
+        counter.CurrencyGainedParticles = GameScene.Child<ParticleSystem>(go, "Gained");
+        counter.CurrencySpentParticles = GameScene.Child<ParticleSystem>(go, "Spent");
+        counter.NotEnoughCurrencyParticles = GameScene.Child<ParticleSystem>(go, "NotEnough");
         go.SetActive(true);
         return counter;
     }
@@ -39,20 +32,20 @@ public class Job03_CurrenciesTests
         var go = new GameObject("NotEnoughCurrencyPopup");
         go.SetActive(false);
         var popup = go.AddComponent<NotEnoughCurrencyPopup>();
-        popup.OkButton = Child<Button>(go, "OkButton");
-        popup.BackButton = Child<Button>(go, "BackButton");
-        popup.AdditionalButton = Child<Button>(go, "AdditionalButton");
+        popup.OkButton = GameScene.Child<Button>(go, "OkButton");
+        popup.BackButton = GameScene.Child<Button>(go, "BackButton");
+        popup.AdditionalButton = GameScene.Child<Button>(go, "AdditionalButton");
         popup.OkButtonImage = popup.OkButton.gameObject.AddComponent<Image>();
         popup.BackButtonImage = popup.BackButton.gameObject.AddComponent<Image>();
         popup.AdditionalButtonImage = popup.AdditionalButton.gameObject.AddComponent<Image>();
         popup.BackgroundImage = go.AddComponent<Image>();
-        popup.OkButtonText = Child<Text>(go, "OkText");
-        popup.BackButtonText = Child<Text>(go, "BackText");
-        popup.AdditionalButtonText = Child<Text>(go, "AdditionalText");
-        popup.HeaderText = Child<Text>(go, "Header");
-        popup.PopupText = Child<Text>(go, "Text");
-        popup.moneyLack = Child<Text>(go, "MoneyLack");
-        popup.currencyImg = Child<Image>(go, "CurrencyImage");
+        popup.OkButtonText = GameScene.Child<Text>(go, "OkText");
+        popup.BackButtonText = GameScene.Child<Text>(go, "BackText");
+        popup.AdditionalButtonText = GameScene.Child<Text>(go, "AdditionalText");
+        popup.HeaderText = GameScene.Child<Text>(go, "Header");
+        popup.PopupText = GameScene.Child<Text>(go, "Text");
+        popup.moneyLack = GameScene.Child<Text>(go, "MoneyLack");
+        popup.currencyImg = GameScene.Child<Image>(go, "CurrencyImage");
         popup.coins = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
         popup.hc = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
         popup.CloseButton = new GameObject("CloseButton");

@@ -20,34 +20,10 @@ public class Job28_SignInTests
         protected override void Start() { }
     }
 
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var go = new GameObject(name, typeof(T));
-        go.transform.SetParent(parent.transform);
-        return go.GetComponent<T>();
-    }
-
     /// <summary>The main menu scene's state manager with its popup, as the scene holds them.</summary>
     static MenuStateManager MainMenu()
     {
-        var popupObject = new GameObject("Popup");
-        popupObject.SetActive(false);
-        var popup = popupObject.AddComponent<PopupHandler>();
-        popup.OkButton = Child<Button>(popupObject, "OkButton");
-        popup.BackButton = Child<Button>(popupObject, "BackButton");
-        popup.AdditionalButton = Child<Button>(popupObject, "AdditionalButton");
-        popup.OkButtonImage = popup.OkButton.gameObject.AddComponent<Image>();
-        popup.BackButtonImage = popup.BackButton.gameObject.AddComponent<Image>();
-        popup.AdditionalButtonImage = popup.AdditionalButton.gameObject.AddComponent<Image>();
-        popup.OkButtonText = Child<Text>(popupObject, "OkText");
-        popup.BackButtonText = Child<Text>(popupObject, "BackText");
-        popup.AdditionalButtonText = Child<Text>(popupObject, "AdditionalText");
-        popup.HeaderText = Child<Text>(popupObject, "Header");
-        popup.PopupText = Child<Text>(popupObject, "Text");
-        popup.BackgroundImage = Child<Image>(popupObject, "Background");
-        popup.CloseButton = new GameObject("CloseButton");
-        popup.CloseButton.transform.SetParent(popupObject.transform);
-
+        var popup = Job29_MenusAndTransitionsTests.Popup();
         var menuObject = new GameObject("MenuStateManager");
         menuObject.SetActive(false);
         var menu = menuObject.AddComponent<MainMenuState>();

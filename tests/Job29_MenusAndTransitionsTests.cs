@@ -151,26 +151,20 @@ public class Job29_MenusAndTransitionsTests
         go.SetActive(false);
         var popup = go.AddComponent<PopupHandler>();
         popup.BackgroundImage = go.GetComponent<Image>();
-        popup.OkButton = Child<Button>(go, "OkButton");
-        popup.BackButton = Child<Button>(go, "BackButton");
-        popup.AdditionalButton = Child<Button>(go, "AdditionalButton");
+        popup.OkButton = GameScene.Child<Button>(go, "OkButton");
+        popup.BackButton = GameScene.Child<Button>(go, "BackButton");
+        popup.AdditionalButton = GameScene.Child<Button>(go, "AdditionalButton");
         popup.OkButtonImage = popup.OkButton.gameObject.AddComponent<Image>();
         popup.BackButtonImage = popup.BackButton.gameObject.AddComponent<Image>();
         popup.AdditionalButtonImage = popup.AdditionalButton.gameObject.AddComponent<Image>();
-        popup.OkButtonText = Child<Text>(go, "OkButtonText");
-        popup.BackButtonText = Child<Text>(go, "BackButtonText");
-        popup.AdditionalButtonText = Child<Text>(go, "AdditionalButtonText");
-        popup.HeaderText = Child<Text>(go, "HeaderText");
-        popup.PopupText = Child<Text>(go, "PopupText");
+        popup.OkButtonText = GameScene.Child<Text>(go, "OkButtonText");
+        popup.BackButtonText = GameScene.Child<Text>(go, "BackButtonText");
+        popup.AdditionalButtonText = GameScene.Child<Text>(go, "AdditionalButtonText");
+        popup.HeaderText = GameScene.Child<Text>(go, "HeaderText");
+        popup.PopupText = GameScene.Child<Text>(go, "PopupText");
         popup.CloseButton = new GameObject("CloseButton");
         popup.CloseButton.transform.SetParent(go.transform);
         return popup;
     }
 
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var go = new GameObject(name, typeof(T));
-        go.transform.SetParent(parent.transform);
-        return go.GetComponent<T>();
-    }
 }
