@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// An objective of a mission: the prefab its scene object is made from (ObjectivePrefab, or the
-/// prefab at ObjectivePrefabPath under Resources) and whether it is optional. CreateObjective makes
+/// An objective of a mission: the prefab its scene object is made from and whether it is optional. CreateObjective makes
 /// the scene object for a level; until the objectives it depends on are done (ParentObjectives,
 /// filled by the mission controller) it stays inactive.
 /// </summary>
@@ -12,7 +11,6 @@ using UnityEngine;
 public class Objective
 {
     public GameObject ObjectivePrefab;
-    public string ObjectivePrefabPath;
     public bool IsOptional;
 
     [NonSerialized]
@@ -24,8 +22,7 @@ public class Objective
 
     public void CreateObjective()
     {
-        GameObject prefab = ObjectivePrefab != null ? ObjectivePrefab : Resources.Load<GameObject>(ObjectivePrefabPath);
-        ObjectiveGameObject = UnityEngine.Object.Instantiate(prefab);
+        ObjectiveGameObject = UnityEngine.Object.Instantiate(ObjectivePrefab);
         Handler = ObjectiveGameObject.GetComponent<IObjectiveHandler>();
         if (Handler == null)
             Handler = ObjectiveGameObject.GetComponentInChildren<IObjectiveHandler>();

@@ -17,7 +17,7 @@ public class Job12_MissionsTests
     internal static Mission KillMission(params string[] objectivePaths)
     {
         var mission = ScriptableObject.CreateInstance<Mission>();
-        foreach (var path in objectivePaths) mission.Objectives.Add(new Objective { ObjectivePrefabPath = path });
+        foreach (var path in objectivePaths) mission.Objectives.Add(new Objective { ObjectivePrefab = Resources.Load<GameObject>(path) });
         return mission;
     }
 
@@ -66,7 +66,7 @@ public class Job12_MissionsTests
         GameScene.Build(() =>
         {
             var mission = KillMission("Prefabs/Objectives/KillOne", "Prefabs/Objectives/KillTwo");
-            mission.Objectives.Add(new Objective { ObjectivePrefabPath = "Prefabs/Objectives/KillOne", IsOptional = true });
+            mission.Objectives.Add(new Objective { ObjectivePrefab = Resources.Load<GameObject>("Prefabs/Objectives/KillOne"), IsOptional = true });
             mission.ObjectivesDependencies.Add(new ObjectiveDependency { ParentIndex = 0, ChildIndex = 1 });
             return mission;
         }, 1, assets: () =>
