@@ -5,6 +5,22 @@ using Xunit;
 /// <summary>Job 15: the robot buddy and the drones, in a built level (the shared GameScene helper of the Job 09 tests).</summary>
 public class Job15_RobotBuddyTests
 {
+    /// <summary>The robot buddy's components as its prefab holds them.</summary>
+    static HealthHandler AddRobotParts(GameObject go)
+    {
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<BoxCollider>();
+        var health = go.AddComponent<HealthHandler>();
+        health.type = HealthType.TYPE_FRIENDLY;
+        health.healthBase = 100;
+        health.useGenericDeath = true;
+        health.deathEffect = PoolIds.POOLED_UNNASSIGNED;
+        go.AddComponent<TargetChaseHandler>().speed = 4;
+        go.AddComponent<MeleeHandler>();
+        go.AddComponent<RobotFriendController>().commentDeltaTime = -1;
+        return health;
+    }
+
     static GameObject Robot(Vector3 position)
     {
         GameObject go = null;
@@ -12,16 +28,7 @@ public class Job15_RobotBuddyTests
         {
             go = new GameObject("RobotFriend(Clone)");
             go.transform.position = position;
-            go.AddComponent<Rigidbody>();
-            go.AddComponent<BoxCollider>();
-            var health = go.AddComponent<HealthHandler>();
-            health.type = HealthType.TYPE_FRIENDLY;
-            health.healthBase = 100;
-            health.useGenericDeath = true;
-            health.deathEffect = PoolIds.POOLED_UNNASSIGNED;
-            go.AddComponent<TargetChaseHandler>().speed = 4;
-            go.AddComponent<MeleeHandler>();
-            go.AddComponent<RobotFriendController>().commentDeltaTime = -1;
+            AddRobotParts(go);
         });
         EngineLoop.RunFrames(2);
         return go;
@@ -85,18 +92,9 @@ public class Job15_RobotBuddyTests
     static void RegisterRobotPrefab()
     {
         var prefab = EngineLoop.CreatePrefab("RobotFriend");
-        prefab.AddComponent<Rigidbody>();
-        prefab.AddComponent<BoxCollider>();
-        var health = prefab.AddComponent<HealthHandler>();
-        health.type = HealthType.TYPE_FRIENDLY;
-        health.healthBase = 100;
-        health.useGenericDeath = true;
-        health.deathEffect = PoolIds.POOLED_UNNASSIGNED;
+        var health = AddRobotParts(prefab);
         health.healthBarRoot = new GameObject("HealthBar");
         health.healthBarRoot.transform.SetParent(prefab.transform);
-        prefab.AddComponent<TargetChaseHandler>().speed = 4;
-        prefab.AddComponent<MeleeHandler>();
-        prefab.AddComponent<RobotFriendController>().commentDeltaTime = -1;
         Resources.Register("Prefabs/Skills/RobotFriend", prefab);
     }
 
