@@ -44,6 +44,19 @@ public static class FirstScene
 
         var loading = Create("LoadingScreen", typeof(LoadSceneChange));
         Set(loading.GetComponent<LoadSceneChange>(), "popupHandler", Popup(loading.transform));
+        Robot(loading.transform);
+    }
+
+    /// <summary>The loading screen's robot: its looping clip and the typewriter child that shows its tips.</summary>
+    static void Robot(Transform parent)
+    {
+        var go = Create("LoadingScreenRobot", typeof(LoadingScreenRobot), typeof(Animation));
+        go.transform.SetParent(parent);
+        var robot = go.GetComponent<LoadingScreenRobot>();
+        robot.LoadingAnimation = new AnimationClip { name = "LoadingRobot", wrapMode = WrapMode.Loop };
+        go.GetComponent<Animation>().clip = robot.LoadingAnimation;
+        robot.Typewriter = Child<Typewriter>(go, "Comment");
+        robot.Typewriter.targetText = robot.Typewriter.gameObject.AddComponent<Text>();
     }
 
     /// <summary>The loading screen's popup: hidden until a connection error shows it.</summary>

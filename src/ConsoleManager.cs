@@ -1046,8 +1046,7 @@ public class ConsoleManager : MonoBehaviour
 
     void hordeCmd(string args)
     {
-        // Passes null as the horde session before loading the game scene.
-        GameData.Instance.setHordeSession(null);
-        TransitionManager.Instance.transitionTo("Game");
+        // Starts the current horde live event as the live-events screen does.
+        LiveEventsController.Instance.playLiveEvent(LiveEventsController.Instance.getEvents(true).Find(e => e.eventType == "HORDE"));
     }
 }

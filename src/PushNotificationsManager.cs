@@ -89,6 +89,7 @@ public class PushNotificationsManager : MonoBehaviour
 		HashSet<string> CustomEvents = new HashSet<string>();
 		CustomEvents.Add("custom_event");
 		SwrveComponent.Instance.Config.PushNotificationEvents = CustomEvents;
+		SwrveComponent.Instance.SDK.PushNotificationListener = new CustomPushNotificationListener();
 	}
 
     void TestNot()

@@ -52,8 +52,7 @@ public class Job16_ChestsTests
     [Fact]
     public void OpeningTheFreeChestGivesCardsAndCoinsAndStartsTheNextTimer()
     {
-        GameRun.Start(GameRun.NewProfileFolder());
-        PlayerPrefs.SetInt("FreeChestCount", 20); // the day's allowance, as the loading screen sets it
+        GameRun.Start(GameRun.NewProfileFolder()); // the loading screen's robot grants the day's allowance
         var handler = FreeChests(out var panel);
         var slots = GameData.Instance.GetFreeChests();
         Assert.Equal(2, slots.Count);

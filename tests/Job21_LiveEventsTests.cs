@@ -69,7 +69,7 @@ public class Job21_LiveEventsTests
         Assert.True(LiveEventsController.Instance.isPlayingHordeEventPossible());
         Assert.InRange(LiveEventsController.Instance.getRemainingTimeOfCurrentEvent(), 3000, 3600);
 
-        LiveEventsController.Instance.playLiveEvent(horde);
+        GameRun.Type("horde"); // the console command starts it as the live-events screen does
         Assert.True(GameData.Instance.isLiveEventSession());
         Assert.True(GameData.Instance.isHordeSession());
         Assert.Single(GameData.Instance.getHordeSessionLevelConfig().waves);

@@ -37,16 +37,16 @@ public class Job27_NotificationTests
     public void PushNotificationDeeplinkIsExecutedWhenTheMenuHasADeeplink()
     {
         GameRun.Start();
-        var listener = new CustomPushNotificationListener();
+        var swrve = SwrveComponent.Instance.SDK; // the push service hands its pushes to the SDK
         int coins = GameData.Instance.getCoins();
-        listener.OnOpenedFromPushNotification(new Dictionary<string, object> { { "_sd", "addcoins 50" } });
+        swrve.NotificationReceived("{\"_sd\": \"addcoins 20\"}");
         Assert.Equal(coins, GameData.Instance.getCoins());
 
         new GameObject("Deeplink").AddComponent<Deeplink>();
-        listener.OnOpenedFromPushNotification(new Dictionary<string, object> { { "_sd", "addcoins 50" } });
-        listener.OnNotificationReceived(new Dictionary<string, object> { { "_sd", "addcoins 7" }, { "text", "hi" } });
-        listener.OnNotificationReceived(new Dictionary<string, object> { { "text", "no link" } });
-        Assert.Equal(coins + 57, GameData.Instance.getCoins());
+        swrve.NotificationReceived("{\"_sd\": \"addcoins 20\", \"text\": \"hi\"}");
+        swrve.PushNotificationListener.OnOpenedFromPushNotification(new Dictionary<string, object> { { "_sd", "addcoins 50" } });
+        swrve.NotificationReceived("{\"text\": \"no link\"}");
+        Assert.Equal(coins + 70, GameData.Instance.getCoins());
     }
 
     [Fact]

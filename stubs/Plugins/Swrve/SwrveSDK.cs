@@ -1,4 +1,4 @@
-// Stand-in for the Swrve SDK: queues events and user properties and "sends" them to the log on SendQueuedEvents; remote resources answer what was set on them.
+// Stand-in for the Swrve SDK: queues events and user properties and "sends" them to the log on SendQueuedEvents; remote resources answer what was set on them; a push handed to NotificationReceived goes to the registered push listener.
 using System;
 using System.Text.Json;
 using System.Collections.Generic;
@@ -46,6 +46,7 @@ namespace Swrve
         /// <summary>The latest events sent (at most MaxSentKept), oldest first.</summary>
         public List<SwrveEvent> SentEvents { get; } = new List<SwrveEvent>();
         public const int MaxSentKept = 1000;
+        public ISwrvePushNotificationListener PushNotificationListener;
 
         /// <summary>Starts the SDK: the user id is the config's, else the one kept from an earlier run, else a new one.</summary>
         public void Init(int appId, string apiKey, SwrveConfig config = null)
@@ -69,6 +70,12 @@ namespace Swrve
             var remote = Resources.Load<TextAsset>("Swrve/resources");
             if (remote != null) ResourceManager.SetResources(JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, string>>>(remote.text));
             ResourceManager.MarkDownloaded();
+        }
+
+        /// <summary>A push the push service delivered (its JSON payload), handed to the registered listener.</summary>
+        public void NotificationReceived(string notificationJson)
+        {
+            if (PushNotificationListener != null) PushNotificationListener.OnNotificationReceived((Dictionary<string, object>)UnityEngine.Purchasing.MiniJson.JsonDecode(notificationJson));
         }
 
         private void Queue(string type, string name, IDictionary<string, string> payload)
