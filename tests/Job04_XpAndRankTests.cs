@@ -15,13 +15,11 @@ public class Job04_XpAndRankTests
 
     static T Comp<T>(string name, GameObject parent) where T : Component => Obj(name, parent, typeof(T)).GetComponent<T>();
 
-    /// <summary>The main menu's level-up reward panel as the scene holds it (coins for levels 1+, 10+).</summary>
-    static LevelUpRewardPanel LevelUpPanel()
+    /// <summary>The reward panel the level-up and rank-up panels share, as the scene holds it.</summary>
+    static RewardPanelHandler RewardPanel()
     {
         var root = Obj("RewardPanel", null);
         root.SetActive(false);
-        var panel = Obj("LevelUpRewardPanel", null);
-        panel.SetActive(false);
         var handler = root.AddComponent<RewardPanelHandler>();
         handler.Rewards = Obj("Rewards", root);
         handler.ContinueButton = Obj("Continue", root, typeof(Button));
@@ -45,8 +43,16 @@ public class Job04_XpAndRankTests
         handler.HeaderUpText = Comp<Text>("HeaderUp", root);
         handler.RankIcon = Comp<Image>("RankIcon", root);
         handler.FlagHeaderText = Comp<Text>("FlagHeader", root);
+        return handler;
+    }
+
+    /// <summary>The main menu's level-up reward panel as the scene holds it (coins for levels 1+, 10+).</summary>
+    static LevelUpRewardPanel LevelUpPanel()
+    {
+        var panel = Obj("LevelUpRewardPanel", null);
+        panel.SetActive(false);
         var levelUp = panel.AddComponent<LevelUpRewardPanel>();
-        levelUp.rewardPanel = handler;
+        levelUp.rewardPanel = RewardPanel();
         levelUp.CurrencyReward = Obj("CurrencyReward", panel);
         levelUp.GemsReward = Obj("GemsReward", panel);
         levelUp.CurrencyAmountText = Comp<Text>("CurrencyAmount", panel);
@@ -95,6 +101,26 @@ public class Job04_XpAndRankTests
         Assert.Equal(coins + 50, GameData.Instance.getCoins());
         Assert.Equal(4, GameData.Instance.getPlayerLevelRewardGiven());
         Assert.False(panel.gameObject.activeSelf);
+
+        // The rank-up panel pays rank 1's reward from the remote config, then shows rank 2's.
+        var rankPanel = Obj("RankUpRewardPanel", null);
+        rankPanel.SetActive(false);
+        var rankUp = rankPanel.AddComponent<RankUpRewardPanel>();
+        rankUp.rewardPanel = RewardPanel();
+        rankUp.CurrencyRewardSC = Obj("CoinsReward", rankPanel);
+        rankUp.CurrencyAmountTextSC = Comp<Text>("CoinsAmount", rankPanel);
+        rankUp.CurrencyRewardHC = Obj("GemsReward", rankPanel);
+        rankUp.CurrencyAmountTextHC = Comp<Text>("GemsAmount", rankPanel);
+        coins = GameData.Instance.getCoins();
+        rankUp.Show();
+        EngineLoop.RunFrames(90);
+        rankUp.rewardPanel.TapToOpenButton.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(150);
+        Assert.Equal("x 500", rankUp.CurrencyAmountTextSC.text);
+        rankUp.rewardPanel.ContinueButton.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(coins + 500, GameData.Instance.getCoins());
+        Assert.Equal(1, GameData.Instance.getPlayerRankRewardGiven());
+        Assert.True(rankPanel.activeSelf);
     }
 
     [Fact]

@@ -82,10 +82,26 @@ public class Job16_ChestsTests
         Assert.False(panel.gameObject.activeSelf);
         Assert.Equal(coins + chest.CoinsAmount, GameData.Instance.getCoins());
 
-        // The next chest replacing an opened one waits the next interval (5 minutes by default).
-        handler.FreeChests[1].OnClick();
-        EngineLoop.RunFrames(2);
+        // The second slot asks for a video (remote setting); the next chest replacing an opened one
+        // waits the next interval (5 minutes by default).
+        try
+        {
+            AdsStandIn.Fill = true;
+            handler.FreeChests[1].OnClick();
+            EngineLoop.RunFrames(2);
+        }
+        finally { AdsStandIn.Fill = false; }
+        Assert.Equal(19, PlayerPrefs.GetInt("FreeChestCount"));
         Assert.InRange(GameData.Instance.GetFreeChests()[1].GetRemainingTime(), 4 * 60, 5 * 60);
+    }
+
+    [Fact]
+    public void AfterTheTutorialBothFreeChestSlotsShowAndAskForAVideo()
+    {
+        GameRun.Start(GameRun.NewProfileFolder());
+        GameRun.Type("skiptut");
+        var handler = FreeChests(out _);
+        Assert.All(handler.FreeChests, chest => Assert.True(chest.gameObject.activeSelf && chest.WatchAdIcon.gameObject.activeSelf));
     }
 
     [Fact]

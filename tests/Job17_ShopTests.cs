@@ -75,7 +75,7 @@ public class Job17_ShopTests
     }
 
     [Fact]
-    public void WelcomeOfferComesFirstUntilSeenThenTheExtraOffer()
+    public void WelcomeOfferComesFirstUntilSeenThenTheExtraAndCardsOffers()
     {
         StartShop<ShopVerificationOnSWIM>();
         var first = ShopOffersManager.Instance.GenerateSpecialOffer();
@@ -84,6 +84,10 @@ public class Job17_ShopTests
 
         GameData.Instance.AddSeenSpecialOfferId("wel_off_1");
         Assert.Equal(suffix.ext_off_3, ShopOffersManager.Instance.GenerateSpecialOffer().ProductSuffix);
+        GameData.Instance.AddSeenSpecialOfferId("ext_off_3");
+        Assert.Equal(suffix.cards_off_01, ShopOffersManager.Instance.GenerateSpecialOffer().ProductSuffix);
+        GameData.Instance.AddSeenSpecialOfferId("cards_off_01");
+        Assert.Equal(suffix.ext_off_4, ShopOffersManager.Instance.GenerateSpecialOffer().ProductSuffix);
     }
 
     [Fact]
