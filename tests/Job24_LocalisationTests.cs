@@ -65,6 +65,21 @@ public class Job24_LocalisationTests
         Assert.Equal("Exit", Localizer.text("EXIT"));
     }
 
+    [Fact]
+    public void AMissionStarShowsItsConditionWithTheWeaponsNameInPlainEnglish()
+    {
+        GameRun.Start();
+        var star = new GameObject("Star", typeof(MissionStarUIHandler)).GetComponent<MissionStarUIHandler>();
+        star.StarConditionText = new GameObject("Description", typeof(Text)).GetComponent<Text>();
+        star.CompletedStar = new GameObject("CompletedStar");
+        star.EmptyStar = new GameObject("EmptyStar");
+        var condition = new StarCondition { starConditionScript = ScriptableObject.CreateInstance<KillsWithWeaponStarCondition>(), value = "ASSAULT_RIFLE 2 5" };
+
+        star.SetStarCondition(condition, 1);
+
+        Assert.Equal("Defeat 5 enemies with Assault rifle at level 2 or higher", star.StarConditionText.text);
+    }
+
     static GameObject ButtonPrefab(string name)
     {
         var prefab = EngineLoop.CreatePrefab(name);
