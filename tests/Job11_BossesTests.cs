@@ -20,10 +20,12 @@ public class Job11_BossesTests
             body.transform.SetParent(p.transform);
             Resources.Register("Prefabs/Enemies/" + name, p);
         }
-        var objective = EngineLoop.CreatePrefab("KillBossObjective");
-        objective.AddComponent<ObjectiveKillBoss>().ObjectiveName = "OBJECTIVE_KILL_BOSS";
-        Resources.Register("Prefabs/Objectives/KillBoss", objective);
     }
+
+    const int BossLevel = 23; // planet 24: the first boss of the generated chapters
+
+    /// <summary>Planet 24's mission, made by the campaign from its boss mission.</summary>
+    static Mission BossPlanet() => GameData.Instance.getCampaign().GetChapter(3).Missions[7];
 
     static BossActionContainer MoveToPlayer(float distance)
     {
@@ -34,21 +36,47 @@ public class Job11_BossesTests
     }
 
     [Fact]
-    public void GeneratedBossFightSpawnsABossThatHuntsThePlayerAndEndsTheMission()
+    public void ACampaignBossPlanetSpawnsItsBossAndIsWonByTheWayBackToTheBeacon()
     {
-        const int level = 23; // planet 24: the first boss of the generated chapters
-        GameScene.Build(() => Job12_MissionsTests.KillMission("Prefabs/Objectives/KillBoss"), level, landPlayer: true, assets: RegisterElites,
+        GameScene.Build(BossPlanet, BossLevel, landPlayer: true, assets: RegisterElites,
+            bossFight: () => GameData.Instance.getCampaign().GetBossFightConfig(BossLevel + 1), objectiveSpawns: new Vector3(0, 0, 20));
+        Assert.True(GameData.Instance.isBossLevel(BossLevel));
+        Assert.False(LevelController.Instance.GetComponent<EnemySpawner>().isActive());
+        EngineLoop.RunUntil(() => GameScene.Player.activeSelf, 60);
+        var beacon = Job12_MissionsTests.AwayFromTheBeacon();
+        EngineLoop.RunFrames(10);
+
+        var boss = Object.FindObjectOfType<BossBehaviour>();
+        Assert.Equal(GameData.Instance.getSessionBossFightConfig().EnemyType, boss.BossFightConfig.EnemyType);
+        Assert.True(GameScene.Missions.BossHealthUI.activeSelf);
+        var objectives = GameData.Instance.GetCurrentMission().Objectives.Select(o => o.Handler).ToList();
+        boss.GetComponent<HealthHandler>().getHit(Vector3.zero, 100000, DamageType.TYPE_DEFAULT, GameScene.Player);
+        EngineLoop.RunFrames(40);
+        Assert.False(boss.gameObject.activeSelf);
+        Assert.True(objectives[0].IsFinished());
+        Assert.True(objectives[1].IsActive()); // then back to the beacon
+        Assert.True(LevelController.Instance.gameRunning);
+
+        GameScene.Player.transform.position = beacon.transform.position;
+        EngineLoop.RunFrames(30);
+        Assert.True(GameScene.Results.victoryPanel.activeSelf);
+        Assert.True(GameData.Instance.isLevelCompleted(BossLevel));
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
+    public void GeneratedBossFightSpawnsABossThatHuntsThePlayer()
+    {
+        GameScene.Build(BossPlanet, BossLevel, landPlayer: true, assets: RegisterElites,
             bossFight: () =>
             {
                 var generator = ScriptableObject.CreateInstance<BossFightsGenerator>();
                 generator.BossActionsGoupA = new System.Collections.Generic.List<BossActionContainer> { MoveToPlayer(3) };
                 generator.BossActionsGoupB = new System.Collections.Generic.List<BossActionContainer> { MoveToPlayer(3) };
                 generator.BossActionsGoupC = new System.Collections.Generic.List<BossActionContainer> { MoveToPlayer(3) };
-                return generator.GenerateRandomBossFight(level + 1);
+                return generator.GenerateRandomBossFight(BossLevel + 1);
             },
             objectiveSpawns: new Vector3(0, 0, 20));
-        Assert.True(GameData.Instance.isBossLevel(level));
-        Assert.False(LevelController.Instance.GetComponent<EnemySpawner>().isActive());
         EngineLoop.RunFrames(30);
 
         var boss = Object.FindObjectOfType<BossBehaviour>();
@@ -62,19 +90,13 @@ public class Job11_BossesTests
         EngineLoop.RunFrames(150);
         float end = Vector3.Distance(boss.transform.position, GameScene.Player.transform.position);
         Assert.True(start > 15f && end < 5f, "the boss moves to the player: " + start + " -> " + end);
-
-        bossHealth.getHit(Vector3.zero, 100000, DamageType.TYPE_DEFAULT, GameScene.Player);
-        EngineLoop.RunFrames(40);
-        Assert.False(bossHealth.gameObject.activeSelf);
-        Assert.True(GameScene.Results.victoryPanel.activeSelf);
-        Assert.True(GameData.Instance.isLevelCompleted(level));
         Assert.Empty(GameScene.Faults());
     }
 
     [Fact]
     public void BulletPatternActionFiresAPolygonOfBulletsThatHitsThePlayer()
     {
-        GameScene.Build(() => Job12_MissionsTests.KillMission("Prefabs/Objectives/KillBoss"), 23, landPlayer: true,
+        GameScene.Build(BossPlanet, BossLevel, landPlayer: true,
             assets: () =>
             {
                 RegisterElites();

@@ -4,7 +4,7 @@ using Xunit;
 
 public class Job12_MissionsTests
 {
-    /// <summary>The kill-count objective prefab of a mission, as the game ships it.</summary>
+    /// <summary>A kill-count objective prefab with the test's own count and experience, at path.</summary>
     internal static void RegisterKillObjective(string path, int kills, int xp)
     {
         var p = EngineLoop.CreatePrefab("KillCountObjective");
@@ -12,6 +12,15 @@ public class Job12_MissionsTests
         objective.killCount = kills;
         objective.objectiveExp = xp;
         Resources.Register(path, p);
+    }
+
+    /// <summary>The pioneer out on the planet, off the beacon whose warp effect the scene holds.</summary>
+    internal static PlayerBeacon AwayFromTheBeacon()
+    {
+        var beacon = GameScene.Level.playerBeacon;
+        beacon.warpEffect = EngineLoop.CreatePrefab("WarpEffect");
+        GameScene.Player.transform.position = beacon.transform.position + new Vector3(6, 0, 0);
+        return beacon;
     }
 
     internal static Mission KillMission(params string[] objectivePaths)
@@ -28,35 +37,38 @@ public class Job12_MissionsTests
     }
 
     [Fact]
-    public void KillingTheObjectiveCountWinsTheMissionAndPaysItsRewards()
+    public void ACampaignMissionIsWonByItsKillsAndTheWayBackToTheBeaconWithItsStarsAndRewards()
     {
-        GameScene.Build(() => KillMission("Prefabs/Objectives/KillTwo"), 1, assets: () =>
-        {
-            Job10_EnemiesTests.RegisterInfantry();
-            RegisterKillObjective("Prefabs/Objectives/KillTwo", 2, 40);
-        });
-        EngineLoop.RunFrames(40);
-        var objective = Object.FindObjectOfType<ObjectiveKillCount>();
-        Assert.True(objective.IsActive());
-        Assert.False(MissionController.Instance.AreAllMandatoryObjectivesCompleted());
+        // the second planet's mission as the galaxy map starts it, from the campaign's data
+        GameScene.Build(() => GameData.Instance.getCampaign().GetChapter(1).Missions[1], 1, landPlayer: true, assets: Job10_EnemiesTests.RegisterInfantry);
+        EngineLoop.RunUntil(() => GameScene.Player.activeSelf, 60);
+        var objectives = GameData.Instance.GetCurrentMission().Objectives.Select(o => o.Handler).ToList();
+        var kills = Assert.IsType<ObjectiveKillCount>(objectives[0]);
+        Assert.True(kills.IsActive());
+        Assert.False(objectives[1].IsActive()); // the way back opens after the kills
+        var stars = Object.FindObjectsOfType<StarConditionHandler>().Where(h => h.getStarConditionScript() != null).ToList();
+        Assert.Equal(3, stars.Count);
         int xpBefore = GameData.Instance.getPlayerXp() + 1000 * GameData.Instance.getPlayerLevel();
+        var beacon = AwayFromTheBeacon();
 
-        var enemies = Object.FindObjectsOfType<SpiderAI>();
-        Kill(enemies[0].gameObject);
-        Assert.False(objective.IsFinished());
-        Kill(enemies[1].gameObject);
+        while (!kills.IsFinished() && EngineLoop.RunUntil(() => Object.FindObjectsOfType<SpiderAI>().Length > 0, 30 * 30))
+            Kill(Object.FindObjectsOfType<SpiderAI>()[0].gameObject);
+        Assert.True(kills.IsFinished());
+        Assert.True(objectives[1].IsActive());
+        Assert.True(LevelController.Instance.gameRunning);
+
+        GameScene.Player.transform.position = beacon.transform.position;
         EngineLoop.RunFrames(30); // the mission ends half a second after its last objective
 
-        Assert.True(objective.IsFinished());
-        Assert.True(MissionController.Instance.AreAllMandatoryObjectivesCompleted());
+        Assert.True(objectives[1].IsFinished());
         Assert.False(LevelController.Instance.gameRunning);
-        Assert.True(GameScene.Results.gameObject.activeSelf);
         Assert.True(GameScene.Results.victoryPanel.activeSelf);
         Assert.True(GameData.Instance.isLevelCompleted(1));
 
         EngineLoop.RunFrames(180); // the victory panel moves on to the results after 5 s
         Assert.True(GameScene.Results.successScreen.activeSelf);
         Assert.True(GameData.Instance.getPlayerXp() + 1000 * GameData.Instance.getPlayerLevel() > xpBefore);
+        Assert.All(new[] { 0, 1, 2 }, star => Assert.True(GameData.Instance.isMissionStarObtained(1, star)));
         Assert.Empty(GameScene.Faults());
     }
 

@@ -73,9 +73,13 @@ namespace UnityEngine
         static Object Make(string path, Type type)
         {
             string name = Path.GetFileName(path);
-            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
                 var json = FindFile(path, ".json", ".asset");
+                // An asset of a ScriptableObject base type is read as the subclass its JSON names in "$type".
+                var hint = json != null ? TypeHint(File.ReadAllBytes(json)) : null;
+                if (hint != null && hint != type && type.IsAssignableFrom(hint)) return Load(path, hint);
+                if (type.IsAbstract) return null;
                 var so = ScriptableObject.Make(type, s =>
                 {
                     s.name = name;
@@ -108,13 +112,7 @@ namespace UnityEngine
                 var g = MakePrefab(name);
                 return typeof(Transform).IsAssignableFrom(type) ? g.transform : g.AddComponent(type);
             }
-            if (type.IsAbstract)
-            {
-                // An asset of an abstract ScriptableObject type is read as the subclass its JSON names in "$type".
-                var file = typeof(ScriptableObject).IsAssignableFrom(type) ? FindFile(path, ".json") : null;
-                var hint = file != null ? TypeHint(File.ReadAllBytes(file)) : null;
-                return hint != null && type.IsAssignableFrom(hint) ? Load(path, hint) : null;
-            }
+            if (type.IsAbstract) return null;
             try
             {
                 var o = (Object)Activator.CreateInstance(type, true);
@@ -137,10 +135,16 @@ namespace UnityEngine
                 var prefab = MakePrefab(name);
                 foreach (var n in names)
                 {
-                    string typeName = n.GetValue<string>();
+                    // an entry names a component, or is an object naming it in "$type" with its serialized values
+                    var values = n as System.Text.Json.Nodes.JsonObject;
+                    string typeName = (values != null ? values["$type"] : n).GetValue<string>();
                     var t = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes)
                         .FirstOrDefault(x => (x.Name == typeName || x.FullName == typeName) && typeof(Component).IsAssignableFrom(x));
-                    if (t != null && prefab.GetComponent(t) == null) prefab.AddComponent(t);
+                    if (t != null && prefab.GetComponent(t) == null)
+                    {
+                        var component = prefab.AddComponent(t);
+                        if (values != null) JsonUtility.FromJsonOverwrite(values.ToJsonString(), component);
+                    }
                 }
                 return prefab;
             }
