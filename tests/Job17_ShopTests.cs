@@ -75,7 +75,7 @@ public class Job17_ShopTests
     }
 
     [Fact]
-    public void WelcomeOfferComesFirstUntilSeenThenTheExtraAndCardsOffers()
+    public void WelcomeOfferComesFirstUntilSeenThenTheExtraAndCardsOffersThenAKeptSpecialOffer()
     {
         StartShop<ShopVerificationOnSWIM>();
         var first = ShopOffersManager.Instance.GenerateSpecialOffer();
@@ -88,6 +88,29 @@ public class Job17_ShopTests
         Assert.Equal(suffix.cards_off_01, ShopOffersManager.Instance.GenerateSpecialOffer().ProductSuffix);
         GameData.Instance.AddSeenSpecialOfferId("cards_off_01");
         Assert.Equal(suffix.ext_off_4, ShopOffersManager.Instance.GenerateSpecialOffer().ProductSuffix);
+
+        // Then a random coins, gems and chest bundle in a group of a new player's price band, kept for the next call.
+        GameData.Instance.AddSeenSpecialOfferId("ext_off_4");
+        var special = ShopOffersManager.Instance.GenerateSpecialOffer();
+        var again = ShopOffersManager.Instance.GenerateSpecialOffer();
+        Assert.Equal("spe_off_m", special.TransactionIdSuffix);
+        Assert.Equal(suffix.spe_off_m, again.ProductSuffix);
+        Assert.Equal(special.ShopItems, again.ShopItems);
+    }
+
+    [Fact]
+    public void MainMenuPopupCheckRunsForANewPlayer()
+    {
+        GameRun.Start();
+        GameRun.Type("skiptut");
+        int errors = EngineLoop.ExceptionCount;
+        var menu = new GameObject("MenuStateManager");
+        menu.SetActive(false);
+        var state = menu.AddComponent<MenuStateManager>();
+        state.ShopPanelHandler = new GameObject("ShopPanel").AddComponent<ShopPanelHandler>();
+        menu.SetActive(true);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(errors, EngineLoop.ExceptionCount);
     }
 
     [Fact]
