@@ -12,7 +12,8 @@ public class Job08_WeaponsTests
 {
     static void BulletPrefab() => Bullet("PlayerBullet", HealthType.TYPE_FRIENDLY);
 
-    static void Bullet(string name, HealthType side)
+    /// <summary>A bullet prefab as the project's asset holds it, at the Resources path a weapon or pool names.</summary>
+    internal static void Bullet(string name, HealthType side)
     {
         var bullet = EngineLoop.CreatePrefab(name);
         bullet.tag = "Bullet";
@@ -80,6 +81,37 @@ public class Job08_WeaponsTests
         Assert.False(overheat.IsOverheat);
         Assert.Equal(0f, overheat.WeaponTemperature);
         Assert.False(overheat.IsCooling);
+    }
+
+    [Fact]
+    public void SetWeaponFromTheConsoleEquipsTheMachineGunWhichFiresItsOwnBullets()
+    {
+        PioneerScene.Build(() =>
+        {
+            GameRun.Type("setWeapon 2");
+            Bullet("MachineGunBullet", HealthType.TYPE_FRIENDLY);
+        });
+        var shooting = PioneerScene.Player.GetComponent<PlayerShootingHandler>();
+
+        WeaponSpecs specs = shooting.getSpecs();
+        Assert.Equal(WeaponIds.WEAPON_PLAYER_MACHINE_GUN, specs.id);
+        Assert.Equal(0.1f, specs.firerate);
+        Assert.Equal(10f, specs.damage); // its MachineGun upgrade skill at level 0
+        GameObject[] pool = ListConfig<WeaponSpecs, WeaponIds>.instance.pool[WeaponIds.WEAPON_PLAYER_MACHINE_GUN];
+        Assert.All(pool, b => Assert.Equal("MachineGunBullet", b.name.Split('_')[0]));
+
+        // Held for a second it shoots at its own rate (the rifle's is 0.2 s), from its own bullets' pool.
+        PioneerScene.AttackButton.OnPointerDown(null);
+        int shots = 0;
+        float last = shooting.getAttackTimestamp();
+        for (int i = 0; i < 30; i++)
+        {
+            EngineLoop.RunFrames(1);
+            if (shooting.getAttackTimestamp() != last) shots++;
+            last = shooting.getAttackTimestamp();
+        }
+        Assert.InRange(shots, 7, 10);
+        Assert.Contains(pool, b => b.activeSelf);
     }
 
     [Fact]

@@ -4,42 +4,53 @@ using Xunit;
 
 public class Job10_EnemiesTests
 {
+    /// <summary>An enemy's body as its prefab holds it: collider, health, and a chase that stops stopDistance from its target.</summary>
+    static void AddEnemyParts(GameObject enemy, float stopDistance)
+    {
+        enemy.layer = LayerMask.NameToLayer("Enemy");
+        var box = enemy.AddComponent<BoxCollider>();
+        box.center = new Vector3(0, 0.5f, 0);
+        var health = enemy.AddComponent<HealthHandler>();
+        health.type = HealthType.TYPE_HOSTILE;
+        health.healthBase = 30;
+        health.useGenericDeath = false; // its AI runs the death
+        var chase = enemy.AddComponent<TargetChaseHandler>();
+        chase.speed = 5;
+        chase.maxDistance = stopDistance;
+        chase.maxAngleDelta = 720;
+    }
+
     /// <summary>The desert infantry prefab as the game ships it (its art stays blank).</summary>
     internal static void RegisterInfantry()
     {
         var p = EngineLoop.CreatePrefab("DesertInfantry");
-        p.layer = LayerMask.NameToLayer("Enemy");
-        var box = p.AddComponent<BoxCollider>();
-        box.center = new Vector3(0, 0.5f, 0);
-        var health = p.AddComponent<HealthHandler>();
-        health.type = HealthType.TYPE_HOSTILE;
-        health.healthBase = 30;
-        health.useGenericDeath = false; // its AI runs the death
+        AddEnemyParts(p, 1);
         p.AddComponent<StatusEffectHandler>();
-        var chase = p.AddComponent<TargetChaseHandler>();
-        chase.speed = 5;
-        chase.maxDistance = 1;
-        chase.maxAngleDelta = 720;
+        var claws = p.AddComponent<MeleeHandler>();
+        claws.weaponId = WeaponIds.WEAPON_ENEMY_MELEE;
+        claws.damageBase = 1;
         p.AddComponent<SpiderAI>().enemyId = EnemyIds.ENEMY_DESERT_INFANTRY;
         Resources.Register("Prefabs/Enemies/DesertInfantry", p);
     }
 
     [Fact]
-    public void SpawnerSendsAWaveThatChasesAFriendAndCountsKills()
+    public void SpawnerSendsAWaveThatChasesAndHurtsThePioneerAndCountsKills()
     {
-        GameScene.Build(levelIndex: 1, assets: RegisterInfantry);
-        var friend = GameScene.Unit("Scientist", HealthType.TYPE_FRIENDLY, 100, new Vector3(0, 0, 12));
+        GameScene.Build(levelIndex: 1, landPlayer: true, assets: RegisterInfantry);
+        var pioneer = GameScene.Player.GetComponent<HealthHandler>();
         EngineLoop.RunFrames(40);
 
         var enemies = Object.FindObjectsOfType<SpiderAI>();
         // level 1 on the desert: 4 small + 1 large per wave, no large type unlocked yet -> 5 small
         Assert.Equal(5, enemies.Length);
         Assert.Equal(5, GameData.Instance.GetSessionEnemySpawnCount());
-        float before = enemies.Max(e => Vector3.Distance(e.transform.position, friend.transform.position));
+        float full = pioneer.getHealth();
+        float before = enemies.Max(e => Vector3.Distance(e.transform.position, pioneer.transform.position));
         Assert.All(enemies, e => Assert.InRange(e.transform.position.y, -0.1f, 0.1f)); // set down on the terrain
         EngineLoop.RunFrames(200);
-        float after = enemies.Max(e => Vector3.Distance(e.transform.position, friend.transform.position));
-        Assert.True(before > 5f && after < 3f, "enemies chase the friendly unit: " + before + " -> " + after);
+        float after = enemies.Max(e => Vector3.Distance(e.transform.position, pioneer.transform.position));
+        Assert.True(before > 5f && after < 4f, "enemies chase the pioneer: " + before + " -> " + after);
+        Assert.True(pioneer.getHealth() < full, "the infantry's melee weapon hurts the pioneer");
 
         var victim = enemies[0].GetComponent<HealthHandler>();
         victim.getHit(Vector3.zero, 100, DamageType.TYPE_DEFAULT, GameScene.Player);
@@ -68,6 +79,34 @@ public class Job10_EnemiesTests
         Assert.Equal(8, alive()); // 3 left + a wave of 5
         Assert.Equal(10, GameData.Instance.GetSessionEnemySpawnCount());
         Assert.Equal(2, GameData.Instance.getSessionKillCount());
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
+    public void ShootingEnemyHitsThePioneerFromRange()
+    {
+        GameScene.Build(landPlayer: true, assets: () => Job08_WeaponsTests.Bullet("EnemyBullet", HealthType.TYPE_HOSTILE));
+        var pioneer = GameScene.Player.GetComponent<HealthHandler>();
+        EngineLoop.RunFrames(40);
+        float full = pioneer.getHealth();
+        GameObject shooter = null;
+        EngineLoop.Batch(() =>
+        {
+            shooter = new GameObject("SpiderShooter");
+            shooter.transform.position = pioneer.transform.position + new Vector3(0, 0, 15);
+            AddEnemyParts(shooter, 6);
+            var gun = shooter.AddComponent<ShootingHandler>();
+            gun.weaponId = WeaponIds.WEAPON_ENEMY_RANGED;
+            gun.damageBase = 1;
+            gun.bulletSpawn = new GameObject("Barrel").transform;
+            gun.bulletSpawn.SetParent(shooter.transform, false);
+            gun.bulletSpawn.localPosition = new Vector3(0, 1, 0.6f);
+            shooter.AddComponent<SpiderShooterAI>();
+        });
+        EngineLoop.RunUntil(() => pioneer.getHealth() < full, 150);
+
+        Assert.Equal(5f, full - pioneer.getHealth()); // one bullet of the ranged weapon
+        Assert.InRange(Vector3.Distance(shooter.transform.position, pioneer.transform.position), 5f, 9f);
         Assert.Empty(GameScene.Faults());
     }
 }

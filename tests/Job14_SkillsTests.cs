@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -171,5 +172,51 @@ public class Job14_SkillsTests
             Assert.Contains(skill.Id, GameData.Instance.GetBoughtSkillsIds());
         }
         finally { skill.LevelRequirement = requirement; skill.BuyCost = cost; skill.BuyCurrency = currency; }
+    }
+
+    /// <summary>The turret skill's prefab (SkillConfig: Prefabs/Skills/Turret) and its gun's bullet.</summary>
+    static void RegisterTurret()
+    {
+        Job08_WeaponsTests.Bullet("TurretBullet", HealthType.TYPE_FRIENDLY);
+        var turret = EngineLoop.CreatePrefab("Turret");
+        turret.AddComponent<BoxCollider>();
+        var health = turret.AddComponent<HealthHandler>();
+        health.type = HealthType.TYPE_FRIENDLY;
+        health.healthBase = 100;
+        health.healthBarRoot = new GameObject("HealthBar");
+        health.healthBarRoot.transform.SetParent(turret.transform);
+        health.healthbar = GameScene.Child<Image>(health.healthBarRoot, "Fill");
+        var head = new GameObject("Head").transform;
+        head.SetParent(turret.transform, false);
+        head.localPosition = new Vector3(0, 1, 0);
+        var gun = turret.AddComponent<ShootingHandler>();
+        gun.weaponId = WeaponIds.WEAPON_TURRET_BASIC;
+        gun.damageBase = 1;
+        gun.keepRotated = true;
+        gun.maxAngleDelta = 720;
+        gun.rotatedTransform = gun.bulletSpawn = head;
+        turret.AddComponent<TurretAI>().targetType = HealthType.TYPE_HOSTILE;
+        turret.AddComponent<PlayerSpawned>();
+        Resources.Register("Prefabs/Skills/Turret", turret);
+    }
+
+    [Fact]
+    public void TurretPlacedByTheTurretSkillShootsAnEnemy()
+    {
+        GameScene.Build(assets: () =>
+        {
+            GameData.Instance.setActiveSkill(0, SkillIds.PLAYER_SKILL_TURRET_BASIC);
+            RegisterTurret();
+        });
+        Assert.All(Enum.GetValues<SkillIds>().Skip(1), id => Assert.NotNull(ListConfig<SkillSpecs, SkillIds>.getSpecs(id))); // every skill the game names
+        var enemy = GameScene.Unit("Enemy", HealthType.TYPE_HOSTILE, 1000, new Vector3(0, 0, 6));
+        enemy.gameObject.AddComponent<BoxCollider>().center = new Vector3(0, 1, 0);
+        var slot = GameScene.Child<SkillSlot>(GameScene.Level.skillSlotsBase, "Slot0");
+        GameScene.Level.populatePlayerSkills();
+
+        slot.activated();
+        EngineLoop.RunUntil(() => enemy.getHealth() < 1000, 90);
+        Assert.True(UnityEngine.Object.FindObjectOfType<TurretAI>().gameObject.activeInHierarchy);
+        Assert.Equal(10f, 1000 - enemy.getHealth(), 3); // one bullet of the turret's gun
     }
 }

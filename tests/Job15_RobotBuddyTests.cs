@@ -5,9 +5,10 @@ using Xunit;
 /// <summary>Job 15: the robot buddy and the drones, in a built level (the shared GameScene helper of the Job 09 tests).</summary>
 public class Job15_RobotBuddyTests
 {
-    /// <summary>The robot buddy's components as its prefab holds them.</summary>
+    /// <summary>The robot buddy's components as its prefab holds them; its tier picks its gun and model (RobotLevelupHandler).</summary>
     static HealthHandler AddRobotParts(GameObject go)
     {
+        go.tag = "RobotFriend";
         go.AddComponent<Rigidbody>();
         go.AddComponent<BoxCollider>();
         var health = go.AddComponent<HealthHandler>();
@@ -16,9 +17,26 @@ public class Job15_RobotBuddyTests
         health.useGenericDeath = true;
         health.deathEffect = PoolIds.POOLED_UNNASSIGNED;
         go.AddComponent<TargetChaseHandler>().speed = 4;
-        go.AddComponent<MeleeHandler>();
+        var gun = go.AddComponent<ShootingHandler>();
+        gun.damageBase = 1;
+        gun.maxAngleDelta = 720;
+        gun.keepRotated = true;
+        go.AddComponent<RobotLevelupHandler>();
         go.AddComponent<RobotFriendController>().commentDeltaTime = -1;
         return health;
+    }
+
+    /// <summary>The tier-1 model (a head with two barrels) and its gun's bullet, at the paths the game loads them from.</summary>
+    static void RegisterRobotModel()
+    {
+        var model = EngineLoop.CreatePrefab("RobotRoot_Level1");
+        var head = new GameObject("Head").transform;
+        head.SetParent(model.transform, false);
+        head.localPosition = new Vector3(0, 1, 0);
+        new GameObject("Barrelright").transform.SetParent(head, false);
+        new GameObject("BarrelLeft").transform.SetParent(head, false);
+        Resources.Register("Prefabs/Skills/Friend/RobotRoot_Level1", model);
+        Job08_WeaponsTests.Bullet("RobotBullet", HealthType.TYPE_FRIENDLY);
     }
 
     static GameObject Robot(Vector3 position)
@@ -37,7 +55,7 @@ public class Job15_RobotBuddyTests
     [Fact]
     public void RobotBuddyFollowsThePlayerFasterWhenFarAndItsDeathIsRecorded()
     {
-        GameScene.Build();
+        GameScene.Build(assets: RegisterRobotModel);
         var robot = Robot(new Vector3(30, 0, 0));
         var chase = robot.GetComponent<TargetChaseHandler>();
         EngineLoop.RunFrames(2);
@@ -91,6 +109,7 @@ public class Job15_RobotBuddyTests
     /// <summary>The robot buddy's prefab as the skill pool loads it (SkillConfig: Prefabs/Skills/RobotFriend).</summary>
     static void RegisterRobotPrefab()
     {
+        RegisterRobotModel();
         var prefab = EngineLoop.CreatePrefab("RobotFriend");
         var health = AddRobotParts(prefab);
         health.healthBarRoot = new GameObject("HealthBar");
@@ -99,9 +118,11 @@ public class Job15_RobotBuddyTests
     }
 
     [Fact]
-    public void SpawnerWarpsTheRobotInBesideThePlayerAndRespawnsItAfterItsDeath()
+    public void SpawnerWarpsTheTierOneRobotInBesideThePlayerWhereItShootsAnEnemyAndRespawnsItAfterItsDeath()
     {
         GameScene.Build(assets: RegisterRobotPrefab);
+        var enemy = GameScene.Unit("Enemy", HealthType.TYPE_HOSTILE, 1000, new Vector3(0, 0, 6));
+        enemy.gameObject.AddComponent<BoxCollider>();
         RoboBuddySpawner spawner = null;
         EngineLoop.Batch(() =>
         {
@@ -121,6 +142,10 @@ public class Job15_RobotBuddyTests
         EngineLoop.RunFrames(75); // a second to choose the spot, a second of warp
         var robot = Object.FindObjectsOfType<RobotFriendController>().Single(r => r.gameObject.activeInHierarchy);
         Assert.InRange(Vector3.Distance(robot.transform.position, GameScene.Player.transform.position), 3f, 5.5f);
+        var gun = robot.GetComponent<ShootingHandler>();
+        Assert.Equal(WeaponIds.WEAPON_ROBOT_TIER_1_BASIC, gun.getSpecs().id);
+        EngineLoop.RunUntil(() => enemy.getHealth() < 1000, 90);
+        Assert.Equal(5f * gun.dmgModifier, 1000 - enemy.getHealth(), 3); // one bullet of the tier-1 gun
 
         robot.GetComponent<HealthHandler>().kill();
         EngineLoop.RunFrames(2);
