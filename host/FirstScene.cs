@@ -47,7 +47,7 @@ public static class FirstScene
     }
 
     /// <summary>The loading screen's popup: hidden until a connection error shows it.</summary>
-    static PopupHandler Popup(Transform parent)
+    public static PopupHandler Popup(Transform parent)
     {
         var go = Create("Popup", typeof(PopupHandler), typeof(ErrorReporting));
         go.transform.SetParent(parent);

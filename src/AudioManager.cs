@@ -1,7 +1,10 @@
-// Plays the game's sounds: SoundIds are looked up in SoundConfig's specs and played on their pooled AudioSources, obeying GameData's sound/music switches and volumes.
 using System.Collections.Generic;
 using UnityEngine;
 
+/// <summary>
+/// Plays the game's sounds: SoundIds are looked up in SoundConfig's specs and played on their
+/// pooled AudioSources, obeying GameData's sound/music switches and volumes.
+/// </summary>
 public class AudioManager : MonoBehaviour
 {
 	private static AudioManager instance;

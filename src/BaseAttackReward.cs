@@ -1,4 +1,6 @@
-// What defending the base once gives: coins (SC) and crystals (Resource).
+/// <summary>
+/// What defending the base once gives: coins (SC) and crystals (Resource).
+/// </summary>
 public class BaseAttackReward
 {
 	public int SC;

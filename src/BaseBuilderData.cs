@@ -1,8 +1,11 @@
-// The base builder's saved data, kept in the player's profile: the slots, the drone's active window, the tutorial and attack bookkeeping, and the produced resources waiting to be claimed.
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
+/// <summary>
+/// The base builder's saved data, kept in the player's profile: the slots, the drone's active
+/// window, the tutorial and attack bookkeeping, and the produced resources waiting to be claimed.
+/// </summary>
 [Serializable]
 [DataContract]
 public class BaseBuilderData

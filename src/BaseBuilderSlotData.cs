@@ -1,7 +1,10 @@
-// The saved state of one base slot (what stands on it, its level, build and production times, health), kept in the profile's BaseBuilderData.
 using System;
 using System.Runtime.Serialization;
 
+/// <summary>
+/// The saved state of one base slot (what stands on it, its level, build and production times,
+/// health), kept in the profile's BaseBuilderData.
+/// </summary>
 [Serializable]
 [DataContract]
 public class BaseBuilderSlotData

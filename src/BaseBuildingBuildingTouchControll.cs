@@ -1,16 +1,14 @@
-// Makes a base building tappable: a tap on the building selects its slot as a tap on the slot would.
 using UnityEngine;
 using UnityEngine.EventSystems;
 
+/// <summary>
+/// Makes a base building tappable: a tap on the building selects its slot as a tap on the slot
+/// would.
+/// </summary>
 public class BaseBuildingBuildingTouchControll : MonoBehaviour
 {
 	private BaseSlotActivityHandler slotActivityHandler;
 	private int parentSlotId = -1;
-
-	public int ParentSlotId
-	{
-		get { return parentSlotId; }
-	}
 
 	public void SetSlotActivityHandler(BaseSlotActivityHandler handler)
 	{

@@ -1,6 +1,8 @@
-// Base-building config row: what an armory (BUILDING_STANDARD_A) level gives the player in game.
 using System;
 
+/// <summary>
+/// Base-building config row: what an armory (BUILDING_STANDARD_A) level gives the player in game.
+/// </summary>
 [Serializable]
 public class BaseBuildingConfigArmoryBuildingParams
 {

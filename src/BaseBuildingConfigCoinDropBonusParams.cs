@@ -1,6 +1,8 @@
-// Base-building config row: the coin drop bonus of a coin mint (BUILDING_STANDARD_C) level.
 using System;
 
+/// <summary>
+/// Base-building config row: the coin drop bonus of a coin mint (BUILDING_STANDARD_C) level.
+/// </summary>
 [Serializable]
 public class BaseBuildingConfigCoinDropBonusParams
 {

@@ -1,6 +1,9 @@
-// Base-building config row: what a robot workshop (BUILDING_STANDARD_E) level gives the robot buddy in game.
 using System;
 
+/// <summary>
+/// Base-building config row: what a robot workshop (BUILDING_STANDARD_E) level gives the robot
+/// buddy in game.
+/// </summary>
 [Serializable]
 public class BaseBuildingConfigRobotWorkshopParams
 {

@@ -1,6 +1,9 @@
-// The base drone: takes off from its slot to its flight height, flies to its target and circles the base while active, then flies off and disappears.
 using UnityEngine;
 
+/// <summary>
+/// The base drone: takes off from its slot to its flight height, flies to its target and circles
+/// the base while active, then flies off and disappears.
+/// </summary>
 public class BaseBuildingDroneHandler : MonoBehaviour
 {
 	public float FlightY = 6f;

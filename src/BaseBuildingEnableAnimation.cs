@@ -1,6 +1,9 @@
-// Lets the base building list's animation run only while this component is enabled (the base tutorial turns it off).
 using UnityEngine;
 
+/// <summary>
+/// Lets the base building list's animation run only while this component is enabled (the base
+/// tutorial turns it off).
+/// </summary>
 public class BaseBuildingEnableAnimation : MonoBehaviour
 {
 	void OnEnable()

@@ -1,5 +1,3 @@
-// Enums of the base-building part: building and slot kinds, slot states, resources, controller modes, time units.
-
 public enum BaseBuildingType
 {
 	INVALID = -1,

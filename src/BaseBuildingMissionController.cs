@@ -1,6 +1,9 @@
-// The base defence's mission controller: a MissionController whose mission end also resolves the attack on the base.
 using UnityEngine;
 
+/// <summary>
+/// The base defence's mission controller: a MissionController whose mission end also resolves the
+/// attack on the base.
+/// </summary>
 public class BaseBuildingMissionController : MissionController
 {
 	private static BaseBuildingMissionController _baseInstance;
@@ -33,7 +36,6 @@ public class BaseBuildingMissionController : MissionController
 		{
 			baseController.FinishAttack();
 		}
-		SWRVE.SendEvent("base.defenceWon", new SWRVE.EventBuilder().AddParam("kills", GameData.Instance.getSessionKillCount()).AddParam("user_level", GameData.Instance.getPlayerLevel()));
 	}
 
 	protected override void OnDestroy()

@@ -1,7 +1,11 @@
-// The base camera's touch control: one finger slides the camera over the base, two fingers pinch to zoom; the tutorial can move the camera to a point. A drag beyond a few pixels counts as panning, so the tap that ends it does not select a slot.
 using System;
 using UnityEngine;
 
+/// <summary>
+/// The base camera's touch control: one finger slides the camera over the base, two fingers pinch
+/// to zoom; the tutorial can move the camera to a point. A drag beyond a few pixels counts as
+/// panning, so the tap that ends it does not select a slot.
+/// </summary>
 public class BaseBuildingPinchToZoomAndSlideToMove : MonoBehaviour
 {
 	public Camera TargetCamera;

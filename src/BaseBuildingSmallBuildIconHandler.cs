@@ -1,6 +1,9 @@
-// The small icon over a base slot: "build" on an empty slot, "upgrade" while the building can still level up, nothing at the top level.
 using UnityEngine;
 
+/// <summary>
+/// The small icon over a base slot: "build" on an empty slot, "upgrade" while the building can
+/// still level up, nothing at the top level.
+/// </summary>
 public class BaseBuildingSmallBuildIconHandler : MonoBehaviour
 {
 	public GameObject BuildIcon;

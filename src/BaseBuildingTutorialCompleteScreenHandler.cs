@@ -1,7 +1,10 @@
-// The "base tutorial complete" screen: Show displays it for a number of seconds (real time), then hides it.
 using System.Collections;
 using UnityEngine;
 
+/// <summary>
+/// The "base tutorial complete" screen: Show displays it for a number of seconds (real time), then
+/// hides it.
+/// </summary>
 public class BaseBuildingTutorialCompleteScreenHandler : MonoBehaviour
 {
 	public GameObject ScreenRoot;

@@ -1,10 +1,15 @@
-// The space base's controller (the scene object named "BaseController"): builds the slots from BaseBuildingConfig, keeps their state in the profile's BaseBuilderData, drives building, production and the drone over time, selection and the tutorial locks, the base UI, and the scheduled attacks (played live or resolved automatically from the menu).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
+/// <summary>
+/// The space base's controller (the scene object named "BaseController"): builds the slots from
+/// BaseBuildingConfig, keeps their state in the profile's BaseBuilderData, drives building,
+/// production and the drone over time, selection and the tutorial locks, the base UI, and the
+/// scheduled attacks (played live or resolved automatically from the menu).
+/// </summary>
 public class BaseController : MonoBehaviour
 {
 	[Header("Mode")]
@@ -638,7 +643,6 @@ public class BaseController : MonoBehaviour
 		if (amount > 0)
 		{
 			GameData.Instance.addCrystals(amount, "Base");
-			SWRVE.SendEvent("base.claimResources", new SWRVE.EventBuilder().AddParam("amount", amount));
 		}
 		GameData.Instance.savePlayerData();
 		ResourceAmountTextUpdate();
@@ -729,7 +733,6 @@ public class BaseController : MonoBehaviour
 		{
 			Data.TutorialSeen = true;
 			Data.LastAttackResolvedTime = Utils.getSystemTimestamp();
-			SWRVE.SendEvent("base.unlocked");
 		}
 		isTutorialTapLocked = false;
 		isTutorialSwipeLocked = false;
@@ -1369,7 +1372,6 @@ public class BaseController : MonoBehaviour
 			{
 				DamageSlot(SlotList[slotId]);
 			}
-			SWRVE.SendEvent("base.autoDefence", new SWRVE.EventBuilder().AddParam("won", results.Won).AddParam("lost", results.Lost));
 		}
 		Data.LastAttackResolvedTime = Utils.getSystemTimestamp();
 		SaveBaseData();
@@ -1411,7 +1413,6 @@ public class BaseController : MonoBehaviour
 			spawner.waveIntervalCurve = Config.waveIntervalCurve;
 			spawner.setActive(true);
 		}
-		SWRVE.SendEvent("base.defenceStart", new SWRVE.EventBuilder().AddParam("enemies", enemiesToKill));
 	}
 
 	public void AddCapsuleEnemiesFailedToSpawn(int count)
@@ -1441,10 +1442,6 @@ public class BaseController : MonoBehaviour
 	/// <summary>The live attack is over (defended, or given up): it and any earlier ones count as resolved.</summary>
 	public void FinishAttack()
 	{
-		if (liveAttackRunning)
-		{
-			SWRVE.SendEvent("base.defenceEnd", new SWRVE.EventBuilder().AddParam("enemiesLeft", GetNumberOfEnemiesLeftToKill()));
-		}
 		liveAttackRunning = false;
 		Data.LastAttackResolvedTime = Utils.getSystemTimestamp();
 		SaveBaseData();

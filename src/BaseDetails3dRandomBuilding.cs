@@ -1,7 +1,10 @@
-// Base details popup: how one building type is shown in the popup's 3D preview (prefab and its transform).
 using System;
 using UnityEngine;
 
+/// <summary>
+/// Base details popup: how one building type is shown in the popup's 3D preview (prefab and its
+/// transform).
+/// </summary>
 [Serializable]
 public class BaseDetails3dRandomBuilding
 {

@@ -1,7 +1,10 @@
-// The base shop panel's page snapping: SnapTo moves the shop's horizontal scroll view to a page (e.g. the gems page).
 using UnityEngine;
 using UnityEngine.UI;
 
+/// <summary>
+/// The base shop panel's page snapping: SnapTo moves the shop's horizontal scroll view to a page
+/// (e.g. the gems page).
+/// </summary>
 public class BaseShpPanelSnapHandler : MonoBehaviour
 {
 	public ScrollRect ScrollRect;

@@ -1,6 +1,9 @@
-// One slot of the base at run time: its place and object in the scene, what stands on it and the build/production/health state that is saved as a BaseBuilderSlotData.
 using UnityEngine;
 
+/// <summary>
+/// One slot of the base at run time: its place and object in the scene, what stands on it and the
+/// build/production/health state that is saved as a BaseBuilderSlotData.
+/// </summary>
 public class BaseSlot
 {
 	public int Id;
@@ -56,7 +59,6 @@ public class BaseSlot
 		CurrentHealth = data.CurrentHealth;
 		MaxHealth = data.MaxHealth;
 		IsDisabled = data.IsDisabled;
-		Name = BuildingType.ToString();
 	}
 
 	public void SaveTo(BaseBuilderSlotData data)

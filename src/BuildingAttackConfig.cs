@@ -1,6 +1,8 @@
-// Base-building config row: a defence building level's shot strength.
 using System;
 
+/// <summary>
+/// Base-building config row: a defence building level's shot strength.
+/// </summary>
 [Serializable]
 public class BuildingAttackConfig
 {

@@ -1,8 +1,12 @@
-// Base-building config of one building type: the slot kind it stands on, its levels (prefabs, build prices and times, production, health, attack, storage) and the per-level arrays BaseBuildingConfig caches from those lists.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
+/// <summary>
+/// Base-building config of one building type: the slot kind it stands on, its levels (prefabs,
+/// build prices and times, production, health, attack, storage) and the per-level arrays
+/// BaseBuildingConfig caches from those lists.
+/// </summary>
 [Serializable]
 public class BuildingConfig
 {

@@ -1,6 +1,9 @@
-// Base-building config row: a building level's production - AmountPerTime of the building's resource every TimeUnitsAmount units of TimeUnit.
 using System;
 
+/// <summary>
+/// Base-building config row: a building level's production - AmountPerTime of the building's
+/// resource every TimeUnitsAmount units of TimeUnit.
+/// </summary>
 [Serializable]
 public class BuildingGrindConfig
 {

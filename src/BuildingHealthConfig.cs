@@ -1,6 +1,8 @@
-// Base-building config row: a building level's maximum health.
 using System;
 
+/// <summary>
+/// Base-building config row: a building level's maximum health.
+/// </summary>
 [Serializable]
 public class BuildingHealthConfig
 {

@@ -1,6 +1,8 @@
-// Base-building config row: one build level a building can reach.
 using System;
 
+/// <summary>
+/// Base-building config row: one build level a building can reach.
+/// </summary>
 [Serializable]
 public class BuildingLevelConfig
 {

@@ -1,6 +1,8 @@
-// Base-building config row: what building a level costs in coins and crystals.
 using System;
 
+/// <summary>
+/// Base-building config row: what building a level costs in coins and crystals.
+/// </summary>
 [Serializable]
 public class BuildingPriceConfig
 {

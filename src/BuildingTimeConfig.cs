@@ -1,6 +1,8 @@
-// Base-building config row: how long building a level takes (TimeUnitsAmount units of TimeUnit).
 using System;
 
+/// <summary>
+/// Base-building config row: how long building a level takes (TimeUnitsAmount units of TimeUnit).
+/// </summary>
 [Serializable]
 public class BuildingTimeConfig
 {

@@ -1,27 +1,23 @@
-// The developer console's command registry: commands register a name, a handler (with or without an argument string) and a help text; a typed line "name args" runs the matching handler.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
-using System.Text;
 using UnityEngine;
 
+/// <summary>
+/// The developer console's command registry: commands register a name and a handler (with or
+/// without an argument string); a typed line "name args" runs the matching handler.
+/// </summary>
 public static class ConsoleCommandManager
 {
 	private class ConsoleCommand
 	{
 		public string Name;
-		public string Help;
 		public Action<string> Handler;
 	}
 
 	// Names are matched without regard to case ("timeScale" and "timescale" are the same command).
 	private static readonly Dictionary<string, ConsoleCommand> commands = new Dictionary<string, ConsoleCommand>(StringComparer.OrdinalIgnoreCase);
-
-	static ConsoleCommandManager()
-	{
-		RegisterConsoleCommand("help", ShowHelp, "Lists the console commands, or the help of one: help [name]");
-	}
 
 	public static void RegisterConsoleCommand(string name, Action handler, string help)
 	{
@@ -29,7 +25,7 @@ public static class ConsoleCommandManager
 		{
 			return;
 		}
-		Register(name, args => handler(), help);
+		Register(name, args => handler());
 	}
 
 	public static void RegisterConsoleCommand(string name, Action<string> handler, string help)
@@ -38,7 +34,7 @@ public static class ConsoleCommandManager
 		{
 			return;
 		}
-		Register(name, handler, help);
+		Register(name, handler);
 	}
 
 	/// <summary>The argument text is converted to T before the handler runs; a conversion failure is reported.</summary>
@@ -61,17 +57,17 @@ public static class ConsoleCommandManager
 				return;
 			}
 			handler(value);
-		}, help);
+		});
 	}
 
 	/// <summary>A later registration of the same name replaces the earlier one (objects register again after a reload).</summary>
-	private static void Register(string name, Action<string> handler, string help)
+	private static void Register(string name, Action<string> handler)
 	{
 		if (string.IsNullOrEmpty(name))
 		{
 			return;
 		}
-		commands[name.Trim()] = new ConsoleCommand { Name = name.Trim(), Help = help ?? string.Empty, Handler = handler };
+		commands[name.Trim()] = new ConsoleCommand { Name = name.Trim(), Handler = handler };
 	}
 
 	/// <summary>
@@ -104,23 +100,5 @@ public static class ConsoleCommandManager
 			Debug.LogError("Console command '" + command.Name + "' failed: " + e);
 		}
 		return true;
-	}
-
-	private static void ShowHelp(string args)
-	{
-		ConsoleCommand command;
-		if (!string.IsNullOrEmpty(args) && commands.TryGetValue(args.Trim(), out command))
-		{
-			Debug.Log(command.Name + ": " + command.Help);
-			return;
-		}
-		List<string> names = new List<string>(commands.Keys);
-		names.Sort(StringComparer.OrdinalIgnoreCase);
-		StringBuilder text = new StringBuilder();
-		foreach (string name in names)
-		{
-			text.Append(commands[name].Name).Append(" - ").Append(commands[name].Help).Append('\n');
-		}
-		Debug.Log(text.ToString());
 	}
 }

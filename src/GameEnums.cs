@@ -1,8 +1,6 @@
-// The game's id and kind enums. Members are those the game names; where the game reads a value by
-// number (casts, positions, flags, session levels) or by name (Enum.Parse, ToString), the values and
-// names keep that reading.
-
-// Sound entries of SoundConfig.
+/// <summary>
+/// Sound entries of SoundConfig.
+/// </summary>
 public enum SoundIds
 {
 	SOUND_NONE = 0,
@@ -79,7 +77,9 @@ public enum SoundIds
 	SOUND_WARP_OUT,
 }
 
-// Pooled objects of PoolConfig; POOLED_UNNASSIGNED marks "no effect".
+/// <summary>
+/// Pooled objects of PoolConfig; POOLED_UNNASSIGNED marks "no effect".
+/// </summary>
 public enum PoolIds
 {
 	POOLED_UNNASSIGNED = 0,
@@ -108,7 +108,9 @@ public enum PoolIds
 	POOLED_TIMED_GRENADE,
 }
 
-// Card rarities of PriceListConfig, and the live event points token.
+/// <summary>
+/// Card rarities of PriceListConfig, and the live event points token.
+/// </summary>
 public enum PriceListIds
 {
 	LIST_PRICE_COMMON = 0,
@@ -129,7 +131,9 @@ public enum SkillIds
 	PLAYER_SKILL_ROBO_BUDDY
 }
 
-// Keys of SkillGroupConfig; the game names none of them.
+/// <summary>
+/// Keys of SkillGroupConfig; the game names none of them.
+/// </summary>
 public enum SkillGroupIds
 {
 }
@@ -144,7 +148,9 @@ public enum EnemyIds
 	ENEMY_GOBLIN
 }
 
-// Deeplink's "addweapon" parses "WEAPON_PLAYER_" + name, so the player weapons keep these names.
+/// <summary>
+/// Deeplink's "addweapon" parses "WEAPON_PLAYER_" + name, so the player weapons keep these names.
+/// </summary>
 public enum WeaponIds
 {
 	WEAPON_PLAYER_DEFAULT = 0,
@@ -196,8 +202,10 @@ public enum LocalPushNotificationIds
 	NOTIFY_BASE_CLAIMCRYSTALS
 }
 
-// Plain hits are named both TYPE_DEFAULT and TYPE_NORMAL (BulletHandler and ShockWave turn either
-// into TYPE_CRITICAL the same way), so both name one value.
+/// <summary>
+/// Plain hits are named both TYPE_DEFAULT and TYPE_NORMAL (BulletHandler and ShockWave turn either
+/// into TYPE_CRITICAL the same way), so both name one value.
+/// </summary>
 public enum DamageType
 {
 	TYPE_DEFAULT = 0,
@@ -233,8 +241,10 @@ public enum RewardType
 	REWARD_RANKPOINTS
 }
 
-// A mission's mandatory objective coins are recorded as objective coins and get the objective
-// multiplier, so the mission names share the objective values.
+/// <summary>
+/// A mission's mandatory objective coins are recorded as objective coins and get the objective
+/// multiplier, so the mission names share the objective values.
+/// </summary>
 public enum CoinsSources
 {
 	SOURCE_ENEMY = 0,
@@ -245,8 +255,10 @@ public enum CoinsSources
 	COINS_SOURCE_MISSION_OPTIONAL = SOURCE_BONUS_OBJECTIVE
 }
 
-// BaseBuildingLevelController overrides the player spawn under the name SPAWN_TYPE_PLAYER for the
-// spawns that LevelController asks for as SPAWN_PLAYER.
+/// <summary>
+/// BaseBuildingLevelController overrides the player spawn under the name SPAWN_TYPE_PLAYER for the
+/// spawns that LevelController asks for as SPAWN_PLAYER.
+/// </summary>
 public enum SpawnType
 {
 	SPAWN_PLAYER = 0,
@@ -262,8 +274,10 @@ public enum EnemyType
 	ENEMY_TYPE_ELITE
 }
 
-// The console's "debugswitchcontrolstotype [1, 2 or 3]" picks by position, and the in-game switch
-// cycles tap -> stick with button -> stick with auto attack.
+/// <summary>
+/// The console's "debugswitchcontrolstotype [1, 2 or 3]" picks by position, and the in-game switch
+/// cycles tap -> stick with button -> stick with auto attack.
+/// </summary>
 public enum ControlsType
 {
 	CONTROLS_TAP = 0,
@@ -295,8 +309,10 @@ public enum EComparisonOperator
 	LessOrEqual
 }
 
-// Shop product suffixes: a gems tile parses its lowercased store id and a saved special offer its
-// stored suffix, so the members are the store suffixes ShopPurchaser builds, in its order.
+/// <summary>
+/// Shop product suffixes: a gems tile parses its lowercased store id and a saved special offer its
+/// stored suffix, so the members are the store suffixes ShopPurchaser builds, in its order.
+/// </summary>
 public enum suffix
 {
 	small_hc = 0,
@@ -343,22 +359,28 @@ public enum suffix
 	ext_off_10
 }
 
-// Live event kinds; the game compares their names with the event type strings of the server.
+/// <summary>
+/// Live event kinds; the game compares their names with the event type strings of the server.
+/// </summary>
 public enum LiveEventType
 {
 	HORDE = 0,
 	BOSSFIGHT
 }
 
-// A saved live event progress entry holds the rewards won in its low bits and the finished flag
-// above them.
+/// <summary>
+/// A saved live event progress entry holds the rewards won in its low bits and the finished flag
+/// above them.
+/// </summary>
 public enum LiveEventStateMask
 {
 	STATE_REWARD_MASK = 0xFFFF,
 	STATE_FINISHED = 0x10000
 }
 
-// Session levels (0-based) of the three tutorial missions.
+/// <summary>
+/// Session levels (0-based) of the three tutorial missions.
+/// </summary>
 public enum MISSIONS
 {
 	TUTORIAL_MISSION_1 = 0,
@@ -366,18 +388,22 @@ public enum MISSIONS
 	TUTORIAL_MISSION_3 = 2
 }
 
-// Quality settings as QualityManager numbers them; the game compares them with its int quality
-// (QualityManager.GetSelectedQuality() == QualityLevel.LOW), so they are int constants.
+/// <summary>
+/// Quality settings as QualityManager numbers them; the game compares them with its int quality
+/// (QualityManager.GetSelectedQuality() == QualityLevel.LOW), so they are int constants.
+/// </summary>
 public static class QualityLevel
 {
 	public const int LOW = QualityManager.LOW_QUALITY;
 	public const int HIGH = QualityManager.HIGH_QUALITY;
 }
 
-// The kind of one side of a level piece. LevelGenerator uses 0 (a value with no name) for "no
-// neighbour yet", which any side but CLOSED fits, and accepts values 0 to 4; the off-centre openings
-// 2 and 3 pair with their mirror across the edge (isConnectionMatch maps 2 to MIDDLE_RIGHT and 3 to
-// MIDDLE_LEFT).
+/// <summary>
+/// The kind of one side of a level piece. LevelGenerator uses 0 (a value with no name) for "no
+/// neighbour yet", which any side but CLOSED fits, and accepts values 0 to 4; the off-centre
+/// openings 2 and 3 pair with their mirror across the edge (isConnectionMatch maps 2 to
+/// MIDDLE_RIGHT and 3 to MIDDLE_LEFT).
+/// </summary>
 public enum PieceConnection
 {
 	OPEN = 1,

@@ -1,7 +1,9 @@
-// A transform set in the inspector: position, rotation (euler angles) and scale.
 using System;
 using UnityEngine;
 
+/// <summary>
+/// A transform set in the inspector: position, rotation (euler angles) and scale.
+/// </summary>
 [Serializable]
 public class PositionRotationAndScale
 {

@@ -1,6 +1,9 @@
-// Base-building config row: an amount of one resource (e.g. the base's own storage capacity for crystals).
 using System;
 
+/// <summary>
+/// Base-building config row: an amount of one resource (e.g. the base's own storage capacity for
+/// crystals).
+/// </summary>
 [Serializable]
 public class ResourceAmountConfig
 {

@@ -1,10 +1,14 @@
-// The game's analytics and remote-config front over the Swrve SDK (SwrveComponent.Instance.SDK): events, currency given, purchases, IAPs, user properties, and resource attributes that fall back to the caller's default.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Swrve;
 using UnityEngine;
 
+/// <summary>
+/// The game's analytics and remote-config front over the Swrve SDK (SwrveComponent.Instance.SDK):
+/// events, currency given, purchases, IAPs, user properties, and resource attributes that fall back
+/// to the caller's default.
+/// </summary>
 public static class SWRVE
 {
 	/// <summary>Payload of an event: named parameters, written as invariant-culture text.</summary>
@@ -111,7 +115,7 @@ public static class SWRVE
 			return;
 		}
 		sdk.CurrencyGiven(currency, amount);
-		sdk.NamedEvent("economy.currencyGiven", new EventBuilder().AddParam("currency", currency).AddParam("amount", amount).AddParam("where", sourceWhere).AddParam("level", level).Build());
+		sdk.NamedEvent("economy.currencyGiven", new EventBuilder().AddParam("currency", currency).AddParam("amount", amount).AddParam("source", sourceWhere).AddParam("topMission", level).Build());
 	}
 
 	/// <summary>An in-game purchase of an item paid with in-game currency.</summary>
@@ -125,7 +129,7 @@ public static class SWRVE
 		sdk.Purchase(item, currency, cost, quantity);
 	}
 
-	/// <summary>A real-money purchase, with its receipt data and the rewards it gave.</summary>
+	/// <summary>A real-money purchase.</summary>
 	public static void SendIAPEvent(int quantity, string productId, float price, string currency, string receipt, string signature, string transactionId, IapRewards rewards)
 	{
 		SwrveSDK sdk = SDK;
@@ -134,23 +138,15 @@ public static class SWRVE
 			return;
 		}
 		sdk.Iap(quantity, productId, price, currency);
-		sdk.NamedEvent("iap.details", new EventBuilder().AddParam("productId", productId).AddParam("transactionId", transactionId).AddParam("hasReceipt", !string.IsNullOrEmpty(receipt)).AddParam("hasSignature", !string.IsNullOrEmpty(signature)).AddParam("rewards", rewards).Build());
 	}
 
-	/// <summary>Sends the user properties that changed since the last send (all of them when forced), with the player's basic state.</summary>
+	/// <summary>Sends the user properties that changed since the last send (all of them when forced).</summary>
 	public static void SendUserAttributes(bool force = false)
 	{
 		SwrveSDK sdk = SDK;
 		if (sdk == null)
 		{
 			return;
-		}
-		if (GameData.Instance != null)
-		{
-			userPropertiesBuilder.SetUserPropertiesToSendIfChanged("level", GameData.Instance.getPlayerLevel());
-			userPropertiesBuilder.SetUserPropertiesToSendIfChanged("coins", GameData.Instance.getCoins());
-			userPropertiesBuilder.SetUserPropertiesToSendIfChanged("gems", GameData.Instance.getGems());
-			userPropertiesBuilder.SetUserPropertiesToSendIfChanged("payingUser", GameData.Instance.IsPayingUser());
 		}
 		Dictionary<string, string> attributes = userPropertiesBuilder.TakeToSend(force);
 		if (attributes.Count == 0)
@@ -168,8 +164,6 @@ public static class SWRVE
 		{
 			SwrveComponent.Instance.Config.PushNotificationEnabled = allowed;
 		}
-		userPropertiesBuilder.SetUserPropertiesToSendIfChanged("pushNotificationsEnabled", allowed);
-		SendUserAttributes(false);
 	}
 
 	public static T GetResourceAttribute<T>(string resource, string attribute, T defaultValue)

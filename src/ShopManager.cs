@@ -1,4 +1,3 @@
-// The game's store listener: registers the products with the store, starts purchases for ShopPurchaser and completes one only when the store reports it paid (and its receipt verifies).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,6 +5,10 @@ using Swim.Social;
 using UnityEngine;
 using UnityEngine.Purchasing;
 
+/// <summary>
+/// The game's store listener: registers the products with the store, starts purchases for
+/// ShopPurchaser and completes one only when the store reports it paid (and its receipt verifies).
+/// </summary>
 public class ShopManager : MonoBehaviour, IStoreListener
 {
 	// A store product id is the app's own id followed by the product's suffix.

@@ -1,9 +1,12 @@
-// Popup that presents one shop offer (its name, items and store price) with a buy button; the purchase itself goes through its ShopPurchaser and ShopManager.
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 
+/// <summary>
+/// Popup that presents one shop offer (its name, items and store price) with a buy button; the
+/// purchase itself goes through its ShopPurchaser and ShopManager.
+/// </summary>
 public class ShopOfferPopupHandler : MonoBehaviour
 {
 	public GameObject MainObject;
@@ -48,7 +51,6 @@ public class ShopOfferPopupHandler : MonoBehaviour
 		}
 		GameData.Instance.AddSeenOfferPopup(offer.TransactionIdSuffix);
 		GameData.Instance.savePlayerData();
-		SWRVE.SendEvent("shop.offerPopupShown", new SWRVE.EventBuilder().AddParam("offer", offer.TransactionIdSuffix));
 
 		if (MainObject != null)
 		{

@@ -1,6 +1,9 @@
-// Bobs its object around where it started: a sine offset up to MaxPositionOffset with a period of SinePeroid seconds, shifted by TimeOffset seconds.
 using UnityEngine;
 
+/// <summary>
+/// Bobs its object around where it started: a sine offset up to MaxPositionOffset with a period of
+/// SinePeroid seconds, shifted by TimeOffset seconds.
+/// </summary>
 public class SineMovement : MonoBehaviour
 {
 	public Vector3 MaxPositionOffset = new Vector3(0f, 1f, 0f);

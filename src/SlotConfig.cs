@@ -1,7 +1,10 @@
-// Base-building config row: one slot of the base - its id, kind, place and the rotation of what is built on it.
 using System;
 using UnityEngine;
 
+/// <summary>
+/// Base-building config row: one slot of the base - its id, kind, place and the rotation of what is
+/// built on it.
+/// </summary>
 [Serializable]
 public class SlotConfig
 {

@@ -1,6 +1,9 @@
-// Destroys its object after DestroyDelay seconds; children are first handed to TargetParent (e.g. pooled bullets back to their pool container) so they survive.
 using UnityEngine;
 
+/// <summary>
+/// Destroys its object after DestroyDelay seconds; children are first handed to TargetParent (e.g.
+/// pooled bullets back to their pool container) so they survive.
+/// </summary>
 public class TimedDestroy : MonoBehaviour
 {
 	public float DestroyDelay = 1f;

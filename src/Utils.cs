@@ -1,10 +1,13 @@
-// Shared helpers of the game: the clock synchronised with the game server, time formatting, data (de)serialisation, randomness, lookups and quitting.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
+/// <summary>
+/// Shared helpers of the game: the clock synchronised with the game server, time formatting, data
+/// (de)serialisation, randomness, lookups and quitting.
+/// </summary>
 public static class Utils
 {
 	public const long SECONDS_A_DAY = 24L * 60L * 60L;

@@ -144,27 +144,11 @@ public class Job29_MenusAndTransitionsTests
         return go.GetComponent<MenuPanel>();
     }
 
-    /// <summary>A popup as the menu scenes hold it (also used by the Job31 error-report test).</summary>
+    /// <summary>The host's popup, built as a scene load builds it (also used by the Job28 and Job31 tests).</summary>
     internal static PopupHandler Popup()
     {
-        var go = new GameObject("Popup", typeof(Image));
-        go.SetActive(false);
-        var popup = go.AddComponent<PopupHandler>();
-        popup.BackgroundImage = go.GetComponent<Image>();
-        popup.OkButton = GameScene.Child<Button>(go, "OkButton");
-        popup.BackButton = GameScene.Child<Button>(go, "BackButton");
-        popup.AdditionalButton = GameScene.Child<Button>(go, "AdditionalButton");
-        popup.OkButtonImage = popup.OkButton.gameObject.AddComponent<Image>();
-        popup.BackButtonImage = popup.BackButton.gameObject.AddComponent<Image>();
-        popup.AdditionalButtonImage = popup.AdditionalButton.gameObject.AddComponent<Image>();
-        popup.OkButtonText = GameScene.Child<Text>(go, "OkButtonText");
-        popup.BackButtonText = GameScene.Child<Text>(go, "BackButtonText");
-        popup.AdditionalButtonText = GameScene.Child<Text>(go, "AdditionalButtonText");
-        popup.HeaderText = GameScene.Child<Text>(go, "HeaderText");
-        popup.PopupText = GameScene.Child<Text>(go, "PopupText");
-        popup.CloseButton = new GameObject("CloseButton");
-        popup.CloseButton.transform.SetParent(go.transform);
+        PopupHandler popup = null;
+        EngineLoop.Batch(() => popup = FirstScene.Popup(null));
         return popup;
     }
-
 }

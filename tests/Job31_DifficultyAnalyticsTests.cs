@@ -60,19 +60,16 @@ public class Job31_DifficultyAnalyticsTests
         Assert.Empty(sdk.QueuedEvents);
 
         SWRVE.SendEvent("menu.test", new SWRVE.EventBuilder().AddParam("level", 3).AddParam("ok", true));
-        SWRVE.SendUserAttributes(true);
-        SWRVE.SendUserAttributes();
-        GameData.Instance.addCoins(25, "Test", false);
-        SWRVE.SendUserAttributes();
+        foreach (string name in new[] { "A", "A", "B" })
+        {
+            SWRVE.userPropertiesBuilder.SetUserPropertiesToSendIfChanged("playerName", name);
+            SWRVE.SendUserAttributes();
+        }
         var queued = sdk.QueuedEvents.ToList();
         var named = queued.Single(e => e.Name == "menu.test");
         Assert.Equal("3", named.Payload["level"]);
         Assert.Equal("true", named.Payload["ok"]);
-        var updates = queued.Where(e => e.Type == "user").ToList();
-        Assert.Equal(2, updates.Count);
-        Assert.True(updates[0].Payload.ContainsKey("level"));
-        Assert.Equal(new[] { "coins" }, updates[1].Payload.Keys.ToArray());
-        Assert.Equal(GameData.Instance.getCoins().ToString(), updates[1].Payload["coins"]);
+        Assert.Equal(new[] { "A", "B" }, queued.Where(e => e.Type == "user").Select(e => e.Payload["playerName"]));
 
         GameRun.Type("sendSwrveEvents");
         Assert.Empty(sdk.QueuedEvents);
@@ -107,7 +104,7 @@ public class Job31_DifficultyAnalyticsTests
     {
         GameRun.Start();
         var popup = Job29_MenusAndTransitionsTests.Popup();
-        var reporting = popup.gameObject.AddComponent<ErrorReporting>();
+        var reporting = popup.GetComponent<ErrorReporting>();
         bool ok = false;
         popup.ShowPopup("Error", "Something failed", "ErrorPopup", "OK", null, "REPORT", null, false, true, false, () => ok = true);
 

@@ -6,25 +6,11 @@ namespace Swim.Social
 	/// <summary>A server config value under its name (no caller reads its fields).</summary>
 	public class SCConfigsTypeMap : SCData
 	{
-		public SCConfigsTypeMap()
-		{
-		}
-
-		public SCConfigsTypeMap(IntPtr Pointer) : base(Pointer)
-		{
-		}
 	}
 
 	/// <summary>A server event with its time span (no caller reads its fields).</summary>
 	public class SCEventData : SCData
 	{
-		public SCEventData()
-		{
-		}
-
-		public SCEventData(IntPtr Pointer) : base(Pointer)
-		{
-		}
 	}
 
 	/// <summary>The strings a redis command answered.</summary>

@@ -49,14 +49,6 @@ namespace Swim.Social
 
 	public class SCNetworkData : SCData
 	{
-		public SCNetworkData()
-		{
-		}
-
-		public SCNetworkData(IntPtr Pointer) : base(Pointer)
-		{
-		}
-
 		public byte NetworkType
 		{
 			get { var N = Native<NativeNetwork>(); return N == null ? (byte)0 : N.NetworkType; }
@@ -70,14 +62,6 @@ namespace Swim.Social
 
 	public class SCPackageData : SCData
 	{
-		public SCPackageData()
-		{
-		}
-
-		public SCPackageData(IntPtr Pointer) : base(Pointer)
-		{
-		}
-
 		public int AccountId
 		{
 			get { var P = Native<NativePackage>(); return P == null ? 0 : P.AccountId; }

@@ -6,26 +6,11 @@ namespace Swim.Social
 	/// <summary>A score a player holds on a board (no caller reads its fields).</summary>
 	public class SCAddScoreData : SCData
 	{
-		public SCAddScoreData()
-		{
-		}
-
-		public SCAddScoreData(IntPtr Pointer) : base(Pointer)
-		{
-		}
 	}
 
 	/// <summary>The answer to one request of a GetScoresAskDataCollection: the boards it asked for.</summary>
 	public class SCGetScoresResponse : SCData
 	{
-		public SCGetScoresResponse()
-		{
-		}
-
-		public SCGetScoresResponse(IntPtr Pointer) : base(Pointer)
-		{
-		}
-
 		public DataArray<SCBoardData> GetBoardsCopy()
 		{
 			var R = Native<NativeScoresResponse>();
@@ -36,10 +21,6 @@ namespace Swim.Social
 	/// <summary>The rows of one board in a scores answer.</summary>
 	public class SCBoardData : SCData
 	{
-		public SCBoardData()
-		{
-		}
-
 		public uint BoardKey
 		{
 			get { var B = Native<NativeBoard>(); return B == null ? 0 : B.BoardKey; }
@@ -55,10 +36,6 @@ namespace Swim.Social
 	/// <summary>One row of a board: Position counts from 0 for the best score.</summary>
 	public class SCScoreData : SCData
 	{
-		public SCScoreData()
-		{
-		}
-
 		public uint AccountId
 		{
 			get { var S = Native<NativeScore>(); return S == null ? 0 : S.AccountId; }

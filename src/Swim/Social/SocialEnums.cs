@@ -19,13 +19,10 @@ namespace Swim.Social
 		CheckedIn = 10
 	}
 
-	/// <summary>How much the native plugin logs; each level includes the ones before it.</summary>
+	/// <summary>How much the native plugin logs.</summary>
 	public enum ESCLogLevel
 	{
-		None = 0,
-		Error = 1,
-		Warning = 2,
-		Info = 3
+		None = 0
 	}
 
 	public enum ESocialEvent
@@ -34,10 +31,9 @@ namespace Swim.Social
 		CheckInFailed = 1
 	}
 
-	/// <summary>The critical error that stopped the connection; None when there is none.</summary>
+	/// <summary>The critical error that stopped the connection.</summary>
 	public enum EErrorType
 	{
-		None = 0,
 		VersionTooOld = 1,
 		Maintenance = 2,
 		CheckInFromAnotherDevice = 3,
@@ -46,19 +42,15 @@ namespace Swim.Social
 
 	public enum EAppStore
 	{
-		Apple = 0,
 		Google = 1
 	}
 
 	public enum EIAPVerificationResult
 	{
-		Valid = 0,
 		Invalid = 1
 	}
 
 	public enum EProfanityCheckResult
 	{
-		Clean = 0,
-		Censored = 1
 	}
 }

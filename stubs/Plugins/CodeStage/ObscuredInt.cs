@@ -15,13 +15,11 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static implicit operator int(ObscuredInt obscured) => obscured.value;
 
         public static ObscuredInt operator ++(ObscuredInt a) => new ObscuredInt(a.value + 1);
-        public static ObscuredInt operator --(ObscuredInt a) => new ObscuredInt(a.value - 1);
 
         public bool Equals(ObscuredInt other) => value == other.value;
         public override bool Equals(object obj) => obj is ObscuredInt o ? Equals(o) : obj is int i && value == i;
         public override int GetHashCode() => value.GetHashCode();
         public int CompareTo(ObscuredInt other) => value.CompareTo(other.value);
         public override string ToString() => value.ToString();
-        public string ToString(string format) => value.ToString(format);
     }
 }

@@ -7,7 +7,6 @@ namespace Assets.SimpleAndroidNotifications
 {
 	public enum NotificationIcon
 	{
-		Bell = 0,
 		SpacePioneer
 	}
 

@@ -102,8 +102,6 @@ namespace Swim.Social.Internal
             return players.TryGetValue(AccountId, out P) ? P : null;
         }
 
-        public static IEnumerable<Player> Players { get { return players.Values; } }
-
         /// <summary>Another device checks in to the account, taking its session over.</summary>
         public static void CheckInFromAnotherDevice(uint AccountId, string DeviceKey)
         {

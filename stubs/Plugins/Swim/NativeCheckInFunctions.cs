@@ -104,15 +104,12 @@ namespace Swim.Social.Internal
         /// <summary>Befriends the given accounts and the owners of the given networks; answers the friends added.</summary>
         public static void AddFriends(uint AskID, string Label, OnAddFriendsCompleteDelegate Callback, int[] AccountIDs, int Count, IntPtr Networks)
         {
-            var Ids = AccountIDs.Take(Count).Select(Id => (uint)Id).ToList();
-            var NetworkList = NativeHeap.Get<NativeArray>(Networks);
-            var Wanted = NetworkList == null ? new List<NativeNetwork>() : NetworkList.Items.OfType<NativeNetwork>().ToList();
+            var Found = NativePlayerProfileFunctions.FindPlayers(AccountIDs, Count, Networks);
             NativePlugin.Ask(Ok =>
             {
                 if (!Ok) { Callback(AskID, Label, IntPtr.Zero, false); return; }
                 var Me = NativePlugin.Player;
                 var Added = new List<object>();
-                var Found = Ids.Select(GameServer.FindPlayer).Concat(Wanted.Select(N => GameServer.FindByNetwork(N.NetworkType, N.NetworkId)));
                 foreach (var P in Found.Where(P => P != null && P != Me).Distinct())
                 {
                     Me.Friends.Add(P.AccountId);
@@ -182,15 +179,21 @@ namespace Swim.Social.Internal
             });
         }
 
-        public static void GetPlayerData(uint AskID, string Label, OnGetPlayerDataCompleteDelegate Callback, int[] AccountIDs, int Count, IntPtr Networks)
+        /// <summary>The players of the given accounts and networks, looked up when enumerated (the arguments are read now).</summary>
+        internal static IEnumerable<GameServer.Player> FindPlayers(int[] AccountIDs, int Count, IntPtr Networks)
         {
             var Ids = AccountIDs.Take(Count).Select(Id => (uint)Id).ToList();
             var NetworkList = NativeHeap.Get<NativeArray>(Networks);
             var Wanted = NetworkList == null ? new List<NativeNetwork>() : NetworkList.Items.OfType<NativeNetwork>().ToList();
+            return Ids.Select(GameServer.FindPlayer).Concat(Wanted.Select(N => GameServer.FindByNetwork(N.NetworkType, N.NetworkId)));
+        }
+
+        public static void GetPlayerData(uint AskID, string Label, OnGetPlayerDataCompleteDelegate Callback, int[] AccountIDs, int Count, IntPtr Networks)
+        {
+            var Found = FindPlayers(AccountIDs, Count, Networks);
             NativePlugin.Ask(Ok =>
             {
                 if (!Ok) { Callback(AskID, Label, IntPtr.Zero, false); return; }
-                var Found = Ids.Select(GameServer.FindPlayer).Concat(Wanted.Select(N => GameServer.FindByNetwork(N.NetworkType, N.NetworkId)));
                 var Data = Found.Where(P => P != null).Distinct().Select(P => (object)GameServer.Snapshot(P, NativePlugin.AccountId));
                 Callback(AskID, Label, NativeHeap.Array(Data), true);
             });

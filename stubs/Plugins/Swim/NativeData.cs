@@ -139,14 +139,10 @@ namespace Swim.Social.Internal
 
     public sealed class NativeConfig
     {
-        public string Name, Value;
     }
 
     public sealed class NativeEvent
     {
-        public int Id;
-        public string Name, Data;
-        public long StartTime, EndTime;
     }
 
     public sealed class NativeStrings

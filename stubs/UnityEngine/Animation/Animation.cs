@@ -26,8 +26,6 @@ namespace UnityEngine
         internal AnimationClip clipRef;
         internal string stateName;
         public AnimationState() { }
-        public AnimationClip clip => clipRef;
-        public string name => stateName;
         public bool enabled { get; set; }
         public float speed { get; set; } = 1f;
         public float time { get; set; }

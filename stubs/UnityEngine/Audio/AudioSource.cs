@@ -11,8 +11,6 @@ namespace UnityEngine
         public int samples { get; private set; }
         public int frequency { get; private set; } = 44100;
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-            => new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
     }
 
     public class AudioListener : Behaviour
@@ -71,6 +69,5 @@ namespace UnityEngine
         public void Stop() { Advance(); state = State.Stopped; position = 0f; }
         // A one-shot layers over the source's own playback and leaves its state alone.
         public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 }

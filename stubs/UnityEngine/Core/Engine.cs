@@ -29,13 +29,11 @@ namespace UnityEngine
             for (; t != null && t != typeof(object); t = t.BaseType)
                 foreach (var m in t.GetMethods(Flags)) if (m.Name == name && !m.IsGenericMethodDefinition) yield return m;
         }
-        // Engine message: no parameter, or one bool parameter for the application messages.
+        // Engine message: no parameter.
         static MethodInfo Message(Type t, string name)
         {
             if (messageCache.TryGetValue((t, name), out var m)) return m;
-            bool boolArg = name == "OnApplicationPause" || name == "OnApplicationFocus";
-            m = Methods(t, name).FirstOrDefault(x => { var p = x.GetParameters(); return boolArg ? p.Length == 1 && p[0].ParameterType == typeof(bool) : p.Length == 0; })
-                ?? (boolArg ? Methods(t, name).FirstOrDefault(x => x.GetParameters().Length == 0) : null);
+            m = Methods(t, name).FirstOrDefault(x => x.GetParameters().Length == 0);
             return messageCache[(t, name)] = m;
         }
         internal static MethodInfo FindMethod(Type t, string name, object value)
@@ -51,11 +49,11 @@ namespace UnityEngine
         }
         internal static bool HasMessage(Object b, string name) => Message(b.GetType(), name) != null;
 
-        internal static object Call(Object b, string name, object arg = null)
+        internal static object Call(Object b, string name)
         {
             var m = Message(b.GetType(), name);
             if (m == null) return null;
-            return Invoke(b, m, m.GetParameters().Length == 1 ? new[] { arg } : null);
+            return Invoke(b, m, null);
         }
         internal static object Invoke(object target, MethodInfo m, object[] args)
         {
@@ -336,13 +334,13 @@ namespace UnityEngine
                 }
             }
         }
-        internal static void Broadcast(string message, bool onlyStarted = true, object arg = null)
+        internal static void Broadcast(string message)
         {
             foreach (var b in behaviours.ToArray())
             {
-                if (b.destroyed || (onlyStarted && !b.started) || !b.isActiveAndEnabled) continue;
+                if (b.destroyed || !b.started || !b.isActiveAndEnabled) continue;
                 if (!HasMessage(b, message)) continue;
-                Call(b, message, arg);
+                Call(b, message);
             }
         }
         internal static void RunDestroys()
@@ -438,16 +436,6 @@ namespace UnityEngine
             Resources.ClearCache();
             PlayerPrefs.Reload();
             ExceptionCount = 0; LastException = null; QuitRequested = false;
-        }
-        public static void Pause(bool paused)
-        {
-            foreach (var b in Engine.behaviours.ToArray())
-                if (!b.destroyed && b.go.activeInHierarchy) Engine.Call(b, "OnApplicationPause", paused);
-        }
-        public static void Focus(bool focused)
-        {
-            foreach (var b in Engine.behaviours.ToArray())
-                if (!b.destroyed && b.go.activeInHierarchy) Engine.Call(b, "OnApplicationFocus", focused);
         }
         public static void Quit()
         {

@@ -147,7 +147,7 @@ namespace UnityEngine
             if (double.IsNaN(d) || double.IsInfinity(d)) { sb.Append(double.IsNaN(d) ? "NaN" : d > 0 ? "Infinity" : "-Infinity"); return; }
             sb.Append(d.ToString("R", Inv));
         }
-        static void WriteString(StringBuilder sb, string s)
+        internal static void WriteString(StringBuilder sb, string s)
         {
             sb.Append('"');
             foreach (var c in s)

@@ -5,8 +5,7 @@ namespace UnityEngine
 {
     public class RectTransform : Transform
     {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
+        public enum Axis { Horizontal = 0}
 
         Vector2 aMin = new Vector2(0.5f, 0.5f), aMax = new Vector2(0.5f, 0.5f), piv = new Vector2(0.5f, 0.5f), size = new Vector2(100f, 100f);
 
@@ -40,28 +39,6 @@ namespace UnityEngine
                 var pr = ParentRect;
                 float w = size.x + pr.width * (aMax.x - aMin.x), h = size.y + pr.height * (aMax.y - aMin.y);
                 return new Rect(-piv.x * w, -piv.y * h, w, h);
-            }
-        }
-        public Vector2 offsetMin
-        {
-            get => anchoredPosition - Vector2.Scale(size, piv);
-            set
-            {
-                var d = value - offsetMin;
-                var ap = anchoredPosition;
-                size -= d;
-                anchoredPosition = ap + Vector2.Scale(d, Vector2.one - piv);
-            }
-        }
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + Vector2.Scale(size, Vector2.one - piv);
-            set
-            {
-                var d = value - offsetMax;
-                var ap = anchoredPosition;
-                size += d;
-                anchoredPosition = ap + Vector2.Scale(d, piv);
             }
         }
 

@@ -180,36 +180,7 @@ namespace UnityEngine
             return null;
         }
 
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            var list = new List<Object>();
-            var dir = Path.Combine(RootPath, path ?? "");
-            if (Directory.Exists(dir))
-            {
-                foreach (var f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
-                {
-                    var ext = Path.GetExtension(f).ToLowerInvariant();
-                    if (ext == ".meta") continue;
-                    if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) && ext != ".json" && ext != ".asset") continue;
-                    if (typeof(TextAsset).IsAssignableFrom(systemTypeInstance) && !textExt.Contains(ext)) continue;
-                    var rel = Path.GetRelativePath(RootPath, f).Replace('\\', '/');
-                    rel = rel.Substring(0, rel.Length - Path.GetExtension(rel).Length);
-                    var o = Load(rel, systemTypeInstance);
-                    if (o != null && systemTypeInstance.IsInstanceOfType(o) && !list.Contains(o)) list.Add(o);
-                }
-            }
-            else if (File.Exists(dir) || FindFile(path, textExt) != null || FindFile(path, ".json") != null)
-            {
-                var o = Load(path, systemTypeInstance);
-                if (o != null) list.Add(o);
-            }
-            return list.ToArray();
-        }
-
         public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
         public static ResourceRequest LoadAsync(string path, Type type)
         {
             var req = new ResourceRequest();

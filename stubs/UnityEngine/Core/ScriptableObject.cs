@@ -33,7 +33,6 @@ namespace UnityEngine
         public TextAsset(string text) { cached = text ?? ""; data = System.Text.Encoding.UTF8.GetBytes(cached); }
         internal TextAsset(byte[] bytes) { data = bytes ?? new byte[0]; }
         public string text => cached ??= DecodeText(data);
-        public byte[] bytes => data;
         public override string ToString() => text;
         static string DecodeText(byte[] b)
         {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+    public enum WrapMode { Loop = 2, PingPong = 4, Default = 0, ClampForever = 8}
 
     [Serializable]
     public struct Keyframe
@@ -13,7 +13,6 @@ namespace UnityEngine
         public float time, value;
         [SerializeField] float inSlope, outSlope;
         public Keyframe(float time, float value) { this.time = time; this.value = value; inSlope = 0; outSlope = 0; }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; inSlope = inTangent; outSlope = outTangent; }
         public float inTangent { get => inSlope; set => inSlope = value; }
         public float outTangent { get => outSlope; set => outSlope = value; }
     }
@@ -28,13 +27,11 @@ namespace UnityEngine
         static int FromMode(WrapMode m) => m == WrapMode.Loop ? 0 : m == WrapMode.PingPong ? 1 : 2;
 
         public AnimationCurve() { }
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
         public Keyframe[] keys
         {
             get => (Keyframe[])(m_Curve ?? new Keyframe[0]).Clone();
             set { var l = new List<Keyframe>(value ?? new Keyframe[0]); l.Sort((a, b) => a.time.CompareTo(b.time)); m_Curve = l.ToArray(); }
         }
-        public Keyframe this[int index] => m_Curve[index];
         public int length => m_Curve?.Length ?? 0;
         public WrapMode preWrapMode { get => ToMode(m_PreInfinity); set => m_PreInfinity = FromMode(value); }
         public WrapMode postWrapMode { get => ToMode(m_PostInfinity); set => m_PostInfinity = FromMode(value); }
@@ -72,14 +69,6 @@ namespace UnityEngine
             if (m == WrapMode.Loop) return t0 + Mathf.Repeat(t - t0, len);
             if (m == WrapMode.PingPong) return t0 + Mathf.PingPong(t - t0, len);
             return t;
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            float tan = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tan), new Keyframe(timeEnd, valueEnd, tan, 0f));
         }
     }
 }

@@ -15,7 +15,6 @@ namespace UnityEngine
             string[] game = { "TerrainPlane", "Player", "Enemy", "ColliderPlayerOnly", "InvisibleCollider", "RobotFriend", "PathfinderIgnore" };
             for (int i = 0; i < game.Length; i++) names[8 + i] = game[i];
         }
-        public int value { get => m_Bits; set => m_Bits = value; }
         public static implicit operator int(LayerMask m) => m.m_Bits;
         public static implicit operator LayerMask(int i) => new LayerMask { m_Bits = i };
         public static int NameToLayer(string layerName) { for (int i = 0; i < 32; i++) if (names[i] == layerName) return i; return -1; }

@@ -38,7 +38,6 @@ namespace UnityEngine
             return min - (int)(Next() % (uint)(min - max));
         }
         [Obsolete] public static float RandomRange(float min, float max) => Range(min, max);
-        [Obsolete] public static int RandomRange(int min, int max) => Range(min, max);
         public static Vector3 onUnitSphere
         {
             get { float z = Range(-1f, 1f), a = value * 2f * Mathf.PI, r = Mathf.Sqrt(1f - z * z); return new Vector3(Mathf.Cos(a) * r, Mathf.Sin(a) * r, z); }

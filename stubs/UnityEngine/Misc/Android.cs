@@ -23,7 +23,6 @@ namespace UnityEngine
             if (className != null && AndroidJavaStandIn.StaticCalls.TryGetValue(className, out var handler)) handler(methodName, args);
         }
         public T CallStatic<T>(string methodName, params object[] args) => Empty<T>();
-        public T Get<T>(string fieldName) => Empty<T>();
         public T GetStatic<T>(string fieldName) => Empty<T>();
         static T Empty<T>() => typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject("java.lang.Object") : default;
         public IntPtr GetRawObject() => IntPtr.Zero;

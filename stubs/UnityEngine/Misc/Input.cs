@@ -69,7 +69,6 @@ namespace UnityEngine
         // ---- engine API ----
         public static bool GetKey(KeyCode key) => Held(Name(key));
         public static bool GetKeyDown(KeyCode key) => Down(Name(key));
-        public static bool GetKeyUp(KeyCode key) => Up(Name(key));
         public static bool GetKeyUp(string name) => Up(Name(name));
         public static bool GetMouseButton(int button) => Held(Mouse(button));
         public static bool GetMouseButtonDown(int button) => Down(Mouse(button));

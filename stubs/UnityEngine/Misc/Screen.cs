@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
+    public enum ScreenOrientation { Portrait = 1 }
 
     public sealed class SleepTimeout
     {
@@ -14,19 +14,15 @@ namespace UnityEngine
     public static class Screen
     {
         static int w = 1080, h = 1920;
-        static Rect? safe;
         public static int width => w;
         public static int height => h;
         public static float dpi { get; set; } = 420f;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
         public static bool fullScreen { get; set; } = true;
-        /// The whole screen unless the host or a test sets another area with SetSafeArea.
-        public static Rect safeArea => safe ?? new Rect(0, 0, w, h);
         public static void SetResolution(int width, int height, bool fullscreen) { SetSize(width, height); fullScreen = fullscreen; }
 
         // ---- stand-in controls (host / tests) ----
         public static void SetSize(int width, int height) { w = Math.Max(1, width); h = Math.Max(1, height); }
-        public static void SetSafeArea(Rect? area) => safe = area;
     }
 }

@@ -13,15 +13,6 @@ namespace UnityEngine
         public Rigidbody attachedRigidbody => gameObject != null ? gameObject.GetComponentInParent<Rigidbody>() : null;
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
-        public Vector3 ClosestPoint(Vector3 position) => Closest(position);
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = default;
-            if (!Cast(ray.origin, ray.direction, maxDistance, 0f, out float t, out Vector3 n, out Vector3 p) || t < 0f) return false;
-            hitInfo = new RaycastHit { point = p, normal = n, distance = t, m_Collider = this };
-            return true;
-        }
-
         internal bool Live => !destroyed && m_Enabled && gameObject != null && gameObject.activeInHierarchy;
         internal static float MaxAbs(Vector3 v) => Math.Max(Math.Abs(v.x), Math.Max(Math.Abs(v.y), Math.Abs(v.z)));
         internal static Vector3 Abs(Vector3 v) => new Vector3(Math.Abs(v.x), Math.Abs(v.y), Math.Abs(v.z));
@@ -143,7 +134,6 @@ namespace UnityEngine
     {
         [SerializeField] Vector3 m_Center = Vector3.zero;
         [SerializeField] float m_Radius = 0.5f;
-        public Vector3 center { get => m_Center; set => m_Center = value; }
         public float radius { get => m_Radius; set => m_Radius = value; }
         Vector3 C => transform.TransformPoint(m_Center);
         float R => Math.Abs(m_Radius) * MaxAbs(transform.lossyScale);
@@ -161,8 +151,6 @@ namespace UnityEngine
         public Vector3 center { get => m_Center; set => m_Center = value; }
         public float radius { get => m_Radius; set => m_Radius = value; }
         public float height { get => m_Height; set => m_Height = value; }
-        /// 0 = X, 1 = Y, 2 = Z axis of the object.
-        public int direction { get => m_Direction; set => m_Direction = value; }
         void Shape(out Vector3 a, out Vector3 b, out float R)
         {
             Vector3 s = Abs(transform.lossyScale);

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's Collision, RaycastHit and QueryTriggerInteraction: plain result records of the physics stand-in.
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+    public enum QueryTriggerInteraction { UseGlobal = 0, Collide = 2 }
 
     public struct RaycastHit
     {
@@ -17,9 +17,6 @@ namespace UnityEngine
     public class Collision
     {
         internal Collider m_Collider;
-        public Collider collider => m_Collider;
         public GameObject gameObject => m_Collider != null ? m_Collider.gameObject : null;
-        public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
-        public Transform transform { get { var rb = rigidbody; return rb != null ? rb.transform : m_Collider != null ? m_Collider.transform : null; } }
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine.Purchasing.Security
     {
         string transactionID { get; }
         string productID { get; }
-        DateTime purchaseDate { get; }
     }
 
     // The receipt kinds the game tells apart; the validator never produces one here.

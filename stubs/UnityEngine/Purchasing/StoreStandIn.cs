@@ -111,20 +111,9 @@ namespace UnityEngine.Purchasing
 
             static string Q(string s)
             {
-                var sb = new StringBuilder("\"");
-                foreach (char c in s ?? string.Empty)
-                {
-                    switch (c)
-                    {
-                        case '"': sb.Append("\\\""); break;
-                        case '\\': sb.Append("\\\\"); break;
-                        case '\n': sb.Append("\\n"); break;
-                        case '\r': sb.Append("\\r"); break;
-                        case '\t': sb.Append("\\t"); break;
-                        default: if (c < ' ') sb.Append("\\u").Append(((int)c).ToString("x4")); else sb.Append(c); break;
-                    }
-                }
-                return sb.Append('"').ToString();
+                var sb = new StringBuilder();
+                JsonUtility.WriteString(sb, s ?? string.Empty);
+                return sb.ToString();
             }
 
             public T GetExtension<T>() where T : IStoreExtension

@@ -49,6 +49,5 @@ namespace UnityEngine
         internal PropertyStore props = new PropertyStore();
         public MaterialPropertyBlock() { }
         public void SetColor(int id, Color v) => props.Set(id, v);
-        public Color GetColor(int id) => props.Get(id, new Color(0, 0, 0, 0));
     }
 }

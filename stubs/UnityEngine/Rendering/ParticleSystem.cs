@@ -5,10 +5,10 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
+    public enum ParticleSystemSimulationSpace { World = 1}
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
-    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, ConeVolume = 8, Circle = 10, SingleSidedEdge = 12, MeshRenderer = 13, SkinnedMeshRenderer = 14, BoxShell = 15, BoxEdge = 16, Donut = 17, Rectangle = 18, Sprite = 19, SpriteRenderer = 20 }
+    public enum ParticleSystemGradientMode { Gradient = 1, TwoColors = 2 }
+    public enum ParticleSystemShapeType { Cone = 4 }
 
     public class ParticleSystemRenderer : Renderer
     {
@@ -105,17 +105,12 @@ namespace UnityEngine
                     S.duration = Math.Max(0.05f, value);
                 }
             }
-            public bool loop { get => S.loop; set => S.loop = value; }
-            public bool playOnAwake { get => S.playOnAwake; set => S.playOnAwake = value; }
             public MinMaxGradient startColor { get => S.startColor; set => S.startColor = value; }
             public MinMaxCurve startSize { get => S.startSize; set => S.startSize = value; }
             public float startSizeMultiplier { get => S.startSize.Scale; set => S.startSize = S.startSize.WithScale(value); }
-            public MinMaxCurve startSpeed { get => S.startSpeed; set => S.startSpeed = value; }
             public float startSpeedMultiplier { get => S.startSpeed.Scale; set => S.startSpeed = S.startSpeed.WithScale(value); }
             public MinMaxCurve startLifetime { get => S.startLifetime; set => S.startLifetime = value; }
             public float startLifetimeMultiplier { get => S.startLifetime.Scale; set => S.startLifetime = S.startLifetime.WithScale(value); }
-            public int maxParticles { get => S.maxParticles; set => S.maxParticles = Math.Max(0, value); }
-            public ParticleSystemSimulationSpace simulationSpace { get => S.simulationSpace; set => S.simulationSpace = value; }
         }
 
         public struct EmissionModule
@@ -139,7 +134,6 @@ namespace UnityEngine
         {
             readonly ParticleSystem ps;
             internal ColorOverLifetimeModule(ParticleSystem ps) { this.ps = ps; }
-            public bool enabled { get => ps.settings.colorOverLifetimeEnabled; set => ps.settings.colorOverLifetimeEnabled = value; }
             public MinMaxGradient color { get => ps.settings.colorOverLifetime; set => ps.settings.colorOverLifetime = value; }
         }
 
@@ -221,7 +215,6 @@ namespace UnityEngine
             }
         }
         public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-        public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
         // Emission stops; live particles stay to the end of their life unless cleared.
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {

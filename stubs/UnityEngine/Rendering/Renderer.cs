@@ -52,7 +52,6 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public SpriteRenderer() { }
-        public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
     }
 }

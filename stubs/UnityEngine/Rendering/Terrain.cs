@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum DetailRenderMode { GrassBillboard = 0, VertexLit = 1, Grass = 2 }
+    public enum DetailRenderMode { GrassBillboard = 0, Grass = 2 }
 
     public sealed class DetailPrototype
     {

@@ -3,8 +3,8 @@ using System;
 
 namespace UnityEngine
 {
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
+    public enum RenderTextureFormat { ARGB32 = 0, ARGB1555 = 6}
+    public enum TextureWrapMode { Clamp = 1 }
 
     public class Texture : Object
     {
@@ -52,13 +52,11 @@ namespace UnityEngine
         }
         public Color GetPixel(int x, int y) => w == 0 || h == 0 ? Color.clear : pixels[Index(x, y)];
         public void SetPixel(int x, int y, Color c) { if (w > 0 && h > 0) pixels[Index(x, y)] = c; }
-        public void Apply() { }
     }
 
     public class RenderTexture : Texture
     {
         public RenderTexture() { }
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; this.depth = depth; this.format = format; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }

@@ -7,7 +7,6 @@ using UnityEngine.Events;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single = 0, Additive = 1 }
-    public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
 
     public struct Scene
     {
@@ -16,7 +15,6 @@ namespace UnityEngine.SceneManagement
         public int handle => h;
         internal SceneManager.Info info => SceneManager.Get(handle);
         public string name => info?.name;
-        public int buildIndex => info?.buildIndex ?? -1;
         public bool isLoaded => info != null && info.loaded;
         public int rootCount => GetRootGameObjects().Length;
         public bool IsValid() => info != null;
@@ -26,11 +24,8 @@ namespace UnityEngine.SceneManagement
             if (!IsValid()) return new GameObject[0];
             return Engine.allObjects.Where(g => !g.destroyed && g.transform.parentTr == null && g.sceneHandle == h).ToArray();
         }
-        public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
         public override int GetHashCode() => handle;
         public override bool Equals(object o) => o is Scene s && s.handle == handle;
-        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
-        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
     }
 
     public static class SceneManager
@@ -77,7 +72,6 @@ namespace UnityEngine.SceneManagement
         }
         public static Scene GetSceneAt(int index) => new Scene(loaded[index].handle);
         public static Scene GetSceneByName(string name) => new Scene(loaded.FirstOrDefault(s => s.name == name)?.handle ?? 0);
-        public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(loaded.FirstOrDefault(s => s.buildIndex == buildIndex)?.handle ?? 0);
 
         static Info NewInfo(string name, int buildIndex)
         {
@@ -87,27 +81,17 @@ namespace UnityEngine.SceneManagement
             all[info.handle] = info;
             return info;
         }
-        static string NameOf(int buildIndex)
-        {
-            if (buildIndex < 0 || buildIndex >= registered.Count) throw new ArgumentException("Scene with build index " + buildIndex + " couldn't be loaded because it has not been added to the build settings");
-            return registered[buildIndex].name;
-        }
 
         // Loads at the end of the current frame (at once when called outside a frame).
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(NameOf(sceneBuildIndex), mode);
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             var info = NewInfo(sceneName, -1);
             if (EngineLoop.InFrame) pending.Add((info, mode, null));
             else DoLoad(info, mode);
         }
-        public static Scene LoadScene(string sceneName, LoadSceneParameters p) { var info = NewInfo(sceneName, -1); if (EngineLoop.InFrame) pending.Add((info, p.loadSceneMode, null)); else DoLoad(info, p.loadSceneMode); return new Scene(info.handle); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex), LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(NameOf(sceneBuildIndex), mode);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             var info = NewInfo(sceneName, -1);
@@ -126,7 +110,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var info = loaded.FirstOrDefault(s => s.handle == scene.handle);
@@ -136,7 +119,6 @@ namespace UnityEngine.SceneManagement
             op.Start();
             return op;
         }
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) => UnloadSceneAsync(scene);
 
         static void Unload(Info info)
         {
@@ -203,6 +185,5 @@ namespace UnityEngine.SceneManagement
     public struct LoadSceneParameters
     {
         public LoadSceneMode loadSceneMode;
-        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; }
     }
 }

@@ -3,14 +3,11 @@ using System;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public Canvas() { }
 
-        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public bool overrideSorting { get; set; }
         public int sortingLayerID { get; set; }
 
@@ -57,9 +54,9 @@ namespace UnityEngine
         public bool ignoreParentGroups { get; set; }
     }
 
-    public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
+    public enum FontStyle { Normal = 0, Bold = 1, BoldAndItalic = 3 }
 
-    public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
+    public enum TextAnchor { UpperLeft = 0, MiddleLeft = 3, MiddleCenter = 4 }
 
 
     /// <summary>A font asset: a name only; no glyphs are loaded.</summary>

@@ -3,11 +3,8 @@ namespace UnityEngine.UI
 {
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-
         [SerializeField] Sprite m_Sprite;
         [System.NonSerialized] Sprite m_OverrideSprite;
-        [SerializeField] Type m_Type = Type.Simple;
         [SerializeField] float m_FillAmount = 1f;
         [SerializeField] int m_FillOrigin;
 
@@ -25,8 +22,6 @@ namespace UnityEngine.UI
             get { return m_OverrideSprite != null ? m_OverrideSprite : sprite; }
             set { if (m_OverrideSprite != value) { m_OverrideSprite = value; SetAllDirty(); } }
         }
-
-        public Type type { get { return m_Type; } set { if (m_Type != value) { m_Type = value; SetVerticesDirty(); } } }
 
         /// <summary>Kept between 0 and 1.</summary>
         public float fillAmount { get { return m_FillAmount; } set { float v = Mathf.Clamp01(value); if (m_FillAmount != v) { m_FillAmount = v; SetVerticesDirty(); } } }

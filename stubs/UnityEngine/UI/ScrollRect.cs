@@ -33,9 +33,7 @@ namespace UnityEngine.UI
         public ScrollRect() { }
 
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-        public bool inertia { get { return m_Inertia; } set { m_Inertia = value; } }
         public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 
         protected RectTransform viewRect
         {
