@@ -7,7 +7,6 @@ namespace Swim.Social
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class MonoPInvokeCallbackAttribute : Attribute
     {
-        public MonoPInvokeCallbackAttribute(Type type) { Type = type; }
-        public Type Type { get; }
+        public MonoPInvokeCallbackAttribute(Type type) { }
     }
 }

@@ -10,19 +10,16 @@ public static class AppsFlyer
         public Dictionary<string, string> Values;
     }
 
-    public static string DevKey { get; private set; }
-    public static string AppId { get; private set; }
     public static bool IsInitialized { get; private set; }
     public static readonly List<TrackedEvent> TrackedEvents = new List<TrackedEvent>();
 
     private static string validateObject, validateErrorMethod;
 
-    public static void setAppsFlyerKey(string key) { DevKey = key; }
-    public static void setAppID(string appId) { AppId = appId; }
+    public static void setAppsFlyerKey(string key) { }
+    public static void setAppID(string appId) { }
 
     public static void init(string devKey, string callbackObject)
     {
-        DevKey = devKey;
         IsInitialized = true;
     }
 

@@ -9,8 +9,6 @@ namespace Fabric.Crashlytics
         public static readonly Dictionary<string, string> Keys = new Dictionary<string, string>();
         private const int MaxLogLines = 500;
         public static readonly List<string> LogLines = new List<string>();
-        public static string UserIdentifier { get; private set; }
-        public static string UserName { get; private set; }
 
         public static void SetKeyValue(string key, string value) { Keys[key] = value; }
         /// <summary>Keeps the latest lines only, as the reporter's rolling log does.</summary>
@@ -19,8 +17,8 @@ namespace Fabric.Crashlytics
             if (LogLines.Count >= MaxLogLines) LogLines.RemoveAt(0);
             LogLines.Add(message);
         }
-        public static void SetUserIdentifier(string identifier) { UserIdentifier = identifier; }
-        public static void SetUserName(string name) { UserName = name; }
+        public static void SetUserIdentifier(string identifier) { }
+        public static void SetUserName(string name) { }
 
         /// <summary>A deliberate crash for testing the reporter.</summary>
         public static void Crash() { throw new InvalidOperationException("Crashlytics test crash"); }

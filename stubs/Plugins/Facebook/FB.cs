@@ -15,11 +15,10 @@ namespace Facebook.Unity
         string Error { get; }
         bool Cancelled { get; }
         IDictionary<string, object> ResultDictionary { get; }
-        string RawResult { get; }
     }
 
-    public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
-    public interface IAccessTokenRefreshResult : IResult { AccessToken AccessToken { get; } }
+    public interface ILoginResult : IResult { }
+    public interface IAccessTokenRefreshResult : IResult { }
     public interface IGraphResult : IResult { }
 
     public class AccessToken
@@ -28,11 +27,9 @@ namespace Facebook.Unity
         {
             UserId = userId;
             Permissions = new List<string>(permissions ?? Array.Empty<string>());
-            ExpirationTime = DateTime.UtcNow.AddDays(60);
         }
         public string UserId { get; }
         public IEnumerable<string> Permissions { get; }
-        public DateTime ExpirationTime { get; }
         public static AccessToken CurrentAccessToken { get; internal set; }
     }
 
@@ -47,15 +44,12 @@ namespace Facebook.Unity
         public string Error { get; set; }
         public bool Cancelled { get; set; }
         public IDictionary<string, object> ResultDictionary { get; set; } = new Dictionary<string, object>();
-        public string RawResult { get; set; }
-        public AccessToken AccessToken { get; set; }
     }
 
     public static class FB
     {
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
-        public static int AppActivations { get; private set; }
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
@@ -63,7 +57,7 @@ namespace Facebook.Unity
             onInitComplete?.Invoke();
         }
 
-        public static void ActivateApp() { AppActivations++; }
+        public static void ActivateApp() { }
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
@@ -75,10 +69,8 @@ namespace Facebook.Unity
             else
             {
                 AccessToken.CurrentAccessToken = new AccessToken(FBStandIn.UserId, permissions);
-                result.AccessToken = AccessToken.CurrentAccessToken;
                 result.ResultDictionary["user_id"] = FBStandIn.UserId;
             }
-            result.RawResult = result.Error ?? "{\"user_id\":\"" + FBStandIn.UserId + "\"}";
             callback?.Invoke(result);
         }
 
@@ -91,10 +83,7 @@ namespace Facebook.Unity
             string path = query.Split('?')[0].TrimEnd('/');
             if (!IsLoggedIn) result.Error = "No active Facebook session";
             else if (path == "/me" || path == "me")
-            {
                 result.ResultDictionary["id"] = AccessToken.CurrentAccessToken.UserId;
-                result.RawResult = "{\"id\":\"" + AccessToken.CurrentAccessToken.UserId + "\"}";
-            }
             else result.Error = "Graph request not available: " + query;
             callback?.Invoke(result);
         }
@@ -107,11 +96,7 @@ namespace Facebook.Unity
                 var result = new Result();
                 var current = AccessToken.CurrentAccessToken;
                 if (current == null) result.Error = "No active Facebook session";
-                else
-                {
-                    AccessToken.CurrentAccessToken = new AccessToken(current.UserId, current.Permissions);
-                    result.AccessToken = AccessToken.CurrentAccessToken;
-                }
+                else AccessToken.CurrentAccessToken = new AccessToken(current.UserId, current.Permissions);
                 callback?.Invoke(result);
             }
         }

@@ -15,12 +15,10 @@ namespace GoogleMobileAds.Api
 
     public static class MobileAds
     {
-        public static string AppId { get; private set; }
         public static bool IsInitialized { get; private set; }
 
         public static void Initialize(string appId)
         {
-            AppId = appId;
             IsInitialized = true;
         }
     }
@@ -72,9 +70,7 @@ namespace GoogleMobileAds.Api
     {
         private bool loaded, destroyed;
 
-        public InterstitialAd(string adUnitId) { AdUnitId = adUnitId; }
-
-        public string AdUnitId { get; }
+        public InterstitialAd(string adUnitId) { }
 
         public event EventHandler<EventArgs> OnAdLoaded;
         public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;

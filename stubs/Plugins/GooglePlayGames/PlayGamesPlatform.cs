@@ -16,24 +16,21 @@ namespace GooglePlayGames
         private static PlayGamesPlatform instance;
 
         public static bool DebugLogEnabled { get; set; }
-        public static bool IsActivated { get; private set; }
 
-        public static PlayGamesPlatform Instance => instance ?? (instance = new PlayGamesPlatform(new PlayGamesClientConfiguration.Builder().Build()));
+        public static PlayGamesPlatform Instance => instance ?? (instance = new PlayGamesPlatform());
 
-        public PlayGamesClientConfiguration Configuration { get; }
         public HashSet<string> UnlockedAchievements { get; } = new HashSet<string>();
         private bool authenticated;
 
-        private PlayGamesPlatform(PlayGamesClientConfiguration configuration) { Configuration = configuration; }
+        private PlayGamesPlatform() { }
 
         public static void InitializeInstance(PlayGamesClientConfiguration configuration)
         {
-            instance = new PlayGamesPlatform(configuration);
+            instance = new PlayGamesPlatform();
         }
 
         public static PlayGamesPlatform Activate()
         {
-            IsActivated = true;
             return Instance;
         }
 

@@ -14,7 +14,6 @@ public class MNPopup
 
     public string Title { get; }
     public string Message { get; }
-    public bool IsShown { get; private set; }
     public List<KeyValuePair<string, Action>> Actions { get; } = new List<KeyValuePair<string, Action>>();
     public List<Action> DismissListeners { get; } = new List<Action>();
 
@@ -24,7 +23,6 @@ public class MNPopup
 
     public void Show()
     {
-        IsShown = true;
         Debug.Log("MNPopup: " + Title + ": " + Message);
     }
 }

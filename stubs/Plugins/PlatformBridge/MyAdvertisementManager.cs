@@ -3,10 +3,6 @@ using UnityEngine;
 
 public static class MyAdvertisementManager
 {
-    public static int VideoAdsShown { get; private set; }
-    public static int InnerAdsShown { get; private set; }
-    public static bool BannerVisible { get; private set; }
-
     private static string videoCallbackObject, videoCallbackMethod, videoRewardId;
 
     /// <summary>The bridge's Java class (org.roid.sharp.ILBridge) is answered here: its static setVideoCompleteCallback call registers the callback.</summary>
@@ -35,7 +31,6 @@ public static class MyAdvertisementManager
             Debug.Log("MyAdvertisementManager: video ad failed to load (no fill)");
             return;
         }
-        VideoAdsShown++;
         if (!AdsStandIn.WatchToEnd || string.IsNullOrEmpty(videoCallbackObject)) return;
         var target = GameObject.Find(videoCallbackObject);
         if (target != null) target.SendMessage(videoCallbackMethod, videoRewardId, SendMessageOptions.DontRequireReceiver);
@@ -44,21 +39,10 @@ public static class MyAdvertisementManager
     /// <summary>An interstitial ("inner") ad: with fill it plays and closes; else it fails to load.</summary>
     public static void OnShowInnerAds(int placement)
     {
-        if (!AdsStandIn.Fill)
-        {
-            Debug.Log("MyAdvertisementManager: interstitial ad " + placement + " failed to load (no fill)");
-            return;
-        }
-        InnerAdsShown++;
+        if (!AdsStandIn.Fill) Debug.Log("MyAdvertisementManager: interstitial ad " + placement + " failed to load (no fill)");
     }
 
-    public static void OnShowBannerAds(bool show)
-    {
-        BannerVisible = show && AdsStandIn.Fill;
-    }
+    public static void OnShowBannerAds(bool show) { }
 
-    public static void OnHideBannerAds()
-    {
-        BannerVisible = false;
-    }
+    public static void OnHideBannerAds() { }
 }

@@ -11,7 +11,7 @@ namespace Swim.Social.Internal
         public sealed class Player
         {
             public uint AccountId;
-            public string Name = string.Empty, State = string.Empty, CustomData = string.Empty, Package;
+            public string Name = string.Empty, CustomData = string.Empty, Package;
             public readonly List<NativeNetwork> Networks = new List<NativeNetwork>();
             public readonly HashSet<uint> Friends = new HashSet<uint>();
             public readonly List<NativeMessage> Inbox = new List<NativeMessage>();
@@ -173,13 +173,9 @@ namespace Swim.Social.Internal
             return P;
         }
 
-        internal static NativePlayer Snapshot(Player P, uint Online)
+        internal static NativePlayer Snapshot(Player P)
         {
-            return new NativePlayer
-            {
-                AccountId = P.AccountId, PlayerName = P.Name, State = P.State, IsOnline = P.AccountId == Online,
-                Networks = P.Networks.Select(N => new NativeNetwork { NetworkType = N.NetworkType, NetworkId = N.NetworkId }).ToArray()
-            };
+            return new NativePlayer { AccountId = P.AccountId, PlayerName = P.Name };
         }
 
         internal enum AddNetworkResult { Complete, Duplicate, Conflict }

@@ -55,7 +55,7 @@ namespace Swim.Social.Internal
                 switch (GameServer.AddNetwork(Me, NetworkType, NetworkID, ForceAdd, ForceReplace, out Owner))
                 {
                     case GameServer.AddNetworkResult.Conflict:
-                        OnConflict(AskID, string.Empty, NativeHeap.Alloc(GameServer.Snapshot(Owner, Me.AccountId)), false);
+                        OnConflict(AskID, string.Empty, NativeHeap.Alloc(GameServer.Snapshot(Owner)), false);
                         break;
                     case GameServer.AddNetworkResult.Duplicate:
                         OnDuplicate(AskID, string.Empty, NetworkType, false);
@@ -78,11 +78,7 @@ namespace Swim.Social.Internal
 
         public static void SetState(uint AskID, string Label, OnSetStateCompleteDelegate Callback, string NewState)
         {
-            NativePlugin.Ask(Ok =>
-            {
-                if (Ok) NativePlugin.Player.State = NewState ?? string.Empty;
-                Callback(AskID, Label, Ok);
-            });
+            NativePlugin.Ask(Ok => Callback(AskID, Label, Ok));
         }
     }
 
@@ -114,7 +110,7 @@ namespace Swim.Social.Internal
                 {
                     Me.Friends.Add(P.AccountId);
                     P.Friends.Add(Me.AccountId);
-                    Added.Add(GameServer.Snapshot(P, Me.AccountId));
+                    Added.Add(GameServer.Snapshot(P));
                 }
                 Callback(AskID, Label, NativeHeap.Array(Added), true);
             });
@@ -126,7 +122,7 @@ namespace Swim.Social.Internal
             {
                 if (!Ok) { Callback(AskID, Label, IntPtr.Zero, false); return; }
                 var Me = NativePlugin.Player;
-                var Friends = Me.Friends.Select(GameServer.FindPlayer).Where(P => P != null).Select(P => (object)GameServer.Snapshot(P, Me.AccountId));
+                var Friends = Me.Friends.Select(GameServer.FindPlayer).Where(P => P != null).Select(P => (object)GameServer.Snapshot(P));
                 Callback(AskID, Label, NativeHeap.Array(Friends), true);
             });
         }
@@ -194,7 +190,7 @@ namespace Swim.Social.Internal
             NativePlugin.Ask(Ok =>
             {
                 if (!Ok) { Callback(AskID, Label, IntPtr.Zero, false); return; }
-                var Data = Found.Where(P => P != null).Distinct().Select(P => (object)GameServer.Snapshot(P, NativePlugin.AccountId));
+                var Data = Found.Where(P => P != null).Distinct().Select(P => (object)GameServer.Snapshot(P));
                 Callback(AskID, Label, NativeHeap.Array(Data), true);
             });
         }

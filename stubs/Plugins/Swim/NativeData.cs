@@ -69,9 +69,7 @@ namespace Swim.Social.Internal
     public sealed class NativePlayer
     {
         public uint AccountId;
-        public string PlayerName, State;
-        public bool IsOnline;
-        public NativeNetwork[] Networks;
+        public string PlayerName;
     }
 
     public sealed class NativeMessage
@@ -114,7 +112,6 @@ namespace Swim.Social.Internal
 
     public sealed class NativeScoresResponse
     {
-        public byte RequestId;
         public NativeArray Boards;
     }
 

@@ -47,7 +47,7 @@ namespace Swim.Social.Internal
         public static uint AccountId;
         public static string UserName = string.Empty, CustomData = string.Empty;
         public static int DeviceId;
-        public static float StateTime, Wait, ConnectingTime;
+        public static float Wait, ConnectingTime;
         public static int QuickLeft, ReconnectAttempts;
         static bool started, checkInAfterConnection, background, changedThisTick;
         /// <summary>The check-in to run once connected: set by Start, CheckIn calls and session renewal.</summary>
@@ -70,7 +70,7 @@ namespace Swim.Social.Internal
             Settings = null; OnState = null; OnEvent = null; OnAnotherDevice = null;
             OnMessage = null; OnLog = null; FriendListeners.Clear(); LogLevel = 0;
             State = Codes.Disconnected; CriticalError = Codes.NoError; TimeActual = false; AccountId = 0;
-            UserName = string.Empty; CustomData = string.Empty; DeviceId = 0; StateTime = Wait = ConnectingTime = 0;
+            UserName = string.Empty; CustomData = string.Empty; DeviceId = 0; Wait = ConnectingTime = 0;
             QuickLeft = QuickReconnects; ReconnectAttempts = 0; started = checkInAfterConnection = background = false;
             pendingCheckIn = null; autoNetworkType = 0; autoNetworkId = string.Empty;
             jobs = new List<Job>(); logs.Clear();
@@ -174,7 +174,6 @@ namespace Swim.Social.Internal
                       + (NewState == Codes.CheckedIn ? " as account " + AccountId : ""));
             if (!IsAnyConnecting(State) && IsAnyConnecting(NewState)) ConnectingTime = 0;
             State = NewState;
-            StateTime = 0;
             changedThisTick = true;
             if (OnState != null) OnState(NewState, Message ?? string.Empty, Code);
         }
@@ -326,7 +325,6 @@ namespace Swim.Social.Internal
             changedThisTick = false;
             RunJobs();
 
-            StateTime += DeltaTime;
             if (IsAnyConnecting(State)) ConnectingTime += DeltaTime;
             // A state entered on this Tick does its work on the next one.
             switch (changedThisTick ? -1 : State)

@@ -82,11 +82,11 @@ namespace Swim.Social.Internal
                         foreach (var S in List)
                         {
                             var P = GameServer.FindPlayer(S.AccountId);
-                            if (P != null) Map.Players[S.AccountId] = GameServer.Snapshot(P, NativePlugin.AccountId);
+                            if (P != null) Map.Players[S.AccountId] = GameServer.Snapshot(P);
                         }
                         Boards.Add(new NativeBoard { BoardKey = (uint)Key, Scores = new NativeArray(List) });
                     }
-                    Responses.Add(new NativeScoresResponse { RequestId = R.RequestId, Boards = new NativeArray(Boards) });
+                    Responses.Add(new NativeScoresResponse { Boards = new NativeArray(Boards) });
                 }
                 Callback(AskID, Label, NativeHeap.Alloc(Map), NativeHeap.Array(Responses), true);
             });

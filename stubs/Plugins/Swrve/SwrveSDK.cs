@@ -35,7 +35,6 @@ namespace Swrve
         private readonly List<SwrveEvent> queue = new List<SwrveEvent>();
 
         public int AppId { get; private set; }
-        public string ApiKey { get; private set; }
         public string UserId { get; private set; }
         public bool Initialised { get; private set; }
         public SwrveConfig Config { get; private set; } = new SwrveConfig();
@@ -51,7 +50,6 @@ namespace Swrve
         public void Init(int appId, string apiKey, SwrveConfig config = null)
         {
             AppId = appId;
-            ApiKey = apiKey;
             if (config != null) Config = config;
             UserId = Config.UserId;
             if (string.IsNullOrEmpty(UserId))
@@ -118,11 +116,9 @@ namespace Swrve
     {
         public SwrveResource(string uid, IDictionary<string, string> attributes)
         {
-            Uid = uid;
             Attributes = new Dictionary<string, string>(attributes ?? new Dictionary<string, string>());
         }
 
-        public string Uid { get; }
         public Dictionary<string, string> Attributes { get; }
 
         public bool AttributeExists(string attributeName) => Attributes.ContainsKey(attributeName);

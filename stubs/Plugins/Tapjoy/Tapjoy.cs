@@ -9,12 +9,11 @@ namespace TapjoyUnity
         public static event OnGetCurrencyBalanceResponseHandler OnGetCurrencyBalanceResponse;
 
         public static bool IsConnected { get; private set; }
-        public static string UserId { get; private set; }
 
         /// <summary>Connects only when the ad network answers (AdsStandIn.Fill).</summary>
         public static void Connect() { IsConnected = AdsStandIn.Fill; }
 
-        public static void SetUserID(string userId) { UserId = userId; }
+        public static void SetUserID(string userId) { }
 
         /// <summary>Answers the currency balance the network holds for the player; nothing when not connected.</summary>
         public static void GetCurrencyBalance()

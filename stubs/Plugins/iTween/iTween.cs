@@ -47,7 +47,6 @@ public class iTween : MonoBehaviour
 
     private class ColorSlot
     {
-        public Func<Color> Get;
         public Action<Color> Set;
         public Color From, To;
     }
@@ -269,7 +268,7 @@ public class iTween : MonoBehaviour
         if (Has("a")) other.a = Float(args["a"]);
         if (Has("alpha")) other.a = Float(args["alpha"]);
         bool from = method == "from" || method == "fadefrom";
-        colors.Add(new ColorSlot { Get = get, Set = set, From = from ? other : current, To = from ? current : other });
+        colors.Add(new ColorSlot { Set = set, From = from ? other : current, To = from ? current : other });
     }
 
     // ---- running ----

@@ -67,7 +67,6 @@ namespace UnityEngine
     {
         internal Func<bool> work;      // one step per frame; true when finished
         bool finished;
-        float prog;
         public bool isDone => finished;
         public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed
@@ -77,7 +76,6 @@ namespace UnityEngine
         }
         Action<AsyncOperation> onCompleted;
 
-        internal void SetProgress(float p) { prog = p; }
         internal void Start() { Engine.asyncOps.Add(this); }
         internal bool Tick()
         {
@@ -89,7 +87,7 @@ namespace UnityEngine
         internal void Complete()
         {
             if (finished) return;
-            finished = true; prog = 1f;
+            finished = true;
             var c = onCompleted; onCompleted = null;
             try { c?.Invoke(this); } catch (Exception e) { Engine.ReportException(e); }
         }

@@ -63,7 +63,6 @@ namespace UnityEngine
         internal static void ReportException(Exception e)
         {
             EngineLoop.ExceptionCount++;
-            EngineLoop.LastException = e;
             Debug.LogException(e);
         }
 
@@ -367,7 +366,6 @@ namespace UnityEngine
         public static float FrameStep = 1f / 30f;
         public static bool InFrame { get; private set; }
         public static int ExceptionCount;
-        public static Exception LastException;
 
         public static void Frame()
         {
@@ -435,7 +433,7 @@ namespace UnityEngine
             SceneManager.Reset();
             Resources.ClearCache();
             PlayerPrefs.Reload();
-            ExceptionCount = 0; LastException = null; QuitRequested = false;
+            ExceptionCount = 0; QuitRequested = false;
         }
         public static void Quit()
         {

@@ -66,8 +66,10 @@ namespace UnityEngine
                 return rt;
             }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var need in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (need != null && need != type && !need.IsAbstract && GetComponent(need) == null) AddComponent(need);
+            {
+                var need = rc.m_Type0;
+                if (need != type && !need.IsAbstract && GetComponent(need) == null) AddComponent(need);
+            }
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
             JsonUtility.InitSerializedDefaults(c);

@@ -5,16 +5,16 @@ namespace UnityEngine
 {
     public class RectTransform : Transform
     {
-        public enum Axis { Horizontal = 0}
+        public enum Axis { Horizontal = 0 }
 
         Vector2 aMin = new Vector2(0.5f, 0.5f), aMax = new Vector2(0.5f, 0.5f), piv = new Vector2(0.5f, 0.5f), size = new Vector2(100f, 100f);
 
         public RectTransform() { }
 
-        public Vector2 anchorMin { get => aMin; set { aMin = value; hasChanged = true; } }
-        public Vector2 anchorMax { get => aMax; set { aMax = value; hasChanged = true; } }
-        public Vector2 pivot { get => piv; set { piv = value; hasChanged = true; } }
-        public Vector2 sizeDelta { get => size; set { size = value; hasChanged = true; } }
+        public Vector2 anchorMin { get => aMin; set => aMin = value; }
+        public Vector2 anchorMax { get => aMax; set => aMax = value; }
+        public Vector2 pivot { get => piv; set => piv = value; }
+        public Vector2 sizeDelta { get => size; set => size = value; }
 
         Rect ParentRect => parent is RectTransform p ? p.rect : new Rect(0, 0, 0, 0);
         // Point of the parent's rectangle the anchored position is measured from.
@@ -47,7 +47,6 @@ namespace UnityEngine
             var pr = ParentRect;
             if (axis == Axis.Horizontal) size.x = s - pr.width * (aMax.x - aMin.x);
             else size.y = s - pr.height * (aMax.y - aMin.y);
-            hasChanged = true;
         }
         public void GetLocalCorners(Vector3[] corners)
         {

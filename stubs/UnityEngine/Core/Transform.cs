@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public Transform() { }
 
-        public bool hasChanged { get; set; } = true;
-        void Changed() { hasChanged = true; }
 
         // ---- hierarchy ----
         public Transform parent { get => parentTr; set => SetParent(value, true); }
@@ -43,7 +41,6 @@ namespace UnityEngine
                 Vector3 ps = p != null ? p.lossyScale : Vector3.one;
                 localScale = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
             }
-            Changed();
             Engine.RefreshTree(go);
         }
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
@@ -72,9 +69,9 @@ namespace UnityEngine
         }
 
         // ---- local ----
-        public Vector3 localPosition { get => lpos; set { lpos = value; Changed(); } }
-        public Quaternion localRotation { get => lrot; set { lrot = Quaternion.Normalize(value); Changed(); } }
-        public Vector3 localScale { get => lscale; set { lscale = value; Changed(); } }
+        public Vector3 localPosition { get => lpos; set => lpos = value; }
+        public Quaternion localRotation { get => lrot; set => lrot = Quaternion.Normalize(value); }
+        public Vector3 localScale { get => lscale; set => lscale = value; }
         public Vector3 localEulerAngles { get => lrot.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         // ---- world ----

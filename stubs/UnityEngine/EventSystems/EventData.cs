@@ -12,13 +12,11 @@ namespace UnityEngine.EventSystems
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
-            dragging = false;
             button = InputButton.Left;
         }
 
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public bool dragging { get; set; }
         public InputButton button { get; set; }
 
 

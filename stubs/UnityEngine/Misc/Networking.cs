@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's web requests (UnityEngine.Networking.UnityWebRequest and its handlers) and WWW.EscapeURL: there is no network here, so every request ends, a frame after it is sent, with a connection error.
 using System;
-using System.Collections.Generic;
 using System.Text;
 
 namespace UnityEngine.Networking
@@ -13,44 +12,34 @@ namespace UnityEngine.Networking
 
     public class UploadHandler : IDisposable
     {
-        internal byte[] payload;
         public void Dispose() { }
     }
-    public sealed class UploadHandlerRaw : UploadHandler { public UploadHandlerRaw(byte[] data) { payload = data; } }
+    public sealed class UploadHandlerRaw : UploadHandler { public UploadHandlerRaw(byte[] data) { } }
 
-    public sealed class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public sealed class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
-        readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         bool sent;
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
-        { this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler; }
+        { this.url = url; this.method = method; }
 
         public string url { get; set; }
         public string method { get; set; } = "GET";
-        public DownloadHandler downloadHandler { get; set; }
-        public UploadHandler uploadHandler { get; set; }
-        public long responseCode { get; private set; }
-        public bool isDone { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError => false;
-        public string error { get; private set; }
 
-        public void SetRequestHeader(string name, string value) => headers[name] = value;
+        public void SetRequestHeader(string name, string value) { }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (sent) throw new InvalidOperationException("UnityWebRequest has already been sent; its field cannot be altered");
             sent = true;
             Debug.Log("[UnityWebRequest] " + method + " " + url + " (no network in the stand-in)");
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
-            op.work = () => { isDone = true; isNetworkError = true; responseCode = 0; error = "Cannot resolve destination host"; return true; };
+            var op = new UnityWebRequestAsyncOperation();
+            op.work = () => { isNetworkError = true; return true; };
             op.Start();
             return op;
         }

@@ -19,8 +19,7 @@ namespace UnityEngine
         public static float dpi { get; set; } = 420f;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static bool fullScreen { get; set; } = true;
-        public static void SetResolution(int width, int height, bool fullscreen) { SetSize(width, height); fullScreen = fullscreen; }
+        public static void SetResolution(int width, int height, bool fullscreen) { SetSize(width, height); }
 
         // ---- stand-in controls (host / tests) ----
         public static void SetSize(int width, int height) { w = Math.Max(1, width); h = Math.Max(1, height); }

@@ -25,7 +25,6 @@ namespace UnityEngine.Purchasing.Security
     {
         public string productID { get; internal set; }
         public string transactionID { get; internal set; }
-        public DateTime purchaseDate { get; internal set; }
     }
 
     public class AppleInAppPurchaseReceipt : IPurchaseReceipt
@@ -33,14 +32,12 @@ namespace UnityEngine.Purchasing.Security
         public int quantity { get; internal set; }
         public string productID { get; internal set; }
         public string transactionID { get; internal set; }
-        public DateTime purchaseDate { get; internal set; }
     }
 
     public class UnityChannelReceipt : IPurchaseReceipt
     {
         public string productID { get; internal set; }
         public string transactionID { get; internal set; }
-        public DateTime purchaseDate { get; internal set; }
     }
 
     public class CrossPlatformValidator

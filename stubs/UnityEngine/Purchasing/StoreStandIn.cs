@@ -55,19 +55,6 @@ namespace UnityEngine.Purchasing
 
             public ProductCollection products { get { return m_Products; } }
 
-            public void InitiatePurchase(string productId)
-            {
-                Product p = m_Products.WithID(productId);
-                if (p == null)
-                {
-                    Debug.LogWarning("Unable to purchase unknown product with id: " + productId);
-                    Product unknown = new Product(new ProductDefinition(productId, ProductType.Consumable), new ProductMetadata(null, null, null, null, 0m)) { availableToPurchase = false };
-                    Later(() => m_Listener.OnPurchaseFailed(unknown, PurchaseFailureReason.ProductUnavailable));
-                    return;
-                }
-                InitiatePurchase(p);
-            }
-
             /// <summary>Declines the payment on the next frame, unless the test switch pays this one purchase.</summary>
             public void InitiatePurchase(Product product)
             {

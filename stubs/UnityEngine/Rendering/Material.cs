@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Material and MaterialPropertyBlock: named properties kept in a store, so Get returns what Set stored.
+// Stand-in for the Unity engine's Material and MaterialPropertyBlock: a material's named properties are kept in a store, so Get returns what Set stored; a property block keeps nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -46,8 +46,7 @@ namespace UnityEngine
 
     public sealed class MaterialPropertyBlock
     {
-        internal PropertyStore props = new PropertyStore();
         public MaterialPropertyBlock() { }
-        public void SetColor(int id, Color v) => props.Set(id, v);
+        public void SetColor(int id, Color v) { }
     }
 }

@@ -5,9 +5,8 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-    public enum ParticleSystemSimulationSpace { World = 1}
+    public enum ParticleSystemSimulationSpace { World = 1 }
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-    public enum ParticleSystemGradientMode { Gradient = 1, TwoColors = 2 }
     public enum ParticleSystemShapeType { Cone = 4 }
 
     public class ParticleSystemRenderer : Renderer
@@ -48,29 +47,17 @@ namespace UnityEngine
 
         public struct MinMaxGradient
         {
-            public ParticleSystemGradientMode mode;
             public Color color, colorMin, colorMax;
-            public Gradient gradient;
             public MinMaxGradient(Color color) : this() { this.color = color; }
-            public MinMaxGradient(Gradient gradient) : this() { mode = ParticleSystemGradientMode.Gradient; this.gradient = gradient; }
+            public MinMaxGradient(Gradient gradient) : this() { }
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
             public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
-            internal Color Value(float time)
-            {
-                switch (mode)
-                {
-                    case ParticleSystemGradientMode.TwoColors: return Color.Lerp(colorMin, colorMax, 0.5f);
-                    case ParticleSystemGradientMode.Gradient: return gradient != null ? gradient.Evaluate(time) : Color.white;
-                    default: return color;
-                }
-            }
         }
 
         public struct Particle
         {
             public Vector3 position, velocity;
-            public float remainingLifetime, startLifetime, startSize;
-            public Color startColor;
+            public float remainingLifetime;
         }
 
         // Settings of all modules live here; the module structs read and write them.
@@ -247,7 +234,7 @@ namespace UnityEngine
             for (int i = 0; i < count && particles.Count < settings.maxParticles; i++)
             {
                 float life = settings.startLifetime.Value(0f);
-                particles.Add(new Particle { position = pos, remainingLifetime = life, startLifetime = life, startSize = settings.startSize.Value(0f), startColor = settings.startColor.Value(0f) });
+                particles.Add(new Particle { position = pos, remainingLifetime = life });
             }
         }
 

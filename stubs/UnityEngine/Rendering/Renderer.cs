@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         Material[] shared = new Material[0];
         bool instanced; // the materials are this renderer's own copies (made on first access of .material)
-        MaterialPropertyBlock block;
 
         public Renderer() { }
         public bool enabled { get; set; } = true;
@@ -25,7 +24,7 @@ namespace UnityEngine
             set => sharedMaterial = value;
         }
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { block = properties == null ? null : new MaterialPropertyBlock { props = new PropertyStore(properties.props) }; }
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
     }
 
     public class MeshRenderer : Renderer

@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum RenderTextureFormat { ARGB32 = 0, ARGB1555 = 6}
+    public enum RenderTextureFormat { ARGB32 = 0, ARGB1555 = 6 }
     public enum TextureWrapMode { Clamp = 1 }
 
     public class Texture : Object
@@ -57,11 +57,8 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public RenderTexture() { }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; this.depth = depth; this.format = format; }
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; }
         public int antiAliasing { get; set; } = 1;
-        public bool Create() { created = true; return true; }
-        bool created;
+        public bool Create() { return true; }
     }
 }

@@ -30,12 +30,12 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        internal sealed class Info { public int handle; public string name; public int buildIndex; public bool loaded; }
+        internal sealed class Info { public int handle; public string name; public bool loaded; }
 
         internal const int DontDestroyHandle = -1, AssetHandle = -2;
         static readonly List<(string name, Action setup)> registered = new List<(string, Action)>();
         static readonly List<Info> loaded = new List<Info>();
-        static readonly Info dontDestroy = new Info { handle = DontDestroyHandle, name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
+        static readonly Info dontDestroy = new Info { handle = DontDestroyHandle, name = "DontDestroyOnLoad", loaded = true };
         static readonly List<(Info info, LoadSceneMode mode, AsyncOperation op)> pending = new List<(Info, LoadSceneMode, AsyncOperation)>();
         static int nextHandle = 1;
         static Info active, loading;
@@ -77,7 +77,7 @@ namespace UnityEngine.SceneManagement
         {
             if (buildIndex < 0) buildIndex = registered.FindIndex(r => r.name == name);
             if (name == null) name = buildIndex >= 0 && buildIndex < registered.Count ? registered[buildIndex].name : "";
-            var info = new Info { handle = nextHandle++, name = name, buildIndex = buildIndex };
+            var info = new Info { handle = nextHandle++, name = name };
             all[info.handle] = info;
             return info;
         }
@@ -100,7 +100,6 @@ namespace UnityEngine.SceneManagement
             op.work = () =>
             {
                 frames++;
-                op.SetProgress(Math.Min(0.9f, frames * 0.45f));
                 if (frames < 2 || !op.allowSceneActivation) return false;
                 DoLoad(info, mode);
                 return true;
@@ -176,14 +175,9 @@ namespace UnityEngine.SceneManagement
             sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
             loading = null;
             all.Clear();
-            active = new Info { handle = nextHandle++, name = "", buildIndex = -1, loaded = true };
+            active = new Info { handle = nextHandle++, name = "", loaded = true };
             all[active.handle] = active;
             loaded.Add(active);
         }
-    }
-
-    public struct LoadSceneParameters
-    {
-        public LoadSceneMode loadSceneMode;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Canvas and CanvasGroup, and the text enums and Font: they keep the settings the game gives them; nothing is drawn.
+// Stand-in for the Unity engine's Canvas and CanvasGroup, and the text enums: they keep the settings the game gives them; nothing is drawn.
 using System;
 
 namespace UnityEngine
@@ -57,11 +57,4 @@ namespace UnityEngine
     public enum FontStyle { Normal = 0, Bold = 1, BoldAndItalic = 3 }
 
     public enum TextAnchor { UpperLeft = 0, MiddleLeft = 3, MiddleCenter = 4 }
-
-
-    /// <summary>A font asset: a name only; no glyphs are loaded.</summary>
-    public sealed class Font : Object
-    {
-        public Font() { }
-    }
 }
