@@ -55,13 +55,11 @@ namespace UnityEngine
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
     }
     public sealed class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => predicate();
     }
 
@@ -69,11 +67,8 @@ namespace UnityEngine
     {
         internal Func<bool> work;      // one step per frame; true when finished
         bool finished;
-        float prog;
         public bool isDone => finished;
-        public float progress => finished ? 1f : prog;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed
         {
             add { if (finished) value?.Invoke(this); else onCompleted += value; }
@@ -81,7 +76,6 @@ namespace UnityEngine
         }
         Action<AsyncOperation> onCompleted;
 
-        internal void SetProgress(float p) { prog = p; }
         internal void Start() { Engine.asyncOps.Add(this); }
         internal bool Tick()
         {
@@ -93,7 +87,7 @@ namespace UnityEngine
         internal void Complete()
         {
             if (finished) return;
-            finished = true; prog = 1f;
+            finished = true;
             var c = onCompleted; onCompleted = null;
             try { c?.Invoke(this); } catch (Exception e) { Engine.ReportException(e); }
         }

@@ -5,17 +5,16 @@ namespace UnityEngine
 {
     public class RectTransform : Transform
     {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
+        public enum Axis { Horizontal = 0 }
 
         Vector2 aMin = new Vector2(0.5f, 0.5f), aMax = new Vector2(0.5f, 0.5f), piv = new Vector2(0.5f, 0.5f), size = new Vector2(100f, 100f);
 
         public RectTransform() { }
 
-        public Vector2 anchorMin { get => aMin; set { aMin = value; hasChanged = true; } }
-        public Vector2 anchorMax { get => aMax; set { aMax = value; hasChanged = true; } }
-        public Vector2 pivot { get => piv; set { piv = value; hasChanged = true; } }
-        public Vector2 sizeDelta { get => size; set { size = value; hasChanged = true; } }
+        public Vector2 anchorMin { get => aMin; set => aMin = value; }
+        public Vector2 anchorMax { get => aMax; set => aMax = value; }
+        public Vector2 pivot { get => piv; set => piv = value; }
+        public Vector2 sizeDelta { get => size; set => size = value; }
 
         Rect ParentRect => parent is RectTransform p ? p.rect : new Rect(0, 0, 0, 0);
         // Point of the parent's rectangle the anchored position is measured from.
@@ -42,35 +41,12 @@ namespace UnityEngine
                 return new Rect(-piv.x * w, -piv.y * h, w, h);
             }
         }
-        public Vector2 offsetMin
-        {
-            get => anchoredPosition - Vector2.Scale(size, piv);
-            set
-            {
-                var d = value - offsetMin;
-                var ap = anchoredPosition;
-                size -= d;
-                anchoredPosition = ap + Vector2.Scale(d, Vector2.one - piv);
-            }
-        }
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + Vector2.Scale(size, Vector2.one - piv);
-            set
-            {
-                var d = value - offsetMax;
-                var ap = anchoredPosition;
-                size += d;
-                anchoredPosition = ap + Vector2.Scale(d, piv);
-            }
-        }
 
         public void SetSizeWithCurrentAnchors(Axis axis, float s)
         {
             var pr = ParentRect;
             if (axis == Axis.Horizontal) size.x = s - pr.width * (aMax.x - aMin.x);
             else size.y = s - pr.height * (aMax.y - aMin.y);
-            hasChanged = true;
         }
         public void GetLocalCorners(Vector3[] corners)
         {

@@ -8,17 +8,15 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0 }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
-            dragging = false;
             button = InputButton.Left;
         }
 
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public bool dragging { get; set; }
         public InputButton button { get; set; }
 
 

@@ -18,7 +18,6 @@ namespace UnityEngine.Purchasing.Security
     {
         string transactionID { get; }
         string productID { get; }
-        DateTime purchaseDate { get; }
     }
 
     // The receipt kinds the game tells apart; the validator never produces one here.
@@ -26,7 +25,6 @@ namespace UnityEngine.Purchasing.Security
     {
         public string productID { get; internal set; }
         public string transactionID { get; internal set; }
-        public DateTime purchaseDate { get; internal set; }
     }
 
     public class AppleInAppPurchaseReceipt : IPurchaseReceipt
@@ -34,14 +32,12 @@ namespace UnityEngine.Purchasing.Security
         public int quantity { get; internal set; }
         public string productID { get; internal set; }
         public string transactionID { get; internal set; }
-        public DateTime purchaseDate { get; internal set; }
     }
 
     public class UnityChannelReceipt : IPurchaseReceipt
     {
         public string productID { get; internal set; }
         public string transactionID { get; internal set; }
-        public DateTime purchaseDate { get; internal set; }
     }
 
     public class CrossPlatformValidator

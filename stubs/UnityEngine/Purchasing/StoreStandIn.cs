@@ -55,19 +55,6 @@ namespace UnityEngine.Purchasing
 
             public ProductCollection products { get { return m_Products; } }
 
-            public void InitiatePurchase(string productId)
-            {
-                Product p = m_Products.WithID(productId);
-                if (p == null)
-                {
-                    Debug.LogWarning("Unable to purchase unknown product with id: " + productId);
-                    Product unknown = new Product(new ProductDefinition(productId, ProductType.Consumable), new ProductMetadata(null, null, null, null, 0m)) { availableToPurchase = false };
-                    Later(() => m_Listener.OnPurchaseFailed(unknown, PurchaseFailureReason.ProductUnavailable));
-                    return;
-                }
-                InitiatePurchase(p);
-            }
-
             /// <summary>Declines the payment on the next frame, unless the test switch pays this one purchase.</summary>
             public void InitiatePurchase(Product product)
             {
@@ -111,20 +98,9 @@ namespace UnityEngine.Purchasing
 
             static string Q(string s)
             {
-                var sb = new StringBuilder("\"");
-                foreach (char c in s ?? string.Empty)
-                {
-                    switch (c)
-                    {
-                        case '"': sb.Append("\\\""); break;
-                        case '\\': sb.Append("\\\\"); break;
-                        case '\n': sb.Append("\\n"); break;
-                        case '\r': sb.Append("\\r"); break;
-                        case '\t': sb.Append("\\t"); break;
-                        default: if (c < ' ') sb.Append("\\u").Append(((int)c).ToString("x4")); else sb.Append(c); break;
-                    }
-                }
-                return sb.Append('"').ToString();
+                var sb = new StringBuilder();
+                JsonUtility.WriteString(sb, s ?? string.Empty);
+                return sb.ToString();
             }
 
             public T GetExtension<T>() where T : IStoreExtension

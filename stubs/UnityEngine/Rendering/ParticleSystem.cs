@@ -5,10 +5,9 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
+    public enum ParticleSystemSimulationSpace { World = 1 }
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
-    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, ConeVolume = 8, Circle = 10, SingleSidedEdge = 12, MeshRenderer = 13, SkinnedMeshRenderer = 14, BoxShell = 15, BoxEdge = 16, Donut = 17, Rectangle = 18, Sprite = 19, SpriteRenderer = 20 }
+    public enum ParticleSystemShapeType { Cone = 4 }
 
     public class ParticleSystemRenderer : Renderer
     {
@@ -48,29 +47,17 @@ namespace UnityEngine
 
         public struct MinMaxGradient
         {
-            public ParticleSystemGradientMode mode;
             public Color color, colorMin, colorMax;
-            public Gradient gradient;
             public MinMaxGradient(Color color) : this() { this.color = color; }
-            public MinMaxGradient(Gradient gradient) : this() { mode = ParticleSystemGradientMode.Gradient; this.gradient = gradient; }
+            public MinMaxGradient(Gradient gradient) : this() { }
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
             public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
-            internal Color Value(float time)
-            {
-                switch (mode)
-                {
-                    case ParticleSystemGradientMode.TwoColors: return Color.Lerp(colorMin, colorMax, 0.5f);
-                    case ParticleSystemGradientMode.Gradient: return gradient != null ? gradient.Evaluate(time) : Color.white;
-                    default: return color;
-                }
-            }
         }
 
         public struct Particle
         {
             public Vector3 position, velocity;
-            public float remainingLifetime, startLifetime, startSize;
-            public Color startColor;
+            public float remainingLifetime;
         }
 
         // Settings of all modules live here; the module structs read and write them.
@@ -105,17 +92,12 @@ namespace UnityEngine
                     S.duration = Math.Max(0.05f, value);
                 }
             }
-            public bool loop { get => S.loop; set => S.loop = value; }
-            public bool playOnAwake { get => S.playOnAwake; set => S.playOnAwake = value; }
             public MinMaxGradient startColor { get => S.startColor; set => S.startColor = value; }
             public MinMaxCurve startSize { get => S.startSize; set => S.startSize = value; }
             public float startSizeMultiplier { get => S.startSize.Scale; set => S.startSize = S.startSize.WithScale(value); }
-            public MinMaxCurve startSpeed { get => S.startSpeed; set => S.startSpeed = value; }
             public float startSpeedMultiplier { get => S.startSpeed.Scale; set => S.startSpeed = S.startSpeed.WithScale(value); }
             public MinMaxCurve startLifetime { get => S.startLifetime; set => S.startLifetime = value; }
             public float startLifetimeMultiplier { get => S.startLifetime.Scale; set => S.startLifetime = S.startLifetime.WithScale(value); }
-            public int maxParticles { get => S.maxParticles; set => S.maxParticles = Math.Max(0, value); }
-            public ParticleSystemSimulationSpace simulationSpace { get => S.simulationSpace; set => S.simulationSpace = value; }
         }
 
         public struct EmissionModule
@@ -139,7 +121,6 @@ namespace UnityEngine
         {
             readonly ParticleSystem ps;
             internal ColorOverLifetimeModule(ParticleSystem ps) { this.ps = ps; }
-            public bool enabled { get => ps.settings.colorOverLifetimeEnabled; set => ps.settings.colorOverLifetimeEnabled = value; }
             public MinMaxGradient color { get => ps.settings.colorOverLifetime; set => ps.settings.colorOverLifetime = value; }
         }
 
@@ -221,7 +202,6 @@ namespace UnityEngine
             }
         }
         public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-        public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
         // Emission stops; live particles stay to the end of their life unless cleared.
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
@@ -254,7 +234,7 @@ namespace UnityEngine
             for (int i = 0; i < count && particles.Count < settings.maxParticles; i++)
             {
                 float life = settings.startLifetime.Value(0f);
-                particles.Add(new Particle { position = pos, remainingLifetime = life, startLifetime = life, startSize = settings.startSize.Value(0f), startColor = settings.startColor.Value(0f) });
+                particles.Add(new Particle { position = pos, remainingLifetime = life });
             }
         }
 
