@@ -90,7 +90,7 @@ public class Job16_ChestsTests
             EngineLoop.RunFrames(2);
         }
         finally { AdsStandIn.Fill = false; }
-        Assert.Equal(19, PlayerPrefs.GetInt("FreeChestCount"));
+        Assert.Equal(19, PlayerPrefs.GetInt("FreeChestCount", 0));
         Assert.InRange(GameData.Instance.GetFreeChests()[1].GetRemainingTime(), 4 * 60, 5 * 60);
     }
 
