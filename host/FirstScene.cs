@@ -43,7 +43,7 @@ public static class FirstScene
         Create("AppsFlyerIntegration", typeof(SelroVex.AppsFlyerIntegration));
 
         var loading = Create("LoadingScreen", typeof(LoadSceneChange));
-        Set(loading.GetComponent<LoadSceneChange>(), "popupHandler", Popup(loading.transform));
+        Set(loading.GetComponent<LoadSceneChange>(), "popupHandler", Popup<PopupHandler>(loading.transform));
         Robot(loading.transform);
     }
 
@@ -60,11 +60,11 @@ public static class FirstScene
     }
 
     /// <summary>The loading screen's popup: hidden until a connection error shows it.</summary>
-    public static PopupHandler Popup(Transform parent)
+    public static T Popup<T>(Transform parent) where T : PopupHandler
     {
-        var go = Create("Popup", typeof(PopupHandler), typeof(ErrorReporting));
+        var go = Create("Popup", typeof(T), typeof(ErrorReporting));
         go.transform.SetParent(parent);
-        var popup = go.GetComponent<PopupHandler>();
+        var popup = go.GetComponent<T>();
         popup.BackButton = Child<Button>(go, "BackButton");
         popup.OkButton = Child<Button>(go, "OkButton");
         popup.AdditionalButton = Child<Button>(go, "AdditionalButton");

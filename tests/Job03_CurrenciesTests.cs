@@ -29,26 +29,12 @@ public class Job03_CurrenciesTests
     /// <summary>The main menu's "not enough" popup and the state manager that opens it.</summary>
     static NotEnoughCurrencyPopup Popup()
     {
-        var go = new GameObject("NotEnoughCurrencyPopup");
-        go.SetActive(false);
-        var popup = go.AddComponent<NotEnoughCurrencyPopup>();
-        popup.OkButton = GameScene.Child<Button>(go, "OkButton");
-        popup.BackButton = GameScene.Child<Button>(go, "BackButton");
-        popup.AdditionalButton = GameScene.Child<Button>(go, "AdditionalButton");
-        popup.OkButtonImage = popup.OkButton.gameObject.AddComponent<Image>();
-        popup.BackButtonImage = popup.BackButton.gameObject.AddComponent<Image>();
-        popup.AdditionalButtonImage = popup.AdditionalButton.gameObject.AddComponent<Image>();
-        popup.BackgroundImage = go.AddComponent<Image>();
-        popup.OkButtonText = GameScene.Child<Text>(go, "OkText");
-        popup.BackButtonText = GameScene.Child<Text>(go, "BackText");
-        popup.AdditionalButtonText = GameScene.Child<Text>(go, "AdditionalText");
-        popup.HeaderText = GameScene.Child<Text>(go, "Header");
-        popup.PopupText = GameScene.Child<Text>(go, "Text");
+        var popup = Job29_MenusAndTransitionsTests.Popup<NotEnoughCurrencyPopup>();
+        var go = popup.gameObject;
         popup.moneyLack = GameScene.Child<Text>(go, "MoneyLack");
         popup.currencyImg = GameScene.Child<Image>(go, "CurrencyImage");
         popup.coins = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
         popup.hc = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
-        popup.CloseButton = new GameObject("CloseButton");
         popup.timeToDeactivate = 2f;
         var menu = new GameObject("MenuStateManager", typeof(MainMenuState)).GetComponent<MainMenuState>();
         menu.NotEnoughCurrencyPopUp = popup;

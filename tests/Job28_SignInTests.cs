@@ -23,7 +23,7 @@ public class Job28_SignInTests
     /// <summary>The main menu scene's state manager with its popup, as the scene holds them.</summary>
     static MenuStateManager MainMenu()
     {
-        var popup = Job29_MenusAndTransitionsTests.Popup();
+        var popup = Job29_MenusAndTransitionsTests.Popup<PopupHandler>();
         var menuObject = new GameObject("MenuStateManager");
         menuObject.SetActive(false);
         var menu = menuObject.AddComponent<MainMenuState>();

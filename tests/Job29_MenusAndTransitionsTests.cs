@@ -44,7 +44,7 @@ public class Job29_MenusAndTransitionsTests
     {
         GameRun.Start();
         new GameObject("AndroidBackButtonManager").AddComponent<AndroidBackButtonManager>();
-        var popup = Popup();
+        var popup = Popup<PopupHandler>();
         bool ok = false, back = false;
         popup.ShowPopupBasedOnLocalisationIDs("INFO", "EXIT", "QuitPopup", "YES", "NO", null, null,
             false, false, false, () => ok = true, () => back = true);
@@ -100,7 +100,7 @@ public class Job29_MenusAndTransitionsTests
         bar.Ribbon = new GameObject("Ribbon", typeof(RectTransform)).GetComponent<RectTransform>();
         NavigationButton play = new GameObject("Play").AddComponent<NavigationButton>(), shopButton = new GameObject("Shop").AddComponent<NavigationButton>();
         bar.NavigationButtons = new List<NavigationButton> { play, shopButton };
-        state.PopupScreen = Popup();
+        state.PopupScreen = Popup<PopupHandler>();
         state.mainPanel = main;
         state.navigationBar = bar;
         state.playButton = play;
@@ -145,10 +145,10 @@ public class Job29_MenusAndTransitionsTests
     }
 
     /// <summary>The host's popup, built as a scene load builds it (also used by the Job28 and Job31 tests).</summary>
-    internal static PopupHandler Popup()
+    internal static T Popup<T>() where T : PopupHandler
     {
-        PopupHandler popup = null;
-        EngineLoop.Batch(() => popup = FirstScene.Popup(null));
+        T popup = null;
+        EngineLoop.Batch(() => popup = FirstScene.Popup<T>(null));
         return popup;
     }
 }

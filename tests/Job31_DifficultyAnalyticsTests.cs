@@ -103,7 +103,7 @@ public class Job31_DifficultyAnalyticsTests
     public void ReportIssueWithoutAReportAddressOffersTheRecordToCopyAndOkRestoresThePopup()
     {
         GameRun.Start();
-        var popup = Job29_MenusAndTransitionsTests.Popup();
+        var popup = Job29_MenusAndTransitionsTests.Popup<PopupHandler>();
         var reporting = popup.GetComponent<ErrorReporting>();
         bool ok = false;
         popup.ShowPopup("Error", "Something failed", "ErrorPopup", "OK", null, "REPORT", null, false, true, false, () => ok = true);
