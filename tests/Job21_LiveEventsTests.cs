@@ -308,9 +308,6 @@ public class Job21_LiveEventsTests
             p.AddComponent<HealthHandler>().type = HealthType.TYPE_HOSTILE;
             new GameObject("Body", typeof(MeshRenderer)).transform.SetParent(p.transform);
             Resources.Register("Prefabs/Bosses/Boss1", p);
-            var aura = EngineLoop.CreatePrefab("BossAura");
-            aura.AddComponent<ParticleSystem>();
-            Resources.Register("Effects/Particles/VFX_Boss_MagicAura_A", aura);
             SetEventResources(tid, "[0,0]=100 gems", "[0,0]=30", "", "bossfight", "BossFight1");
             new GameObject("LeaderboardController", typeof(LeaderboardController));
             FetchTournaments();
