@@ -256,7 +256,6 @@ public class Job21_LiveEventsTests
         GameScene.Build(landPlayer: true, assets: () =>
         {
             Job10_EnemiesTests.RegisterInfantry();
-            Resources.Load<GameObject>("Prefabs/Enemies/DesertInfantry").AddComponent<MeleeHandler>(); // its bite
             SetEventResources(tid, "[0,0]=100 gems;[1,9]=500 coins", "[0,0]=30;[1,9]=10", "", "horde", "HordeLevel1");
             new GameObject("LeaderboardController", typeof(LeaderboardController));
             FetchTournaments();
