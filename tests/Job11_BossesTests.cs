@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class Job11_BossesTests
@@ -137,6 +138,73 @@ public class Job11_BossesTests
         var player = GameScene.Player.GetComponent<HealthHandler>();
         EngineLoop.RunUntil(() => player.getHealth() < player.getMaxHealth(), 90);
         Assert.True(player.getHealth() < player.getMaxHealth(), "the pattern reaches the player");
+        Assert.Empty(GameScene.Faults());
+    }
+
+    /// <summary>Xeldar as the engine's prefab holds him, with the bones his shots leave from and the bullets they pool.</summary>
+    static void RegisterXeldar()
+    {
+        var p = EngineLoop.CreatePrefab("XeldarBoss");
+        p.layer = LayerMask.NameToLayer("Enemy");
+        p.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
+        p.AddComponent<Rigidbody>();
+        p.AddComponent<Animator>();
+        var health = p.AddComponent<HealthHandler>();
+        health.type = HealthType.TYPE_HOSTILE;
+        health.healthBase = 200;
+        new GameObject("Body", typeof(MeshRenderer)).transform.SetParent(p.transform);
+        foreach (var bone in new[] { "LaserEnd_L", "LaserEnd_R", "PistolEnd_L", "PistolEnd_R" }) new GameObject(bone).transform.SetParent(p.transform);
+        Resources.Register("Prefabs/Characters/XeldarBoss", p);
+        Job08_WeaponsTests.Bullet("BossDesertBullet", HealthType.TYPE_HOSTILE);
+        Job08_WeaponsTests.Bullet("BossFragBullet", HealthType.TYPE_HOSTILE);
+    }
+
+    [Fact]
+    public void ChapterOnesLastPlanetIsWonWhenXeldarHeldAtHisFloorRunsOffThroughAPortal()
+    {
+        GameScene.Build(() => GameData.Instance.getCampaign().GetChapter(1).Missions[7], 7, landPlayer: true, assets: RegisterXeldar,
+            bossFight: () => GameData.Instance.getCampaign().GetBossFightConfig(8), objectiveSpawns: new Vector3(0, 0, 20));
+        // the Game scene's parts the run-off's cutscene turns to
+        var cutscene = new GameObject("CutsceneController").AddComponent<CutsceneController>();
+        cutscene.cutscenePanel = new GameObject("CutscenePanel");
+        cutscene.topStripe = new GameObject("TopStripe", typeof(RectTransform), typeof(Image));
+        cutscene.bottomStripe = new GameObject("BottomStripe", typeof(RectTransform), typeof(Image));
+        var actionPanel = new GameObject("IngameActionPanel", typeof(IngameActionPanel));
+        GameScene.Level.gameObject.AddComponent<FogShaderHelper>().player = GameScene.Player.transform;
+        Camera.main.gameObject.AddComponent<CameraMain>(); // the main camera the game keeps
+        EngineLoop.RunUntil(() => GameScene.Player.activeSelf, 60);
+        var beacon = Job12_MissionsTests.AwayFromTheBeacon();
+        var boss = Object.FindObjectOfType<BossBehaviour>();
+        var health = boss.GetComponent<HealthHandler>();
+        var objectives = GameData.Instance.GetCurrentMission().Objectives.Select(o => o.Handler).ToList();
+        // the engine plays his shooting animations' events, one round every 10 frames
+        void Fight(int frames, System.Func<bool> until)
+        {
+            for (int i = 0; i < frames && !until(); i++)
+            {
+                if (i % 10 == 0 && boss) foreach (var e in new[] { "RightLaserShot", "LeftPistolShot", "RightPistolShot", "HotLaserShot" }) boss.AnimationEvent(e);
+                EngineLoop.Frame();
+            }
+        }
+
+        Fight(300, () => Object.FindObjectOfType<PortalScript>() != null);
+        Assert.Null(Object.FindObjectOfType<PortalScript>()); // unhurt, he only shoots
+        health.getHit(Vector3.zero, 100000, DamageType.TYPE_DEFAULT, GameScene.Player);
+        Assert.Equal(10f, health.getHealth()); // held at his floor: 5 % of his own 200
+        Fight(600, () => objectives[0].IsFinished());
+        var portal = Object.FindObjectOfType<PortalScript>().GetComponent<ParticleSystem>();
+        Assert.False(health.gameObject.activeSelf); // gone through it, and it closed behind him with a burst
+        Assert.False(portal.emission.enabled);
+        Assert.Equal(10, portal.GetParticles(new ParticleSystem.Particle[20]));
+        Assert.True(objectives[0].IsFinished());
+        Assert.True(objectives[1].IsActive()); // then back to the beacon
+        Assert.True(actionPanel.activeSelf);
+        Assert.Same(GameScene.Player.transform, CameraMain.main.GetComponent<CameraFollow>().player);
+
+        GameScene.Player.transform.position = beacon.transform.position;
+        EngineLoop.RunFrames(30);
+        Assert.True(GameScene.Results.victoryPanel.activeSelf);
+        Assert.True(GameData.Instance.isLevelCompleted(7));
         Assert.Empty(GameScene.Faults());
     }
 }

@@ -109,6 +109,9 @@ namespace UnityEngine
             if (type == typeof(GameObject)) return FilePrefab(path, name) ?? MakePrefab(name);
             if (typeof(Component).IsAssignableFrom(type))
             {
+                // a prefab file's component (a component's value naming its own prefab gets the one on it)
+                var file = cache.TryGetValue((path, typeof(GameObject)), out var reading) ? (GameObject)reading : FilePrefab(path, name);
+                if (file != null) return typeof(Transform).IsAssignableFrom(type) ? file.transform : file.GetComponent(type);
                 var g = MakePrefab(name);
                 return typeof(Transform).IsAssignableFrom(type) ? g.transform : g.AddComponent(type);
             }
@@ -133,6 +136,7 @@ namespace UnityEngine
                 var node = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllBytes(file)) as System.Text.Json.Nodes.JsonObject;
                 if (node == null || !node.TryGetPropertyValue("$prefab", out var list) || !(list is System.Text.Json.Nodes.JsonArray names)) return null;
                 var prefab = MakePrefab(name);
+                cache[(path, typeof(GameObject))] = prefab;
                 foreach (var n in names)
                 {
                     // an entry names a component, or is an object naming it in "$type" with its serialized values
