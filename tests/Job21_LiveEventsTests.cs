@@ -197,9 +197,8 @@ public class Job21_LiveEventsTests
         return bar;
     }
 
-    /// <summary>The live-event parts of the Game scene: the horde controller with its spawner prefab (or the
-    /// boss-fight controller with the mission UI), its objective, the event timer, the HUD reward bar and
-    /// the live-event results screen.</summary>
+    /// <summary>The live-event parts of the Game scene: the horde controller with its spawner prefab and its
+    /// objective (or the boss-fight controller), the event timer, the HUD reward bar and the live-event results screen.</summary>
     static LiveEventResultsScreen BuildEventHud(bool horde = true)
     {
         LiveEventResultsScreen screen = null;
@@ -207,8 +206,6 @@ public class Job21_LiveEventsTests
         {
             if (!horde)
             {
-                GameScene.BuildMissionUI();
-                new GameObject("BossFightObjective", typeof(BossFightEventObjectiveHandler));
                 Bar<BossFightEventRewardProgressBar>("BossRewards");
                 new GameObject("BossFightEventController", typeof(BossFightEventController));
             }
@@ -293,18 +290,23 @@ public class Job21_LiveEventsTests
     }
 
     [Fact]
-    public void BossFightEventSpawnsItsBossAndEndsWithTheEventResultsWhenItFalls()
+    public void BossFightEventSpawnsItsBossThatAttacksThePioneerAndEndsWithTheEventResultsWhenItFalls()
     {
         GameServer.Reset();
         int tid = AddTournament();
         LiveEvent boss = null;
-        GameScene.Build(landPlayer: true, assets: () =>
+        // the level is generated for the event's mission (the playLiveEvent session)
+        GameScene.Build(() => GameData.Instance.bossFightMission, landPlayer: true, assets: () =>
         {
+            // the charging boss with its charge arrows and its stomp's range ring
             var p = EngineLoop.CreatePrefab("Boss1");
             p.layer = LayerMask.NameToLayer("Enemy");
             p.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
+            p.AddComponent<Rigidbody>();
             p.AddComponent<Animator>();
             p.AddComponent<HealthHandler>().type = HealthType.TYPE_HOSTILE;
+            p.AddComponent<ChargeIndicatorArrows>().Arrows = new ChargeIndicatorArrow[0];
+            p.AddComponent<LineRenderer>();
             new GameObject("Body", typeof(MeshRenderer)).transform.SetParent(p.transform);
             Resources.Register("Prefabs/Bosses/Boss1", p);
             SetEventResources(tid, "[0,0]=100 gems", "[0,0]=30", "", "bossfight", "BossFight1");
@@ -315,6 +317,7 @@ public class Job21_LiveEventsTests
         GameData.Instance.setLiveEventEndTimestamp(boss.endTimestamp);
         GameData.Instance.setBossFightEventSession(boss);
         var screen = BuildEventHud(horde: false);
+        Camera.main.tag = "MainCamera"; // the Game scene's camera, which a charge's hit shakes
         EngineLoop.RunFrames(3);
 
         var spawned = Object.FindObjectOfType<BossEnemyHandler>();
@@ -322,6 +325,12 @@ public class Job21_LiveEventsTests
         var health = spawned.GetComponent<HealthHandler>();
         Assert.Equal((int)(1000 * boss.difficultyHealthMultiplier), health.getMaxHealth()); // the event's boss base health
         Assert.False(LevelController.Instance.GetComponent<EnemySpawner>().enabled);
+
+        // with its actions the boss closes in on the landed pioneer and hurts it
+        var pioneer = GameScene.Player.GetComponent<HealthHandler>();
+        Assert.True(EngineLoop.RunUntil(() => pioneer.getHealth() < pioneer.getMaxHealth(), 1500), "the boss hurts the pioneer");
+        Assert.InRange(Vector3.Distance(spawned.transform.position, GameScene.Player.transform.position), 0f, 10f); // from 20 away
+        Assert.True(LevelController.Instance.gameRunning);
 
         health.getHit(Vector3.zero, 5000, DamageType.TYPE_DEFAULT, GameScene.Player);
         Assert.True(EngineLoop.RunUntil(() => screen.victoryPanel.activeSelf, 200)); // after 3.5 s
