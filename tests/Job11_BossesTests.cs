@@ -139,4 +139,45 @@ public class Job11_BossesTests
         Assert.True(player.getHealth() < player.getMaxHealth(), "the pattern reaches the player");
         Assert.Empty(GameScene.Faults());
     }
+
+    /// <summary>
+    /// Named only by the configs of the branch that ships Boss1's run-off and the live-event boss's
+    /// Rhino actions. MERGER: remove this list (and its Except below) once that branch is merged.
+    /// </summary>
+    static readonly string[] NamedOnTheOtherBranch =
+    {
+        "RunOffToPortalAction", "RhinoChargeToPlayerAction", "RhinoConeBreathAction", "RhinoMoveToPlayerAction",
+        "RhinoRandomTimeIdleAction", "RhinoRangeAttackPlayerAction", "RhinoStunAction",
+    };
+
+    [Fact]
+    public void EveryBossActionIsNamedByAShippedBossFightWithTheProjectilePoolsItUses()
+    {
+        var campaign = Resources.Load<GalaxyCampaign>("Config/GalaxyCampaign");
+        var generator = campaign.BossFightsGenerator;
+        var actions = new System.Collections.Generic.Stack<BossAction>(campaign.Chapters.SelectMany(c => c.BossFights).SelectMany(b => b.ActionContainers)
+            .Concat(generator.BossActionsGoupA).Concat(generator.BossActionsGoupB).Concat(generator.BossActionsGoupC)
+            .Concat(Resources.Load<BossFightConfig>("Config/Bosses/BossFight1").ActionContainers).Select(c => c.BossAction));
+        var named = new System.Collections.Generic.HashSet<BossAction>();
+        var pools = new System.Collections.Generic.HashSet<PoolIds>();
+        while (actions.Count > 0)
+        {
+            var action = actions.Pop();
+            if (!named.Add(action)) continue;
+            // its parts: the steps of a sequence, the action its spawned guards run
+            foreach (var field in action.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            {
+                var value = field.GetValue(action);
+                if (value is PoolIds pool) pools.Add(pool);
+                foreach (var part in value is BossActionContainer c ? new[] { c.BossAction } : value as System.Collections.Generic.IEnumerable<BossAction> ?? new BossAction[0])
+                    actions.Push(part);
+            }
+        }
+
+        var unnamed = typeof(BossAction).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BossAction)) && !t.IsAbstract)
+            .Select(t => t.Name).Except(named.Select(a => a.GetType().Name)).Except(NamedOnTheOtherBranch);
+        Assert.Empty(unnamed);
+        string poolConfig = Resources.Load<TextAsset>("Scenes/Loading/PoolConfig").text;
+        Assert.All(pools, pool => Assert.Contains("\"" + pool + "\"", poolConfig));
+    }
 }
