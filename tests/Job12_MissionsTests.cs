@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class Job12_MissionsTests
@@ -180,5 +183,294 @@ public class Job12_MissionsTests
         Assert.False(GameScene.Results.failureScreen.gameObject.activeSelf);
         EngineLoop.RunFrames(100);
         Assert.False(health.getGodMode());
+    }
+
+    // ---- the objective kinds of planets 4-7 and 9: engine prefabs, made here at the paths their missions name ----
+
+    /// <summary>
+    /// The engine prefab at path with the parts of every circle objective: the floating text and the capture
+    /// circle. The start's load of the campaign gave the mission a blank prefab at path
+    /// (engine assets are not shipped); the test builds the prefab onto it.
+    /// </summary>
+    static GameObject CircleObjective(string path)
+    {
+        var p = Resources.Load<GameObject>(path);
+        var text = p.AddComponent<IngameTextHandler>();
+        text.targetText = Part<Text>(p, "Text");
+        text.textBase = Part<RectTransform>(p, "TextBase");
+        Part<LineRenderer>(p, "Circle").gameObject.AddComponent<ObjectiveCircle>();
+        return p;
+    }
+
+    static T Part<T>(GameObject parent, string name, Vector3 at = default) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        go.transform.localPosition = at;
+        return go.AddComponent<T>();
+    }
+
+    static void SetField(object o, string name, object value) =>
+        o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
+
+    static void CaptureArea()
+    {
+        var p = CircleObjective("Prefabs/Objectives/CaptureArea");
+        p.AddComponent<EnemySpawner>();
+        var area = p.AddComponent<ObjectiveCaptureArea>();
+        area.progressBase = Part<Image>(p, "ProgressBase");
+        area.questProgress = Part<Image>(area.progressBase.gameObject, "Progress");
+        area.captureTimeSeconds = 15;
+        area.objectiveExp = 150;
+        area.ObjectiveName = "OBJECTIVE_CAPTURE_AREA";
+        area.captureText = "OBJECTIVE_ENTER_CIRCLE";
+        area.capturingText = "OBJECTIVE_CAPTURING";
+    }
+
+    static void AirDrop()
+    {
+        var p = CircleObjective("Prefabs/Objectives/ActivateAirDrop");
+        p.AddComponent<CapsuleCollider>().radius = 2; // the landing pad
+        var drop = p.AddComponent<ObjectiveActivateAirDrop>();
+        drop.ProgressBar = Part<Image>(p, "ProgressBar").gameObject;
+        drop.ProgressFill = Part<Image>(drop.ProgressBar, "Fill");
+        drop.EscapePod = Part<MeshRenderer>(p, "EscapePod", new Vector3(0, 40, 0)).gameObject;
+        drop.Doors = new[] { Part<MeshRenderer>(drop.EscapePod, "DoorLeft").gameObject, Part<MeshRenderer>(drop.EscapePod, "DoorRight").gameObject };
+        drop.EscapePod.SetActive(false);
+        drop.RoboBuddy = EngineLoop.CreatePrefab("RobotFriend");
+        Job15_RobotBuddyTests.AddRobotParts(drop.RoboBuddy);
+        Job15_RobotBuddyTests.RegisterRobotModel();
+        drop.SpawnEffect = EngineLoop.CreatePrefab("RobotSpawnEffect");
+        drop.ExplosionEffect = EngineLoop.CreatePrefab("PodLandingEffect");
+        drop.collectTime = 5;
+        drop.ObjectiveExp = 50;
+        drop.NameText = "OBJECTIVE_ACTIVATE_AIR_DROP";
+        drop.ProgressText = "OBJECTIVE_CALLING_AIR_DROP";
+        drop.DisplayText = "OBJECTIVE_ENTER_CIRCLE";
+    }
+
+    static void PoisonFactory()
+    {
+        var p = CircleObjective("Prefabs/Objectives/DestroyPoisonousFactory");
+        p.AddComponent<EnemySpawner>();
+        p.AddComponent<CapsuleCollider>().radius = 2; // the factory's body
+        var factory = p.AddComponent<ObjectiveDestroyPoisonousFactory>();
+        factory.progressBase = Part<Image>(p, "ProgressBase");
+        factory.timerProgressFill = Part<Image>(factory.progressBase.gameObject, "Fill");
+        factory.ModelAnimator = Part<Animator>(p, "Factory");
+        factory.particlesDisabledOnComplete = new[] { Part<ParticleSystem>(p, "PoisonSmoke") };
+        factory.objectiveExp = 150;
+    }
+
+    static void ShieldedFactory()
+    {
+        var p = CircleObjective("Prefabs/Objectives/DisableShield");
+        p.AddComponent<EnemySpawner>();
+        p.AddComponent<CapsuleCollider>().radius = 2; // the factory's body
+        var shield = p.AddComponent<ObjectiveDisableShield>();
+        shield.progressBase = Part<Image>(p, "ProgressBase");
+        shield.questProgress = Part<Image>(shield.progressBase.gameObject, "Progress");
+        shield.shieldMeshRenderer = Part<MeshRenderer>(p, "Shield");
+        shield.shieldPrefab = shield.shieldMeshRenderer.gameObject;
+        shield.objectToDestroy = Part<MeshRenderer>(p, "Factory").gameObject;
+        shield.plantBombTime = 5;
+        shield.objectiveExp = 200;
+        for (int i = 0; i < 3; i++)
+        {
+            var disabler = Part<ShieldDisabler>(p, "ShieldDisabler" + i, Quaternion.Euler(0, 120 * i, 0) * new Vector3(0, 0, 14));
+            disabler.captureTimeSeconds = 5;
+            disabler.progressBase = Part<Image>(disabler.gameObject, "ProgressBase");
+            disabler.questProgress = Part<Image>(disabler.progressBase.gameObject, "Progress");
+            disabler.effectBall = Part<ParticleSystem>(disabler.gameObject, "Ball");
+            disabler.effectRay = Part<ParticleSystem>(disabler.gameObject, "Ray");
+            Part<LineRenderer>(disabler.gameObject, "Circle").gameObject.AddComponent<ObjectiveCircle>();
+        }
+    }
+
+    static void DefendTarget()
+    {
+        var p = CircleObjective("Prefabs/Objectives/DefendTarget");
+        p.AddComponent<EnemySpawner>();
+        var defend = p.AddComponent<ObjectiveDefendTarget>();
+        defend.progressBase = Part<Image>(p, "ProgressBase");
+        defend.timerProgressFill = Part<Image>(defend.progressBase.gameObject, "Fill");
+        defend.defendTime = 20;
+        defend.objectiveExp = 200;
+        defend.objectiveNameText = "OBJECTIVE_DEFEND_TARGET";
+        defend.defendText = "OBJECTIVE_DEFEND";
+        defend.defendingText = "OBJECTIVE_DEFENDING";
+        var generator = Part<HealthHandler>(p, "Generator", new Vector3(0, 0, 3));
+        generator.type = HealthType.TYPE_FRIENDLY;
+        generator.healthBase = 300;
+        generator.useGenericDeath = true;
+        generator.deathEffect = PoolIds.POOLED_UNNASSIGNED;
+        generator.gameObject.AddComponent<BoxCollider>();
+        var target = generator.gameObject.AddComponent<AttackTarget>();
+        target.defaultPriority = 10;
+        defend.healthBase = new[] { Part<Image>(generator.gameObject, "HealthBar") };
+        var wreck = Part<MeshRenderer>(p, "GeneratorWreck").gameObject;
+        var explosion = Part<ParticleSystem>(p, "Explosion");
+        wreck.SetActive(false);
+        explosion.gameObject.SetActive(false);
+        SetField(defend, "_healthHandler", new[] { generator });
+        SetField(defend, "_attackTarget", new[] { target });
+        SetField(defend, "_destroyedEffect", new[] { wreck });
+        SetField(defend, "_explosionEffect", new[] { explosion });
+    }
+
+    /// <summary>The enemies of the planets (the infantry, and the elites from planet 4 on), their art blank.</summary>
+    static void RegisterPlanetEnemies()
+    {
+        Job10_EnemiesTests.RegisterInfantry();
+        foreach (var name in new[] { "DesertElite", "IceElite", "JungleElite" })
+        {
+            var p = EngineLoop.CreatePrefab(name);
+            p.AddComponent<BoxCollider>();
+            var health = p.AddComponent<HealthHandler>();
+            health.type = HealthType.TYPE_HOSTILE;
+            health.healthBase = 200;
+            Resources.Register("Prefabs/Enemies/" + name, p);
+        }
+    }
+
+    /// <summary>Campaign planet n's mission as the galaxy map starts it, its objective's prefab made by prefab; the pioneer landed.</summary>
+    static List<IObjectiveHandler> PlayPlanet(int n, System.Action prefab)
+    {
+        GameScene.Build(() => GameData.Instance.getCampaign().GetChapter(n <= 8 ? 1 : 2).Missions[(n - 1) % 8], n - 1, landPlayer: true,
+            assets: () => { RegisterPlanetEnemies(); prefab(); }, objectiveSpawns: new Vector3(20, 0, 0));
+        EngineLoop.RunUntil(() => GameScene.Player.activeSelf, 60);
+        Camera.main.tag = "MainCamera"; // as the scene's camera is tagged
+        return GameData.Instance.GetCurrentMission().Objectives.Select(o => o.Handler).ToList();
+    }
+
+    /// <summary>
+    /// Keeps the pioneer in the objective's circle against the enemies' pushes, shooting down those that reach
+    /// him, until done or the frames run out.
+    /// </summary>
+    static bool HoldIn(IObjectiveHandler objective, System.Func<bool> done, int frames) => EngineLoop.RunUntil(() =>
+    {
+        var pioneer = GameScene.Player.transform;
+        pioneer.position = objective.GetCapturePosition() + new Vector3(2, 0, 0);
+        foreach (var enemy in Object.FindObjectsOfType<SpiderAI>())
+            if (Vector3.Distance(enemy.transform.position, pioneer.position) < 5)
+                enemy.GetComponent<HealthHandler>().getHit(Vector3.zero, 1000, DamageType.TYPE_DEFAULT, GameScene.Player);
+        return done();
+    }, frames);
+
+    [Fact]
+    public void PlanetFoursAreaIsCapturedByHoldingItsCircleWhileItsSpawnerSendsEnemies()
+    {
+        var objectives = PlayPlanet(4, CaptureArea);
+        var area = Assert.IsType<ObjectiveCaptureArea>(objectives[0]);
+        var spawner = area.GetComponent<EnemySpawner>();
+        Assert.True(area.IsActive() && objectives[1].IsActive()); // alongside the kills
+        Assert.Equal("Capture the area", area.GetLocalizedName());
+
+        HoldIn(area, () => false, 5 * 30);
+        Assert.True(spawner.isActive());
+        float held = area.GetProgress();
+        Assert.InRange(held, 0.25f, 0.4f);
+        GameScene.Player.transform.position = area.transform.position + new Vector3(15, 0, 0);
+        EngineLoop.RunFrames(30);
+        Assert.False(spawner.isActive());
+        Assert.True(area.GetProgress() < held); // the capture drains outside the circle
+
+        Assert.True(HoldIn(area, area.IsFinished, 12 * 30));
+        EngineLoop.RunFrames(2);
+        Assert.False(spawner.isActive());
+        Assert.True(HoldIn(area, objectives[1].IsFinished, 30 * 30)); // the kills alongside
+        Assert.True(objectives[2].IsActive()); // then back to the beacon
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
+    public void PlanetFivesAirDropIsCalledInFromItsCircleAndLandsRobotHelpersBeforeTheKills()
+    {
+        var objectives = PlayPlanet(5, AirDrop);
+        var drop = Assert.IsType<ObjectiveActivateAirDrop>(objectives[0]);
+        Assert.True(drop.IsActive());
+        Assert.False(objectives[1].IsActive()); // the kills wait for the drop
+        Assert.Equal("Call in the air drop", drop.GetLocalizedName());
+
+        Assert.True(HoldIn(drop, drop.IsFinished, 6 * 30));
+        Assert.True(objectives[1].IsActive());
+        Assert.True(drop.EscapePod.activeSelf);
+        EngineLoop.RunFrames(3 * 30); // the pod lands in 2 s, its robots step out 0.75 s later
+        Assert.Equal(drop.transform.position, drop.EscapePod.transform.position);
+        Assert.Equal(3, Object.FindObjectsOfType<RobotFriendController>().Length);
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
+    public void PlanetSixsPoisonFactoryBlowsUpAfterTheBombIsPlantedInItsCircle()
+    {
+        var objectives = PlayPlanet(6, PoisonFactory);
+        var factory = Assert.IsType<ObjectiveDestroyPoisonousFactory>(objectives[0]);
+
+        Assert.True(HoldIn(factory, factory.IsFinished, 11 * 30));
+        Assert.True(factory.GetComponent<EnemySpawner>().isActive());
+        Assert.False(objectives[1].IsActive()); // the bomb is planted, the factory blows up 1.5 s later
+        EngineLoop.RunFrames(2 * 30);
+        Assert.True(objectives[1].IsActive());
+        Assert.Null(factory.transform.Find("Factory"));
+        Assert.False(factory.transform.Find("PoisonSmoke").GetComponent<ParticleSystem>().isPlaying);
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
+    public void PlanetSevensShieldFallsToItsThreeDisablersAndThenTheBombDestroysTheFactory()
+    {
+        var objectives = PlayPlanet(7, ShieldedFactory);
+        var shield = Assert.IsType<ObjectiveDisableShield>(objectives[0]);
+        Assert.True(shield.shieldPrefab.activeSelf);
+        // at each disabler in turn, where the objective's arrow points
+        Assert.True(HoldIn(shield, () => !shield.shieldPrefab.activeSelf, 3 * 6 * 30));
+        Assert.Equal(0.75f, shield.GetProgress(), 2);
+
+        Assert.True(HoldIn(shield, shield.IsFinished, 6 * 30));
+        Assert.False(objectives[1].IsActive()); // the bomb goes off 1.5 s later
+        EngineLoop.RunFrames(2 * 30);
+        Assert.False(shield.objectToDestroy.activeSelf);
+        Assert.True(objectives[1].IsActive());
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
+    public void PlanetNinesGeneratorHeldForItsTimeCompletesTheObjectiveAndItsFallFailsTheMission()
+    {
+        foreach (bool falls in new[] { false, true })
+        {
+            var objectives = PlayPlanet(9, DefendTarget);
+            var defend = Assert.IsType<ObjectiveDefendTarget>(objectives[0]);
+            var generator = defend.GetComponentInChildren<AttackTarget>().GetComponent<HealthHandler>();
+            var spawner = defend.GetComponent<EnemySpawner>();
+            var enemy = GameScene.Unit("Enemy", HealthType.TYPE_HOSTILE, 10, generator.transform.position + Vector3.forward).gameObject;
+            generator.getHit(Vector3.zero, 1000, DamageType.TYPE_DEFAULT, enemy);
+            Assert.False(generator.isDead()); // untouchable until the defence starts
+
+            HoldIn(defend, () => false, 30);
+            Assert.True(defend.IsTargetedByEnemies() && spawner.isActive());
+            if (falls)
+            {
+                generator.getHit(Vector3.zero, 1000, DamageType.TYPE_DEFAULT, enemy);
+                EngineLoop.RunFrames(3 * 30); // the level ends 2 s after the failure
+                Assert.True(defend.isFailed() && !defend.IsFinished());
+                Assert.False(GameScene.Player.GetComponent<HealthHandler>().isDead()); // failed by the fall, not by a death
+                Assert.True(defend.transform.Find("GeneratorWreck").gameObject.activeSelf);
+                Assert.False(LevelController.Instance.gameRunning);
+                Assert.True(GameScene.Results.failureScreen.gameObject.activeSelf);
+                Assert.False(GameData.Instance.isLevelCompleted(8));
+            }
+            else
+            {
+                Assert.True(HoldIn(defend, defend.IsFinished, 20 * 30));
+                EngineLoop.RunFrames(2);
+                Assert.False(spawner.isActive());
+                Assert.False(generator.isDead());
+                Assert.True(objectives[1].IsActive());
+                Assert.True(LevelController.Instance.gameRunning);
+            }
+            Assert.Empty(GameScene.Faults());
+        }
     }
 }

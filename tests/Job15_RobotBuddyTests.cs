@@ -6,7 +6,7 @@ using Xunit;
 public class Job15_RobotBuddyTests
 {
     /// <summary>The robot buddy's components as its prefab holds them; its tier picks its gun and model (RobotLevelupHandler).</summary>
-    static HealthHandler AddRobotParts(GameObject go)
+    internal static HealthHandler AddRobotParts(GameObject go)
     {
         go.tag = "RobotFriend";
         go.AddComponent<Rigidbody>();
@@ -27,7 +27,7 @@ public class Job15_RobotBuddyTests
     }
 
     /// <summary>The tier-1 model (a head with two barrels) and its gun's bullet, at the paths the game loads them from.</summary>
-    static void RegisterRobotModel()
+    internal static void RegisterRobotModel()
     {
         var model = EngineLoop.CreatePrefab("RobotRoot_Level1");
         var head = new GameObject("Head").transform;
