@@ -200,6 +200,7 @@ public class Job12_MissionsTests
         }
     }
 
+    /// <summary>A part of a prefab, given its component once it hangs under the prefab (so it sleeps as the prefab does).</summary>
     static T Part<T>(GameObject parent, string name) where T : Component
     {
         var go = new GameObject(name);
