@@ -6,7 +6,7 @@ using Xunit;
 public class Job11_BossesTests
 {
     /// <summary>The elite enemy prefabs that bosses are made from, as the game ships them.</summary>
-    static void RegisterElites()
+    internal static void RegisterElites()
     {
         foreach (var name in new[] { "DesertElite", "IceElite", "JungleElite" })
         {

@@ -198,8 +198,15 @@ public class Job12_MissionsTests
         var text = p.AddComponent<IngameTextHandler>();
         text.targetText = Part<Text>(p, "Text");
         text.textBase = Part<RectTransform>(p, "TextBase");
-        Part<LineRenderer>(p, "Circle").gameObject.AddComponent<ObjectiveCircle>();
+        Circle(p);
         return p;
+    }
+
+    static ObjectiveCircle Circle(GameObject parent, float radius = 6)
+    {
+        var circle = Part<LineRenderer>(parent, "Circle").gameObject.AddComponent<ObjectiveCircle>();
+        circle.Radius = radius;
+        return circle;
     }
 
     static T Part<T>(GameObject parent, string name, Vector3 at = default) where T : Component
@@ -283,7 +290,7 @@ public class Job12_MissionsTests
             disabler.questProgress = Part<Image>(disabler.progressBase.gameObject, "Progress");
             disabler.effectBall = Part<ParticleSystem>(disabler.gameObject, "Ball");
             disabler.effectRay = Part<ParticleSystem>(disabler.gameObject, "Ray");
-            Part<LineRenderer>(disabler.gameObject, "Circle").gameObject.AddComponent<ObjectiveCircle>();
+            Circle(disabler.gameObject);
         }
     }
 
@@ -322,22 +329,14 @@ public class Job12_MissionsTests
     static void RegisterPlanetEnemies()
     {
         Job10_EnemiesTests.RegisterInfantry();
-        foreach (var name in new[] { "DesertElite", "IceElite", "JungleElite" })
-        {
-            var p = EngineLoop.CreatePrefab(name);
-            p.AddComponent<BoxCollider>();
-            var health = p.AddComponent<HealthHandler>();
-            health.type = HealthType.TYPE_HOSTILE;
-            health.healthBase = 200;
-            Resources.Register("Prefabs/Enemies/" + name, p);
-        }
+        Job11_BossesTests.RegisterElites();
     }
 
     /// <summary>Campaign planet n's mission as the galaxy map starts it, its objective's prefab made by prefab; the pioneer landed.</summary>
-    static List<IObjectiveHandler> PlayPlanet(int n, System.Action prefab)
+    static List<IObjectiveHandler> PlayPlanet(int n, System.Action prefab, params Vector3[] spawns)
     {
         GameScene.Build(() => GameData.Instance.getCampaign().GetChapter(n <= 8 ? 1 : 2).Missions[(n - 1) % 8], n - 1, landPlayer: true,
-            assets: () => { RegisterPlanetEnemies(); prefab(); }, objectiveSpawns: new Vector3(20, 0, 0));
+            assets: () => { RegisterPlanetEnemies(); prefab(); }, objectiveSpawns: spawns.Length > 0 ? spawns : new[] { new Vector3(20, 0, 0) });
         EngineLoop.RunUntil(() => GameScene.Player.activeSelf, 60);
         Camera.main.tag = "MainCamera"; // as the scene's camera is tagged
         return GameData.Instance.GetCurrentMission().Objectives.Select(o => o.Handler).ToList();
@@ -345,14 +344,14 @@ public class Job12_MissionsTests
 
     /// <summary>
     /// Keeps the pioneer in the objective's circle against the enemies' pushes, shooting down those that reach
-    /// him, until done or the frames run out.
+    /// him (if he shoots), until done or the frames run out.
     /// </summary>
-    static bool HoldIn(IObjectiveHandler objective, System.Func<bool> done, int frames) => EngineLoop.RunUntil(() =>
+    static bool HoldIn(IObjectiveHandler objective, System.Func<bool> done, int frames, bool shoot = true) => EngineLoop.RunUntil(() =>
     {
         var pioneer = GameScene.Player.transform;
         pioneer.position = objective.GetCapturePosition() + new Vector3(2, 0, 0);
         foreach (var enemy in Object.FindObjectsOfType<SpiderAI>())
-            if (Vector3.Distance(enemy.transform.position, pioneer.position) < 5)
+            if (shoot && Vector3.Distance(enemy.transform.position, pioneer.position) < 5)
                 enemy.GetComponent<HealthHandler>().getHit(Vector3.zero, 1000, DamageType.TYPE_DEFAULT, GameScene.Player);
         return done();
     }, frames);
@@ -469,6 +468,170 @@ public class Job12_MissionsTests
                 Assert.False(generator.isDead());
                 Assert.True(objectives[1].IsActive());
                 Assert.True(LevelController.Instance.gameRunning);
+            }
+            Assert.Empty(GameScene.Faults());
+        }
+    }
+
+    // ---- the objective kinds of planets 10-15 ----
+
+    static void PickUp<T>(string path, string name) where T : ObjectivePickUpItem
+    {
+        var item = CircleObjective(path).AddComponent<T>();
+        item.gameObject.AddComponent<BoxCollider>();
+        item.progressBar = Part<Image>(item.gameObject, "Bar").gameObject;
+        item.progressFill = Part<Image>(item.progressBar, "Fill");
+        item.pickupObject = Part<MeshRenderer>(item.gameObject, "Model").gameObject;
+        item.collectTime = 3;
+        item.nameText = name;
+        item.displayText = "OBJECTIVE_ENTER_CIRCLE";
+        item.progressText = "OBJECTIVE_PICKING_UP";
+        item.objectiveExp = 50;
+    }
+
+    static void RepairPrefabs()
+    {
+        var p = CircleObjective("Prefabs/Objectives/RepairDigger");
+        p.AddComponent<EnemySpawner>();
+        var digger = p.AddComponent<ObjectiveRepairDigger>();
+        digger.progressBase = Part<Image>(p, "Bar");
+        digger.questProgress = Part<Image>(digger.progressBase.gameObject, "Fill");
+        digger.captureGameObject = Part<Animator>(p, "Digger").gameObject;
+        digger.captureTimeSeconds = 5;
+        digger.objectiveExp = 100;
+        digger.ObjectiveName = "OBJECTIVE_REPAIR_DIGGER";
+        digger.captureText = "OBJECTIVE_ENTER_CIRCLE";
+        digger.capturingText = "OBJECTIVE_REPAIRING";
+
+        p = CircleObjective("Prefabs/Objectives/RepairShip");
+        p.AddComponent<EnemySpawner>();
+        var ship = p.AddComponent<ObjectiveRepairShip>();
+        ship.objectToDestroy = Part<Animator>(p, "Ship").gameObject;
+        ship.objectiveExp = 100;
+        ship.ObjectiveName = "OBJECTIVE_REPAIR_SHIP";
+        ship.captureText = "OBJECTIVE_ENTER_CIRCLE";
+        ship.capturingText = "OBJECTIVE_REPAIRING";
+        for (int i = 0; i < 3; i++)
+        {
+            var part = Part<ShipPart>(p, "Part" + i, new Vector3(8 * i - 8, 0, 0));
+            Circle(part.gameObject, 3);
+            part.progressBase = Part<Image>(part.gameObject, "Bar");
+            part.questProgress = Part<Image>(part.progressBase.gameObject, "Fill");
+            part.captureTimeSeconds = 2;
+        }
+    }
+
+    /// <summary>The scientist: a body with health that enemies may target, walking where it is led.</summary>
+    static void EscortPrefab()
+    {
+        var p = CircleObjective("Prefabs/Objectives/EscortScientist");
+        p.AddComponent<EnemySpawner>();
+        var body = p.AddComponent<CapsuleCollider>();
+        body.center = new Vector3(0, 1, 0); body.height = 2; body.radius = 0.5f;
+        p.AddComponent<Rigidbody>();
+        p.AddComponent<Animator>();
+        var health = p.AddComponent<HealthHandler>();
+        health.type = HealthType.TYPE_FRIENDLY;
+        health.healthBase = 50;
+        p.AddComponent<AttackTarget>();
+        var walk = p.AddComponent<TargetChaseHandler>();
+        walk.speed = 3; walk.maxDistance = 2; walk.maxAngleDelta = 720;
+        var escort = p.AddComponent<ObjectiveEscortScientist>();
+        escort.ScientistHealthHandler = health;
+        escort.HealthBase = Part<Image>(p, "HealthBase");
+        escort.progressBase = Part<Image>(p, "Bar");
+        escort.questProgress = Part<Image>(escort.progressBase.gameObject, "Fill");
+        escort.completeEffect = EngineLoop.CreatePrefab("CompleteEffect");
+        escort.ObjectiveExp = 100;
+        escort.NameText = "OBJECTIVE_ESCORT_SCIENTIST";
+        escort.DisplayText = "OBJECTIVE_ENTER_CIRCLE";
+        escort.ProgressText = "OBJECTIVE_ESCORTING";
+    }
+
+    [Fact]
+    public void AnItemIsPickedUpInItsCircleAndTheOptionalArtifactBesideItIsKeptForTheMission()
+    {
+        var objectives = PlayPlanet(10, () =>
+        {
+            PickUp<ObjectivePickUpItem>("Prefabs/Objectives/PickUpItem", "OBJECTIVE_PICK_UP_ITEM");
+            PickUp<ObjectivePickUpArtifact>("Prefabs/Objectives/PickUpArtifact", "OBJECTIVE_PICK_UP_ARTIFACT");
+        }, new Vector3(20, 0, 0), new Vector3(0, 0, 20));
+        var item = Assert.IsType<ObjectivePickUpItem>(objectives[0]);
+        var artifact = Assert.IsType<ObjectivePickUpArtifact>(objectives[1]);
+        Assert.True(item.IsActive() && artifact.IsActive());
+        Assert.Equal("Pick up the supplies", item.GetLocalizedName());
+        var beacon = AwayFromTheBeacon();
+
+        HoldIn(item, () => false, 2 * 30);
+        Assert.InRange(item.GetProgress(), 0.5f, 0.8f);
+        GameScene.Player.transform.position = beacon.transform.position + new Vector3(6, 0, 0);
+        EngineLoop.RunFrames(30); // out of the circle the progress drains
+        Assert.InRange(item.GetProgress(), 0.2f, 0.5f);
+        Assert.True(HoldIn(item, item.IsFinished, 3 * 30));
+        Assert.True(objectives[2].IsActive());
+        Assert.False(artifact.IsFinished());
+
+        Assert.True(HoldIn(artifact, artifact.IsFinished, 4 * 30));
+        Assert.True(GameData.Instance.getSessionArtifactCollected());
+        GameScene.Player.transform.position = beacon.transform.position;
+        EngineLoop.RunFrames(30);
+        Assert.True(GameScene.Results.victoryPanel.activeSelf);
+        Assert.True(GameData.Instance.isOptionalObjectiveOnMissionCompleted(9, 0));
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
+    public void TheDiggerIsRepairedByHoldingItsCircleAndTheShipPartByPart()
+    {
+        var digger = Assert.IsType<ObjectiveRepairDigger>(PlayPlanet(11, RepairPrefabs)[0]);
+        Assert.Equal("Repair the digger", digger.GetLocalizedName());
+        Assert.True(HoldIn(digger, digger.IsFinished, 6 * 30)); // held as the capture area is
+        Assert.Empty(GameScene.Faults());
+
+        var objectives = PlayPlanet(14, RepairPrefabs);
+        var ship = Assert.IsType<ObjectiveRepairShip>(objectives[0]);
+        Assert.Equal("Repair the ship", ship.GetLocalizedName());
+        foreach (var part in ship.GetComponentsInChildren<ShipPart>())
+        {
+            Assert.Equal(part.objectiveCircle.transform.position, ship.GetCapturePosition()); // the arrow shows the next part
+            Assert.True(HoldIn(ship, part.IsCompleted, 3 * 30));
+        }
+        EngineLoop.RunFrames(2);
+        Assert.True(ship.IsFinished());
+        Assert.True(objectives[1].IsActive());
+        EngineLoop.RunFrames(30 * 5);
+        Assert.False(ship.objectToDestroy.activeSelf); // the ship flies off
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
+    public void TheScientistIsEscortedToTheBeaconAndTheMissionFailsWhenItDies()
+    {
+        foreach (bool shoot in new[] { true, false })
+        {
+            var objectives = PlayPlanet(12, EscortPrefab);
+            AwayFromTheBeacon();
+            var escort = Assert.IsType<ObjectiveEscortScientist>(objectives[0]);
+            Assert.True(escort.ScientistHealthHandler.getGodMode()); // safe until the pioneer comes
+            Assert.False(escort.IsTargetedByEnemies());
+            if (shoot)
+            {
+                Assert.Equal("Escort the scientist", escort.GetLocalizedName());
+                HoldIn(escort, () => false, 2 * 30); // by its side, shooting its enemies
+                Assert.False(escort.ScientistHealthHandler.getGodMode());
+                Assert.True(escort.IsTargetedByEnemies() && escort.GetComponent<EnemySpawner>().isActive());
+                Assert.InRange(escort.GetProgress(), 0.5f, 0.9f); // on its way to the beacon
+                Assert.True(HoldIn(escort, escort.IsFinished, 6 * 30));
+                Assert.True(objectives[1].IsActive());
+            }
+            else
+            {
+                Assert.True(HoldIn(escort, escort.isFailed, 20 * 30, shoot: false)); // the enemies go for it
+                EngineLoop.RunFrames(3 * 30);
+                Assert.False(GameScene.Player.GetComponent<HealthHandler>().isDead());
+                Assert.False(LevelController.Instance.gameRunning);
+                Assert.True(GameScene.Results.failureScreen.gameObject.activeSelf);
+                Assert.False(GameData.Instance.isLevelCompleted(11));
             }
             Assert.Empty(GameScene.Faults());
         }
