@@ -197,8 +197,8 @@ public class Job21_LiveEventsTests
         return bar;
     }
 
-    /// <summary>The live-event parts of the Game scene: the horde controller with its spawner prefab and its
-    /// objective (or the boss-fight controller), the event timer, the HUD reward bar and the live-event results screen.</summary>
+    /// <summary>The live-event parts of the Game scene: the horde controller with its spawner prefab (or the
+    /// boss-fight controller), the event timer, the HUD reward bar and the live-event results screen.</summary>
     static LiveEventResultsScreen BuildEventHud(bool horde = true)
     {
         LiveEventResultsScreen screen = null;
@@ -236,7 +236,6 @@ public class Job21_LiveEventsTests
             GameScene.Level.liveEventResultsScreen = screen;
             if (horde)
             {
-                new GameObject("HordeObjective", typeof(HordeModeObjectiveHandler));
                 var controller = new GameObject("HordeModeController").AddComponent<HordeModeController>();
                 controller.hordeSpawnerPrefab = EngineLoop.CreatePrefab("HordeSpawner").AddComponent<HordeEnemySpawner>();
             }
@@ -250,7 +249,8 @@ public class Job21_LiveEventsTests
         GameServer.Reset();
         int tid = AddTournament();
         LiveEvent horde = null;
-        GameScene.Build(landPlayer: true, assets: () =>
+        // the level is generated for the event's mission (the playLiveEvent session)
+        GameScene.Build(() => GameData.Instance.hordeMission, landPlayer: true, assets: () =>
         {
             Job10_EnemiesTests.RegisterInfantry();
             SetEventResources(tid, "[0,0]=100 gems;[1,9]=500 coins", "[0,0]=30;[1,9]=10", "", "horde", "HordeLevel1");
