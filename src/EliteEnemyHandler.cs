@@ -65,7 +65,7 @@ public class EliteEnemyHandler : MonoBehaviour
 
         _attackHandler.dmgModifier /= _damageMultiplier;
 
-        GetComponentInChildren<Renderer>().material = _initialMaterial;
+        GetComponentInChildren<Renderer>(true).material = _initialMaterial;
         Destroy(_eliteEfect);
         Destroy(_skullSprite);
         Destroy(_collectibleSource);

@@ -62,6 +62,7 @@ public class EnemySpawner : MonoBehaviour
     protected int _spawnedEnemiesCount;         // total number of enemies that were spawned
     protected int _failedSpawnCount;            // number of times when spawn could not occur
     private int _extraSpawnCount;               // spawned with additional logic
+    private int _delayedSpawnCount;             // spawns still waiting for their delay
     private int _currentWaveNumber;             // wave number in endless spawners
     private float _nextDebugLogTime;
     private float _largestColliderRadius;
@@ -275,8 +276,9 @@ public class EnemySpawner : MonoBehaviour
 
     public float getProgress()
     {
-        // Finished once every wave has started and nothing spawned is still alive.
-        if (numberOfWaves > 0 && _currentWaveNumber >= numberOfWaves && _currentEnemiesCount == 0)
+        // Finished once every wave has started, none of its spawns is still waiting and nothing
+        // spawned is still alive.
+        if (numberOfWaves > 0 && _currentWaveNumber >= numberOfWaves && _delayedSpawnCount == 0 && _currentEnemiesCount == 0)
             return 1;
 
         // Expected total is planned per-wave count times waves, minus failed spawns, plus extras
@@ -454,6 +456,7 @@ public class EnemySpawner : MonoBehaviour
     protected virtual IEnumerator spawnEnemyAt(EnemyIds enemyId, Vector3 spawnPosition, float delay)
     {
         yield return new WaitForSeconds(delay);
+        _delayedSpawnCount--;
         GameObject enemy = EnemyConfig.getFromPool(enemyId);
 
         if (enemy != null)
@@ -479,6 +482,7 @@ public class EnemySpawner : MonoBehaviour
             if (specs != null)
             {
                 // enemies are not available immediately => pool empty => spawn them with delay
+                _delayedSpawnCount++;
                 StartCoroutine(spawnEnemyAt(specs.id, spawnPosition, i * 0.25f));
             }
             else

@@ -416,6 +416,8 @@ public class InGameTutorial : MonoBehaviour
 			if(go)
 			{
 				GameData.Instance.IncreaseEnemySpawnCount();
+				// The pool hands back enemies killed earlier, so each one is healed for its new life.
+				go.GetComponent<HealthHandler>().reset();
 
 				go.transform.position = spawnPoint;
 				yield return new WaitForSeconds(0.05f);

@@ -39,6 +39,7 @@ public class Job06_LevelGenerationTests
         var deco = rock.AddComponent<DecoPiece>();
         deco.weight = 1; deco.minScale = 1; deco.maxScale = 1;
         Resources.Register("Levels/Decos/Rock", rock);
+        Job23_TutorialsTests.MakeNest(); // the first mission's objective
     }
 
     /// <summary>The game scene's level objects, after the planet popup has set the session.</summary>

@@ -5,7 +5,7 @@ using Xunit;
 public class Job10_EnemiesTests
 {
     /// <summary>An enemy's body as its prefab holds it: collider, health, and a chase that stops stopDistance from its target.</summary>
-    static void AddEnemyParts(GameObject enemy, float stopDistance)
+    internal static void AddEnemyParts(GameObject enemy, float stopDistance)
     {
         enemy.layer = LayerMask.NameToLayer("Enemy");
         var box = enemy.AddComponent<BoxCollider>();

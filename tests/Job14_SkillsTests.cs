@@ -175,7 +175,7 @@ public class Job14_SkillsTests
     }
 
     /// <summary>The turret skill's prefab (SkillConfig: Prefabs/Skills/Turret) and its gun's bullet.</summary>
-    static void RegisterTurret()
+    internal static void RegisterTurret()
     {
         Job08_WeaponsTests.Bullet("TurretBullet", HealthType.TYPE_FRIENDLY);
         var turret = EngineLoop.CreatePrefab("Turret");
