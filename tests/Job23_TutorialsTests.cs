@@ -138,7 +138,7 @@ public class Job23_TutorialsTests
     /// stand in, the progress bar and text over it, and the spawner of the nest's wave.</summary>
     internal static void MakeNest()
     {
-        var root = Resources.Load<GameObject>("Prefabs/LevelPieces/Objectives/DestroyNest");
+        var root = Resources.Load<GameObject>("Prefabs/Objectives/DestroyNest");
         var nest = Child(root, "OBJECTIVE_DESTROY_NEST");
         var circle = Child(nest, "Circle");
         circle.AddComponent<LineRenderer>();
