@@ -21,15 +21,21 @@ public class Job23_TutorialsTests
         manager.BackgroundFade.gameObject.SetActive(false);
         manager.TutorialHint = Child(root, "Hint", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
         Child(manager.TutorialHint.gameObject, "Text", typeof(RectTransform), typeof(Text), typeof(Typewriter));
-        var hand = Child(root, "Hand").AddComponent<TutorialHandHandler>();
-        hand.uiCamera = Child(root, "UiCamera", typeof(Camera)).GetComponent<Camera>();
-        hand.handCam = Child(root, "HandCamera", typeof(Camera)).GetComponent<Camera>();
+        manager.TutorialHandHandler = Hand(root);
+        root.SetActive(true);
+        return manager;
+    }
+
+    /// <summary>The pointing hand with its cameras, hidden until a tutorial shows it.</summary>
+    static TutorialHandHandler Hand(GameObject parent)
+    {
+        var hand = Child(parent, "Hand").AddComponent<TutorialHandHandler>();
+        hand.uiCamera = Child(parent, "UiCamera", typeof(Camera)).GetComponent<Camera>();
+        hand.handCam = Child(parent, "HandCamera", typeof(Camera)).GetComponent<Camera>();
         hand.handRoot = Child(hand.gameObject, "HandRoot");
         hand.handModel = Child(hand.handRoot, "HandModel");
         hand.gameObject.SetActive(false);
-        manager.TutorialHandHandler = hand;
-        root.SetActive(true);
-        return manager;
+        return hand;
     }
 
     [Fact]
@@ -118,13 +124,7 @@ public class Job23_TutorialsTests
             tutorial.joystickTutorialArrow.SetActive(false);
             tutorial.attackButton = GameScene.Player.GetComponent<PlayerShootingHandler>().attackButton.gameObject;
             tutorial.attackButton.AddComponent<RectTransform>(); // a button of the HUD
-            var hand = Child(hud, "Hand").AddComponent<TutorialHandHandler>();
-            hand.uiCamera = Child(hud, "UiCamera", typeof(Camera)).GetComponent<Camera>();
-            hand.handCam = Child(hud, "HandCamera", typeof(Camera)).GetComponent<Camera>();
-            hand.handRoot = Child(hand.gameObject, "HandRoot");
-            hand.handModel = Child(hand.handRoot, "HandModel");
-            hand.gameObject.SetActive(false);
-            tutorial.handIndicator = hand.gameObject;
+            tutorial.handIndicator = Hand(hud).gameObject;
             tutorial.pauseButton = Child(hud, "Pause", typeof(RectTransform)).AddComponent<DelayedButton>();
             tutorial.objectivesTracker = Child(hud, "ObjectivesTracker", typeof(RectTransform)).GetComponent<RectTransform>();
             tutorial.cameraScript = Object.FindObjectOfType<CameraFollow>();
