@@ -5,22 +5,25 @@ using Xunit;
 
 public class Job11_BossesTests
 {
+    /// <summary>A boss-sized enemy's prefab: collider, animator, 200 health and a blank body.</summary>
+    internal static GameObject BossBody(string name)
+    {
+        var p = EngineLoop.CreatePrefab(name);
+        p.layer = LayerMask.NameToLayer("Enemy");
+        p.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
+        p.AddComponent<Animator>();
+        var health = p.AddComponent<HealthHandler>();
+        health.type = HealthType.TYPE_HOSTILE;
+        health.healthBase = 200;
+        new GameObject("Body", typeof(MeshRenderer)).transform.SetParent(p.transform);
+        return p;
+    }
+
     /// <summary>The elite enemy prefabs that bosses are made from, as the game ships them.</summary>
     internal static void RegisterElites()
     {
         foreach (var name in new[] { "DesertElite", "IceElite", "JungleElite" })
-        {
-            var p = EngineLoop.CreatePrefab(name);
-            p.layer = LayerMask.NameToLayer("Enemy");
-            p.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
-            p.AddComponent<Animator>();
-            var health = p.AddComponent<HealthHandler>();
-            health.type = HealthType.TYPE_HOSTILE;
-            health.healthBase = 200;
-            var body = new GameObject("Body", typeof(MeshRenderer));
-            body.transform.SetParent(p.transform);
-            Resources.Register("Prefabs/Enemies/" + name, p);
-        }
+            Resources.Register("Prefabs/Enemies/" + name, BossBody(name));
     }
 
     const int BossLevel = 23; // planet 24: the first boss of the generated chapters
@@ -144,15 +147,8 @@ public class Job11_BossesTests
     /// <summary>Xeldar as the engine's prefab holds him, with the bones his shots leave from and the bullets they pool.</summary>
     static void RegisterXeldar()
     {
-        var p = EngineLoop.CreatePrefab("XeldarBoss");
-        p.layer = LayerMask.NameToLayer("Enemy");
-        p.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
+        var p = BossBody("XeldarBoss");
         p.AddComponent<Rigidbody>();
-        p.AddComponent<Animator>();
-        var health = p.AddComponent<HealthHandler>();
-        health.type = HealthType.TYPE_HOSTILE;
-        health.healthBase = 200;
-        new GameObject("Body", typeof(MeshRenderer)).transform.SetParent(p.transform);
         foreach (var bone in new[] { "LaserEnd_L", "LaserEnd_R", "PistolEnd_L", "PistolEnd_R" }) new GameObject(bone).transform.SetParent(p.transform);
         Resources.Register("Prefabs/Characters/XeldarBoss", p);
         Job08_WeaponsTests.Bullet("BossDesertBullet", HealthType.TYPE_HOSTILE);

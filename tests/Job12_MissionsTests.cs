@@ -220,19 +220,24 @@ public class Job12_MissionsTests
     static void SetField(object o, string name, object value) =>
         o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
 
-    static void CaptureArea()
+    /// <summary>A circle held for seconds while its spawner sends enemies: the capture area, the digger.</summary>
+    static T CaptureObjective<T>(string path, float seconds, int xp, string name, string capturing) where T : ObjectiveRepairDigger
     {
-        var p = CircleObjective("Prefabs/Objectives/CaptureArea");
+        var p = CircleObjective(path);
         p.AddComponent<EnemySpawner>();
-        var area = p.AddComponent<ObjectiveCaptureArea>();
-        area.progressBase = Part<Image>(p, "ProgressBase");
-        area.questProgress = Part<Image>(area.progressBase.gameObject, "Progress");
-        area.captureTimeSeconds = 15;
-        area.objectiveExp = 150;
-        area.ObjectiveName = "OBJECTIVE_CAPTURE_AREA";
-        area.captureText = "OBJECTIVE_ENTER_CIRCLE";
-        area.capturingText = "OBJECTIVE_CAPTURING";
+        var capture = p.AddComponent<T>();
+        capture.progressBase = Part<Image>(p, "ProgressBase");
+        capture.questProgress = Part<Image>(capture.progressBase.gameObject, "Progress");
+        capture.captureTimeSeconds = seconds;
+        capture.objectiveExp = xp;
+        capture.ObjectiveName = name;
+        capture.captureText = "OBJECTIVE_ENTER_CIRCLE";
+        capture.capturingText = capturing;
+        return capture;
     }
+
+    static void CaptureArea() =>
+        CaptureObjective<ObjectiveCaptureArea>("Prefabs/Objectives/CaptureArea", 15, 150, "OBJECTIVE_CAPTURE_AREA", "OBJECTIVE_CAPTURING");
 
     static void AirDrop()
     {
@@ -491,19 +496,10 @@ public class Job12_MissionsTests
 
     static void RepairPrefabs()
     {
-        var p = CircleObjective("Prefabs/Objectives/RepairDigger");
-        p.AddComponent<EnemySpawner>();
-        var digger = p.AddComponent<ObjectiveRepairDigger>();
-        digger.progressBase = Part<Image>(p, "Bar");
-        digger.questProgress = Part<Image>(digger.progressBase.gameObject, "Fill");
-        digger.captureGameObject = Part<Animator>(p, "Digger").gameObject;
-        digger.captureTimeSeconds = 5;
-        digger.objectiveExp = 100;
-        digger.ObjectiveName = "OBJECTIVE_REPAIR_DIGGER";
-        digger.captureText = "OBJECTIVE_ENTER_CIRCLE";
-        digger.capturingText = "OBJECTIVE_REPAIRING";
+        var digger = CaptureObjective<ObjectiveRepairDigger>("Prefabs/Objectives/RepairDigger", 5, 100, "OBJECTIVE_REPAIR_DIGGER", "OBJECTIVE_REPAIRING");
+        digger.captureGameObject = Part<Animator>(digger.gameObject, "Digger").gameObject;
 
-        p = CircleObjective("Prefabs/Objectives/RepairShip");
+        var p = CircleObjective("Prefabs/Objectives/RepairShip");
         p.AddComponent<EnemySpawner>();
         var ship = p.AddComponent<ObjectiveRepairShip>();
         ship.objectToDestroy = Part<Animator>(p, "Ship").gameObject;

@@ -243,23 +243,34 @@ public class Job21_LiveEventsTests
         return screen;
     }
 
+    /// <summary>
+    /// A start with one running tournament of the event type and map, the Game scene built for the event's
+    /// mission (assets made first) and the one event fetched from the server, its end time set as
+    /// playLiveEvent sets it before the Game scene loads. The test sets the event's session.
+    /// </summary>
+    static LiveEvent BuildEventLevel(System.Func<Mission> mission, System.Action assets, string rewards, string rankPoints,
+        string eventType, string mapConfig, out int tid)
+    {
+        GameServer.Reset();
+        int id = tid = AddTournament();
+        LiveEvent liveEvent = null;
+        GameScene.Build(mission, landPlayer: true, assets: () =>
+        {
+            assets();
+            SetEventResources(id, rewards, rankPoints, "", eventType, mapConfig);
+            new GameObject("LeaderboardController", typeof(LeaderboardController));
+            FetchTournaments();
+            liveEvent = Assert.Single(LiveEventsController.Instance.getEvents(true));
+        });
+        GameData.Instance.setLiveEventEndTimestamp(liveEvent.endTimestamp);
+        return liveEvent;
+    }
+
     [Fact]
     public void HordeEventWavesRunAndEndWithTheEventResults()
     {
-        GameServer.Reset();
-        int tid = AddTournament();
-        LiveEvent horde = null;
-        // the level is generated for the event's mission (the playLiveEvent session)
-        GameScene.Build(() => GameData.Instance.hordeMission, landPlayer: true, assets: () =>
-        {
-            Job10_EnemiesTests.RegisterInfantry();
-            SetEventResources(tid, "[0,0]=100 gems;[1,9]=500 coins", "[0,0]=30;[1,9]=10", "", "horde", "HordeLevel1");
-            new GameObject("LeaderboardController", typeof(LeaderboardController));
-            FetchTournaments();
-            horde = Assert.Single(LiveEventsController.Instance.getEvents(true));
-        });
-        // as playLiveEvent sets the session before the Game scene loads
-        GameData.Instance.setLiveEventEndTimestamp(horde.endTimestamp);
+        var horde = BuildEventLevel(() => GameData.Instance.hordeMission, Job10_EnemiesTests.RegisterInfantry,
+            "[0,0]=100 gems;[1,9]=500 coins", "[0,0]=30;[1,9]=10", "horde", "HordeLevel1", out int tid);
         GameData.Instance.setHordeSession(horde);
         var screen = BuildEventHud();
 
@@ -292,29 +303,15 @@ public class Job21_LiveEventsTests
     [Fact]
     public void BossFightEventSpawnsItsBossThatAttacksThePioneerAndEndsWithTheEventResultsWhenItFalls()
     {
-        GameServer.Reset();
-        int tid = AddTournament();
-        LiveEvent boss = null;
-        // the level is generated for the event's mission (the playLiveEvent session)
-        GameScene.Build(() => GameData.Instance.bossFightMission, landPlayer: true, assets: () =>
+        var boss = BuildEventLevel(() => GameData.Instance.bossFightMission, () =>
         {
             // the charging boss with its charge arrows and its stomp's range ring
-            var p = EngineLoop.CreatePrefab("Boss1");
-            p.layer = LayerMask.NameToLayer("Enemy");
-            p.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
+            var p = Job11_BossesTests.BossBody("Boss1");
             p.AddComponent<Rigidbody>();
-            p.AddComponent<Animator>();
-            p.AddComponent<HealthHandler>().type = HealthType.TYPE_HOSTILE;
             p.AddComponent<ChargeIndicatorArrows>().Arrows = new ChargeIndicatorArrow[0];
             p.AddComponent<LineRenderer>();
-            new GameObject("Body", typeof(MeshRenderer)).transform.SetParent(p.transform);
             Resources.Register("Prefabs/Bosses/Boss1", p);
-            SetEventResources(tid, "[0,0]=100 gems", "[0,0]=30", "", "bossfight", "BossFight1");
-            new GameObject("LeaderboardController", typeof(LeaderboardController));
-            FetchTournaments();
-            boss = Assert.Single(LiveEventsController.Instance.getEvents(true));
-        });
-        GameData.Instance.setLiveEventEndTimestamp(boss.endTimestamp);
+        }, "[0,0]=100 gems", "[0,0]=30", "bossfight", "BossFight1", out _);
         GameData.Instance.setBossFightEventSession(boss);
         var screen = BuildEventHud(horde: false);
         Camera.main.tag = "MainCamera"; // the Game scene's camera, which a charge's hit shakes
