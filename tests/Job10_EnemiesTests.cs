@@ -33,6 +33,22 @@ public class Job10_EnemiesTests
         Resources.Register("Prefabs/Enemies/DesertInfantry", p);
     }
 
+    /// <summary>The desert elite prefab as the game ships it, its chase stopping stopDistance from its target.</summary>
+    internal static void RegisterDesertElite(float stopDistance)
+    {
+        var elite = EngineLoop.CreatePrefab("DesertElite");
+        AddEnemyParts(elite, stopDistance);
+        var health = elite.GetComponent<HealthHandler>();
+        health.healthBase = 20;
+        health.healthBarRoot = new GameObject("HealthBar");
+        health.healthBarRoot.transform.SetParent(elite.transform, false);
+        new GameObject("Body", typeof(MeshRenderer)).transform.SetParent(elite.transform, false);
+        elite.AddComponent<StatusEffectHandler>();
+        elite.AddComponent<MeleeHandler>().weaponId = WeaponIds.WEAPON_ENEMY_MELEE;
+        elite.AddComponent<SpiderAI>().enemyId = EnemyIds.ENEMY_DESERT_ELITE;
+        Resources.Register("Prefabs/Enemies/DesertElite", elite);
+    }
+
     [Fact]
     public void SpawnerSendsAWaveThatChasesAndHurtsThePioneerAndCountsKills()
     {

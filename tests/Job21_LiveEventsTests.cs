@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Swim.Social.Internal;
 using UnityEngine;
@@ -12,7 +13,7 @@ public class Job21_LiveEventsTests
     /// remote (Swrve) resources, and the LeaderboardController the main menu holds. Returns the
     /// tournament id.
     /// </summary>
-    internal static int StartWithHordeTournament(string rewards = "[0,0]=100 gems;[1,9]=500 coins", string rankPoints = "", string weaponRequirement = "", string eventType = "horde", string mapConfig = "HordeLevel1")
+    internal static int StartWithHordeTournament(string rewards = "[0,0]=100 gems;[1,9]=500 coins", string rankPoints = "", string weaponRequirement = "", string eventType = "horde", string mapConfig = "HordeMapConfig01")
     {
         int tid = 0;
         StartWithSwim(() => tid = AddTournament());
@@ -21,19 +22,24 @@ public class Job21_LiveEventsTests
         return tid;
     }
 
-    static int AddTournament() => GameServer.AddTournament(GameServer.Now - 60, 3600, new[] { 1 },
-        new Dictionary<string, string> { { "group", "0" }, { "eventType", "HORDE" }, { "eventLevel", "1" } });
+    /// <summary>A tournament of the group; the groups take turns, one running while the next waits.</summary>
+    static int AddTournament(string group = "0") => GameServer.AddTournament(GameServer.Now - 60, 3600, new[] { 1 },
+        new Dictionary<string, string> { { "group", group }, { "eventType", "HORDE" }, { "eventLevel", "1" } });
 
-    /// <summary>The tournament's live-event config in the remote (Swrve) resources.</summary>
-    static void SetEventResources(int tid, string rewards, string rankPoints, string weaponRequirement, string eventType, string mapConfig)
+    /// <summary>The tournament's live-event config in the remote (Swrve) resources, beside the other tournaments' ones.</summary>
+    static void SetEventResources(int tid, string rewards, string rankPoints, string weaponRequirement, string eventType, string mapConfig,
+        string hordeConfig = "")
     {
         var resources = SwrveComponent.Instance.SDK.ResourceManager.UserResources;
-        string prefix = "Tournament" + tid.ToString("00") + "_";
-        resources["LiveEvents"] = new Swrve.SwrveResource("LiveEvents", new Dictionary<string, string> {
-            { prefix + "LiveEventConfig", "HordeEvent1" }, { prefix + "Rewards", rewards }, { prefix + "RankPointsRewards", rankPoints } });
-        resources["HordeEvent1"] = new Swrve.SwrveResource("HordeEvent1", new Dictionary<string, string> {
+        string prefix = "Tournament" + tid.ToString("00") + "_", eventConfig = "Event" + tid;
+        if (!resources.ContainsKey("LiveEvents")) resources["LiveEvents"] = new Swrve.SwrveResource("LiveEvents", null);
+        var tournaments = resources["LiveEvents"].Attributes;
+        tournaments[prefix + "LiveEventConfig"] = eventConfig;
+        tournaments[prefix + "Rewards"] = rewards;
+        tournaments[prefix + "RankPointsRewards"] = rankPoints;
+        resources[eventConfig] = new Swrve.SwrveResource(eventConfig, new Dictionary<string, string> {
             { "EventType", eventType }, { "EventLevel", "1" }, { "MapConfig", mapConfig }, { "EventRewards", "100 coins, 5 gems" },
-            { "WeaponRequirement", weaponRequirement } });
+            { "WeaponRequirement", weaponRequirement }, { "HordeConfig", hordeConfig } });
     }
 
     /// <summary>
@@ -159,7 +165,7 @@ public class Job21_LiveEventsTests
     [Fact]
     public void BossFightEventStartsABossSessionWithItsLevelConfig()
     {
-        StartWithHordeTournament(eventType: "bossfight", mapConfig: "BossFight1");
+        StartWithHordeTournament(eventType: "bossfight", mapConfig: "BossFightEventMapConfig01");
         FetchTournaments();
         var boss = Assert.Single(LiveEventsController.Instance.getEvents(true));
         Assert.Equal("BOSSFIGHT", boss.eventType);
@@ -249,7 +255,7 @@ public class Job21_LiveEventsTests
     /// playLiveEvent sets it before the Game scene loads. The test sets the event's session.
     /// </summary>
     static LiveEvent BuildEventLevel(System.Func<Mission> mission, System.Action assets, string rewards, string rankPoints,
-        string eventType, string mapConfig, out int tid)
+        string eventType, string mapConfig, out int tid, string hordeConfig = "")
     {
         GameServer.Reset();
         int id = tid = AddTournament();
@@ -257,7 +263,7 @@ public class Job21_LiveEventsTests
         GameScene.Build(mission, landPlayer: true, assets: () =>
         {
             assets();
-            SetEventResources(id, rewards, rankPoints, "", eventType, mapConfig);
+            SetEventResources(id, rewards, rankPoints, "", eventType, mapConfig, hordeConfig);
             new GameObject("LeaderboardController", typeof(LeaderboardController));
             FetchTournaments();
             liveEvent = Assert.Single(LiveEventsController.Instance.getEvents(true));
@@ -270,7 +276,7 @@ public class Job21_LiveEventsTests
     public void HordeEventWavesRunAndEndWithTheEventResults()
     {
         var horde = BuildEventLevel(() => GameData.Instance.hordeMission, Job10_EnemiesTests.RegisterInfantry,
-            "[0,0]=100 gems;[1,9]=500 coins", "[0,0]=30;[1,9]=10", "horde", "HordeLevel1", out int tid);
+            "[0,0]=100 gems;[1,9]=500 coins", "[0,0]=30;[1,9]=10", "horde", "HordeMapConfig01", out int tid);
         GameData.Instance.setHordeSession(horde);
         var screen = BuildEventHud();
 
@@ -301,6 +307,36 @@ public class Job21_LiveEventsTests
     }
 
     [Fact]
+    public void HordeEventEliteFromTheRemoteConfigShootsThePioneerUnderItsCooldownAndDistances()
+    {
+        var horde = BuildEventLevel(() => GameData.Instance.hordeMission, () =>
+        {
+            Job10_EnemiesTests.RegisterDesertElite(13); // it keeps 13 away, out of its claws' reach
+            Job08_WeaponsTests.Bullet("BossDesertBullet", HealthType.TYPE_HOSTILE);
+            // one spawner 10 ahead, one wave of one enemy: the elite with its action, cooldown and distances
+            SwrveComponent.Instance.SDK.ResourceManager.UserResources["HordeWaves"] = new Swrve.SwrveResource("HordeWaves", new Dictionary<string, string> {
+                { "SpawnersPositions", "0,10" }, { "NumberOfWaves", "1" }, { "WavesBreakTimes", "1" }, { "WavesNumberOfSubwaves", "1" },
+                { "WavesNumberOfEnemiesPerSubwaves", "1" }, { "WavesEnemiesLimitPerSpawners", "1" }, { "Wave1Elites", "DESERT_ELITE,BulletSpreadShoot,5,12,15" } });
+        }, "[0,0]=100 gems", "[0,0]=30", "horde", "HordeMapConfig01", out _, hordeConfig: "HordeWaves");
+        GameData.Instance.setHordeSession(horde);
+        var screen = BuildEventHud();
+
+        BossBehaviour elite = null;
+        Assert.True(EngineLoop.RunUntil(() => (elite = Object.FindObjectOfType<BossBehaviour>()) != null, 400));
+        Assert.Equal(EnemyIds.ENEMY_DESERT_ELITE, elite.GetComponent<SpiderAI>().enemyId);
+        var action = Assert.Single(elite.BossFightConfig.ActionContainers);
+        Assert.IsType<BulletSpreadShootAction>(action.BossAction);
+        Assert.Equal("cooldown 5, Greater 12, Less 15", string.Join(", ", action.ActionConditions.ConvertAll(c =>
+            c is DistanceToPlayerCondition d ? d.ComparisonOperator + " " + d.TargetDistance : "cooldown " + ((CooldownCondition)c).CooldownSeconds)));
+
+        var pioneer = GameScene.Player.GetComponent<HealthHandler>();
+        Assert.True(EngineLoop.RunUntil(() => pioneer.getHealth() < pioneer.getMaxHealth(), 300), "the elite's bullets hurt the pioneer");
+        Assert.InRange(Vector3.Distance(elite.transform.position, GameScene.Player.transform.position), 12f, 15f);
+        Assert.Empty(GameScene.Faults());
+        screen.gameObject.SetActive(false); // closed while the game data still lives (the next start's reset tears all down at once)
+    }
+
+    [Fact]
     public void BossFightEventSpawnsItsBossThatAttacksThePioneerAndEndsWithTheEventResultsWhenItFalls()
     {
         var boss = BuildEventLevel(() => GameData.Instance.bossFightMission, () =>
@@ -311,7 +347,7 @@ public class Job21_LiveEventsTests
             p.AddComponent<ChargeIndicatorArrows>().Arrows = new ChargeIndicatorArrow[0];
             p.AddComponent<LineRenderer>();
             Resources.Register("Prefabs/Bosses/Boss1", p);
-        }, "[0,0]=100 gems", "[0,0]=30", "bossfight", "BossFight1", out _);
+        }, "[0,0]=100 gems", "[0,0]=30", "bossfight", "BossFightEventMapConfig01", out _);
         GameData.Instance.setBossFightEventSession(boss);
         var screen = BuildEventHud(horde: false);
         Camera.main.tag = "MainCamera"; // the Game scene's camera, which a charge's hit shakes
@@ -334,5 +370,95 @@ public class Job21_LiveEventsTests
         Assert.Equal(2, Object.FindObjectOfType<BossFightEventRewardProgressBar>().getNumberOfGainedRewards());
         Assert.Empty(GameScene.Faults());
         screen.gameObject.SetActive(false); // closed while the game data still lives (the next start's reset tears all down at once)
+    }
+
+    /// <summary>An event type's background scenes of the main menu: each with its render camera and the root its environment goes under.</summary>
+    static LiveEventsAllBackgroundsHandler Backgrounds(string name, int count)
+    {
+        var all = new GameObject(name).AddComponent<LiveEventsAllBackgroundsHandler>();
+        all.Backgrounds = new LiveEventsBackgroundHandler[count];
+        for (int i = 0; i < count; i++)
+        {
+            var scene = all.Backgrounds[i] = new GameObject(name + i).AddComponent<LiveEventsBackgroundHandler>();
+            scene.transform.SetParent(all.transform);
+            scene.NoLeaderboardsCameraObject = new GameObject("Camera", typeof(Camera));
+            scene.EnvironmentSceneRoot = new GameObject("Environment");
+            scene.NoLeaderboardsCameraObject.transform.SetParent(scene.transform);
+            scene.EnvironmentSceneRoot.transform.SetParent(scene.transform);
+        }
+        return all;
+    }
+
+    /// <summary>A tile prefab of the live events panel: title, play texts, requirements and the raw image its background renders to.</summary>
+    static T Tile<T>(string name) where T : LiveEventsTileHandler
+    {
+        var prefab = EngineLoop.CreatePrefab(name);
+        prefab.AddComponent<RectTransform>();
+        var tile = prefab.AddComponent<T>();
+        tile.TypeTitleText = Ui<UnityEngine.UI.Text>(prefab, "Title");
+        tile.PlayButtonTexts = new[] { Ui<UnityEngine.UI.Text>(prefab, "Play"), Ui<UnityEngine.UI.Text>(prefab, "PlayWithFee"), Ui<UnityEngine.UI.Text>(prefab, "StartsIn") };
+        tile.RequirementIconRootRef = Ui<RectTransform>(prefab, "RequirementIcon").gameObject;
+        tile.RequirementsPanelRoot = Ui<RectTransform>(prefab, "Requirements").gameObject;
+        tile.BackgroundRawImageTextureRef = Ui<UnityEngine.UI.RawImage>(prefab, "Background");
+        return tile;
+    }
+
+    /// <summary>The live events panel of the main menu as the engine loads it, closed: its tile prefabs, the background
+    /// scenes of each event type (one a level, the boss fights' second for the next event) and the environments by planet.</summary>
+    static LiveEventsPanelHandler BuildEventsPanel()
+    {
+        var go = new GameObject("LiveEventsPanel", typeof(RectTransform));
+        go.SetActive(false);
+        var panel = go.AddComponent<LiveEventsPanelHandler>();
+        panel.tileContainer = Ui<RectTransform>(go, "Tiles").gameObject;
+        panel.LoadingImage = Ui<UnityEngine.UI.Image>(go, "Loading").gameObject;
+        panel.WaitingForRewardsPanel = Ui<RectTransform>(go, "WaitingForRewards", false).gameObject;
+        panel.EntranceFeePopup = Ui<LiveEventsEntrancePopupHandler>(go, "EntranceFee", false);
+        panel.hordeTilePrefab = Tile<LiveEventsHordeTileHandler>("HordeTile");
+        panel.bossFightTilePrefab = Tile<LiveEventsBossFightTileHandler>("BossFightTile");
+        var next = Tile<LiveEventsNextEventTileHandler>("NextEventTile");
+        next.StartsInText = Ui<UnityEngine.UI.Text>(next.gameObject, "NextStartsIn");
+        next.InfoText = Ui<UnityEngine.UI.Text>(next.gameObject, "Info");
+        panel.nextEventTilePrefab = next;
+        panel.HordeBackgroundsHandler = Backgrounds("HordeBackground", 1);
+        panel.BossFightsBackgroundsHandler = Backgrounds("BossFightBackground", 2);
+        LiveEventHordeEnvironmentPrefabConfig[] Environments(string type) => new[] { PlanetIds.PLANET_ICE, PlanetIds.PLANET_DESERT }
+            .Select(planet => new LiveEventHordeEnvironmentPrefabConfig { PlanetId = planet, EnvironmentPrefabPath = "Prefabs/LiveEvents/" + type + "/Environment_" + planet }).ToArray();
+        panel.LiveEventHordeEnvironments = Environments("Horde");
+        panel.LiveEventBossFightEnvironments = Environments("BossFight");
+        panel.LiveEventHordeEnemiesForLevelPrefabPath = new[] { "Prefabs/LiveEvents/Horde/EnemiesLevel1" };
+        panel.LiveEventBossFightEnemiesForLevelPrefabPath = new[] { "Prefabs/LiveEvents/BossFight/EnemiesLevel1", "Prefabs/LiveEvents/BossFight/EnemiesLevel2" };
+        return panel;
+    }
+
+    [Fact]
+    public void EventsPanelShowsTheRunningHordeAndBossFightAndTheNextEventEachOnItsPlanetsEnvironment()
+    {
+        int horde = 0, boss = 0, next = 0;
+        StartWithSwim(() => { horde = AddTournament(); boss = AddTournament(); next = AddTournament("1"); });
+        SetEventResources(horde, "", "", "", "horde", "HordeMapConfig01");
+        SetEventResources(boss, "", "", "", "bossfight", "BossFightEventMapConfig01");
+        SetEventResources(next, "", "", "", "bossfight", "BossFightEventMapConfig02");
+        new GameObject("LeaderboardController", typeof(LeaderboardController));
+        FetchTournaments();
+        var panel = BuildEventsPanel();
+        EngineLoop.RunFrames(2); // the menu's background scenes are up before the panel opens
+
+        panel.gameObject.SetActive(true);
+        EngineLoop.RunFrames(5);
+
+        Assert.False(panel.LoadingImage.activeSelf);
+        var tiles = panel.tileContainer.GetComponentsInChildren<LiveEventsTileHandler>();
+        Assert.Equal(new[] { typeof(LiveEventsHordeTileHandler), typeof(LiveEventsBossFightTileHandler), typeof(LiveEventsNextEventTileHandler) },
+            tiles.Select(t => t.GetType()));
+        // each tile's scene holds its level's enemies and its planet's environment: all three levels are on the desert
+        foreach (var (scene, enemies) in new[] { (panel.HordeBackgroundsHandler.Backgrounds[0], "EnemiesLevel1"),
+            (panel.BossFightsBackgroundsHandler.Backgrounds[0], "EnemiesLevel1"), (panel.BossFightsBackgroundsHandler.Backgrounds[1], "EnemiesLevel2") })
+        {
+            Assert.True(scene.NoLeaderboardsCameraObject.activeSelf);
+            var shown = scene.EnvironmentSceneRoot.GetComponentsInChildren<Transform>().Select(t => t.name);
+            Assert.Equal(new[] { "Environment", "Environment_PLANET_DESERT(Clone)", enemies + "(Clone)" }, shown);
+        }
+        panel.gameObject.SetActive(false); // closed while the game data still lives (the next start's reset tears all down at once)
     }
 }

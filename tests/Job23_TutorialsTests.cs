@@ -169,16 +169,7 @@ public class Job23_TutorialsTests
         Job08_WeaponsTests.Bullet("PlayerBullet", HealthType.TYPE_FRIENDLY);
         Job14_SkillsTests.RegisterTurret();
         MakeNest();
-        var elite = EngineLoop.CreatePrefab("DesertElite");
-        Job10_EnemiesTests.AddEnemyParts(elite, 1);
-        var health = elite.GetComponent<HealthHandler>();
-        health.healthBase = 20;
-        health.healthBarRoot = Child(elite, "HealthBar");
-        Child(elite, "Body", typeof(MeshRenderer));
-        elite.AddComponent<StatusEffectHandler>();
-        elite.AddComponent<MeleeHandler>().weaponId = WeaponIds.WEAPON_ENEMY_MELEE;
-        elite.AddComponent<SpiderAI>().enemyId = EnemyIds.ENEMY_DESERT_ELITE;
-        Resources.Register("Prefabs/Enemies/DesertElite", elite);
+        Job10_EnemiesTests.RegisterDesertElite(1);
         var grenade = EngineLoop.CreatePrefab("Grenade");
         grenade.AddComponent<PlayerSpawned>().autoTargeting = true;
         var blast = grenade.AddComponent<SelfExploder>();
