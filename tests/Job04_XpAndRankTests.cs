@@ -16,7 +16,7 @@ public class Job04_XpAndRankTests
     static T Comp<T>(string name, GameObject parent) where T : Component => Obj(name, parent, typeof(T)).GetComponent<T>();
 
     /// <summary>The reward panel the level-up and rank-up panels share, as the scene holds it.</summary>
-    static RewardPanelHandler RewardPanel()
+    internal static RewardPanelHandler RewardPanel()
     {
         var root = Obj("RewardPanel", null);
         root.SetActive(false);

@@ -338,7 +338,7 @@ public class Job12_MissionsTests
     }
 
     /// <summary>Campaign planet n's mission as the galaxy map starts it, its objective's prefab made by prefab; the pioneer landed.</summary>
-    static List<IObjectiveHandler> PlayPlanet(int n, System.Action prefab, params Vector3[] spawns)
+    internal static List<IObjectiveHandler> PlayPlanet(int n, System.Action prefab, params Vector3[] spawns)
     {
         GameScene.Build(() => GameData.Instance.getCampaign().GetChapter(n <= 8 ? 1 : 2).Missions[(n - 1) % 8], n - 1, landPlayer: true,
             assets: () => { RegisterPlanetEnemies(); prefab(); }, objectiveSpawns: spawns.Length > 0 ? spawns : new[] { new Vector3(20, 0, 0) });
@@ -351,7 +351,7 @@ public class Job12_MissionsTests
     /// Keeps the pioneer in the objective's circle against the enemies' pushes, shooting down those that reach
     /// him (if he shoots), until done or the frames run out.
     /// </summary>
-    static bool HoldIn(IObjectiveHandler objective, System.Func<bool> done, int frames, bool shoot = true) => EngineLoop.RunUntil(() =>
+    internal static bool HoldIn(IObjectiveHandler objective, System.Func<bool> done, int frames, bool shoot = true) => EngineLoop.RunUntil(() =>
     {
         var pioneer = GameScene.Player.transform;
         pioneer.position = objective.GetCapturePosition() + new Vector3(2, 0, 0);
@@ -480,7 +480,7 @@ public class Job12_MissionsTests
 
     // ---- the objective kinds of planets 10-15 ----
 
-    static void PickUp<T>(string path, string name) where T : ObjectivePickUpItem
+    internal static void PickUp<T>(string path, string name) where T : ObjectivePickUpItem
     {
         var item = CircleObjective(path).AddComponent<T>();
         item.gameObject.AddComponent<BoxCollider>();

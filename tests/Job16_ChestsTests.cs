@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -16,11 +17,7 @@ public class Job16_ChestsTests
             new GameObject("ShopManager", typeof(ShopManager));
             var chests = new GameObject("ChestsConfig", typeof(ChestsConfig)).GetComponent<ChestsConfig>();
 
-            var panelGo = new GameObject("ChestOpeningPanel");
-            panelGo.SetActive(false);
-            opening = panelGo.AddComponent<ChestOpeningPanelHandler>();
-            opening.SkillCardPrefab = JdPanel.Prefab<SkillCardHandler>("SkillCard");
-            JdPanel.Wire(opening);
+            opening = OpeningPanel();
 
             var bar = JdPanel.Wire(new GameObject("MenuNavigationBar", typeof(MenuNavigationBar)).GetComponent<MenuNavigationBar>());
             bar.NavigationButtons.Add(JdPanel.Wire(new GameObject("ShopButton", typeof(NavigationButton)).GetComponent<NavigationButton>()));
@@ -47,6 +44,16 @@ public class Job16_ChestsTests
         foreach (var chest in handler.FreeChests) chest.gameObject.SetActive(true);
         panel = opening;
         return handler;
+    }
+
+    /// <summary>The menu's chest opening panel, hidden until a chest is opened.</summary>
+    internal static ChestOpeningPanelHandler OpeningPanel()
+    {
+        var panelGo = new GameObject("ChestOpeningPanel");
+        panelGo.SetActive(false);
+        var opening = panelGo.AddComponent<ChestOpeningPanelHandler>();
+        opening.SkillCardPrefab = JdPanel.Prefab<SkillCardHandler>("SkillCard");
+        return JdPanel.Wire(opening);
     }
 
     [Fact]
@@ -121,5 +128,102 @@ public class Job16_ChestsTests
         while (GameData.Instance.getPlayerLevel() < 5) GameData.Instance.addXp(1000);
         Assert.Equal(150, chest.CoinsAmount);
         Assert.Equal(8, chest.TotalTokenAmount);
+    }
+
+    /// <summary>The galaxy map's campaign chest panel, hidden, with its hint and a preview for each campaign chest.</summary>
+    static ChapterChestRewardUIHandler CampaignChestPanel()
+    {
+        ChapterChestRewardUIHandler panel = null;
+        EngineLoop.Batch(() =>
+        {
+            var go = new GameObject("ChapterChestReward");
+            go.SetActive(false);
+            panel = go.AddComponent<ChapterChestRewardUIHandler>();
+            panel.ChestOpeningPanelHandler = OpeningPanel();
+            panel.ChestContentsHint = new GameObject("ChestContentsHint");
+            panel.ChestContentsHint.transform.SetParent(go.transform);
+            panel.ChestContentsHint.SetActive(false);
+            panel.ChestWaitAndDestroy = panel.ChestContentsHint.AddComponent<WaitAndDestroy>();
+            panel.ChestWaitAndDestroy.DisableInsteadOfDestroy = true;
+            panel.ChestsPreviews = new List<GameObject> { new GameObject("StarsChest"), new GameObject("BigStarsChest") };
+            JdPanel.Wire(panel);
+        });
+        return panel;
+    }
+
+    /// <summary>The first planets won with all three stars each.</summary>
+    static void EarnStars(int planets)
+    {
+        GameData.Instance.setCompletedLevels(planets);
+        for (int planet = 0; planet < planets; planet++)
+            for (int star = 0; star < 3; star++) GameData.Instance.setMissionStar(planet, star);
+    }
+
+    [Fact]
+    public void TheCampaignChestShowsTheStarsMissingOpensAtItsThresholdAndThenAsksForTheNext()
+    {
+        GameRun.Start(GameRun.NewProfileFolder());
+        GameRun.Type("skiptut");
+        var campaign = GameData.Instance.getCampaign();
+        Assert.True(campaign.ChestRewards.Count >= 2);
+        Assert.All(campaign.ChestRewards.Skip(1).Zip(campaign.ChestRewards), p => Assert.True(p.First.StarsAmount > p.Second.StarsAmount));
+        Assert.All(campaign.ChestRewards, c => Assert.Same(ChestsConfig.Instance.GetChest(c.ChestReward.name), c.ChestReward));
+        var first = campaign.ChestRewards[0];
+        var second = campaign.ChestRewards[1];
+        var panel = CampaignChestPanel();
+        EarnStars(3);
+        int stars = GameData.Instance.getStarsCount();
+        Assert.Equal(9, stars);
+        Assert.True(stars < first.StarsAmount);
+
+        panel.gameObject.SetActive(true);
+        var shown = first.ChestReward.RewardsScalling[0];
+        Assert.Equal(stars + "/" + first.StarsAmount, panel.StarsAmountText.text);
+        Assert.Equal("You need " + (first.StarsAmount - stars), panel.StarsMissingText.text);
+        Assert.Equal(shown.CoinsAmount.ToString(), panel.CoinsAmountText.text);
+        Assert.Equal(shown.TotalTokenAmount.ToString(), panel.CardsAmountText.text);
+        Assert.False(panel.ClaimNotification.activeSelf);
+        Assert.Equal(new[] { first.ChestReward.name }, panel.ChestsPreviews.Where(p => p.activeSelf).Select(p => p.name));
+        panel.ClaimButtonClicked(); // too few stars: the hint shows what the chest holds, for a while
+        Assert.True(panel.ChestContentsHint.activeSelf);
+        Assert.False(panel.ChestOpeningPanelHandler.gameObject.activeSelf);
+        EngineLoop.RunFrames(45);
+        Assert.False(panel.ChestContentsHint.activeSelf);
+
+        for (int planets = 4; GameData.Instance.getStarsCount() < first.StarsAmount; planets++) EarnStars(planets);
+        stars = GameData.Instance.getStarsCount();
+        panel.gameObject.SetActive(false); // back to the galaxy map
+        panel.gameObject.SetActive(true);
+        Assert.True(panel.ClaimNotification.activeSelf);
+        Assert.False(panel.StarsAmountText.gameObject.activeSelf);
+        var skills = GameData.Instance.getSkills().SkillsDictionary.Values.ToList();
+        int tokens = skills.Sum(s => GameData.Instance.getTokenCount(s.Id));
+        int coins = GameData.Instance.getCoins();
+
+        panel.ClaimButtonClicked();
+        var opening = panel.ChestOpeningPanelHandler;
+        Assert.True(opening.gameObject.activeSelf);
+        Assert.Same(first.ChestReward, opening.ChestsConfigs.Single());
+        Assert.Equal(tokens + first.ChestReward.TotalTokenAmount, skills.Sum(s => GameData.Instance.getTokenCount(s.Id)));
+        Assert.Equal(1, GameData.Instance.GetClaimedCampaignChestsAmount());
+        opening.TapToOpenClicked();
+        EngineLoop.RunFrames(30 * 4);
+        Assert.True(opening.ContinueButton.activeSelf);
+        Assert.Equal("x " + first.ChestReward.CoinsAmount, opening.CurrencyText.text);
+        opening.OnContinueClicked();
+        Assert.False(opening.gameObject.activeSelf);
+        Assert.Equal(coins + first.ChestReward.CoinsAmount, GameData.Instance.getCoins());
+        Assert.Equal(stars + "/" + second.StarsAmount, panel.StarsAmountText.text); // the next chest's threshold
+        Assert.Equal("You need " + (second.StarsAmount - stars), panel.StarsMissingText.text);
+        Assert.False(panel.ClaimNotification.activeSelf);
+        Assert.True(panel.StarsAmountText.gameObject.activeSelf);
+
+        // past the last chest the threshold grows by the gap between the last two, and the last chest is offered again
+        var last = campaign.ChestRewards[^1];
+        int gap = last.StarsAmount - campaign.ChestRewards[^2].StarsAmount;
+        GameData.Instance.SetClaimedCampaignChestsAmount(campaign.ChestRewards.Count + 1);
+        panel.UpdateReward();
+        Assert.Equal(stars + "/" + (last.StarsAmount + 2 * gap), panel.StarsAmountText.text);
+        Assert.Equal(new[] { last.ChestReward.name }, panel.ChestsPreviews.Where(p => p.activeSelf).Select(p => p.name));
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -93,12 +94,9 @@ public class Job19_TrophiesTests
         Assert.False(gems.LockedIcon.gameObject.activeSelf);
     }
 
-    [Fact]
-    public void ClaimingInTheTrophyRoomFinishesTheTrophyAndShowsItsCards()
+    /// <summary>The menu's trophy room, hidden, with its tiles, tier buttons and reward panels, showing displayed.</summary>
+    static TrophyRoomPanelHandler TrophyRoom(List<Trophy> displayed)
     {
-        GameRun.Start(GameRun.NewProfileFolder());
-        var trophies = GameData.Instance.getTrophies();
-        var coins = trophies.CollectCoins();
         TrophyRoomPanelHandler room = null;
         EngineLoop.Batch(() =>
         {
@@ -115,6 +113,8 @@ public class Job19_TrophiesTests
             var reward = new GameObject("TrophyReward");
             reward.SetActive(false);
             room.trophyRewardPanel = reward.AddComponent<AchievementRewardPanel>();
+            room.trophyRewardPanel.rewardPanel = Job04_XpAndRankTests.RewardPanel();
+            room.trophyRewardPanel.rewardPanel.Rewards.AddComponent<RectTransform>();
             var cards = new GameObject("Cards");
             cards.SetActive(false);
             room.trophyRewardPanel.cardsGivingPanel = cards.AddComponent<CardsGivingPanelHandler>();
@@ -127,13 +127,26 @@ public class Job19_TrophiesTests
             room.scrollTo.GetComponent<ScrollRect>().content = room.TrophyTilesParent.GetComponent<RectTransform>();
             for (int i = 0; i < 3; i++)
                 room.navigationBar.NavigationButtons.Add(JdPanel.Wire(new GameObject("Tier" + i, typeof(NavigationButton)).GetComponent<NavigationButton>()));
-            room.DisplayedTrophies = new List<Trophy> { trophies.ChangePlayerName, coins, trophies.TrophiesDictionary["COLLECT_GEMS"], trophies.TrophiesDictionary["TROPHY_BUY_CARDS_GOLD"] };
+            room.DisplayedTrophies = displayed;
             JdPanel.Wire(go.GetComponent<DisableWhenInvisibleOnScroll>()).Viewport.sizeDelta = new Vector2(5000, 1000);
         });
+        return room;
+    }
+
+    static TrophyTileHandler TileOf(TrophyRoomPanelHandler room, Trophy trophy) =>
+        room.TrophyTilesParent.GetComponentsInChildren<TrophyTileHandler>(true).Single(t => t.Trophy == trophy);
+
+    [Fact]
+    public void ClaimingInTheTrophyRoomFinishesTheTrophyAndShowsItsCards()
+    {
+        GameRun.Start(GameRun.NewProfileFolder());
+        var trophies = GameData.Instance.getTrophies();
+        var coins = trophies.CollectCoins();
+        var room = TrophyRoom(new List<Trophy> { trophies.ChangePlayerName, coins, trophies.TrophiesDictionary["COLLECT_GEMS"], trophies.TrophiesDictionary["TROPHY_BUY_CARDS_GOLD"] });
         room.gameObject.SetActive(true);
         EngineLoop.RunFrames(2);
         GameData.Instance.addCoins(1000, "Test");
-        var tile = room.TrophyTilesParent.GetComponentsInChildren<TrophyTileHandler>(true).Single(t => t.Trophy == coins);
+        var tile = TileOf(room, coins);
         Assert.True(tile.ClaimParent.activeSelf);
         Assert.Equal(400, room.TrophyTilesParent.GetComponent<RectTransform>().sizeDelta.x); // four tiles: two columns of 200
 
@@ -142,6 +155,200 @@ public class Job19_TrophiesTests
         Assert.True(coins.IsFinished());
         Assert.True(tile.FinishParent.activeSelf);
         Assert.True(room.trophyRewardPanel.cardsGivingPanel.gameObject.activeSelf);
+    }
+
+    static int Progress(string id) => TrophiesManager.GetPlayerTrophyProgress(GameData.Instance.getTrophies().TrophiesDictionary[id]);
+
+    static Trophy Trophy(string id) => GameData.Instance.getTrophies().TrophiesDictionary[id];
+
+    /// <summary>Moves the results screen on (its Continue) to the chest it gives, as after a won mission.</summary>
+    static void ContinueFromTheResults()
+    {
+        EngineLoop.RunUntil(() => GameScene.Results.successScreen.activeSelf, 10 * 30);
+        var chest = Resources.Load<TokenCurrencyChest>("Config/TokenCurrencyChests/FreeChest");
+        GameScene.Results.bossTokensChest = GameScene.Results.passiveTokensChest = chest;
+        GameScene.Results.chestOpeningPanel = Job16_ChestsTests.OpeningPanel();
+        GameScene.Results.continuePressed();
+        EngineLoop.RunFrames(2);
+    }
+
+    static void ClaimCompleted(Trophy trophy)
+    {
+        Assert.True(trophy.IsReadyToClaim(), trophy.Id);
+        TrophiesManager.ClaimTrophy(trophy);
+        Assert.True(trophy.IsFinished());
+    }
+
+    /// <summary>Xeldar as the engine's prefab holds him (as in job 11), with the bones his shots leave from and the bullets they pool.</summary>
+    static void RegisterXeldar()
+    {
+        var p = Job11_BossesTests.BossBody("XeldarBoss");
+        p.AddComponent<Rigidbody>();
+        foreach (var bone in new[] { "LaserEnd_L", "LaserEnd_R", "PistolEnd_L", "PistolEnd_R" }) new GameObject(bone).transform.SetParent(p.transform);
+        Resources.Register("Prefabs/Characters/XeldarBoss", p);
+        Job08_WeaponsTests.Bullet("BossDesertBullet", HealthType.TYPE_HOSTILE);
+        Job08_WeaponsTests.Bullet("BossFragBullet", HealthType.TYPE_HOSTILE);
+    }
+
+    /// <summary>Planet 8, the end of chapter 1, from the campaign: an enemy killed, Xeldar held at his floor till he runs off, back to the beacon.</summary>
+    static void WinXeldarsPlanet(System.Action onLanded)
+    {
+        GameScene.Build(() => GameData.Instance.getCampaign().GetChapter(1).Missions[7], 7, landPlayer: true, assets: RegisterXeldar,
+            bossFight: () => GameData.Instance.getCampaign().GetBossFightConfig(8), objectiveSpawns: new Vector3(0, 0, 20));
+        var cutscene = new GameObject("CutsceneController").AddComponent<CutsceneController>();
+        cutscene.cutscenePanel = new GameObject("CutscenePanel");
+        cutscene.topStripe = new GameObject("TopStripe", typeof(RectTransform), typeof(Image));
+        cutscene.bottomStripe = new GameObject("BottomStripe", typeof(RectTransform), typeof(Image));
+        new GameObject("IngameActionPanel", typeof(IngameActionPanel));
+        GameScene.Level.gameObject.AddComponent<FogShaderHelper>().player = GameScene.Player.transform;
+        Camera.main.gameObject.AddComponent<CameraMain>();
+        EngineLoop.RunUntil(() => GameScene.Player.activeSelf, 60);
+        var beacon = Job12_MissionsTests.AwayFromTheBeacon();
+        onLanded();
+        var boss = Object.FindObjectOfType<BossBehaviour>();
+        var objectives = GameData.Instance.GetCurrentMission().Objectives.Select(o => o.Handler).ToList();
+        boss.GetComponent<HealthHandler>().getHit(Vector3.zero, 100000, DamageType.TYPE_DEFAULT, GameScene.Player);
+        for (int i = 0; i < 900 && !objectives[0].IsFinished(); i++)
+        {
+            // the engine plays his shooting animations' events, one round every 10 frames
+            if (i % 10 == 0 && boss) foreach (var e in new[] { "RightLaserShot", "LeftPistolShot", "RightPistolShot", "HotLaserShot" }) boss.AnimationEvent(e);
+            EngineLoop.Frame();
+        }
+        Assert.True(objectives[0].IsFinished());
+        GameScene.Player.transform.position = beacon.transform.position;
+        EngineLoop.RunFrames(30);
+        Assert.True(GameData.Instance.isLevelCompleted(7));
+    }
+
+    [Fact]
+    public void TheGamesOwnEventsAdvanceTheirTrophiesAndATiersClaimsUnlockItsSkillInTheTrophyRoom()
+    {
+        // an artifact: planet 10's optional one, counted when the results screen moves on
+        var objectives = Job12_MissionsTests.PlayPlanet(10, () =>
+        {
+            Job12_MissionsTests.PickUp<ObjectivePickUpItem>("Prefabs/Objectives/PickUpItem", "OBJECTIVE_PICK_UP_ITEM");
+            Job12_MissionsTests.PickUp<ObjectivePickUpArtifact>("Prefabs/Objectives/PickUpArtifact", "OBJECTIVE_PICK_UP_ARTIFACT");
+        }, new Vector3(20, 0, 0), new Vector3(0, 0, 20));
+        var beacon = Job12_MissionsTests.AwayFromTheBeacon();
+        Assert.True(Job12_MissionsTests.HoldIn(objectives[0], objectives[0].IsFinished, 4 * 30));
+        Assert.True(Job12_MissionsTests.HoldIn(objectives[1], objectives[1].IsFinished, 4 * 30));
+        GameScene.Player.transform.position = beacon.transform.position;
+        EngineLoop.RunFrames(30);
+        Assert.Equal(0, Progress("FIND_ARTIFACTS"));
+        ContinueFromTheResults();
+        Assert.Equal(1, Progress("FIND_ARTIFACTS"));
+        Assert.Equal(1, Progress("FIND_DESERT_ARTIFACTS")); // planet 10 is a desert planet
+        ClaimCompleted(Trophy("FIND_AOEDE_ARTIFACT")); // the artifact of planet 10 itself
+        Assert.True(GameScene.Faults().Count == 0, string.Join("\n", GameScene.Faults()));
+
+        // a base building built on each of the base's two slots
+        var controller = Job22_BaseBuildingTests.OpenBase(true);
+        for (int slot = 0; slot < 2; slot++)
+        {
+            controller.SetSlotIndexSelectedByPlayer(slot);
+            controller.StartBuilding(BaseBuildingType.BUILDING_STANDARD_B);
+            controller.CompleteBuilding(true);
+            Assert.Equal(slot + 1, Progress("BUILD_BASE"));
+        }
+        ClaimCompleted(Trophy("BUILD_BASE"));
+
+        // a kill, Xeldar's run-off and the stars of his (boss) planet, then the trophy room
+        WinXeldarsPlanet(() =>
+        {
+            var enemy = GameScene.Unit("Enemy", HealthType.TYPE_HOSTILE, 10, new Vector3(0, 0, 3));
+            enemy.getHit(Vector3.zero, 100, DamageType.TYPE_DEFAULT, GameScene.Player);
+            Assert.Equal(1, Progress("KILL_ENEMIES"));
+        });
+        var trophies = GameData.Instance.getTrophies();
+        Assert.True(Trophy("DRIVE_OFF_XELDAR").IsReadyToClaim());
+        Assert.True(Trophy("REACH_CHAPTER_TWO").IsReadyToClaim()); // planet 9 reached
+        ContinueFromTheResults();
+        int bossStars = Enumerable.Range(0, 3).Count(star => GameData.Instance.isMissionStarObtained(7, star));
+        Assert.InRange(bossStars, 1, 3);
+        Assert.Equal(bossStars, Progress("BOSS_PLANET_STARS"));
+        Assert.Equal(1, Progress("FINISH_CHAPTERS"));
+        Assert.True(trophies.DontOverheat.IsReadyToClaim()); // the pioneer never fired
+
+        // three bronze trophies claimed in the room unlock the bronze reward: a weapon locked till then
+        var bronze = trophies.BronzeTier;
+        var reward = trophies.rewardsForCollection.Single(r => r.tier == bronze);
+        Assert.Equal(3, reward.amount);
+        Assert.True(reward.skill.IsLocked());
+        var locked = new GameObject("LockedSkill", typeof(RectTransform), typeof(LockedSkillHandler)).GetComponent<LockedSkillHandler>();
+        JdPanel.Wire(locked).SetLockedSkill(reward.skill);
+        Assert.StartsWith("Collect 3 <color=#", locked.LockedSkillInfo.text);
+        var claimed = new List<Trophy> { Trophy("DRIVE_OFF_XELDAR"), Trophy("REACH_CHAPTER_TWO"), trophies.DontOverheat };
+        var room = TrophyRoom(claimed.Concat(new[] { trophies.CollectCoins(), trophies.TrophiesDictionary["TROPHY_BUY_CARDS_GOLD"] }).ToList());
+        room.gameObject.SetActive(true);
+        EngineLoop.RunFrames(2);
+        foreach (var trophy in claimed)
+        {
+            Assert.Null(GameData.Instance.GetRewardUnlockedByTrophies(bronze));
+            TileOf(room, trophy).ClaimButtonPressed();
+            EngineLoop.RunFrames(2);
+            Assert.True(trophy.IsFinished());
+        }
+        Assert.Equal(3, GameData.Instance.FinishedTrophiesAmount[bronze]);
+        Assert.Same(reward.skill, GameData.Instance.GetRewardUnlockedByTrophies(bronze));
+        Assert.True(room.trophyRewardPanel.gameObject.activeSelf);
+        Assert.Equal(string.Format(Localizer.text("TROPHY_UNLOCK_REWARD_BRONZE"), ColorUtility.ToHtmlStringRGBA(bronze.TextColor), 3),
+            room.trophyRewardPanel.rewardDescriptionHeader.text);
+        room.trophyRewardPanel.ContinueClicked();
+        Assert.False(reward.skill.IsLocked());
+        Assert.Null(GameData.Instance.GetRewardUnlockedByTrophies(bronze));
+        Assert.True(GameScene.Faults().Count == 0, string.Join("\n", GameScene.Faults()));
+    }
+
+    /// <summary>
+    /// The trophy lists of PioneerTrophies that the game's compiled code reads (an ldfld of the field outside
+    /// PioneerTrophies, which only indexes them): the lists it adds progress to.
+    /// </summary>
+    static HashSet<FieldInfo> TrophyListsTheGameReads()
+    {
+        var lists = typeof(PioneerTrophies).GetFields().Where(f => f.FieldType == typeof(List<Trophy>)).ToHashSet();
+        var read = new HashSet<FieldInfo>();
+        const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        foreach (var type in typeof(PioneerTrophies).Assembly.GetTypes().Where(t => t != typeof(PioneerTrophies)))
+            foreach (var method in type.GetMethods(All).Cast<MethodBase>().Concat(type.GetConstructors(All)))
+            {
+                byte[] il = method.GetMethodBody()?.GetILAsByteArray();
+                for (int i = 0; il != null && i + 4 < il.Length; i++)
+                {
+                    if (il[i] != 0x7B) continue; // ldfld <token>
+                    try { if (method.Module.ResolveField(System.BitConverter.ToInt32(il, i + 1)) is FieldInfo f && lists.Contains(f)) read.Add(f); }
+                    catch (System.ArgumentException) { } // not a field token
+                }
+            }
+        return read;
+    }
+
+    [Fact]
+    public void EveryTrophyListTheGameProgressesAndEveryTiersRewardIsShipped()
+    {
+        var trophies = Resources.Load<PioneerTrophies>("Config/PioneerTrophies");
+        var read = TrophyListsTheGameReads();
+        Assert.Contains(typeof(PioneerTrophies).GetField("KillXeldarTrophies"), read); // RunOffToPortalAction's
+        Assert.Contains(typeof(PioneerTrophies).GetField("BeFirstInHordeTrophies"), read); // LiveEventHordeSeasonEndPopupHandler's
+        Assert.Empty(read.Where(f => ((List<Trophy>)f.GetValue(trophies)).Count == 0).Select(f => f.Name));
+
+        var text = Resources.Load<TextAsset>("Localization/en").text.Split('\n').Select(l => l.Split(';')[0].Trim()).ToHashSet();
+        var tiers = new[] { trophies.BronzeTier, trophies.SilverTier, trophies.GoldTier };
+        Assert.All(read.SelectMany(f => (List<Trophy>)f.GetValue(trophies)), trophy =>
+        {
+            Assert.Contains(trophy.Id, text);
+            Assert.Contains(trophy.DescriptionId, text);
+            Assert.Contains(trophy.Tier, tiers);
+            Assert.True(trophy.TargetValueProgress > 0, trophy.Id);
+        });
+
+        // each tier's collection reward: a skill locked but by it, for no more trophies than the tier has
+        Assert.All(tiers, tier =>
+        {
+            var rewards = trophies.rewardsForCollection.Where(r => r.tier == tier).ToList();
+            Assert.NotEmpty(rewards);
+            Assert.All(rewards, r => Assert.True(!r.skill.IsUnlockedByLevel && r.skill.IsUnlockedByTrophies, r.skill.Id));
+            Assert.All(rewards, r => Assert.InRange(r.amount, 1, trophies.TrophiesDictionary.Values.Count(t => t.Tier == tier && !t.Legacy)));
+        });
     }
 }
 

@@ -16,7 +16,7 @@ public class Job22_BaseBuildingTests
     /// (Config/BaseBuilding/BaseBuildingConfig), the slot prefab with its activity handler, the back-button and
     /// notification managers, and the controller named "BaseController".
     /// </summary>
-    static BaseController OpenBase(bool tutorialSeen)
+    internal static BaseController OpenBase(bool tutorialSeen)
     {
         GameRun.Start(GameRun.NewProfileFolder());
         GameData.Instance.GetBaseBuilderData().TutorialSeen = tutorialSeen;
