@@ -155,12 +155,11 @@ public class Job11_BossesTests
         Job08_WeaponsTests.Bullet("BossFragBullet", HealthType.TYPE_HOSTILE);
     }
 
-    [Fact]
-    public void ChapterOnesLastPlanetIsWonWhenXeldarHeldAtHisFloorRunsOffThroughAPortal()
+    /// <summary>Planet 8, chapter 1's last, from the campaign with Xeldar, and the Game scene's parts the run-off's cutscene turns to; the pioneer landed. Returns the action panel.</summary>
+    internal static GameObject StartXeldarsPlanet()
     {
         GameScene.Build(() => GameData.Instance.getCampaign().GetChapter(1).Missions[7], 7, landPlayer: true, assets: RegisterXeldar,
             bossFight: () => GameData.Instance.getCampaign().GetBossFightConfig(8), objectiveSpawns: new Vector3(0, 0, 20));
-        // the Game scene's parts the run-off's cutscene turns to
         var cutscene = new GameObject("CutsceneController").AddComponent<CutsceneController>();
         cutscene.cutscenePanel = new GameObject("CutscenePanel");
         cutscene.topStripe = new GameObject("TopStripe", typeof(RectTransform), typeof(Image));
@@ -169,19 +168,28 @@ public class Job11_BossesTests
         GameScene.Level.gameObject.AddComponent<FogShaderHelper>().player = GameScene.Player.transform;
         Camera.main.gameObject.AddComponent<CameraMain>(); // the main camera the game keeps
         EngineLoop.RunUntil(() => GameScene.Player.activeSelf, 60);
+        return actionPanel;
+    }
+
+    /// <summary>Runs frames until done or the frames run out, the engine playing Xeldar's shooting animations' events, one round every 10 frames.</summary>
+    internal static void FightXeldar(BossBehaviour boss, int frames, System.Func<bool> until)
+    {
+        for (int i = 0; i < frames && !until(); i++)
+        {
+            if (i % 10 == 0 && boss) foreach (var e in new[] { "RightLaserShot", "LeftPistolShot", "RightPistolShot", "HotLaserShot" }) boss.AnimationEvent(e);
+            EngineLoop.Frame();
+        }
+    }
+
+    [Fact]
+    public void ChapterOnesLastPlanetIsWonWhenXeldarHeldAtHisFloorRunsOffThroughAPortal()
+    {
+        var actionPanel = StartXeldarsPlanet();
         var beacon = Job12_MissionsTests.AwayFromTheBeacon();
         var boss = Object.FindObjectOfType<BossBehaviour>();
         var health = boss.GetComponent<HealthHandler>();
         var objectives = GameData.Instance.GetCurrentMission().Objectives.Select(o => o.Handler).ToList();
-        // the engine plays his shooting animations' events, one round every 10 frames
-        void Fight(int frames, System.Func<bool> until)
-        {
-            for (int i = 0; i < frames && !until(); i++)
-            {
-                if (i % 10 == 0 && boss) foreach (var e in new[] { "RightLaserShot", "LeftPistolShot", "RightPistolShot", "HotLaserShot" }) boss.AnimationEvent(e);
-                EngineLoop.Frame();
-            }
-        }
+        void Fight(int frames, System.Func<bool> until) => FightXeldar(boss, frames, until);
 
         Fight(300, () => Object.FindObjectOfType<PortalScript>() != null);
         Assert.Null(Object.FindObjectOfType<PortalScript>()); // unhurt, he only shoots

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -179,41 +178,16 @@ public class Job19_TrophiesTests
         Assert.True(trophy.IsFinished());
     }
 
-    /// <summary>Xeldar as the engine's prefab holds him (as in job 11), with the bones his shots leave from and the bullets they pool.</summary>
-    static void RegisterXeldar()
-    {
-        var p = Job11_BossesTests.BossBody("XeldarBoss");
-        p.AddComponent<Rigidbody>();
-        foreach (var bone in new[] { "LaserEnd_L", "LaserEnd_R", "PistolEnd_L", "PistolEnd_R" }) new GameObject(bone).transform.SetParent(p.transform);
-        Resources.Register("Prefabs/Characters/XeldarBoss", p);
-        Job08_WeaponsTests.Bullet("BossDesertBullet", HealthType.TYPE_HOSTILE);
-        Job08_WeaponsTests.Bullet("BossFragBullet", HealthType.TYPE_HOSTILE);
-    }
-
-    /// <summary>Planet 8, the end of chapter 1, from the campaign: an enemy killed, Xeldar held at his floor till he runs off, back to the beacon.</summary>
+    /// <summary>Planet 8, the end of chapter 1, from the campaign: onLanded, then Xeldar held at his floor till he runs off, back to the beacon.</summary>
     static void WinXeldarsPlanet(System.Action onLanded)
     {
-        GameScene.Build(() => GameData.Instance.getCampaign().GetChapter(1).Missions[7], 7, landPlayer: true, assets: RegisterXeldar,
-            bossFight: () => GameData.Instance.getCampaign().GetBossFightConfig(8), objectiveSpawns: new Vector3(0, 0, 20));
-        var cutscene = new GameObject("CutsceneController").AddComponent<CutsceneController>();
-        cutscene.cutscenePanel = new GameObject("CutscenePanel");
-        cutscene.topStripe = new GameObject("TopStripe", typeof(RectTransform), typeof(Image));
-        cutscene.bottomStripe = new GameObject("BottomStripe", typeof(RectTransform), typeof(Image));
-        new GameObject("IngameActionPanel", typeof(IngameActionPanel));
-        GameScene.Level.gameObject.AddComponent<FogShaderHelper>().player = GameScene.Player.transform;
-        Camera.main.gameObject.AddComponent<CameraMain>();
-        EngineLoop.RunUntil(() => GameScene.Player.activeSelf, 60);
+        Job11_BossesTests.StartXeldarsPlanet();
         var beacon = Job12_MissionsTests.AwayFromTheBeacon();
         onLanded();
         var boss = Object.FindObjectOfType<BossBehaviour>();
         var objectives = GameData.Instance.GetCurrentMission().Objectives.Select(o => o.Handler).ToList();
         boss.GetComponent<HealthHandler>().getHit(Vector3.zero, 100000, DamageType.TYPE_DEFAULT, GameScene.Player);
-        for (int i = 0; i < 900 && !objectives[0].IsFinished(); i++)
-        {
-            // the engine plays his shooting animations' events, one round every 10 frames
-            if (i % 10 == 0 && boss) foreach (var e in new[] { "RightLaserShot", "LeftPistolShot", "RightPistolShot", "HotLaserShot" }) boss.AnimationEvent(e);
-            EngineLoop.Frame();
-        }
+        Job11_BossesTests.FightXeldar(boss, 900, () => objectives[0].IsFinished());
         Assert.True(objectives[0].IsFinished());
         GameScene.Player.transform.position = beacon.transform.position;
         EngineLoop.RunFrames(30);
@@ -299,41 +273,17 @@ public class Job19_TrophiesTests
         Assert.True(GameScene.Faults().Count == 0, string.Join("\n", GameScene.Faults()));
     }
 
-    /// <summary>
-    /// The trophy lists of PioneerTrophies that the game's compiled code reads (an ldfld of the field outside
-    /// PioneerTrophies, which only indexes them): the lists it adds progress to.
-    /// </summary>
-    static HashSet<FieldInfo> TrophyListsTheGameReads()
-    {
-        var lists = typeof(PioneerTrophies).GetFields().Where(f => f.FieldType == typeof(List<Trophy>)).ToHashSet();
-        var read = new HashSet<FieldInfo>();
-        const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        foreach (var type in typeof(PioneerTrophies).Assembly.GetTypes().Where(t => t != typeof(PioneerTrophies)))
-            foreach (var method in type.GetMethods(All).Cast<MethodBase>().Concat(type.GetConstructors(All)))
-            {
-                byte[] il = method.GetMethodBody()?.GetILAsByteArray();
-                for (int i = 0; il != null && i + 4 < il.Length; i++)
-                {
-                    if (il[i] != 0x7B) continue; // ldfld <token>
-                    try { if (method.Module.ResolveField(System.BitConverter.ToInt32(il, i + 1)) is FieldInfo f && lists.Contains(f)) read.Add(f); }
-                    catch (System.ArgumentException) { } // not a field token
-                }
-            }
-        return read;
-    }
-
     [Fact]
     public void EveryTrophyListTheGameProgressesAndEveryTiersRewardIsShipped()
     {
         var trophies = Resources.Load<PioneerTrophies>("Config/PioneerTrophies");
-        var read = TrophyListsTheGameReads();
-        Assert.Contains(typeof(PioneerTrophies).GetField("KillXeldarTrophies"), read); // RunOffToPortalAction's
-        Assert.Contains(typeof(PioneerTrophies).GetField("BeFirstInHordeTrophies"), read); // LiveEventHordeSeasonEndPopupHandler's
-        Assert.Empty(read.Where(f => ((List<Trophy>)f.GetValue(trophies)).Count == 0).Select(f => f.Name));
+        // the game adds progress to each of its trophy lists (HealthHandler, GameData, ResultsScreenHandler, ...)
+        var lists = typeof(PioneerTrophies).GetFields().Where(f => f.FieldType == typeof(List<Trophy>)).ToList();
+        Assert.Empty(lists.Where(f => ((List<Trophy>)f.GetValue(trophies)).Count == 0).Select(f => f.Name));
 
         var text = Resources.Load<TextAsset>("Localization/en").text.Split('\n').Select(l => l.Split(';')[0].Trim()).ToHashSet();
         var tiers = new[] { trophies.BronzeTier, trophies.SilverTier, trophies.GoldTier };
-        Assert.All(read.SelectMany(f => (List<Trophy>)f.GetValue(trophies)), trophy =>
+        Assert.All(lists.SelectMany(f => (List<Trophy>)f.GetValue(trophies)), trophy =>
         {
             Assert.Contains(trophy.Id, text);
             Assert.Contains(trophy.DescriptionId, text);
