@@ -395,7 +395,7 @@ public class AIHandler : MonoBehaviour, IResetable
 				// A switch happens only when the attacker's priority is higher than the ally's
 				// current target priority.
 				if (objects[i].aiHandler._targetPriority < attackerPriority) {
-					if (_attackHandler == null || !_attackHandler.isAttacking()) {
+					if (objects[i].aiHandler._attackHandler == null || !objects[i].aiHandler._attackHandler.isAttacking()) {
 						objects[i].aiHandler._targetPriority = attackerPriority;
 						AttackHandler attackHandler = objects[i].aiHandler._attackHandler;
 						if (!!attackHandler) {
