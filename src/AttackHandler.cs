@@ -209,7 +209,7 @@ public abstract class AttackHandler : MonoBehaviour, IResetable
                     // Without a rotatedTransform the angle stays 0, which always counts as facing
                     // the target.
                     _currentAttackAngle = 0f;
-                    if(rotatedTransform)
+                    if(rotatedTransform && _attackTarget)
                     {
                         // The angle is measured on the XZ plane only, so height differences do not
                         // block an attack.
