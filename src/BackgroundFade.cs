@@ -13,7 +13,7 @@ public class BackgroundFade: MonoBehaviour
 	}
 
 	/// <summary>
-	/// Lowers only a local copy of the tint alpha and never writes it back to the material, in 0.1
+	/// Lowers the tint alpha and writes it back to the material, in 0.1
 	/// steps per wait.
 	/// </summary>
 	public IEnumerator FadeIn(float waitTime)
@@ -24,6 +24,7 @@ public class BackgroundFade: MonoBehaviour
 		while (objectColor.a > invisibleColor.a)
 		{
 			objectColor.a -= 0.1f;
+			currentMeshRenderer.material.SetColor("_TintColor", objectColor);
 			yield return myWait;
 		}
 	}
