@@ -107,6 +107,7 @@ public class BaseBuildingFailureScreenHandler : MonoBehaviour
                     SWRVE.SendEvent("ads.rewardedClose", closeParams);
                     if (success)
                     {
+                        AndroidBackButtonManager.Instance.ClearAndroidBackButton();
                         revivePlayer();
                         // A successful ad uses up the ad revive; later failures offer only the
                         // gems revive.

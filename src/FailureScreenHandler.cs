@@ -113,6 +113,7 @@ public class FailureScreenHandler : MonoBehaviour
             TrophiesManager.SetTrophyProgressToCompleted(GameData.Instance.getTrophies().ReviveTwice);
         }
 
+        GameData.Instance.setAndroidBackButtonAction(null);
         gameObject.SetActive(false);
         transform.parent.gameObject.SetActive(false);
         LevelController.Instance.hcCounter.HideCounter();

@@ -164,6 +164,34 @@ public class Job12_MissionsTests
         finally { AdsStandIn.Fill = false; }
     }
 
+    [Fact]
+    public void BackDuringPlayAfterAVideoReviveDoesNotLeaveTheMission()
+    {
+        AdsStandIn.Fill = true;
+        try
+        {
+            GameScene.Build(() => KillMission("Prefabs/Objectives/KillTwo"), 1, landPlayer: true, assets: () =>
+            {
+                Job10_EnemiesTests.RegisterInfantry();
+                RegisterKillObjective("Prefabs/Objectives/KillTwo", 2, 40);
+                GameData.Instance.completeTutorial();
+            });
+            EngineLoop.RunUntil(() => GameScene.Player.activeSelf, 60);
+            EngineLoop.RunFrames(5);
+            var health = GameScene.Player.GetComponent<HealthHandler>();
+            Die(health);
+            GameScene.Results.failureScreen.reviveForVideo();
+            EngineLoop.RunFrames(60);
+            AssertRevived(health);
+
+            GameData.Instance.executeAndroidBackButtonAction(); // the back key, as the level's back handler passes it on
+            EngineLoop.RunFrames(60);
+            Assert.True(GameScene.Player != null && GameScene.Player.activeSelf, "still in the mission");
+            Assert.True(LevelController.Instance.gameRunning);
+        }
+        finally { AdsStandIn.Fill = false; }
+    }
+
     static void Die(HealthHandler health)
     {
         health.getHit(Vector3.forward, 100000, DamageType.TYPE_DEFAULT);
