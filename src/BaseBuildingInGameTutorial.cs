@@ -196,7 +196,19 @@ public class BaseBuildingInGameTutorial : InGameTutorial
 				BaseController.TypeToLimitTap = BaseBuildingType.BUILDING_STANDARD_A;
 				handIndicator.gameObject.SetActive(value: false);
 				BaseController.SetIsTutorialSwipeLocked(bIsLocked: true);
-				BaseBuildingPinchToZoomAndSlideToMove.MoveTutorialCameraToPosition(BaseController.SlotList[BaseBuildingConfig.Instance.TutorialStandardSlotId].Position, 1.5f);
+				int num = BaseBuildingConfig.Instance.TutorialStandardSlotId;
+				if (num == -1)
+				{
+					foreach (BaseSlot slot3 in BaseController.SlotList)
+					{
+						if (slot3.Type == BaseSlotType.SLOT_TYPE_STANDARD)
+						{
+							num = slot3.Id;
+							break;
+						}
+					}
+				}
+				BaseBuildingPinchToZoomAndSlideToMove.MoveTutorialCameraToPosition(BaseController.SlotList[num].Position, 1.5f);
 				// Two steps: one now into wait state 206, and one more after the 1.5 second camera
 				// move into 207. The delay must match the move time passed above.
 				AdvanceToNextState();

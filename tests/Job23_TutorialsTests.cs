@@ -287,4 +287,53 @@ public class Job23_TutorialsTests
         Assert.True(GameData.Instance.tutorialFirstGameplayCompleted);
         Assert.Empty(GameScene.Faults());
     }
+
+    [Fact]
+    public void BaseTutorialOnTheShippedConfigTakesTheSwipeAndPointsTheCameraAtAStandardSlot()
+    {
+        var controller = Job22_BaseBuildingTests.OpenBase(false);
+        TalkingPortraits portraits = null;
+        Camera camera = null;
+        EngineLoop.Batch(() =>
+        {
+            var level = new GameObject("LevelController");
+            level.SetActive(false);
+            level.AddComponent<LevelController>().enabled = false;
+            level.SetActive(true);
+            camera = new GameObject("BaseCamera").AddComponent<Camera>();
+            camera.transform.position = new Vector3(0, 30, -20);
+            var hud = new GameObject("Hud", typeof(RectTransform), typeof(Canvas));
+            portraits = Child(hud, "TalkingPortraits").AddComponent<TalkingPortraits>();
+            portraits.BottomStripe = Child(portraits.gameObject, "Bottom", typeof(RectTransform), typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+            portraits.TopStripe = Child(portraits.gameObject, "Top", typeof(RectTransform), typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+            portraits.BottomFadeText = Child(portraits.gameObject, "Text", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+            var tutorial = Child(hud, "BaseTutorial").AddComponent<BaseBuildingInGameTutorial>();
+            tutorial.talkingPortraits = portraits;
+            tutorial.handIndicator = Hand(hud).gameObject;
+            tutorial.BaseBuildingScrollistRoot = Child(hud, "BuildingsList", typeof(BaseBuildingEnableAnimation));
+            tutorial.SlideMarker0 = Child(hud, "Marker0", typeof(RectTransform)).transform;
+            tutorial.SlideMarker1 = Child(hud, "Marker1", typeof(RectTransform)).transform;
+            tutorial.SlideMarker2 = Child(hud, "Marker2", typeof(RectTransform)).transform;
+            var swipe = camera.gameObject.AddComponent<BaseBuildingPinchToZoomAndSlideToMove>();
+            swipe.TargetCamera = camera;
+            swipe.BaseController = controller;
+            tutorial.BaseBuildingPinchToZoomAndSlideToMove = swipe;
+        });
+        Assert.True(EngineLoop.RunUntil(() => portraits.BottomFadeText.text == Localizer.text("BASETUTORIAL_HOLD_AND_SWIPE"), 5 * 30));
+
+        // the player swipes; the camera then moves to the tutorial's standard slot (any, as the config leaves it at -1)
+        Assert.Equal(-1, BaseBuildingConfig.Instance.TutorialStandardSlotId);
+        try
+        {
+            foreach (float x in new[] { 100f, 100f, 150f, 200f })
+            {
+                Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(x, 100) });
+                EngineLoop.RunFrames(1);
+            }
+        }
+        finally { Input.SetTouches(); }
+        Assert.True(EngineLoop.RunUntil(() => portraits.BottomFadeText.text == Localizer.text("BASETUTORIAL_TAP_BUILDING_SLOT"), 4 * 30));
+        var slot = controller.SlotList.Find(s => s.Type == BaseSlotType.SLOT_TYPE_STANDARD);
+        Assert.Equal(slot.Position.x - BaseBuildingConfig.Instance.BaseCenter.x, camera.transform.position.x, 2);
+    }
 }
