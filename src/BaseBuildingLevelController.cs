@@ -56,6 +56,7 @@ public class BaseBuildingLevelController : LevelController
 	public void BaseAttackResult(float delay) {
 		// Ignored once the game has ended, so results are not queued twice.
 		if (this.gameRunning) {
+            this.gameRunning = false;
             StartCoroutine (delayedAttackResults (delay));
 			this._playerHealthHandler.enabled = false;	
 		}
