@@ -44,6 +44,7 @@ public class BaseBuildingObjectivesTracker : ObjectivesTracker {
 		optionalObjectivesIndex = 0;
 		if (OptionalObjectivesHeader != null)
 		{
+			OptionalObjectivesHeader.gameObject.SetActive(true);
 			optionalObjectivesIndex = OptionalObjectivesHeader.transform.GetSiblingIndex() + 1;
 		}
 
@@ -77,15 +78,15 @@ public class BaseBuildingObjectivesTracker : ObjectivesTracker {
 			}
 		}
 
-		// The header is destroyed permanently, so a later Restart finds it null.
+		// The header is hidden when there are no optional objectives and shown again on a later Restart.
 		if (_optionalObjectives.Count == 0 && OptionalObjectivesHeader != null)
 		{
-			Destroy(OptionalObjectivesHeader.gameObject);
+			OptionalObjectivesHeader.gameObject.SetActive(false);
 		}
 
 		StartCoroutine(hideListAfterDelay());
-		// Subscribed on every call and never removed here, so repeated Restarts add duplicate
-		// handlers.
+		// Removed before subscribing, so repeated Restarts keep a single handler.
+		MissionController.Instance.ObjectivesStatusChanged -= updateObjectivesStatus;
 		MissionController.Instance.ObjectivesStatusChanged += updateObjectivesStatus;
 		updateObjectivesStatus();
 	}
