@@ -426,6 +426,8 @@ public class BaseBuildingPanel : MonoBehaviour
 		// positive. Otherwise the button and its header are hidden as well.
 		if (Amount > 0 && this.BaseController.GetTimeGatesEnabled())
 		{
+			this.InstantUpgradeButton.gameObject.SetActive(true);
+			this.InstantUpgradeButtonTextHeader.gameObject.SetActive(true);
 			this.GemsImage.gameObject.SetActive(true);
 			this.GemsAmount.gameObject.SetActive(true);
 			this.GemsAmount.text = this.InstantGemsAmount.ToString();
