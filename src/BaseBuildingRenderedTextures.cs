@@ -92,6 +92,19 @@ public class BaseBuildingRenderedTextures : MonoBehaviour
 		// generated on a later Update.
 		if (CurrentScene.name.Equals("Game", StringComparison.CurrentCultureIgnoreCase))
 		{
+			foreach (BuildingRenderedTexture OldTexture in BuildingsIconTextures)
+			{
+				if (OldTexture.BuildingIconLevel1 != null)
+				{
+					OldTexture.BuildingIconLevel1.Release();
+				}
+
+				if (OldTexture.BuildingIconLevel2 != null)
+				{
+					OldTexture.BuildingIconLevel2.Release();
+				}
+			}
+
 			BuildingsIconTextures = new List<BuildingRenderedTexture>();
 		}
 		else
@@ -166,7 +179,7 @@ public class BaseBuildingRenderedTextures : MonoBehaviour
 							ScaleOverride = BuildingInstance.BuildingPrefabLevel2ScaleOverride;
 						}
 
-						if (PrefabToUse != null )
+						if (!string.IsNullOrEmpty(PrefabToUse))
 						{
 							GameObject BuildingTemplate = (GameObject)Instantiate(Resources.Load(PrefabToUse));
 							BuildingTemplate.gameObject.transform.SetParent(RenderCamera.transform);

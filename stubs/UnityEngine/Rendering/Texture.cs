@@ -60,5 +60,6 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; }
         public int antiAliasing { get; set; } = 1;
         public bool Create() { return true; }
+        public void Release() { }
     }
 }
