@@ -102,7 +102,12 @@ public class BaseDetailsPopupHandler : MonoBehaviour
         // Resetting this makes the next enable show the popup, restart the tween and resend the
         // event again.
         oneTimeProcessingIsDone = false;
-        // Only the reference is dropped; the texture itself is not released here.
+        // The texture is released and the reference dropped; the next show creates a new one.
+        if (RT != null)
+        {
+            RT.Release();
+            Destroy(RT);
+        }
         RT = null;
         DestroyCurrentBuilding();
 
@@ -291,7 +296,8 @@ public class BaseDetailsPopupHandler : MonoBehaviour
             size = 256;
         }
 
-        // A new texture is made on every show and the old one is not released here.
+        // A new texture is made on every show and the old one is released once replaced.
+        var oldRT = RT;
         RT = new RenderTexture(size, size, 16, format) { antiAliasing = 2 };
         RT.Create();
 
@@ -302,6 +308,12 @@ public class BaseDetailsPopupHandler : MonoBehaviour
         // render.
         BaseBuildingRawImage.texture = RT;
         BuildingRawImage.texture = RT;
+
+        if (oldRT != null)
+        {
+            oldRT.Release();
+            Destroy(oldRT);
+        }
 
         // Renders once right away so the image is filled before the camera's regular frame render.
         cam.Render();
