@@ -233,6 +233,8 @@ public class BaseMissionResultsScreenHandler : MonoBehaviour
 		// up to the new total.
 		_baseXp = GameData.Instance.getPlayerXp();
 		_visualLevel = GameData.Instance.getPlayerLevel();
+		prevLevel = _visualLevel;
+		prevXpRest = _baseXp;
 
 		// Draws the starting bar now so the new XP does not flash in before the animation begins.
 		setLevelProgress(0);
