@@ -1186,7 +1186,7 @@ public class BaseSlotActivityHandler : MonoBehaviour
 								slot.IsGrinding = false;
 
 								int secondsPerUnit = BaseController.TimeUnitToSeconds (BuildingCfg.GrindLevelsAsArray [CurrentCfgGrindLevelFound - 1].TimeUnit, BuildingCfg.GrindLevelsAsArray [CurrentCfgGrindLevelFound - 1].TimeUnitsAmount);
-								long total = LocalTimestamp - (secondsPerUnit * SecondsNumberNextProduction);
+								long total = LocalTimestamp;
 
 								slot.GrindStartOverride = total;
 								slot.GrindEndOverride = total + BaseController.TimeUnitToSeconds (BuildingCfg.GrindLevelsAsArray [CurrentCfgGrindLevelFound - 1].TimeUnit, BuildingCfg.GrindLevelsAsArray [CurrentCfgGrindLevelFound - 1].TimeUnitsAmount);
