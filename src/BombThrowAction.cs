@@ -9,6 +9,7 @@ public class BombThrowAction : BossAction {
     private GameObject parent;
     private GameObject target;
     private Transform bombPosition;
+    private int throwRun;
 
     /// <summary>
     /// Without the Bomb item the action ends at once; otherwise the throw starts from the animation
@@ -63,6 +64,7 @@ public class BombThrowAction : BossAction {
     }
 
     private IEnumerator enableCollider(Collider coll) {
+        int run = throwRun;
         bombPosition.localScale = Vector3.zero;
         iTween.ScaleTo(bombPosition.gameObject, Vector3.one, 3.0f);
 
@@ -73,7 +75,8 @@ public class BombThrowAction : BossAction {
         yield return new WaitForSeconds(1.5f);
 
         // The action ends 2.5 seconds after the throw, in time for the next throw.
-        callActionEnded();
+        if (run == throwRun)
+            callActionEnded();
     }
 
     public override void AnimationEvent(string param) {
@@ -81,6 +84,7 @@ public class BombThrowAction : BossAction {
     }
 
     public override void StopAction() {
+        throwRun++;
         if (grenadeThrowCoroutine != null) {
             LevelController.Instance.StopCoroutine(grenadeThrowCoroutine);
         }
