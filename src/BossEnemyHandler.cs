@@ -23,6 +23,7 @@ public class BossEnemyHandler : MonoBehaviour
     private bool _isUltraBossLevel;
     private bool _isLiveEventFight;
     private AIHandler _aiHandler;
+    private float _bossModeScaler = 1;
 
     private float _health = 1000;
     public bool DoNotDestroyOnDeath; //This bool does not destroy the object. There is a spawn manager that handles spawning and killing of boss prefabs
@@ -30,6 +31,7 @@ public class BossEnemyHandler : MonoBehaviour
     protected virtual void OnEnable()
     {
         _aiHandler = GetComponent<AIHandler>();
+        _bossModeScaler = 1;
         LevelInfo.Instance.register(this.gameObject);
         _healthHandler = GetComponent<HealthHandler>();
         // The last mission of chapter one is the one just before chapter two's first planet;
@@ -66,8 +68,9 @@ public class BossEnemyHandler : MonoBehaviour
         {
             // onDeath divides by the same scaler, so it must not change while the boss is alive or
             // the enemy comes back the wrong size.
-            transform.localScale *= _aiHandler.BossModeScaler;
-            _healthHandler.deathEffectScale *= _aiHandler.BossModeScaler;
+            _bossModeScaler = _aiHandler.BossModeScaler;
+            transform.localScale *= _bossModeScaler;
+            _healthHandler.deathEffectScale *= _bossModeScaler;
         }
 
         if (!_isUltraBossLevel && !_isLiveEventFight)
@@ -150,8 +153,7 @@ public class BossEnemyHandler : MonoBehaviour
             spawnGemsForStarsAchieved();
         }
 
-        if(_aiHandler)
-            transform.localScale /= _aiHandler.BossModeScaler;
+        transform.localScale /= _bossModeScaler;
 
         // Restores the health saved in OnEnable; the truncating cast drops any fraction.
         _healthHandler.maxHealth = (int) _initialHealth;
