@@ -359,7 +359,10 @@ public class BulletHandler : MonoBehaviour
                 }
                 if (_hitReaction)
                 {
-                    _owner.enemyHit();
+                    if (_owner)
+                    {
+                        _owner.enemyHit();
+                    }
                     _hitReaction.react(obj.gameObject);
                 }
             }

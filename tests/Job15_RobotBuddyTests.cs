@@ -190,4 +190,32 @@ public class Job15_RobotBuddyTests
         EngineLoop.RunFrames(35);
         Assert.Empty(Object.FindObjectsOfType<BulletHandler>().Where(b => b.gameObject.activeInHierarchy));
     }
+
+    [Fact]
+    public void AssistantDroneBoltsWithAStunReactionStunTheEnemyTheyHit()
+    {
+        GameScene.Build(assets: () =>
+        {
+            Job08_WeaponsTests.Bullet("ElectricBullet", HealthType.TYPE_FRIENDLY);
+            var stun = Resources.Load<GameObject>("Weapons/Bullets/ElectricBullet").AddComponent<TargetStatusEffect>();
+            stun.status = StatusEffectIds.STATUS_STUNNED;
+            stun.duration = 1;
+        });
+        var enemy = GameScene.Unit("Enemy", HealthType.TYPE_HOSTILE, 1000, new Vector3(5, 0, 0), StatusEffectIds.STATUS_STUNNED);
+        enemy.gameObject.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
+        EngineLoop.Batch(() =>
+        {
+            var go = new GameObject("AssistantDrone");
+            go.transform.position = new Vector3(1, 0, 0);
+            go.AddComponent<TargetChaseHandler>();
+            var drone = go.AddComponent<AssistantDroneAI>();
+            drone.DroneSkill = GameData.Instance.getSkills().AssistantDrone;
+            drone.ModelTransform = new GameObject("Model").transform;
+            drone.ModelTransform.SetParent(go.transform);
+        });
+
+        var effects = enemy.GetComponent<StatusEffectHandler>();
+        Assert.True(EngineLoop.RunUntil(() => effects.isEffectActive(StatusEffectIds.STATUS_STUNNED), 30));
+        Assert.Empty(GameScene.Faults());
+    }
 }
