@@ -30,7 +30,7 @@ public class BulletPatternShootAction : BossAction {
         target = target != null ? target : parent;
         // The pattern's start angle follows the direction to the target; with no target it aims at
         // the parent, giving a zero direction.
-        float patternRelativeStartingAngle = PatternStartingAngle + Vector3.Angle(target.transform.position - parent.transform.position, Vector3.forward);
+        float patternRelativeStartingAngle = PatternStartingAngle + Vector3.SignedAngle(Vector3.forward, target.transform.position - parent.transform.position, Vector3.up);
 
         List<GameObject> patternBullets = BulletPatternsGenerator.GenerateRegularPolygonBulletsPattern(parent.transform.position, PatternRadius, PatternSidesCount, PatternBulletsCount, patternRelativeStartingAngle, ProjectileId);
         for (int i = 0; i < patternBullets.Count; i++) {
@@ -68,7 +68,7 @@ public class BulletPatternShootAction : BossAction {
             patternBulletsParent.transform.position = parent.transform.position;
 
             // Rotate bullets step before going forward
-            float initialRotation = Vector3.Angle(LevelController.Instance.player.transform.position - parent.transform.position, Vector3.forward);
+            float initialRotation = Vector3.SignedAngle(Vector3.forward, LevelController.Instance.player.transform.position - parent.transform.position, Vector3.up);
             patternBulletsParent.transform.Rotate(Vector3.up, initialRotation);
 
             if (bulletsPoolParent == null) {
@@ -94,9 +94,10 @@ public class BulletPatternShootAction : BossAction {
                 parent.GetComponent<HealthHandler>().addOnDeathCallback(destroyBulletsStickedToParent);
             } else {
                 if (BulletsSpeed > 0f) {
-                    MovementHandler playerMovementHandler = target.GetComponent<MovementHandler>();
-                    Vector3 shootInterceptPosition = ShootInterception.FirstOrderIntercept(parent.transform.position, Vector3.zero, BulletsSpeed, target.transform.position, playerMovementHandler.speed * playerMovementHandler.getDirectionVector());
-                    Vector3 playerPosition = target.transform.position;
+                    GameObject shootTarget = target != null ? target : LevelController.Instance.player;
+                    MovementHandler playerMovementHandler = shootTarget.GetComponent<MovementHandler>();
+                    Vector3 shootInterceptPosition = ShootInterception.FirstOrderIntercept(parent.transform.position, Vector3.zero, BulletsSpeed, shootTarget.transform.position, playerMovementHandler.speed * playerMovementHandler.getDirectionVector());
+                    Vector3 playerPosition = shootTarget.transform.position;
                     // Aims somewhere at random between the predicted intercept point and the
                     // player's current position, so shots mix leading and direct fire.
                     Vector3 shootInterceptTarget = Vector3.Lerp(shootInterceptPosition, playerPosition, Random.Range(0f, 1f));
