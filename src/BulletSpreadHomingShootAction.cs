@@ -87,7 +87,7 @@ public class BulletSpreadHomingShootAction : BossAction
 			// can carry one from its earlier use.
 			SwitchFromLinearToHomingMovementHandlerAfterTime children = projectileObject.AddComponent<SwitchFromLinearToHomingMovementHandlerAfterTime>();
 			children.SwitchTime = preHomingWaitTime;
-			children.BulletsSpeedToSet = BulletsSpeed;
+			children.BulletsSpeedToSet = HomingBulletsSpeed;
 			children.AngularSpeedToSet = HomingBulletAngularSpeed;
 			children.MaxHomingAngleToSet = HomingBulletMaxHomingAngle;
 			children.TargetToSwitchTo = target;
