@@ -50,7 +50,7 @@ public static class CPUInfo
     /// </summary>
     private static bool GetCPUCountAndroidSpecific(InfoData info)
     {
-        var filenames = Directory.GetFiles("/sys/devices/system/cpu");
+        var filenames = Directory.GetDirectories("/sys/devices/system/cpu");
         var cpus = filenames.Select(fn => Path.GetFileNameWithoutExtension(fn)).ToArray();
         var cpux = cpus.Where(x => x.ToLower().StartsWith("cpu")).ToArray();
         var count = 0;
