@@ -32,9 +32,6 @@ public class CollectibleHandler : MonoBehaviour, IResetable
 		// Pickup happens at the scaled capsule radius plus one unit, e.g. radius 0.5 at scale 2
 		// gives 2.
 		_collectDistance = GetComponent<CapsuleCollider>().radius * transform.localScale.x + 1;
-		// Start runs only once per object, while OnDisable removes it from the list. A pooled
-		// collectible that is disabled and then re-enabled is therefore not added back here.
-		collectibles.Add(this);
 	}
 
 	// Update is called once per frame
@@ -183,6 +180,13 @@ public class CollectibleHandler : MonoBehaviour, IResetable
 
         return existsUnattractedCollectible;
     }
+
+	void OnEnable()
+	{
+		// Start runs only once per object, so a pooled collectible that is disabled and then
+		// re-enabled is added back here.
+		collectibles.Add(this);
+	}
 
 	void OnDisable()
 	{
