@@ -141,29 +141,32 @@ public class CollectibleSource : MonoBehaviour
         // Any fractional part of the difference is dropped, so a multiplier can change the total
         // by less than one coin's worth without effect.
         float remainingValue = Mathf.FloorToInt(Mathf.Abs(valueWithMultiplier - valueToMultiply));
-        // When the multiplier is below 1 the counts are reduced and can go negative; a negative
-        // count spawns nothing in its loop.
+        // When the multiplier is below 1 the counts are reduced, and only denominations that still
+        // have coins are reduced.
         int moreOrLessCoinsAdjustment = Math.Sign(valueWithMultiplier - valueToMultiply);
 
-        // The loop ends because the small coin value is 1 and the remainder is a whole number; if
-        // smallCoinsValue became greater than 1, a leftover smaller than it would never be used
-        // up.
+        // The loop ends when the remainder is used up, or when no coin that fits is left to add
+        // or remove.
         while (remainingValue > 0)
         {
-            if (remainingValue >= largeCoinsValue)
+            if (remainingValue >= largeCoinsValue && (moreOrLessCoinsAdjustment > 0 || largeCoins > 0))
             {
                 remainingValue -= largeCoinsValue;
                 largeCoins += moreOrLessCoinsAdjustment;
             }
-            else if (remainingValue >= mediumCoinsValue)
+            else if (remainingValue >= mediumCoinsValue && (moreOrLessCoinsAdjustment > 0 || mediumCoins > 0))
             {
                 remainingValue -= mediumCoinsValue;
                 mediumCoins += moreOrLessCoinsAdjustment;
             }
-            else if (remainingValue >= smallCoinsValue)
+            else if (remainingValue >= smallCoinsValue && (moreOrLessCoinsAdjustment > 0 || smallCoins > 0))
             {
                 remainingValue -= smallCoinsValue;
                 smallCoins += moreOrLessCoinsAdjustment;
+            }
+            else
+            {
+                break;
             }
         }
     }
