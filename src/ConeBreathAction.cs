@@ -122,8 +122,9 @@ public class ConeBreathAction : BossAction
 
     private IEnumerator DestroyFlameParticlesAfterDelay(float delay)
     {
+        GameObject particles = flameParticles;
         yield return new WaitForSeconds(delay);
-        Destroy(flameParticles);
+        Destroy(particles);
     }
 
     public override void AnimationEvent(string param)

@@ -234,8 +234,9 @@ public class RhinoConeBreathAction : BossAction
     }
     IEnumerator DestroyFlameParticlesAfterDelay(float delay)
     {
+        GameObject particles = flameParticles;
         yield return new WaitForSeconds(delay);
-        Destroy(flameParticles);
+        Destroy(particles);
     }
 
     public override void AnimationEvent(string param)
