@@ -708,7 +708,7 @@ public class ConsoleManager : MonoBehaviour
         int noOfStars = Mathf.Min(getIntFromArgs(splitedargs[0]), 3);
         int missionNo = getIntFromArgs(splitedargs[1]) - 1;
         int index = 0;
-        while (noOfStars > 0)
+        while (noOfStars > 0 && missionNo >= 0)
         {
             if(missionNo != index)
             {

@@ -39,4 +39,25 @@ public class Job26_ConsoleAndDeeplinkTests
         Assert.Equal(coins - 20, GameData.Instance.getCoins());
         Assert.Equal(gems + 10, GameData.Instance.getGems());
     }
+
+    [Fact]
+    public void StarsSetOnMissionZeroChangeNothingAndTheCommandReturns()
+    {
+        GameRun.Start();
+        var log = new System.Collections.Generic.List<string>();
+        Application.LogCallback onLog = (text, trace, type) => log.Add(text);
+        Application.logMessageReceived += onLog;
+        try
+        {
+            GameRun.Type("setStarsOnMission 2 1");
+            GameRun.Type("setStarsOnMission 3 0");
+            Assert.True(GameData.Instance.isMissionStarObtained(0, 1));
+            Assert.False(GameData.Instance.isMissionStarObtained(0, 2));
+            Assert.DoesNotContain(log, l => l.Contains("'setStarsOnMission' failed"));
+        }
+        finally
+        {
+            Application.logMessageReceived -= onLog;
+        }
+    }
 }
