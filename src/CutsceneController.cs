@@ -32,10 +32,11 @@ public class CutsceneController : MonoBehaviour
 
     void Awake()
     {
-        // The cutscene only plays on level 2: either when the daily-rewards tutorial is
-        // unfinished, or when GameData asks for it and a cutscene path exists.
+        // The cutscene only plays on level 2 when a cutscene path exists: either when the
+        // daily-rewards tutorial is unfinished, or when GameData asks for it.
         if ((GameData.Instance.getSessionLevel() == 2
-            && !GameData.Instance.tutorialDailyRewardsCompleted)
+            && !GameData.Instance.tutorialDailyRewardsCompleted
+            && cutscenesPath.Length > 0)
             || (GameData.Instance.shouldShowCutscene()
             && GameData.Instance.getSessionLevel() == 2
             && cutscenesPath.Length > 0))
