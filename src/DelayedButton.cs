@@ -75,6 +75,7 @@ public class DelayedButton : Button {
     /// </summary>
     private void OnDisable()
     {
+        base.OnDisable();
         _coroutineUnderway = null;
     }
 }
