@@ -187,9 +187,9 @@ public class DroneMovement : MonoBehaviour {
                 }
                 _targetDir = _targetPosition - _rigidbody.transform.position;
                 _rigidbody.transform.rotation = Quaternion.LookRotation(Vector3.RotateTowards(_rigidbody.transform.forward, _targetDir, Time.deltaTime, 0.0f));
-                // The angle must be exactly zero, which RotateTowards reaches once the remaining
-                // angle is smaller than one frame's step.
-                if (Vector3.Angle(_rigidbody.transform.forward, _targetPosition - _rigidbody.transform.position) == 0) {
+                // The angle must be within one frame's step, since RotateTowards reaches the
+                // direction once the remaining angle is smaller than that step.
+                if (Vector3.Angle(_rigidbody.transform.forward, _targetPosition - _rigidbody.transform.position) <= Time.deltaTime * Mathf.Rad2Deg) {
                     if (_flyPhase == FlyPhase.ROTATING_Y_TARGET) {
                         _flyPhase = FlyPhase.ROTATING_XZ_TARGET;
                     }
@@ -258,9 +258,9 @@ public class DroneMovement : MonoBehaviour {
                 }
             }
         }
-        // _levelController stays null if no "LevelController" object exists, so this line then
-        // throws on every frame.
-        if (_levelController.gameRunning == false) {
+        // _levelController stays null if no "LevelController" object exists; the game then
+        // counts as running.
+        if (_levelController != null && _levelController.gameRunning == false) {
             if (_audioSource) {
                 if (GameData.Instance.isSoundEnabled()) {
                     if (_audioSource.volume > 0f) {
