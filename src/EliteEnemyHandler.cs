@@ -56,7 +56,7 @@ public class EliteEnemyHandler : MonoBehaviour
 
     protected virtual void OnDisable()
     {
-        changeScale(1f / _aiHandler.BossModeScaler);
+        changeScale(2f / Mathf.Lerp(1, _aiHandler.BossModeScaler, 0.5f) - 1f);
 
         _healthHandler.maxHealth = (int)(_healthHandler.maxHealth / _healthMultiplier);
         // Reverting also refills health to the restored cap.
