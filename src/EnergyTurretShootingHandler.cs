@@ -63,11 +63,11 @@ public class EnergyTurretShootingHandler : ShootingHandler
 					RaycastHit hitInfo;
 					if (Physics.SphereCast(transform.position + Vector3.up, 0.5f, dir, out hitInfo, _particleMaxDistance, _raycastMask))
 					{
-						_particleClipDistance = Mathf.Min((bulletSpawns[0].transform.position - hitInfo.collider.bounds.center).magnitude, _particleMaxDistance);
+						_particleClipDistance = Mathf.Min((bulletSpawns[0].transform.position - hitInfo.point).magnitude, _particleMaxDistance);
 						if (hitInfo.collider.gameObject.GetComponent<HealthHandler>())
 						{
-							// When the hit object has health, the beam reaches 1.25 units past its
-							// center so it shows as hitting the object.
+							// When the hit object has health, the beam reaches 1.25 units past the
+							// hit point so it shows as hitting the object.
 							_particleClipDistance += 1.25f;
 						}
 					}
