@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -166,6 +167,6 @@ public class FinalDamageStarCondition : StarConditionScript
 	public override void setStarConditionValue(string newValue)
 	{
 		value = 0;
-		float.TryParse(newValue, out value);
+		float.TryParse(newValue, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 	}
 }
