@@ -28,7 +28,7 @@ public class FreezingBulletHandler : BulletHandler
 		{
             // A second hit while frozen restarts the wait. The existing effect and timer are kept
             // and only the timer's start is refreshed.
-            if (freezingCoroutine != null)
+            if (freezingCoroutine != null && freezeEffectGameobject != null)
 			{
 				LevelController.Instance.StopCoroutine(freezingCoroutine);
 				freezingCoroutine = LevelController.Instance.StartCoroutine(freezePlayer(obj, true));
