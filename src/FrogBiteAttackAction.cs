@@ -72,6 +72,7 @@ public class FrogBiteAttackAction : BossAction
     private void Finish()
     {
         animator.SetBool("Attack2", false);
+        animator.SetBool("Tongue", false);
         if (rotationRoutine != null)
         {
             LevelController.Instance.StopCoroutine(rotationRoutine);
