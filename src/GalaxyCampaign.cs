@@ -173,10 +173,10 @@ public class GalaxyCampaign : ScriptableObject
         }
         else 
         {
-            int created_definedchapters = chapternumber - GetDefinedChaptersAmount();
-            // Built from the first planet of the last defined chapter, not of the sentinel chapter
-            // that follows it.
-            int created_chaptersmissionsoffset = chaptersFirstMissionsNumbers[GetDefinedChaptersAmount()];
+            int created_definedchapters = chapternumber - GetDefinedChaptersAmount() - 1;
+            // Built from the first planet of the sentinel chapter that follows the last defined
+            // chapter.
+            int created_chaptersmissionsoffset = chaptersFirstMissionsNumbers[GetDefinedChaptersAmount() + 1];
             int chapters_firstplanetnumber = created_chaptersmissionsoffset + created_definedchapters * 8;
             return chapters_firstplanetnumber;
         }
