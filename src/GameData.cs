@@ -162,7 +162,9 @@ public class GameData : MonoBehaviour {
 		
 		for (int i = 0; i < myTrophiesKeys.Count; i++)
 		{
-			Trophy trophy = trophiesDictionary[myTrophiesKeys[i]];
+			Trophy trophy;
+			if (!trophiesDictionary.TryGetValue(myTrophiesKeys[i], out trophy))
+				continue;
 
 			if (trophy.IsFinished())
 				FinishedTrophiesAmount[trophy.Tier]++;
@@ -466,7 +468,8 @@ public class GameData : MonoBehaviour {
 
 			if (error)
 			{
-				createPlayerData();
+				if (createPlayerDataIfLoadFail)
+					createPlayerData();
 			}
 			else
 			{

@@ -65,6 +65,17 @@ public class Job02_ProfileTests
         Assert.Equal(40, GameData.Instance.getCoins());
     }
 
+    /// <summary>A cloud copy that cannot be read (cut short) leaves the local progress as it was.</summary>
+    [Fact]
+    public void UnreadableCloudCopyKeepsTheLocalProgress()
+    {
+        GameRun.Start();
+        GameRun.Type("addCoins 70");
+        string json = Encoding.UTF8.GetString(PlayerDataOf().convertToJsonBytes());
+        GameData.Instance.setPlayerDataFromBase64(Pack(Encoding.UTF8.GetBytes(json.Substring(0, json.Length / 2))));
+        Assert.Equal(70, GameData.Instance.getCoins());
+    }
+
     static PlayerData PlayerDataOf() =>
         (PlayerData)typeof(GameData).GetField("_playerData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameData.Instance);
 

@@ -57,6 +57,24 @@ public class Job19_TrophiesTests
         Assert.Equal(1000, TrophiesManager.GetPlayerTrophyProgress(coins));
     }
 
+    /// <summary>A save holding progress of a trophy that the config no longer has still starts, with its other progress.</summary>
+    [Fact]
+    public void SavedProgressOfATrophyNoLongerConfiguredDoesNotStopTheStart()
+    {
+        string folder = GameRun.NewProfileFolder();
+        GameRun.Start(folder);
+        GameData.Instance.GetTrophiesData()["RETIRED_TROPHY"] = new SavedTrophyData { Progress = 1 };
+        GameData.Instance.addCoins(600, "Test");
+        GameData.Instance.savePlayerData();
+        EngineLoop.Frame();
+        int sessions = GameData.Instance.getSessionCount();
+
+        GameRun.Start(folder);
+        Assert.Equal(sessions + 1, GameData.Instance.getSessionCount());
+        Assert.NotNull(GameData.Instance.GetDifficultyManager());
+        Assert.Equal(600, TrophiesManager.GetPlayerTrophyProgress(GameData.Instance.getTrophies().CollectCoins()));
+    }
+
     static TrophyTileHandler Tile(Trophy trophy)
     {
         TrophyTileHandler tile = null;
