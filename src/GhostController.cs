@@ -144,6 +144,7 @@ public class GhostController : MonoBehaviour
                         // 6 with the middle removed becomes 1, 3.
                         cumulativeWeights[j] = cumulativeWeights[j] - weight;
                     }
+                    totalWeight = cumulativeWeights.Count > 0 ? cumulativeWeights[cumulativeWeights.Count - 1] : 0;
                     break;
                 }
             }
