@@ -492,7 +492,7 @@ public class GhostMovementHandler : TapToMove
             return false;
         }
         _attackHandler.setTarget(closestTarget);
-        if (!_attackHandler.isInAttackRange())
+        if (_attackHandler.isInAttackRange())
         {
             setTarget(closestTarget);
             setAttackAction();
@@ -900,7 +900,7 @@ public class GhostMovementHandler : TapToMove
             {
                 var pathChange1 = (transform.position - _path[0]).magnitude + (_path[0] - destination).magnitude;
                 var pathChange2 = (transform.position - _path[1]).magnitude + (_path[1] - destination).magnitude;
-                if (pathChange1 < pathChange2)
+                if (pathChange2 < pathChange1)
                 {
                     _path.RemoveAt(0);
                 }
