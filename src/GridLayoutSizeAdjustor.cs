@@ -62,8 +62,8 @@ public class GridLayoutSizeAdjustor : MonoBehaviour
 
         if (adjustableX)
         {
-            // With width 300, padding 10/10, 4 columns and spacing 5, this gives 280/4 - 4*4 = 54.
-            cellWidth = (width - cachedPadding.left - cachedPadding.right) / columns - (columns * (cachedSpacing.x - 1.0f));
+            // With width 300, padding 10/10, 4 columns and spacing 5, this gives (280 - 3*5)/4 = 66.25.
+            cellWidth = (width - cachedPadding.left - cachedPadding.right - (cachedSpacing.x * (columns - 1))) / columns;
         }
         else
         {
@@ -72,8 +72,8 @@ public class GridLayoutSizeAdjustor : MonoBehaviour
 
         if (adjustableY)
         {
-            // The spacing term is multiplied by columns, not rows.
-            cellHeight = (height - cachedPadding.top - cachedPadding.bottom) / rows - (columns * (cachedSpacing.y - 1.0f));
+            // The spacing term is multiplied by the number of gaps between rows.
+            cellHeight = (height - cachedPadding.top - cachedPadding.bottom - (cachedSpacing.y * (rows - 1))) / rows;
         }
         else
         {
