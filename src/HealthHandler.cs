@@ -577,11 +577,11 @@ public class HealthHandler : MonoBehaviour, IResetable
     {
         // Unscaled time keeps the hit wobble decaying during slow motion or pause.
         _hitRotation = Mathf.Lerp(_hitRotation, 0, Time.unscaledDeltaTime * 5);
-        // _effectHandler is dereferenced without a null check whenever hitAnimationBone is set.
+        // Without a status effect handler, the hit rotation is applied unconditionally.
         if (hitAnimationBone
-            && !_effectHandler.isEffectActive(StatusEffectIds.STATUS_STUNNED) &&
+            && (!_effectHandler || (!_effectHandler.isEffectActive(StatusEffectIds.STATUS_STUNNED) &&
             !_effectHandler.isEffectActive(StatusEffectIds.STATUS_STAGGERED) &&
-            !_effectHandler.isEffectActive(StatusEffectIds.STATUS_FROZEN))
+            !_effectHandler.isEffectActive(StatusEffectIds.STATUS_FROZEN))))
         {
             hitAnimationBone.Rotate(hitRotationAxis.x * _hitRotation, hitRotationAxis.y * _hitRotation, hitRotationAxis.z * _hitRotation);
         }
