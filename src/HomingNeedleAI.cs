@@ -44,9 +44,11 @@ public class HomingNeedleAI : MonoBehaviour {
                     // pick a new one.
                     target = null;
                 }
-                _hitFx.transform.position = transform.position;
-                _hitFx.time = 0;
-                _hitFx.gameObject.SetActive(true);
+                if (_hitFx) {
+                    _hitFx.transform.position = transform.position;
+                    _hitFx.time = 0;
+                    _hitFx.gameObject.SetActive(true);
+                }
             }
         }
 
