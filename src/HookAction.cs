@@ -53,7 +53,7 @@ public class HookAction : BossAction {
 
 			// The handler clears itself after the first grab, so one hook starts at most one
 			// reel-in effect.
-			hookMovement.OnPlayerGrab += (LineRenderer renderer) => {
+			hookMovement.OnPlayerGrab = (LineRenderer renderer) => {
 				LevelController.Instance.StartCoroutine(playerGrabbedEffect(renderer, target, parent));
 				hookMovement.OnPlayerGrab = null;
 			};
