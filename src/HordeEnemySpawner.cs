@@ -214,10 +214,15 @@ public class HordeEnemySpawner : MonoBehaviour
         yield return new WaitForSeconds(1);
 
         List<Vector3> spawns = getSpawns(transform.position, spawnMinDistance, _enemyMaxColliderRadius, currentWave);
-        // Indexes spawns by i, so getSpawns must return numberOfEnemiesPerWave points; a NaN break
-        // can leave fewer.
+        // Indexes spawns by i; a NaN break can leave fewer than numberOfEnemiesPerWave points, and
+        // each missing point counts as a failed spawn.
         for (int i = 0; i < numberOfEnemiesPerWave; i++)
         {
+            if (i >= spawns.Count)
+            {
+                _failedSpawnCount++;
+                continue;
+            }
             // Last wave - try to spawn elite in front of an army
             if (spawnElite && i == 0 && currentWave >= numberOfWaves - 1)
             {

@@ -307,6 +307,26 @@ public class Job21_LiveEventsTests
     }
 
     [Fact]
+    public void HordeWaveWithRoomForFewerEnemiesThanItHoldsStillEnds()
+    {
+        var horde = BuildEventLevel(() => GameData.Instance.hordeMission, Job10_EnemiesTests.RegisterInfantry,
+            "[0,0]=100 gems", "[0,0]=30", "horde", "HordeMapConfig01", out _);
+        GameData.Instance.setHordeSession(horde);
+        var screen = BuildEventHud();
+        // a ring nearer the spawner than the widest enemy's radius (1.1) has room for one of the wave's 3 enemies
+        Object.FindObjectOfType<HordeModeController>().hordeSpawnerPrefab.spawnMinDistance = 1f;
+
+        Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<SpiderAI>().Length == 1, 400));
+        EngineLoop.RunFrames(60);
+        var enemy = Assert.Single(Object.FindObjectsOfType<SpiderAI>());
+        enemy.GetComponent<HealthHandler>().getHit(Vector3.zero, 1000, DamageType.TYPE_DEFAULT, GameScene.Player);
+        EngineLoop.RunFrames(5);
+
+        Assert.True(screen.victoryPanel.activeSelf);
+        screen.gameObject.SetActive(false); // closed while the game data still lives (the next start's reset tears all down at once)
+    }
+
+    [Fact]
     public void HordeEventEliteFromTheRemoteConfigShootsThePioneerUnderItsCooldownAndDistances()
     {
         var horde = BuildEventLevel(() => GameData.Instance.hordeMission, () =>
