@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -42,7 +43,7 @@ public class HordeModeController : MonoBehaviour
 
     private void Awake()
     {
-        if (!_instance)
+        if (!_instance || _instance == this)
         {
             _instance = this;
         }
@@ -100,7 +101,7 @@ public class HordeModeController : MonoBehaviour
             string[] vector2components = vector2String.Split(',');
             float x, y;
 
-            if (vector2components.Length == 2 && float.TryParse(vector2components[0], out x) && float.TryParse(vector2components[1], out y))
+            if (vector2components.Length == 2 && float.TryParse(vector2components[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(vector2components[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
             {
                 arrayOfVector2.Add(new Vector2(x, y));
             }
@@ -135,7 +136,7 @@ public class HordeModeController : MonoBehaviour
         for (int i = 0; i < arrayOfFloatsString.Length; i++)
         {
             float value = 0;
-            if (float.TryParse(arrayOfFloatsString[i].Trim(), out value))
+            if (float.TryParse(arrayOfFloatsString[i].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
             {
                 floats.Add(value);
             }
@@ -290,7 +291,7 @@ public class HordeModeController : MonoBehaviour
                 string[] enemyWeight = waveX[j].Split(',');
                 float weight;
 
-                if (enemyWeight.Length == 2 && float.TryParse(enemyWeight[1].Trim(), out weight))
+                if (enemyWeight.Length == 2 && float.TryParse(enemyWeight[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out weight))
                 {
                     EnemyIds enemyId = getEnemyIdFromString(enemyWeight[0].Trim());
 
