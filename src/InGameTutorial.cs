@@ -67,7 +67,7 @@ public class InGameTutorial : MonoBehaviour
 			
 			objectivesTracker.anchoredPosition = new Vector2(500, 0);
 		}
-		else if(GameData.Instance.tutorialMedkitGameplayCompleted == false && _medkitSkillIndex > 0)
+		else if(GameData.Instance.tutorialMedkitGameplayCompleted == false && _medkitSkillIndex >= 0)
 		{
 			_tutorialState = 100;
 			// Baseline usage count; any use above it marks the medkit tutorial done.
