@@ -26,7 +26,7 @@ public class IngameTextHandler : Typewriter
     {
         base.LateUpdate();
 
-        if (textBase.gameObject.activeSelf)
+        if (textBase && textBase.gameObject.activeSelf)
         {
             if (targetText.text.Length > 0)
             {
