@@ -408,6 +408,7 @@ public class BulletHandler : MonoBehaviour
 				_hitFx.transform.position = transform.position;
 				_hitFx.time = 0;
 				_hitFx.gameObject.SetActive (true);
+				_hitFx.Play ();
 			}
 		}
 

@@ -48,6 +48,7 @@ public class HomingNeedleAI : MonoBehaviour {
                     _hitFx.transform.position = transform.position;
                     _hitFx.time = 0;
                     _hitFx.gameObject.SetActive(true);
+                    _hitFx.Play();
                 }
             }
         }

@@ -96,9 +96,10 @@ public class InstantHitHandler : MovementHandler
 				if (_hitFx != null)
 				{
 					_hitFx[i].transform.position = hitPos;
-					// Rewinding the particle time restarts the effect when it is reused.
+					// Rewinding the particle time and playing it restarts the effect when it is reused.
 					_hitFx[i].time = 0;
 					_hitFx[i].gameObject.SetActive(true);
+					_hitFx[i].Play();
 				}
 			}
 		}
