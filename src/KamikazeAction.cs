@@ -11,6 +11,7 @@ public class KamikazeAction : BossAction
 	public float DelayBeforeExplode;
 
 	private Coroutine movementCoroutine;
+	private Coroutine lineRendererCoroutine;
 	private TargetChaseHandler targetChaseHandler;
 	private LineRenderer distanceIndicator;
 	private SelfExploder exploder;
@@ -22,6 +23,9 @@ public class KamikazeAction : BossAction
 
     public override void StartAction(GameObject parent, GameObject target = null)
     {
+		// A pending explosion of the last run is kept: the action ends before its fuse delay.
+		if (lineRendererCoroutine != null)
+			LevelController.Instance.StopCoroutine(lineRendererCoroutine);
 		LineRenderer[] lineRenderers = parent.GetComponentsInChildren<LineRenderer>();
 		exploder = parent.GetComponent<SelfExploder>();
 
@@ -42,7 +46,7 @@ public class KamikazeAction : BossAction
 
 		movementCoroutine = LevelController.Instance.StartCoroutine(actionCoroutine(parent, target));
 
-		LevelController.Instance.StartCoroutine(updateLineRenderer(parent, target));
+		lineRendererCoroutine = LevelController.Instance.StartCoroutine(updateLineRenderer(parent, target));
     }
 		
 	private float DistanceToTarget(GameObject parent, GameObject target) {
@@ -52,7 +56,14 @@ public class KamikazeAction : BossAction
 
     public override void StopAction()
     {
-		// noop
+		if (movementCoroutine != null) {
+			LevelController.Instance.StopCoroutine(movementCoroutine);
+			movementCoroutine = null;
+		}
+		if (lineRendererCoroutine != null) {
+			LevelController.Instance.StopCoroutine(lineRendererCoroutine);
+			lineRendererCoroutine = null;
+		}
     }
 
 	public override void AnimationEvent(string param)
