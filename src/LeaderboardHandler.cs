@@ -249,6 +249,14 @@ public class LeaderboardHandler : MonoBehaviour
             return (a.localPosition).CompareTo(b.localPosition);
         });
         int count = _globalScores.Count <= 50 ? _globalScores.Count : 50;
+        foreach (Transform child in GlobalPlayerPanel.transform)
+        {
+            var rowHandler = child.GetComponent<LeaderboardPlayerHandler>();
+            if (rowHandler != null && rowHandler != GlobalPlayingPlayer)
+            {
+                Destroy(child.gameObject);
+            }
+        }
         for (int i = 0; i < count; i++)
         {
             CreatePlayer(_globalScores[i], GlobalPlayerPanel.transform);
