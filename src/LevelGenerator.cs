@@ -431,7 +431,7 @@ public class LevelGenerator : MonoBehaviour
                 _openMap[i, j] = false;
                 _map[i, j] = true;
                 // Old pieces are only destroyed when both the caller and the piece ask for it.
-                if ( destroyOldPiece && levelPiece.destroyOldPiece )
+                if ( destroyOldPiece && levelPiece.destroyOldPiece && _pieces[i, j] != null )
                 {
                     GameObject.Destroy(_pieces[i, j].gameObject);
                 }
