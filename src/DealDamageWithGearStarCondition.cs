@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using System.Globalization;
 
 [CreateAssetMenu(fileName = "StarConditions", menuName = "Config/StarConditions/DealDamageWithGearStarCondition")]
 public class DealDamageWithGearStarCondition : StarConditionScript
@@ -84,6 +85,6 @@ public class DealDamageWithGearStarCondition : StarConditionScript
 	public override void setStarConditionValue(string newValue){
 		minimumGearDamage = 0;
 		// An unparsable value leaves the target at 0.
-		float.TryParse (newValue, out minimumGearDamage);
+		float.TryParse (newValue, NumberStyles.Float, CultureInfo.InvariantCulture, out minimumGearDamage);
 	}
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using System.Globalization;
 
 [CreateAssetMenu(fileName = "StarConditions", menuName = "Config/StarConditions/DefeatBossUnderGivenTime")]
 public class DefeatBossUnderGivenTime : StarConditionScript
@@ -78,7 +79,7 @@ public class DefeatBossUnderGivenTime : StarConditionScript
 	public override void setStarConditionValue(string newValue)
 	{
 		timeLimit = 0f;
-		float.TryParse(newValue, out timeLimit);
+		float.TryParse(newValue, NumberStyles.Float, CultureInfo.InvariantCulture, out timeLimit);
 	}
 
 	public override bool hasTimer()

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using System.Globalization;
 
 [CreateAssetMenu(fileName = "StarConditions", menuName = "Config/StarConditions/LifeMaintainStarCondition")]
 public class LifeMaintainStarCondition : StarConditionScript
@@ -102,6 +103,6 @@ public class LifeMaintainStarCondition : StarConditionScript
     {
         // An unparsable value leaves 0, which means health can never drop below the threshold.
         minimumLifeLevel = 0;
-        float.TryParse(newValue, out minimumLifeLevel);
+        float.TryParse(newValue, NumberStyles.Float, CultureInfo.InvariantCulture, out minimumLifeLevel);
     }
 }
