@@ -143,8 +143,9 @@ public class LinearMovementHandler : MovementHandler
 	{
 		if (target)
 		{
-			// Arrival counts within 0.1 units of the target's origin, not its collider centre.
-			return Vector3.Distance(transform.position, target.transform.position) < 0.1f;
+			// Arrival counts within 0.1 units of the target's collider centre when locked, else its origin.
+			var targetPos = _targetCollider ? _targetCollider.bounds.center : target.transform.position;
+			return Vector3.Distance(transform.position, targetPos) < 0.1f;
 		}
 		else if (movementVector.HasValue)
 		{
