@@ -139,7 +139,8 @@ public class LiveEventHordeSeasonEndPopupHandler : MonoBehaviour
 		PlayerBestTimeTextRef.text = string.Format("{0:00}:{1:00.00}", (int)ts.TotalMinutes, ts.Seconds + ts.Milliseconds / 1000f);
 
 		// Takes the first tier whose lastPosition is above the placing, so tiers must be in
-		// ascending order. With no match, PlayerReward keeps the previous result's reward.
+		// ascending order. With no match, PlayerReward stays at the default.
+		PlayerReward = new TournamentReward();
 		foreach (TournamentReward reward in TournamentRewards)
 		{
             if (playerPosition < reward.lastPosition)
