@@ -112,7 +112,7 @@ public class LiveEventTopPlayers : MonoBehaviour
 
             // Milliseconds is a three-digit field, and the eight-character cut keeps only its
             // first two digits, e.g. 01:23.450 becomes 01:23.45.
-            string currentScore = string.Format("{0:00}:{1:00}.{2:00}", timeSpan.Minutes, timeSpan.Seconds, timeSpan.Milliseconds);
+            string currentScore = string.Format("{0:00}:{1:00}.{2:000}", timeSpan.Minutes, timeSpan.Seconds, timeSpan.Milliseconds);
 
             if (currentScore.Length > MAX_LENGTH)
                 currentScore = currentScore.Substring(0, MAX_LENGTH);
