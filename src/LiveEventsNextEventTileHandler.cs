@@ -84,7 +84,13 @@ public class LiveEventsNextEventTileHandler : LiveEventsTileHandler
 
         _liveEvent = upcomingEvent;
 
-        // Throws if no event in the list starts in the future, since upcomingEvent stays null.
+        // If no event in the list starts in the future, upcomingEvent stays null and the tile removes itself.
+        if (upcomingEvent == null)
+        {
+            DestroyTile();
+            return;
+        }
+
         _nextEventStartTimestamp = upcomingEvent.startTimestamp;
 
         SetUpTileComponents(false);

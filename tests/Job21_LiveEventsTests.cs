@@ -481,4 +481,23 @@ public class Job21_LiveEventsTests
         }
         panel.gameObject.SetActive(false); // closed while the game data still lives (the next start's reset tears all down at once)
     }
+
+    [Fact]
+    public void EventsPanelWithNoNextEventShowsTheRunningOneAndStopsLoading()
+    {
+        int horde = 0;
+        StartWithSwim(() => horde = AddTournament());
+        SetEventResources(horde, "", "", "", "horde", "HordeMapConfig01");
+        new GameObject("LeaderboardController", typeof(LeaderboardController));
+        FetchTournaments();
+        var panel = BuildEventsPanel();
+        EngineLoop.RunFrames(2);
+
+        panel.gameObject.SetActive(true);
+        EngineLoop.RunFrames(5);
+
+        Assert.False(panel.LoadingImage.activeSelf);
+        Assert.IsType<LiveEventsHordeTileHandler>(Assert.Single(panel.tileContainer.GetComponentsInChildren<LiveEventsTileHandler>()));
+        panel.gameObject.SetActive(false); // closed while the game data still lives
+    }
 }
