@@ -290,7 +290,7 @@ public class LoadSceneChange : MonoBehaviour
                 popupHandler.BackButton.gameObject.SetActive(false);
             }
         }
-        return true;
+        return Utils.isSwrveInitializedAndDownloadedResources() && swrveResponseTime <= swrveResponseTimeOut;
     }
 
 	/// <summary>
