@@ -52,6 +52,7 @@ public class LocalLeaderboardHandler : MonoBehaviour, ISnapParent
         }
 
         List<int> groupsCounts = new List<int>();
+        List<TournamentReward> groupAwards = new List<TournamentReward>();
 
         // Sorting by last position lets each tier take the players not yet claimed by a better
         // tier.
@@ -74,13 +75,16 @@ public class LocalLeaderboardHandler : MonoBehaviour, ISnapParent
                     j--;
                 }
             }
-            // Tiers with no players get no count. groupsCounts can then fall out of step with the
-            // awards list, which is indexed by group.
+            // Tiers with no players get no count and no group award, so groupsCounts stays in step
+            // with groupAwards, which is indexed by group.
             if (playersCreated > 0)
+            {
                 groupsCounts.Add(playersCreated);
+                groupAwards.Add(awards[i]);
+            }
         }
 
-        float totalSize = positionElementsAndCalculateTotalSize(awards, groupsCounts);
+        float totalSize = positionElementsAndCalculateTotalSize(groupAwards, groupsCounts);
 
         float contentSideSpaceSize = 150;
         contentPanel.sizeDelta = new Vector2(contentPanel.sizeDelta.x, totalSize);

@@ -80,7 +80,7 @@ public class Job20_LeaderboardsTests
     [Fact]
     public void TournamentScoreGoesToTheServerAndShowsOnTheTournamentBoard()
     {
-        int tid = Job21_LiveEventsTests.StartWithHordeTournament("[0,0]=100 gems;[1,9]=500 coins", "[0,0]=30");
+        int tid = Job21_LiveEventsTests.StartWithHordeTournament("[1,1]=100 gems;[2,10]=500 coins", "[1,1]=30");
         var controller = LeaderboardController.Instance;
 
         int board = Wait<int>(done => controller.JoinTournament(tid, 1, (ok, id) => { Assert.True(ok); done(id); }));

@@ -483,6 +483,43 @@ public class Job21_LiveEventsTests
     }
 
     [Fact]
+    public void SeasonEndPopupGrantsFirstPlaceItsTierAndAPlaceOutsideTheTiersTheDefault()
+    {
+        int tid = StartWithHordeTournament("[1,1]=100 gems;[2,10]=500 coins", "[1,1]=30;[2,10]=10");
+        foreach (var (bp, level) in new[] { (0, 0), (20, 1) })
+            GameData.Instance.AddTournamentEndMessage(new SWIMManager.TournamentEndMessage { tid = tid, bp = bp, sv = 4200,
+                tcfg = new SWIMManager.TournamentCustomConfig { eventType = "HORDE", eventLevel = level } });
+        var go = new GameObject("SeasonEndPopup", typeof(RectTransform));
+        go.SetActive(false);
+        var popup = go.AddComponent<LiveEventHordeSeasonEndPopupHandler>();
+        popup.LiveEventTitleTextRef = Ui<UnityEngine.UI.Text>(go, "Title");
+        popup.RankPointsPanelHandler = Ui<RankPointsHandler>(go, "RankPoints");
+        popup.ContinueButtonRef = Ui<DelayedButton>(go, "Continue").gameObject;
+        popup.LiveEventsPanelHandlerRef = BuildEventsPanel();
+        popup.LiveEventsPanelHandlerRef.rankPointsHandler = popup.RankPointsPanelHandler;
+        popup.PlayerBestTimeTextRef = Ui<UnityEngine.UI.Text>(go, "Time");
+        popup.PlayerPointsTextRef = Ui<UnityEngine.UI.Text>(go, "Points");
+        popup.PlayerPositionTextRef = Ui<UnityEngine.UI.Text>(go, "Position");
+        popup.ChestRewardImageRef = Ui<UnityEngine.UI.Image>(go, "Chest");
+        popup.CurrencyRewardImageRef = Ui<UnityEngine.UI.Image>(go, "Currency");
+        popup.CurrencyRewardAmountTextRef = Ui<UnityEngine.UI.Text>(go, "Amount");
+        popup.PopAndHideElements = new GameObject[0];
+        int gems = GameData.Instance.getGems(), coins = GameData.Instance.getCoins();
+
+        go.SetActive(true);
+        EngineLoop.RunFrames(5);
+        Assert.Equal("+100", popup.CurrencyRewardAmountTextRef.text);
+        Assert.Equal("+30", popup.PlayerPointsTextRef.text);
+        popup.ContinueClicked();
+        Assert.True(EngineLoop.RunUntil(() => popup.PlayerPositionTextRef.text == "21", 120));
+        Assert.Equal("+333", popup.CurrencyRewardAmountTextRef.text);
+        popup.ContinueClicked();
+
+        Assert.Equal(gems + 100, GameData.Instance.getGems());
+        Assert.Equal(coins + 333, GameData.Instance.getCoins());
+    }
+
+    [Fact]
     public void EventsPanelWithNoNextEventShowsTheRunningOneAndStopsLoading()
     {
         int horde = 0;
