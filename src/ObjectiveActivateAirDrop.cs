@@ -262,18 +262,19 @@ public class ObjectiveActivateAirDrop : MonoBehaviour, IObjectiveHandler
 		{
 			for(int a = 0; a < RobotsToSpawn; a++)
 			{
+				int idx = Mathf.Min(a*2, positions.Count - 1);
 				GameObject go = (GameObject)Instantiate(RoboBuddy);
-				go.transform.position = positions[a*2];
+				go.transform.position = positions[idx];
 
 				RobotFriendController controller = go.GetComponent<RobotFriendController>();
 				controller.spawnEffect = PoolIds.POOLED_UNNASSIGNED;
 
 				go = (GameObject)Instantiate(SpawnEffect);
 				go.transform.localScale = Vector3.one * 2.0f;
-				go.transform.position = positions[a*2];
+				go.transform.position = positions[idx];
 
 				go.SetActive(true);
-				positions.RemoveAt(a*2);
+				positions.RemoveAt(idx);
 			}
 		}
 	}
