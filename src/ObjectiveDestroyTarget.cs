@@ -25,6 +25,7 @@ public class ObjectiveDestroyTarget : MonoBehaviour {
 
 	public float getProgress () {
 		// Progress is damage dealt: at 30% health it reports 0.7.
+		if(_healthHandler == null) _healthHandler = GetComponent<HealthHandler>();
 		return 1f - _healthHandler.getHealthPercentage ();
 	}
 
