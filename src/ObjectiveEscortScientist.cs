@@ -99,7 +99,7 @@ public class ObjectiveEscortScientist : MonoBehaviour, IObjectiveHandler {
     /// distance.
     /// </summary>
     private void Update() {
-        if (_isObjectiveStarted && !IsFinished()) {
+        if (_isObjectiveStarted && !IsFinished() && !finishedPlay) {
             // The bar shows distance still to cover: progress 0.25 (a quarter of the start
             // distance left) fills it to 0.75.
             this.questProgress.fillAmount = 1f - GetProgress();
