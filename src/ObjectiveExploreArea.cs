@@ -119,8 +119,8 @@ public class ObjectiveExploreArea : MonoBehaviour {
     }
 
     public bool isFinished() {
-        // Strictly greater, so exactly reaching the requirement is not finished yet.
-        return _progress > areaRequirement;
+        // Exactly reaching the requirement counts as finished.
+        return _progress >= areaRequirement;
     }
 
     public bool shouldTarget() {
