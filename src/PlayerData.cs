@@ -817,9 +817,9 @@ public class PlayerData
         }
 
         // Way to lazily fix problems with levelRewardGiven
-        if(levelRewardGiven < (level-2))
+        if(levelRewardGiven < (mb_level-2))
         {
-            levelRewardGiven = (level - 2);
+            levelRewardGiven = (mb_level - 2);
         }
 
         // MEK and Klip's Assault Jetpack must always be unlocked
