@@ -126,16 +126,17 @@ public class PlayerLevelupHandler : MonoBehaviour
         var parentObjectsTransform = pioneerModel.gameObject.GetComponentsInChildren<Transform>();
         for (int i = 0; i < parentObjectsTransform.Length; i++)
         {
-            if (parentObjectsTransform[i].gameObject.name.Contains("weapon"))
+            if (weaponHandler == null && parentObjectsTransform[i].gameObject.name.Contains("weapon"))
             {
                 weaponHandler = parentObjectsTransform[i];
-                // The loop stops at the first "weapon" transform, so a Head collider that comes
-                // later in the hierarchy is never found.
-                break; // after finding a weapon handler, we dont really need the complete pioneer model anymore
+                // The loop keeps the first "weapon" transform and stops once the Head collider
+                // has also been found.
+                if (pineerHead != null) break; // after finding a weapon handler, we dont really need the complete pioneer model anymore
             }
             if (parentObjectsTransform[i].gameObject.name.Contains("Head"))
             {
                 pineerHead = parentObjectsTransform[i].gameObject.GetComponent<Collider>();
+                if (weaponHandler != null && pineerHead != null) break;
             }
         }
 
