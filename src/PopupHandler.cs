@@ -295,6 +295,7 @@ public class PopupHandler : MonoBehaviour
 
         gameObject.name = "Popup";
         gameObject.SetActive(false);
+        AndroidBackButtonDisabled = false;
     }
 
     public void OnOkClick()

@@ -80,6 +80,25 @@ public class Job29_MenusAndTransitionsTests
     }
 
     [Fact]
+    public void BackKeyClosesAPopupShownAfterOneThatHeldTheBackButton()
+    {
+        GameRun.Start();
+        new GameObject("AndroidBackButtonManager").AddComponent<AndroidBackButtonManager>();
+        var popup = Popup<PopupHandler>();
+        popup.DisableAndroidBackButton(); // the no-connection popup closes only through its OK
+        popup.ShowPopup("H", "T", "NoConnection", "OK", null, null, null, true, false, false, () => popup.ClosePopup());
+        PressBack();
+        Assert.True(popup.IsOpened());
+        popup.OnOkClick();
+
+        bool back = false;
+        popup.ShowPopup("H", "T", "QuitPopup", "YES", "NO", null, null, false, false, false, null, () => back = true);
+        PressBack();
+        Assert.True(back);
+        Assert.False(popup.IsOpened());
+    }
+
+    [Fact]
     public void InTheMenuBackReturnsToTheMainPanelAfterTheTutorial()
     {
         GameRun.Start();
