@@ -21,6 +21,7 @@ public class PortalScript : MonoBehaviour
 
 	void OnDisable()
 	{
+		CancelInvoke();
 		spawnEffect.gameObject.SetActive(false);
 		portalEffect.gameObject.SetActive(false);
 	}
