@@ -404,11 +404,14 @@ public class PushNotificationsManager : MonoBehaviour
 	{
 		int NotificationId = (int)Id;
 		RemoveAndroidNotification(Id);
+		SaveAndroidNotificationsToPrefs();
 	}
 	
 	public void CancelAllNotifications()
 	{
 		AndroidNotifications = new List<AndroidPushNotification>();
+		CancelAndroidNotifications();
+		SaveAndroidNotificationsToPrefs();
 	}
 
 	
