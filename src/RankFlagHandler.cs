@@ -48,16 +48,18 @@ public class RankFlagHandler : MonoBehaviour
     void refreshRank()
     {
         var playerLevel = GameData.Instance.getPlayerRankLevel();
-        // Reached flags are drawn white. Locked flags get the deactivated material, which is never
-        // reset here.
+        // Reached flags are drawn white with the default material. Locked flags get the deactivated
+        // material.
         if(rankLevel == playerLevel){
             currentRankFlagBg.SetActive(true);
+            flag.material = null;
             flag.color = Color.white;
         }else if(rankLevel > playerLevel){
             currentRankFlagBg.SetActive(false);
             flag.material = deactivated;
         }else{
             currentRankFlagBg.SetActive(false);
+            flag.material = null;
             flag.color = Color.white;
         }
         
