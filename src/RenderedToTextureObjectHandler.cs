@@ -43,7 +43,7 @@ public class RenderedToTextureObjectHandler : MonoBehaviour
     public void OnEnable()
     {
         // Popups skip the reload on enable, because OnDisable destroys their object.
-        if (ObjectPathToLoad != string.Empty && !IsOnPopup)
+        if (ObjectPathToLoad != string.Empty && !IsOnPopup && renderedObject == null && currentlyRenderedObjectPath != ObjectPathToLoad)
         {
             Show();
         }
@@ -60,9 +60,8 @@ public class RenderedToTextureObjectHandler : MonoBehaviour
             //store path of the object to be displayed
             ObjectPathToLoad = objectPath;
 
-            // An inactive handler keeps its old object here; OnEnable calls Show for the stored
-            // path.
-            if (gameObject.activeInHierarchy && renderedObject != null)
+            // Any old object is destroyed here, whether or not the handler is active.
+            if (renderedObject != null)
             {
                 //destory the object which is currently displayed in the RT and load the one from objectPath
                 currentlyRenderedObjectPath = string.Empty;
