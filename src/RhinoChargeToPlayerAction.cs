@@ -59,8 +59,8 @@ public class RhinoChargeToPlayerAction : BossAction
     private float StunFatigueTime;
     private bool IsStunned = false;
     /// <summary>
-    /// Must match the WaitForSeconds below, because ActionTime advances by this amount per loop
-    /// iteration rather than by the real elapsed time.
+    /// Must match the WaitForSeconds below; it is used as the per-iteration rotation step, while
+    /// ActionTime advances by the real elapsed time.
     /// </summary>
     private float UpdateTime = 0.01f;
     private WaitForSeconds UpdateWaitTime = new WaitForSeconds(0.01f);
@@ -123,8 +123,8 @@ public class RhinoChargeToPlayerAction : BossAction
     {
         while(true)
         {
-            // This counts simulated time, so frame hitches stretch every phase in real time.
-            ActionTime += UpdateTime;
+            // This counts real elapsed frame time, so phases follow the configured seconds.
+            ActionTime += Time.deltaTime;
             if(!IsStunned)
             {
                 if(ActionTime < PreChargeTime)
@@ -174,6 +174,7 @@ public class RhinoChargeToPlayerAction : BossAction
                 {
                     // Charge time ran out without a hit.
                     StartStunMode();
+                    StunTime = StunFatigueTime;
                 }
             }
             else 
@@ -260,6 +261,8 @@ public class RhinoChargeToPlayerAction : BossAction
         if (movementCoroutine != null)
         {
             HideStunVFX();
+            IsStunned = false;
+            animator.SetBool("IsStunned", false);
             animator.SetBool("IsCharging", false);
             animator.SetBool("IsPreCharging", false);
             if(HomingHandler !=  null)

@@ -58,11 +58,10 @@ public class RhinoRandomTimeIdleAction : BossAction
 
     IEnumerator actionCoroutine(GameObject parent, GameObject target = null)
     {
-        // Time is counted in fixed 0.01 s steps rather than real time, so frame rate can stretch
-        // the idle.
+        // Time is counted in real elapsed frame time, so the idle lasts its configured seconds.
         while (ActionTime < IdleTime)
         {
-            ActionTime += UpdateTime;
+            ActionTime += Time.deltaTime;
             RotateToTarget();
             yield return UpdateWaitTime;
         }

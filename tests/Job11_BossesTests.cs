@@ -144,6 +144,32 @@ public class Job11_BossesTests
         Assert.Empty(GameScene.Faults());
     }
 
+    [Fact]
+    public void ARhinoChargeKeepsToItsSecondsAndChargesAgainWhenStartedAfterAStopInItsStun()
+    {
+        GameScene.Build();
+        var body = BossBody("Rhino");
+        body.AddComponent<Rigidbody>();
+        body.AddComponent<ChargeIndicatorArrows>().Arrows = new ChargeIndicatorArrow[0];
+        var rhino = Object.Instantiate(body, new Vector3(0, 0, 30), Quaternion.identity); // too far to reach the pioneer
+        var health = rhino.GetComponent<HealthHandler>();
+        var charge = ScriptableObject.CreateInstance<RhinoChargeToPlayerAction>();
+        charge.PreChargeTimeMin = charge.PreChargeTimeMax = 1;
+        charge.ChargeTimeMin = charge.ChargeTimeMax = 1;
+        charge.InStunHitDamageMultiplier = 2;
+
+        charge.StartAction(rhino, GameScene.Player);
+        EngineLoop.RunFrames(36); // 1.2 s: past its 1 s pre-charge
+        Assert.NotNull(rhino.GetComponent<HomingMovementHandler>());
+        Assert.True(EngineLoop.RunUntil(() => health.StunModeHitDamageMultiplier == 2, 36)); // tired after its 1 s charge
+
+        charge.StopAction(); // as the boss stops it when frozen
+        charge.StartAction(rhino, GameScene.Player);
+        EngineLoop.RunFrames(36);
+        Assert.NotNull(rhino.GetComponent<HomingMovementHandler>()); // pre-charged and charging again, not stunned
+        Assert.Empty(GameScene.Faults());
+    }
+
     /// <summary>Xeldar as the engine's prefab holds him, with the bones his shots leave from and the bullets they pool.</summary>
     static void RegisterXeldar()
     {
