@@ -110,7 +110,7 @@ public class RhinoConeBreathAction : BossAction
     {
         while(true)
         {
-            ActionTime +=  UpdateTime;
+            ActionTime +=  UnityEngine.Time.deltaTime;
 
             if(ActionTime < PrepareToRoar)
             {
@@ -249,6 +249,11 @@ public class RhinoConeBreathAction : BossAction
         if(coroutine != null)
         {
             LevelController.Instance.StopCoroutine(coroutine);
+        }
+        if(IsRoaring)
+        {
+            IsRoaring = false;
+            animator.SetBool("IsRoaring", false);
         }
         if(flameParticles)
         {
