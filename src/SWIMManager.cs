@@ -238,7 +238,7 @@ public class SWIMManager : MonoBehaviour
         if (IsProfileSyncFeaturesEnabled != true)
             return;
 
-        if (SocialSDK.Instance.UserName.Equals(newPlayerName)) {
+        if (string.Equals(SocialSDK.Instance.UserName, newPlayerName)) {
             SWIMLogger.Log("User name did not change. " + newPlayerName);
             return;
         }
