@@ -141,7 +141,7 @@ namespace SafeAreaHelper
             else if (VerticalAdjustment == AdjustmentType.Strech)
             {
                 // Example with pivot 0.5 and top inset 132, element nearer the bottom: height
-                // grows by 132 and the element moves down 66.
+                // grows by 132 and the element moves up 66.
                 Vector2 Size = MyTransform.sizeDelta;
 
                 // Compares the distance from the bottom with the distance from the top; a tie
@@ -151,14 +151,14 @@ namespace SafeAreaHelper
                     // If the element is closer to the bottom, we'll need to push the top up.
                     Size.y += Top;
                     // We also need to move the element to counter the anchoring
-                    MyTransform.anchoredPosition += new Vector2(0, -Top * PivotPoint);
+                    MyTransform.anchoredPosition += new Vector2(0, Top * PivotPoint);
                 }
                 else
                 {
                     // Else we need to push the bottom down.
-                    Size.y -= Bottom;
+                    Size.y += Bottom;
                     // We also need to move the element to counter the anchoring
-                    MyTransform.anchoredPosition += new Vector2(0, Bottom * PivotPoint);
+                    MyTransform.anchoredPosition += new Vector2(0, -Bottom * (1f - PivotPoint));
                 }
 
                 MyTransform.sizeDelta = Size;
@@ -174,7 +174,7 @@ namespace SafeAreaHelper
                 {
                     // Shrink the Bottom edge, since the safe area is higher than the element bottom
                     Size.y -= Bottom;
-                    MyTransform.anchoredPosition += new Vector2(0, Top * (1f - PivotPoint));
+                    MyTransform.anchoredPosition += new Vector2(0, Bottom * (1f - PivotPoint));
 
                 }
                 else
