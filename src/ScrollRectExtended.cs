@@ -71,8 +71,8 @@ public class ScrollRectExtended : ScrollRect
     }
 
     /// <summary>
-    /// DragHorizontal and DragVertical are not cleared here, so the axis chosen for one drag
-    /// carries into the next one until another threshold decision resets them.
+    /// DragHorizontal and DragVertical are cleared here, so the axis chosen for one drag
+    /// does not carry into the next one.
     /// </summary>
     public override void OnEndDrag(PointerEventData eventData)
     {
@@ -94,9 +94,11 @@ public class ScrollRectExtended : ScrollRect
             }
         
         }
-        // Only DragDetected is reset, which lets the next drag pass through the threshold check
-        // again.
+        // DragDetected and the axis flags are reset, which lets the next drag pass through the
+        // threshold check again.
         DragDetected = false;
+        DragHorizontal = false;
+        DragVertical = false;
     }
 
     public override void OnDrag(PointerEventData eventData)
