@@ -25,7 +25,7 @@ public class ScrollToObjectHandler : MonoBehaviour
 		
 		// The tween is skipped when the content is narrower than the view, because there is
 		// nothing to scroll.
-		if (contentWidth < scrollWidth)
+		if (contentWidth < 0)
 		{
 			return;
 		}
