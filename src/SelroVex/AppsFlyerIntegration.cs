@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -153,7 +154,7 @@ public class AppsFlyerIntegration : MonoBehaviour
         eventPayload.Add("af_content_type", contentType);
         // Revenue is rounded to two decimals: 1.99m gives "1.99", 2.5m gives "2.50" and 1.999m
         // gives "2.00".
-        eventPayload.Add("af_revenue", string.Format("{0:0.00}", revenue));
+        eventPayload.Add("af_revenue", string.Format(CultureInfo.InvariantCulture, "{0:0.00}", revenue));
         eventPayload.Add("af_currency", currency);
 
         AppsFlyer.trackRichEvent(eventName, eventPayload);
