@@ -60,6 +60,7 @@ public class SequentialAction : BossAction
 
     public override void StopAction()
     {
+        BossActionsSequence[currentActionIndex].ActionEnded -= startNextAction;
         BossActionsSequence[currentActionIndex].StopAction();
     }
 }
