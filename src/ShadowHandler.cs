@@ -51,7 +51,7 @@ public class ShadowHandler : MonoBehaviour
 
 		Vector3 yOffset = new Vector3 (0, 0.5f, 0);
 
-		if (Physics.Raycast (_playerCollider.bounds.center, RayPos + yOffset, out hit, 20, _layerMask))
+		if (Physics.Raycast (_playerCollider.bounds.center, RayPos + yOffset - _playerCollider.bounds.center, out hit, 20, _layerMask))
 		{
 			float distance = Vector3.Distance (_playerCollider.bounds.center, hit.point);
 			distance /= 15.0f;
