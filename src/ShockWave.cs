@@ -50,6 +50,7 @@ public class ShockWave : MonoBehaviour {
         this.damage = damage;
         this.BulletForce = bulletForce;
         this._damageType = type;
+        this.type = healthType;
         // Scaling restarts from the scale captured in Awake, so repeated init calls do not
         // compound.
         transform.localScale = startScale;

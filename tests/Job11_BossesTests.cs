@@ -239,6 +239,28 @@ public class Job11_BossesTests
     }
 
     [Fact]
+    public void ABossShockWaveHitsThePlayersSideAndSparesTheBoss()
+    {
+        GameScene.Build();
+        var boss = GameScene.Unit("Boss", HealthType.TYPE_HOSTILE, 200, Vector3.zero);
+        var friend = GameScene.Unit("Friend", HealthType.TYPE_FRIENDLY, 100, new Vector3(3, 0, 0));
+        EngineLoop.Batch(() =>
+        {
+            boss.gameObject.AddComponent<BoxCollider>();
+            friend.gameObject.AddComponent<BoxCollider>();
+            var wave = new GameObject("ShockWave", typeof(SphereCollider), typeof(Rigidbody));
+            wave.GetComponent<SphereCollider>().isTrigger = true;
+            wave.GetComponent<Rigidbody>().isKinematic = true;
+            // as ShockWaveAction's shipped asset sends it: the hostile health type is spared
+            wave.AddComponent<ShockWave>().init(1f, 12f, DamageType.TYPE_DEFAULT, HealthType.TYPE_HOSTILE, 10f, 0.5f);
+        });
+        EngineLoop.RunFrames(40);
+        Assert.Equal(200f, boss.getHealth());
+        Assert.True(friend.getHealth() < 100f, "friend: " + friend.getHealth());
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
     public void EveryBossActionIsNamedByAShippedBossFightWithTheProjectilePoolsItUses()
     {
         var campaign = Resources.Load<GalaxyCampaign>("Config/GalaxyCampaign");
