@@ -142,6 +142,10 @@ public class ShopCustomOfferTileHandler : MonoBehaviour
             this.RenderedToTextureObjectHandler.ShowOfferObject(displayedOffer.Rendered3DPrefabName);
             this.Shop3DOfferUIHandler.SetDisplayedOffer(displayedOffer);
         }
+        else
+        {
+            HideLoadingIndicator();
+        }
     }
 
     private void ShowLoadingIndicator()
@@ -216,6 +220,10 @@ public class ShopCustomOfferTileHandler : MonoBehaviour
     {
         // This runs every frame. Once no time is left, the offer rotates and the player data is
         // saved.
+        if (!isInitialized)
+        {
+            return;
+        }
         long timeLeft = getOfferSecondsRemaining();
         if (timeLeft > 0)
         {

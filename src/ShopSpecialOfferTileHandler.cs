@@ -220,6 +220,10 @@ public class ShopSpecialOfferTileHandler : MonoBehaviour
 
     public void Update()
     {
+        if (!isInitialized)
+        {
+            return;
+        }
         long timeElapsed = Utils.getSystemTimestamp() - GameData.Instance.SpecialOfferTimestamp;
         long timeLeft = SPECIAL_OFFER_DURATION - timeElapsed;
         if (timeLeft > 0)
