@@ -148,6 +148,10 @@ public class ShopSpecialOfferTileHandler : MonoBehaviour
             RenderedToTextureObjectHandler.ShowOfferObject(displayedOffer.Rendered3DPrefabName);
             Shop3DOfferUIHandler.SetDisplayedOffer(displayedOffer);
         }
+        else
+        {
+            HideLoadingIndicator();
+        }
     }
 
     private void ShowLoadingIndicator()
