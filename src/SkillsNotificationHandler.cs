@@ -50,9 +50,8 @@ public class SkillsNotificationHandler : MonoBehaviour
 		int level=GameData.Instance.getSkillLevel(skill.Id);
 		int maxLevel=skill.Levels-1;
 		int amount=GameData.Instance.getTokenCount(skill.Id);
-		// Required tokens always come from the common price list, whatever the skill's own
-		// UpgradePrices, so it can differ from the buttons.
-		int requiredAmount= ListConfig<PriceListSpecs, PriceListIds>.getSpecs(PriceListIds.LIST_PRICE_COMMON).getRequiredTokensAtLevel(level);
+		// Required tokens come from the skill's own UpgradePrices list, matching the buttons.
+		int requiredAmount= ListConfig<PriceListSpecs, PriceListIds>.getSpecs(skill.UpgradePrices).getRequiredTokensAtLevel(level);
 		// Same as amount >= required, and never true at max level.
 		return level<maxLevel&&!(requiredAmount>amount);
 	}
