@@ -50,7 +50,7 @@ public class SpawnItems : MonoBehaviour, IResetable {
 
 
         // if needed, wait for time>x to spawn (only once)
-        if (Time.time - _startTimeStamp > onTimer) {
+        if (onTimer > 0 && Time.time - _startTimeStamp > onTimer) {
             spawnItems();
             gameObject.SetActive(false);
         }
