@@ -26,7 +26,7 @@ public class StatusEffect {
 	}
 
 	public void start(float duration, float dps) {
-		if (dps > _dps) {
+		if (dps > _dps || !isActive()) {
 			_dps = dps;
 		}
 		if (Time.time + duration * (1 - resistance) > _timestamp) {

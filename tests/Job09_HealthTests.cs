@@ -342,6 +342,22 @@ public class Job09_HealthTests
     }
 
     [Fact]
+    public void AnEffectAppliedAgainAfterItEndedDealsItsNewDamage()
+    {
+        GameScene.Build();
+        var enemy = GameScene.Unit("Enemy", HealthType.TYPE_HOSTILE, 100, new Vector3(3, 0, 0), StatusEffectIds.STATUS_FROZEN);
+        var effects = enemy.GetComponent<StatusEffectHandler>();
+        effects.applyStatusEffect(StatusEffectIds.STATUS_FROZEN, 1f, 30f, GameScene.Player);
+        EngineLoop.RunFrames(45);
+        Assert.InRange(enemy.getHealth(), 68f, 72f);
+
+        effects.applyStatusEffect(StatusEffectIds.STATUS_FROZEN, 1f, 10f, GameScene.Player); // a weaker freeze later
+        EngineLoop.RunFrames(45);
+        Assert.InRange(enemy.getHealth(), 58f, 62f);
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
     public void AreaDamageHurtsOnlyFriendlyUnitsNearby()
     {
         GameScene.Build();
