@@ -109,9 +109,11 @@ public class StatusEffectHandler : MonoBehaviour, IResetable {
             case StatusEffectIds.STATUS_FROZEN:
                 // Bosses are slowed to half speed instead of being disabled. The zero check keeps
                 // a repeated freeze from slowing them twice.
-                if (e.id == StatusEffectIds.STATUS_FROZEN && GetComponent<BossEnemyHandler>() && e.slowdownFactor == 0) {
-                    e.slowdownFactor = 2f;
-                    applySlowdownEffect(e.slowdownFactor);
+                if (e.id == StatusEffectIds.STATUS_FROZEN && GetComponent<BossEnemyHandler>()) {
+                    if (e.slowdownFactor == 0) {
+                        e.slowdownFactor = 2f;
+                        applySlowdownEffect(e.slowdownFactor);
+                    }
                 } else {
                     if (attackHandler) {
                         attackHandler.enabled = false;
