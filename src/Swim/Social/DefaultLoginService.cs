@@ -193,6 +193,11 @@ namespace Swim.Social
 						LoginErrorOccured = () => { };
 					}
 				}
+				else
+				{
+					LoginSuccessfull();
+					LoginSuccessfull = () => { };
+				}
 			});
 		}
 
