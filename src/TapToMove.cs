@@ -301,7 +301,7 @@ public class TapToMove : MovementHandler
 				_movementIndicator.transform.position = movementVector.Value + Vector3.up * 0.1f;
 			}
 
-			Move(direction, true);
+			Move(direction, _sprinting);
 		}
 		else
 		{
