@@ -134,7 +134,9 @@ public class TargetChaseHandler : MovementHandler {
                             _defendObject = null;
                         }
                     } else {
-                        setTarget(_defendPosition.Value);
+                        if (movementVector != _defendPosition) {
+                            setTarget(_defendPosition.Value);
+                        }
                     }
                     _attackHandler.setTarget(null);
                 }
@@ -194,10 +196,9 @@ public class TargetChaseHandler : MovementHandler {
 
         if (_path != null && _path.Count > 0) {
             Debug.DrawRay(_path[0] + Vector3.up * 5, Vector3.down * 5, Color.yellow, 0.1f);
-            // Dereferences _collider before the null check below, so a unit that has a path but no
-            // Collider fails here.
-            Debug.DrawRay(_collider.bounds.center + Vector3.up * 5, Vector3.down * 5, Color.green, 0.1f);
+            // The collider centre is drawn only when a Collider is present.
             if (_collider) {
+                Debug.DrawRay(_collider.bounds.center + Vector3.up * 5, Vector3.down * 5, Color.green, 0.1f);
                 Bounds expanded = _collider.bounds;
                 // A waypoint counts as reached once it is inside the collider bounds grown by 1.25
                 // in total size.
@@ -221,8 +222,7 @@ public class TargetChaseHandler : MovementHandler {
             _targetCollider = target.GetComponent<Collider>();
         }
 
-        if (_movementTarget == null)
-            movementVector = null;
+        movementVector = null;
 
         _path = null;
     }
@@ -283,10 +283,10 @@ public class TargetChaseHandler : MovementHandler {
                 return _movementTarget.transform.position;//if the target moves towards or away from us, a direct line is the fastest way
             } else {//otherwise we need to compensate for the targets movement to get close as fast as possible
                 time = Mathf.Min(time, maxTimeCompensation);
-                // Offset is the target's travel over one frame. Each axis is dropped when its sign
+                // Offset is the target's travel over the clamped time. Each axis is dropped when its sign
                 // disagrees with this unit's forward, so the lead never points behind the current
                 // heading.
-                Vector3 compensate = _targetMovementHandler.speed * _targetMovementHandler.getDirectionVector() * Time.deltaTime;
+                Vector3 compensate = _targetMovementHandler.speed * _targetMovementHandler.getDirectionVector() * time;
                 Vector3 thisForward = transform.forward;
                 if (Mathf.Sign(thisForward.x) != Mathf.Sign(compensate.x)) {
                     compensate.x = 0;
