@@ -78,13 +78,13 @@ public class TerrainGenerator : MonoBehaviour {
             }
         }
 
-        // Halving with integer division drops a row on odd sizes: a 129-wide map in 256 gives
-        // start 64 and end 192, so only 128 columns are copied.
+        // Halving with integer division rounds down on odd sizes, so the end is measured from the
+        // start by the full map size and every row and column is copied.
         var startPositionX = paddedTerrainSize / 2 - mapSizeX / 2;
         var startPositionY = paddedTerrainSize / 2 - mapSizeY / 2;
 
-        var endPositionX = paddedTerrainSize / 2 + mapSizeX / 2;
-        var endPositionY = paddedTerrainSize / 2 + mapSizeY / 2;
+        var endPositionX = startPositionX + mapSizeX;
+        var endPositionY = startPositionY + mapSizeY;
 
         var paddedTerrainMap = new float[paddedTerrainSize, paddedTerrainSize];
 
@@ -127,11 +127,11 @@ public class TerrainGenerator : MonoBehaviour {
 
         var terrainData = new TerrainData();
 
-        // Scaling
-        terrainData.size = new Vector3(mapSizeX * 0.75f, 8, mapSizeY * 0.75f);
         // SetHeights writes the array from the origin, so the resolution must be at least the
         // array size.
         terrainData.heightmapResolution = mapSizeX + 1;
+        // Scaling
+        terrainData.size = new Vector3(mapSizeX * 0.75f, 8, mapSizeY * 0.75f);
         terrainData.SetHeights(0,0,heightMap);
 
         // Decals
@@ -179,10 +179,10 @@ public class TerrainGenerator : MonoBehaviour {
                 // Set splat values
                 var splat = new float[terrainData.alphamapLayers];
                 splat[0] = 0.5f;
-                // Layer 1 fades in only where the height is within one unit of heightmapHeight,
+                // Layer 1 fades in only where the height is within one unit of the terrain's top,
                 // and layer 2 falls as the height rises.
-                splat[1] = Mathf.Clamp01(terrainData.heightmapHeight - bottomHeight);
-                splat[2] = 1f - bottomHeight;
+                splat[1] = Mathf.Clamp01(terrainData.size.y - bottomHeight);
+                splat[2] = Mathf.Clamp01(1f - bottomHeight);
                 splat[3] = 0f;
                             
                 // Normalize all values to sum to 1
