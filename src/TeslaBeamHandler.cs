@@ -90,6 +90,7 @@ public class TeslaBeamHandler : MonoBehaviour {
             _checkHitTime = Time.time + checkHitInterval;
 
             _length = range;
+            _forkedTargets = 0;
 
             // check if the beam can hit anything
             RaycastHit hit;
@@ -174,7 +175,7 @@ public class TeslaBeamHandler : MonoBehaviour {
 
     void updateLightingEffect() {
         // long in units
-        int capSegments = Mathf.RoundToInt(_length);
+        int capSegments = Mathf.Max(1, Mathf.RoundToInt(_length));
         var positions = new Vector3[capSegments];
 
         // make it wave some, add a tiny amount of randomness
