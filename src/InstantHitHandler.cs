@@ -137,9 +137,9 @@ public class InstantHitHandler : MovementHandler
 
 		Vector3 targetPosition = target.transform.position;
 
-		if (target.GetComponent<Collider>() != null)
+		_targetCollider = target.GetComponent<Collider>();
+		if (_targetCollider != null)
 		{
-			_targetCollider = target.GetComponent<Collider>();
 			targetPosition = _targetCollider.bounds.center;
 		}
 

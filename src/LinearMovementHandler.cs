@@ -103,9 +103,9 @@ public class LinearMovementHandler : MovementHandler
 		
 		Vector3 targetPosition = target.transform.position;
 
-		if (target.GetComponent<Collider>() != null)
+		_targetCollider = target.GetComponent<Collider>();
+		if (_targetCollider != null)
 		{
-			_targetCollider = target.GetComponent<Collider>();
 			targetPosition = _targetCollider.bounds.center;
 
 			// A non-zero targetPositionY replaces the aimed height; zero means keep the collider

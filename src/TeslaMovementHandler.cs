@@ -49,8 +49,8 @@ public class TeslaMovementHandler : MovementHandler {
             _targetCollider = null;
         } else {
             Vector3 targetPoint = target.transform.position;
-            if (target.GetComponent<Collider>() != null) {
-                _targetCollider = target.GetComponent<Collider>();
+            _targetCollider = target.GetComponent<Collider>();
+            if (_targetCollider != null) {
                 targetPoint = _targetCollider.bounds.center;
             }
             // The aim point is stored before any lock is dropped, so preventTargetLock still
