@@ -172,12 +172,12 @@ public class ShopOfferwallTileHandler : MonoBehaviour
             {
                 cachedPlayerLevel = currentPlayerLevel;
                 // Subtracting one turns the count of reached entries into the index of the last
-                // one. A level below the first entry gives -1, and that index would throw.
-                cachedRewardScallingIndex = scallingIndex - 1;
+                // one; a level below the first entry takes the first.
+                cachedRewardScallingIndex = Mathf.Max(scallingIndex - 1, 0);
                 break;
             }
         }
-        return scallingIndex - 1;
+        return Mathf.Max(scallingIndex - 1, 0);
     }
 
     void updateVariables()

@@ -84,15 +84,15 @@ public class TokenCurrencyChest : ScriptableObject
     }
 
     /// <summary>
-    /// Every read picks its row through getScallingIndex, which returns -1 for an empty list or a
-    /// value below the first threshold.
+    /// Every read picks its row through getScallingIndex, which returns 0 for an empty list or a
+    /// value below the first threshold; an empty list reads as 0.
     /// </summary>
-    public int DisplayedCardsAmount { get { return RewardsScalling[getScallingIndex()].DisplayedCardsAmount; } }
-    public int CoinsAmount { get { return RewardsScalling[getScallingIndex()].CoinsAmount; } }
-    public int TotalTokenAmount { get { return RewardsScalling[getScallingIndex()].TotalTokenAmount; } }
+    public int DisplayedCardsAmount { get { return RewardsScalling.Count > 0 ? RewardsScalling[getScallingIndex()].DisplayedCardsAmount : 0; } }
+    public int CoinsAmount { get { return RewardsScalling.Count > 0 ? RewardsScalling[getScallingIndex()].CoinsAmount : 0; } }
+    public int TotalTokenAmount { get { return RewardsScalling.Count > 0 ? RewardsScalling[getScallingIndex()].TotalTokenAmount : 0; } }
 
     /// <summary>
-    /// Rows must ascend by threshold; the result is the last row at or below the current value.
+    /// Rows must ascend by threshold; the result is the last row at or below the current value, or row 0 when none is.
     /// With PioneerLevel {1,5,10} and level 7, counter reaches 2, giving index 1.
     /// </summary>
     private int getScallingIndex()
@@ -115,8 +115,8 @@ public class TokenCurrencyChest : ScriptableObject
                     counter++;
                 }
                 cachedPlanetNumber = currpanetNumber;
-                cachedRewardScallingIndexForPlanetNumber = counter - 1;
-                return counter - 1;
+                cachedRewardScallingIndexForPlanetNumber = Mathf.Max(counter - 1, 0);
+                return cachedRewardScallingIndexForPlanetNumber;
             }
         }
 
@@ -134,8 +134,8 @@ public class TokenCurrencyChest : ScriptableObject
                 counter++;
             }
             cachedPlayerLevel = currLevel;
-            cachedRewardScallingIndexForPlayerLevel = counter - 1;
-            return counter - 1;
+            cachedRewardScallingIndexForPlayerLevel = Mathf.Max(counter - 1, 0);
+            return cachedRewardScallingIndexForPlayerLevel;
         }
     }
 }
