@@ -99,10 +99,13 @@ public class TransitionManager : MonoBehaviour
         // released.
         Resources.UnloadUnusedAssets();
 
-        // Also asks the Java runtime to collect garbage.
-        using (AndroidJavaClass system = new AndroidJavaClass("java.lang.System"))
+        // On Android it also asks the Java runtime to collect garbage.
+        if (Application.platform == RuntimePlatform.Android)
         {
-            system.CallStatic("gc");
+            using (AndroidJavaClass system = new AndroidJavaClass("java.lang.System"))
+            {
+                system.CallStatic("gc");
+            }
         }
 
         nextSceneLoadingOp = SceneManager.LoadSceneAsync(nextScene, LoadSceneMode.Additive);
