@@ -40,7 +40,7 @@ public static class TrophiesManager {
         // exactly completed.
         int clampedProgress = Mathf.Clamp(progress, 0, trophy.TargetValueProgress);
         int trophyCurrentProgress = GameData.Instance.GetTrophyProgress(trophy);
-        bool changedFromCurrent = trophyCurrentProgress != clampedProgress;
+        bool changedFromCurrent = trophyCurrentProgress != clampedProgress && trophyCurrentProgress < trophy.TargetValueProgress;
         bool isTrophyLocked = trophy.IsLocked();
 
         // Completion fires only on a change; setting an already-completed trophy to its target
