@@ -44,7 +44,7 @@ public class TrophyInfoPopupHandler : MonoBehaviour
     void SetUnlockItemsToShow()
     {
         // Items are built only once. A later enable reuses the children that already exist.
-        if (UnlockItemsUIContainer.transform.childCount == 0)
+        if (UnlockItemsUIContainer.transform.childCount == (TrophyInfoItemTemplate.transform.parent == UnlockItemsUIContainer.transform ? 1 : 0))
         {
             
 
