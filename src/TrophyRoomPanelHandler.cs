@@ -60,6 +60,7 @@ public class TrophyRoomPanelHandler : MonoBehaviour
             if (tile.Trophy.Legacy && GameData.Instance.GetTrophyProgress(tile.Trophy) < tile.Trophy.TargetValueProgress)
             {
                 legacyTrophies++;
+                Destroy(tile.gameObject);
                 continue;
             }
             else
