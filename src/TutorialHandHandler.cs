@@ -37,6 +37,7 @@ public class TutorialHandHandler : MonoBehaviour
 	public void setUIPosition(GameObject uiItem, bool hideHand)
     {
         handModel.SetActive(true);
+        _worldPosition = null;
         if(hideHand)
         {
             handRoot.SetActive(false);
@@ -54,9 +55,8 @@ public class TutorialHandHandler : MonoBehaviour
      */
     public void TweenUIPosition(GameObject uiTargetItem, Vector2 relativeOffset)
     {
-        // This only tweens once to the target's current position. It does not clear
-        // _worldPosition, so a stored world position set earlier keeps overriding it each
-        // LateUpdate.
+        // This only tweens once to the target's current position.
+        _worldPosition = null;
         iTween.MoveTo(
             handRoot,
             iTween.Hash(
