@@ -137,6 +137,7 @@ public class TutorialTrophyRoom : MonoBehaviour
 				endStep.Execute();
 			});
 			TutorialManager.Instance.TutorialHandHandler.gameObject.SetActive(value: true);
+			TutorialManager.Instance.TutorialHint.gameObject.SetActive(value: true);
 			TutorialManager.Instance.FadeBackgroundIn();
 			StartCoroutine(TutorialManager.FadeIn(TutorialManager.Instance.TutorialHint.gameObject, 0.5f));
 			TutorialManager.Instance.SetHintText(Localizer.text("TROPHY_TUTORIAL_5"));
