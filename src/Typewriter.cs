@@ -159,6 +159,7 @@ public class Typewriter : MonoBehaviour
 				nextCutOff = nextCutOff2;
 			}
 			targetText.text = _oldText.Substring(0, nextCutOff+1);
+			_charsNow = Mathf.Max(_charsNow, targetText.text.Length);
 		}
 	}
 }
