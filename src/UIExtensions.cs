@@ -27,8 +27,8 @@ public static class UIExtensions
         var vec3 = worldspaceCamera.WorldToScreenPoint(worldPoint);
         // Normalizes against the world camera's own pixel size, so a camera with a partial
         // viewport still maps its full view onto the element.
-        var normalizedX = Utils.ScaleValue(vec3.x, 0, worldspaceCamera.pixelWidth, 0, 1);
-        var normalizedY = Utils.ScaleValue(vec3.y, 0, worldspaceCamera.pixelHeight, 0, 1);
+        var normalizedX = Utils.ScaleValue(vec3.x - worldspaceCamera.pixelRect.x, 0, worldspaceCamera.pixelWidth, 0, 1);
+        var normalizedY = Utils.ScaleValue(vec3.y - worldspaceCamera.pixelRect.y, 0, worldspaceCamera.pixelHeight, 0, 1);
 
         var displayUpLength = Utils.ScaleValue(normalizedX, 0, 1, bottomLeft.x, topRight.x);
         // Flips y so the result counts from the top edge, matching what ScreenPixelPositionToUI
