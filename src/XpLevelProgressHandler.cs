@@ -47,7 +47,7 @@ public class XpLevelProgressHandler : MonoBehaviour
 		_expLoopSound.loop = true;
 		_visualXpCounter = 0f;
 		_visualXpTarget = 0f;
-		_visualLevel = GameData.Instance.getPlayerLevel();
+		_visualLevel = prevLevel;
 
 		int TotalXp = GetTotalXp();
 
@@ -120,9 +120,9 @@ public class XpLevelProgressHandler : MonoBehaviour
 		var newLevel = GameData.Instance.getPlayerLevelAfterAdd(xp, prevLevel, prevXpRest);
 		// Zero is treated as having no level recorded, so the level-up pop and sound are skipped
 		// in that case.
-		if (_visualLevel != GameData.Instance.getPlayerLevel() && _visualLevel != 0)
+		if (_visualLevel != newLevel && _visualLevel != 0)
 		{
-			_visualLevel = GameData.Instance.getPlayerLevel();
+			_visualLevel = newLevel;
 			setToScaleIn(0f, currentLevelText.gameObject, Vector3.up * 3);
 			setToScaleIn(0f, nextLevelText.gameObject, Vector3.up * 3);	
 			
