@@ -359,7 +359,10 @@ public class BulletHandler : MonoBehaviour
                 }
                 if (_hitReaction)
                 {
-                    _owner.enemyHit();
+                    if (_owner)
+                    {
+                        _owner.enemyHit();
+                    }
                     _hitReaction.react(obj.gameObject);
                 }
             }
@@ -405,6 +408,7 @@ public class BulletHandler : MonoBehaviour
 				_hitFx.transform.position = transform.position;
 				_hitFx.time = 0;
 				_hitFx.gameObject.SetActive (true);
+				_hitFx.Play ();
 			}
 		}
 

@@ -96,9 +96,10 @@ public class InstantHitHandler : MovementHandler
 				if (_hitFx != null)
 				{
 					_hitFx[i].transform.position = hitPos;
-					// Rewinding the particle time restarts the effect when it is reused.
+					// Rewinding the particle time and playing it restarts the effect when it is reused.
 					_hitFx[i].time = 0;
 					_hitFx[i].gameObject.SetActive(true);
+					_hitFx[i].Play();
 				}
 			}
 		}
@@ -136,9 +137,9 @@ public class InstantHitHandler : MovementHandler
 
 		Vector3 targetPosition = target.transform.position;
 
-		if (target.GetComponent<Collider>() != null)
+		_targetCollider = target.GetComponent<Collider>();
+		if (_targetCollider != null)
 		{
-			_targetCollider = target.GetComponent<Collider>();
 			targetPosition = _targetCollider.bounds.center;
 		}
 

@@ -110,7 +110,7 @@ public class RhinoConeBreathAction : BossAction
     {
         while(true)
         {
-            ActionTime +=  UpdateTime;
+            ActionTime +=  UnityEngine.Time.deltaTime;
 
             if(ActionTime < PrepareToRoar)
             {
@@ -234,8 +234,9 @@ public class RhinoConeBreathAction : BossAction
     }
     IEnumerator DestroyFlameParticlesAfterDelay(float delay)
     {
+        GameObject particles = flameParticles;
         yield return new WaitForSeconds(delay);
-        Destroy(flameParticles);
+        Destroy(particles);
     }
 
     public override void AnimationEvent(string param)
@@ -248,6 +249,11 @@ public class RhinoConeBreathAction : BossAction
         if(coroutine != null)
         {
             LevelController.Instance.StopCoroutine(coroutine);
+        }
+        if(IsRoaring)
+        {
+            IsRoaring = false;
+            animator.SetBool("IsRoaring", false);
         }
         if(flameParticles)
         {

@@ -148,6 +148,10 @@ public class ShopSpecialOfferTileHandler : MonoBehaviour
             RenderedToTextureObjectHandler.ShowOfferObject(displayedOffer.Rendered3DPrefabName);
             Shop3DOfferUIHandler.SetDisplayedOffer(displayedOffer);
         }
+        else
+        {
+            HideLoadingIndicator();
+        }
     }
 
     private void ShowLoadingIndicator()
@@ -220,6 +224,10 @@ public class ShopSpecialOfferTileHandler : MonoBehaviour
 
     public void Update()
     {
+        if (!isInitialized)
+        {
+            return;
+        }
         long timeElapsed = Utils.getSystemTimestamp() - GameData.Instance.SpecialOfferTimestamp;
         long timeLeft = SPECIAL_OFFER_DURATION - timeElapsed;
         if (timeLeft > 0)

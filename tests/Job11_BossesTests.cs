@@ -144,6 +144,32 @@ public class Job11_BossesTests
         Assert.Empty(GameScene.Faults());
     }
 
+    [Fact]
+    public void ARhinoChargeKeepsToItsSecondsAndChargesAgainWhenStartedAfterAStopInItsStun()
+    {
+        GameScene.Build();
+        var body = BossBody("Rhino");
+        body.AddComponent<Rigidbody>();
+        body.AddComponent<ChargeIndicatorArrows>().Arrows = new ChargeIndicatorArrow[0];
+        var rhino = Object.Instantiate(body, new Vector3(0, 0, 30), Quaternion.identity); // too far to reach the pioneer
+        var health = rhino.GetComponent<HealthHandler>();
+        var charge = ScriptableObject.CreateInstance<RhinoChargeToPlayerAction>();
+        charge.PreChargeTimeMin = charge.PreChargeTimeMax = 1;
+        charge.ChargeTimeMin = charge.ChargeTimeMax = 1;
+        charge.InStunHitDamageMultiplier = 2;
+
+        charge.StartAction(rhino, GameScene.Player);
+        EngineLoop.RunFrames(36); // 1.2 s: past its 1 s pre-charge
+        Assert.NotNull(rhino.GetComponent<HomingMovementHandler>());
+        Assert.True(EngineLoop.RunUntil(() => health.StunModeHitDamageMultiplier == 2, 36)); // tired after its 1 s charge
+
+        charge.StopAction(); // as the boss stops it when frozen
+        charge.StartAction(rhino, GameScene.Player);
+        EngineLoop.RunFrames(36);
+        Assert.NotNull(rhino.GetComponent<HomingMovementHandler>()); // pre-charged and charging again, not stunned
+        Assert.Empty(GameScene.Faults());
+    }
+
     /// <summary>Xeldar as the engine's prefab holds him, with the bones his shots leave from and the bullets they pool.</summary>
     static void RegisterXeldar()
     {
@@ -209,6 +235,28 @@ public class Job11_BossesTests
         EngineLoop.RunFrames(30);
         Assert.True(GameScene.Results.victoryPanel.activeSelf);
         Assert.True(GameData.Instance.isLevelCompleted(7));
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
+    public void ABossShockWaveHitsThePlayersSideAndSparesTheBoss()
+    {
+        GameScene.Build();
+        var boss = GameScene.Unit("Boss", HealthType.TYPE_HOSTILE, 200, Vector3.zero);
+        var friend = GameScene.Unit("Friend", HealthType.TYPE_FRIENDLY, 100, new Vector3(3, 0, 0));
+        EngineLoop.Batch(() =>
+        {
+            boss.gameObject.AddComponent<BoxCollider>();
+            friend.gameObject.AddComponent<BoxCollider>();
+            var wave = new GameObject("ShockWave", typeof(SphereCollider), typeof(Rigidbody));
+            wave.GetComponent<SphereCollider>().isTrigger = true;
+            wave.GetComponent<Rigidbody>().isKinematic = true;
+            // as ShockWaveAction's shipped asset sends it: the hostile health type is spared
+            wave.AddComponent<ShockWave>().init(1f, 12f, DamageType.TYPE_DEFAULT, HealthType.TYPE_HOSTILE, 10f, 0.5f);
+        });
+        EngineLoop.RunFrames(40);
+        Assert.Equal(200f, boss.getHealth());
+        Assert.True(friend.getHealth() < 100f, "friend: " + friend.getHealth());
         Assert.Empty(GameScene.Faults());
     }
 

@@ -307,6 +307,26 @@ public class Job21_LiveEventsTests
     }
 
     [Fact]
+    public void HordeWaveWithRoomForFewerEnemiesThanItHoldsStillEnds()
+    {
+        var horde = BuildEventLevel(() => GameData.Instance.hordeMission, Job10_EnemiesTests.RegisterInfantry,
+            "[0,0]=100 gems", "[0,0]=30", "horde", "HordeMapConfig01", out _);
+        GameData.Instance.setHordeSession(horde);
+        var screen = BuildEventHud();
+        // a ring nearer the spawner than the widest enemy's radius (1.1) has room for one of the wave's 3 enemies
+        Object.FindObjectOfType<HordeModeController>().hordeSpawnerPrefab.spawnMinDistance = 1f;
+
+        Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<SpiderAI>().Length == 1, 400));
+        EngineLoop.RunFrames(60);
+        var enemy = Assert.Single(Object.FindObjectsOfType<SpiderAI>());
+        enemy.GetComponent<HealthHandler>().getHit(Vector3.zero, 1000, DamageType.TYPE_DEFAULT, GameScene.Player);
+        EngineLoop.RunFrames(5);
+
+        Assert.True(screen.victoryPanel.activeSelf);
+        screen.gameObject.SetActive(false); // closed while the game data still lives (the next start's reset tears all down at once)
+    }
+
+    [Fact]
     public void HordeEventEliteFromTheRemoteConfigShootsThePioneerUnderItsCooldownAndDistances()
     {
         var horde = BuildEventLevel(() => GameData.Instance.hordeMission, () =>
@@ -460,5 +480,61 @@ public class Job21_LiveEventsTests
             Assert.Equal(new[] { "Environment", "Environment_PLANET_DESERT(Clone)", enemies + "(Clone)" }, shown);
         }
         panel.gameObject.SetActive(false); // closed while the game data still lives (the next start's reset tears all down at once)
+    }
+
+    [Fact]
+    public void SeasonEndPopupGrantsFirstPlaceItsTierAndAPlaceOutsideTheTiersTheDefault()
+    {
+        int tid = StartWithHordeTournament("[1,1]=100 gems;[2,10]=500 coins", "[1,1]=30;[2,10]=10");
+        foreach (var (bp, level) in new[] { (0, 0), (20, 1) })
+            GameData.Instance.AddTournamentEndMessage(new SWIMManager.TournamentEndMessage { tid = tid, bp = bp, sv = 4200,
+                tcfg = new SWIMManager.TournamentCustomConfig { eventType = "HORDE", eventLevel = level } });
+        var go = new GameObject("SeasonEndPopup", typeof(RectTransform));
+        go.SetActive(false);
+        var popup = go.AddComponent<LiveEventHordeSeasonEndPopupHandler>();
+        popup.LiveEventTitleTextRef = Ui<UnityEngine.UI.Text>(go, "Title");
+        popup.RankPointsPanelHandler = Ui<RankPointsHandler>(go, "RankPoints");
+        popup.ContinueButtonRef = Ui<DelayedButton>(go, "Continue").gameObject;
+        popup.LiveEventsPanelHandlerRef = BuildEventsPanel();
+        popup.LiveEventsPanelHandlerRef.rankPointsHandler = popup.RankPointsPanelHandler;
+        popup.PlayerBestTimeTextRef = Ui<UnityEngine.UI.Text>(go, "Time");
+        popup.PlayerPointsTextRef = Ui<UnityEngine.UI.Text>(go, "Points");
+        popup.PlayerPositionTextRef = Ui<UnityEngine.UI.Text>(go, "Position");
+        popup.ChestRewardImageRef = Ui<UnityEngine.UI.Image>(go, "Chest");
+        popup.CurrencyRewardImageRef = Ui<UnityEngine.UI.Image>(go, "Currency");
+        popup.CurrencyRewardAmountTextRef = Ui<UnityEngine.UI.Text>(go, "Amount");
+        popup.PopAndHideElements = new GameObject[0];
+        int gems = GameData.Instance.getGems(), coins = GameData.Instance.getCoins();
+
+        go.SetActive(true);
+        EngineLoop.RunFrames(5);
+        Assert.Equal("+100", popup.CurrencyRewardAmountTextRef.text);
+        Assert.Equal("+30", popup.PlayerPointsTextRef.text);
+        popup.ContinueClicked();
+        Assert.True(EngineLoop.RunUntil(() => popup.PlayerPositionTextRef.text == "21", 120));
+        Assert.Equal("+333", popup.CurrencyRewardAmountTextRef.text);
+        popup.ContinueClicked();
+
+        Assert.Equal(gems + 100, GameData.Instance.getGems());
+        Assert.Equal(coins + 333, GameData.Instance.getCoins());
+    }
+
+    [Fact]
+    public void EventsPanelWithNoNextEventShowsTheRunningOneAndStopsLoading()
+    {
+        int horde = 0;
+        StartWithSwim(() => horde = AddTournament());
+        SetEventResources(horde, "", "", "", "horde", "HordeMapConfig01");
+        new GameObject("LeaderboardController", typeof(LeaderboardController));
+        FetchTournaments();
+        var panel = BuildEventsPanel();
+        EngineLoop.RunFrames(2);
+
+        panel.gameObject.SetActive(true);
+        EngineLoop.RunFrames(5);
+
+        Assert.False(panel.LoadingImage.activeSelf);
+        Assert.IsType<LiveEventsHordeTileHandler>(Assert.Single(panel.tileContainer.GetComponentsInChildren<LiveEventsTileHandler>()));
+        panel.gameObject.SetActive(false); // closed while the game data still lives
     }
 }
