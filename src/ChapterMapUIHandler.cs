@@ -32,15 +32,15 @@ public class ChapterMapUIHandler : MonoBehaviour
 	/// </summary>
 	public void Initialize()
 	{
-		int num = 8;
+		int poolSize = 8;
 		planetsUIHandlers = new List<PlanetUIHandler>();
 		planetsUIHandlers.Add(PlanetTemplate.GetComponent<PlanetUIHandler>());
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < poolSize; i++)
 		{
-			if (i < num - 1)
+			if (i < poolSize - 1)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate(PlanetTemplate, base.transform, false);
-				planetsUIHandlers.Add(gameObject.GetComponent<PlanetUIHandler>());
+				GameObject planetObject = UnityEngine.Object.Instantiate(PlanetTemplate, base.transform, false);
+				planetsUIHandlers.Add(planetObject.GetComponent<PlanetUIHandler>());
 			}
 			planetsUIHandlers[i].name = "Planet " + (i + 1);
 		}
@@ -65,12 +65,12 @@ public class ChapterMapUIHandler : MonoBehaviour
 		}
 		planetLinks = new List<PlanetLinkUIHandler>();
 		planetLinks.Add(PlanetLinkTemplate.GetComponent<PlanetLinkUIHandler>());
-		for (int k = 0; k < num - 1; k++)
+		for (int k = 0; k < poolSize - 1; k++)
 		{
-			if (k < num - 2)
+			if (k < poolSize - 2)
 			{
-				GameObject gameObject2 = UnityEngine.Object.Instantiate(PlanetLinkTemplate.gameObject, base.transform, false);
-				planetLinks.Add(gameObject2.GetComponent<PlanetLinkUIHandler>());
+				GameObject linkObject = UnityEngine.Object.Instantiate(PlanetLinkTemplate.gameObject, base.transform, false);
+				planetLinks.Add(linkObject.GetComponent<PlanetLinkUIHandler>());
 			}
 			planetLinks[k].name = "PlanetLink " + (k + 1);
 			planetLinks[k].gameObject.SetActive(false);
@@ -87,19 +87,19 @@ public class ChapterMapUIHandler : MonoBehaviour
 	/// </summary>
 	public void SetChapter(int chapterNumber)
 	{
-		bool flag = chapterNumber > 0;
-		if (flag)
+		bool hasChapter = chapterNumber > 0;
+		if (hasChapter)
 		{
 			GalaxyCampaign campaign = GameData.Instance.getCampaign();
 			currentChapter = campaign.GetChapter(chapterNumber);
-			int num = currentChapter.Missions.Count;
+			int missionsCount = currentChapter.Missions.Count;
 			int chapterFirstPlanetNumber = campaign.GetChapterFirstPlanetNumber(chapterNumber);
-			bool flag2 = campaign.IsChapterDiscovered(chapterNumber);
+			bool isDiscovered = campaign.IsChapterDiscovered(chapterNumber);
 			Vector2[] planetsLocalPositions = GetPlanetsLocalPositions(chapterNumber);
 			for (int i = 0; i < planetsUIHandlers.Count; i++)
 			{
-				planetsUIHandlers[i].gameObject.SetActive(i < num);
-				if (i < num)
+				planetsUIHandlers[i].gameObject.SetActive(i < missionsCount);
+				if (i < missionsCount)
 				{
 					planetsUIHandlers[i].transform.localPosition = planetsLocalPositions[i];
 					planetsUIHandlers[i].SetMission(currentChapter.Missions[i], chapterFirstPlanetNumber + i, campaign.GetBossFightConfig(chapterFirstPlanetNumber + i));
@@ -107,34 +107,34 @@ public class ChapterMapUIHandler : MonoBehaviour
 			}
 			for (int j = 0; j < planetLinks.Count; j++)
 			{
-				bool flag3 = j < num - 1 && flag2;
-				planetLinks[j].gameObject.SetActive(flag3);
-				if (flag3)
+				bool showLink = j < missionsCount - 1 && isDiscovered;
+				planetLinks[j].gameObject.SetActive(showLink);
+				if (showLink)
 				{
-					Vector2 vector = planetsUIHandlers[j].transform.localPosition;
-					Vector2 vector2 = planetsUIHandlers[j + 1].transform.localPosition;
+					Vector2 startPosition = planetsUIHandlers[j].transform.localPosition;
+					Vector2 endPosition = planetsUIHandlers[j + 1].transform.localPosition;
 					Vector3 localPosition = planetLinks[j].transform.localPosition;
-					Vector3 v = (vector + vector2) * 0.5f;
-					v.z = localPosition.z;
-					planetLinks[j].transform.localPosition = v;
-					float num2 = Vector2.Distance(vector, vector2);
+					Vector3 midpoint = (startPosition + endPosition) * 0.5f;
+					midpoint.z = localPosition.z;
+					planetLinks[j].transform.localPosition = midpoint;
+					float linkLength = Vector2.Distance(startPosition, endPosition);
 					// Vector2.Angle is unsigned, so the cross product sign picks the lower
 					// half-plane and turns the angle into a full 0–360 rotation.
-					float num3 = Vector2.Angle(vector2 - vector, Vector2.right);
-					if (Vector3.Cross(vector2 - vector, Vector2.right).z > 0f)
+					float linkAngle = Vector2.Angle(endPosition - startPosition, Vector2.right);
+					if (Vector3.Cross(endPosition - startPosition, Vector2.right).z > 0f)
 					{
-						num3 = 360f - num3;
+						linkAngle = 360f - linkAngle;
 					}
 					// The 120 units trimmed from the link keep it from running under the planet
 					// icons at both ends.
-					planetLinks[j].GetRectTransform().sizeDelta = new Vector2(num2 - 120f, planetLinks[j].GetRectTransform().sizeDelta.y);
-					planetLinks[j].GetRectTransform().rotation = Quaternion.Euler(0f, 0f, num3);
+					planetLinks[j].GetRectTransform().sizeDelta = new Vector2(linkLength - 120f, planetLinks[j].GetRectTransform().sizeDelta.y);
+					planetLinks[j].GetRectTransform().rotation = Quaternion.Euler(0f, 0f, linkAngle);
 					planetLinks[j].SetEndMission(chapterFirstPlanetNumber + j + 1);
 				}
 			}
 			LockedChapterInfo.SetChapter(chapterNumber);
 		}
-		base.gameObject.SetActive(flag);
+		base.gameObject.SetActive(hasChapter);
 	}
 
 	/// <summary>
@@ -144,34 +144,34 @@ public class ChapterMapUIHandler : MonoBehaviour
 	public static Vector2[] GetPlanetsLocalPositions(int chapterNumber)
 	{
 		int chapterMissionsCount = GameData.Instance.getCampaign().GetChapterMissionsCount(chapterNumber);
-		Vector2[] array = new Vector2[chapterMissionsCount];
-		float num = planetsBounds.width * 0.7f;
+		Vector2[] positions = new Vector2[chapterMissionsCount];
+		float minSpread = planetsBounds.width * 0.7f;
 		float width = planetsBounds.width;
-		int num2 = 3;
-		int num3 = 8;
+		int minMissionsCount = 3;
+		int maxMissionsCount = 8;
 		// The spread widens from 70% of the map width at 3 missions to the full width at 8. For
 		// example, 5 missions give 0.7w + 0.3w*(2/5) = 0.82w.
-		float num4 = num + (width - num) * ((float)(chapterMissionsCount - num2) / (float)(num3 - num2));
-		float num5 = num4 / (float)(chapterMissionsCount - 1);
-		float num6 = num4 * 0.5f;
-		float num7 = planetsBounds.height * 0.5f;
-		float num8 = 0f;
-		for (int i = 0; i < array.Length; i++)
+		float spread = minSpread + (width - minSpread) * ((float)(chapterMissionsCount - minMissionsCount) / (float)(maxMissionsCount - minMissionsCount));
+		float spacing = spread / (float)(chapterMissionsCount - 1);
+		float halfSpread = spread * 0.5f;
+		float maxHeightOffset = planetsBounds.height * 0.5f;
+		float heightSum = 0f;
+		for (int i = 0; i < positions.Length; i++)
 		{
 			// This overwrites the global Unity random state, so any caller relying on Random
 			// afterwards gets a seeded sequence.
 			UnityEngine.Random.InitState(chapterNumber + i * 1234);
-			float num9 = UnityEngine.Random.Range(-1f * num7, num7);
-			array[i] = new Vector2(num5 * (float)i - num6, num9);
-			num8 += num9;
+			float height = UnityEngine.Random.Range(-1f * maxHeightOffset, maxHeightOffset);
+			positions[i] = new Vector2(spacing * (float)i - halfSpread, height);
+			heightSum += height;
 		}
 		// Subtracting the mean height centres the planets vertically around zero.
-		float num10 = -1f * num8 / (float)chapterMissionsCount;
-		for (int j = 0; j < array.Length; j++)
+		float heightCorrection = -1f * heightSum / (float)chapterMissionsCount;
+		for (int j = 0; j < positions.Length; j++)
 		{
-			array[j] += new Vector2(0f, num10);
+			positions[j] += new Vector2(0f, heightCorrection);
 		}
-		return array;
+		return positions;
 	}
 
 	/// <summary>
@@ -180,16 +180,16 @@ public class ChapterMapUIHandler : MonoBehaviour
 	/// </summary>
 	public Vector3 GetMapElementsRelativeOffset(Transform targetParent)
 	{
-		Transform transform = base.transform;
-		int num = 10;
-		Vector3 zero = Vector3.zero;
-		while (transform != targetParent && num > 0)
+		Transform current = base.transform;
+		int stepsLeft = 10;
+		Vector3 offset = Vector3.zero;
+		while (current != targetParent && stepsLeft > 0)
 		{
-			zero += transform.localPosition;
-			transform = transform.parent;
-			num--;
+			offset += current.localPosition;
+			current = current.parent;
+			stepsLeft--;
 		}
-		return zero;
+		return offset;
 	}
 
 	/// <summary>
