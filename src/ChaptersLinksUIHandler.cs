@@ -34,57 +34,57 @@ public class ChaptersLinksUIHandler : MonoBehaviour
 	{
 		// Edge positions are computed for the current chapter and two chapters on each side.
 		// Chapters below 1 yield null.
-		Vector2[] chapterEdgePlanetsPositions = GetChapterEdgePlanetsPositions(chapterNumber - 2);
-		Vector2[] chapterEdgePlanetsPositions2 = GetChapterEdgePlanetsPositions(chapterNumber - 1);
-		Vector2[] chapterEdgePlanetsPositions3 = GetChapterEdgePlanetsPositions(chapterNumber);
-		Vector2[] chapterEdgePlanetsPositions4 = GetChapterEdgePlanetsPositions(chapterNumber + 1);
-		Vector2[] chapterEdgePlanetsPositions5 = GetChapterEdgePlanetsPositions(chapterNumber + 2);
-		bool flag = chapterEdgePlanetsPositions != null;
-		bool flag2 = chapterEdgePlanetsPositions2 != null;
-		bool flag3 = GameData.Instance.getCampaign().IsChapterDiscovered(chapterNumber - 1);
-		bool flag4 = GameData.Instance.getCampaign().IsChapterDiscovered(chapterNumber);
-		bool flag5 = GameData.Instance.getCampaign().IsChapterDiscovered(chapterNumber + 1);
-		bool flag6 = GameData.Instance.getCampaign().IsChapterDiscovered(chapterNumber + 2);
-		ChaptersLinks[0].gameObject.SetActive(flag && flag3);
-		ChaptersLinks[1].gameObject.SetActive(flag2 && flag4);
+		Vector2[] secondPreviousEdges = GetChapterEdgePlanetsPositions(chapterNumber - 2);
+		Vector2[] previousEdges = GetChapterEdgePlanetsPositions(chapterNumber - 1);
+		Vector2[] currentEdges = GetChapterEdgePlanetsPositions(chapterNumber);
+		Vector2[] nextEdges = GetChapterEdgePlanetsPositions(chapterNumber + 1);
+		Vector2[] secondNextEdges = GetChapterEdgePlanetsPositions(chapterNumber + 2);
+		bool hasSecondPrevious = secondPreviousEdges != null;
+		bool hasPrevious = previousEdges != null;
+		bool isPreviousDiscovered = GameData.Instance.getCampaign().IsChapterDiscovered(chapterNumber - 1);
+		bool isCurrentDiscovered = GameData.Instance.getCampaign().IsChapterDiscovered(chapterNumber);
+		bool isNextDiscovered = GameData.Instance.getCampaign().IsChapterDiscovered(chapterNumber + 1);
+		bool isSecondNextDiscovered = GameData.Instance.getCampaign().IsChapterDiscovered(chapterNumber + 2);
+		ChaptersLinks[0].gameObject.SetActive(hasSecondPrevious && isPreviousDiscovered);
+		ChaptersLinks[1].gameObject.SetActive(hasPrevious && isCurrentDiscovered);
 		// Links ahead of the current chapter depend only on discovery, so discovering a chapter
 		// must imply that it exists.
-		ChaptersLinks[2].gameObject.SetActive(flag5);
-		ChaptersLinks[3].gameObject.SetActive(flag6);
-		if (flag && flag3)
+		ChaptersLinks[2].gameObject.SetActive(isNextDiscovered);
+		ChaptersLinks[3].gameObject.SetActive(isSecondNextDiscovered);
+		if (hasSecondPrevious && isPreviousDiscovered)
 		{
 			// Each page sits one map width apart, so earlier chapters are shifted left and later
 			// ones right by whole widths.
-			setLinkPosition(0, chapterEdgePlanetsPositions[1] - mapWidth - mapWidth, chapterEdgePlanetsPositions2[0] - mapWidth);
+			setLinkPosition(0, secondPreviousEdges[1] - mapWidth - mapWidth, previousEdges[0] - mapWidth);
 		}
-		if (flag2 && flag4)
+		if (hasPrevious && isCurrentDiscovered)
 		{
-			setLinkPosition(1, chapterEdgePlanetsPositions2[1] - mapWidth, chapterEdgePlanetsPositions3[0]);
+			setLinkPosition(1, previousEdges[1] - mapWidth, currentEdges[0]);
 		}
-		if (flag5)
+		if (isNextDiscovered)
 		{
-			setLinkPosition(2, chapterEdgePlanetsPositions3[1], chapterEdgePlanetsPositions4[0] + mapWidth);
+			setLinkPosition(2, currentEdges[1], nextEdges[0] + mapWidth);
 		}
-		if (flag6)
+		if (isSecondNextDiscovered)
 		{
-			setLinkPosition(3, chapterEdgePlanetsPositions4[1] + mapWidth, chapterEdgePlanetsPositions5[0] + mapWidth + mapWidth);
+			setLinkPosition(3, nextEdges[1] + mapWidth, secondNextEdges[0] + mapWidth + mapWidth);
 		}
 	}
 
 	private void setLinkPosition(int linkIndex, Vector2 positionA, Vector2 positionB)
 	{
-		Vector2 vector = (positionA + positionB) * 0.5f;
-		float num = Vector2.Distance(positionA, positionB);
-		float num2 = Vector2.Angle(positionB - positionA, Vector2.right);
+		Vector2 midpoint = (positionA + positionB) * 0.5f;
+		float length = Vector2.Distance(positionA, positionB);
+		float angle = Vector2.Angle(positionB - positionA, Vector2.right);
 		if (Vector3.Cross(positionB - positionA, Vector2.right).z > 0f)
 		{
-			num2 = 360f - num2;
+			angle = 360f - angle;
 		}
 		// The 50 units trimmed from the link keep it off the planet icons. The z of 500 pushes it
 		// behind the other map elements.
-		ChaptersLinks[linkIndex].sizeDelta = new Vector2(num - 50f, ChaptersLinks[linkIndex].sizeDelta.y);
-		ChaptersLinks[linkIndex].rotation = Quaternion.Euler(0f, 0f, num2);
-		ChaptersLinks[linkIndex].localPosition = new Vector3(vector.x, vector.y, 500f);
+		ChaptersLinks[linkIndex].sizeDelta = new Vector2(length - 50f, ChaptersLinks[linkIndex].sizeDelta.y);
+		ChaptersLinks[linkIndex].rotation = Quaternion.Euler(0f, 0f, angle);
+		ChaptersLinks[linkIndex].localPosition = new Vector3(midpoint.x, midpoint.y, 500f);
 	}
 
 	public Vector2[] GetChapterEdgePlanetsPositions(int chapterNumber)
@@ -95,9 +95,9 @@ public class ChaptersLinksUIHandler : MonoBehaviour
 		}
 		Vector2[] planetsLocalPositions = ChapterMapUIHandler.GetPlanetsLocalPositions(chapterNumber);
 		// Returns the first and last planet positions, shifted into the shared parent's space.
-		Vector2 vector = planetsLocalPositions[0] + mapElementsOffset;
-		Vector2 vector2 = planetsLocalPositions[planetsLocalPositions.Length - 1] + mapElementsOffset;
-		return new Vector2[2] { vector, vector2 };
+		Vector2 firstPosition = planetsLocalPositions[0] + mapElementsOffset;
+		Vector2 lastPosition = planetsLocalPositions[planetsLocalPositions.Length - 1] + mapElementsOffset;
+		return new Vector2[2] { firstPosition, lastPosition };
 	}
 
 	public void SetMapElementsOffset(Vector2 elementsOffset)
