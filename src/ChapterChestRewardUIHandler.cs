@@ -34,7 +34,7 @@ public class ChapterChestRewardUIHandler : MonoBehaviour
 
 	public void UpdateReward()
 	{
-		bool flag = canChestBeClaimed();
+		bool canClaim = canChestBeClaimed();
 		StarsRewardChest chestToClaim = getChestToClaim();
 		int claimedCampaignChestsAmount = GameData.Instance.GetClaimedCampaignChestsAmount();
 		// Only the first scaling entry feeds the displayed coin and card amounts.
@@ -45,8 +45,8 @@ public class ChapterChestRewardUIHandler : MonoBehaviour
 		// This goes negative once the player has more stars than required, but the text is then
 		// hidden behind the claim state.
 		StarsMissingText.text = Localizer.text("YOU_NEED") + (getAmountOfStarsRequired(claimedCampaignChestsAmount) - GameData.Instance.getStarsCount());
-		ClaimNotification.SetActive(flag);
-		StarsAmountText.gameObject.SetActive(!flag);
+		ClaimNotification.SetActive(canClaim);
+		StarsAmountText.gameObject.SetActive(!canClaim);
 		for (int i = 0; i < ChestsPreviews.Count; i++)
 		{
 			// A preview is matched to the chest by GameObject name, so each preview must be named
@@ -74,11 +74,11 @@ public class ChapterChestRewardUIHandler : MonoBehaviour
 		{
 			return campaign.ChestRewards[chestIndex].StarsAmount;
 		}
-		int num = chestIndex - campaign.ChestRewards.Count + 1;
-		int starsAmount = campaign.ChestRewards[campaign.ChestRewards.Count - 1].StarsAmount;
-		int starsAmount2 = campaign.ChestRewards[campaign.ChestRewards.Count - 2].StarsAmount;
-		int num2 = starsAmount - starsAmount2;
-		return num * num2 + starsAmount;
+		int chestsPastLast = chestIndex - campaign.ChestRewards.Count + 1;
+		int lastStarsAmount = campaign.ChestRewards[campaign.ChestRewards.Count - 1].StarsAmount;
+		int secondLastStarsAmount = campaign.ChestRewards[campaign.ChestRewards.Count - 2].StarsAmount;
+		int starsStep = lastStarsAmount - secondLastStarsAmount;
+		return chestsPastLast * starsStep + lastStarsAmount;
 	}
 
 	/// <summary>

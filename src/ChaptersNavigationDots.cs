@@ -40,14 +40,14 @@ public class ChaptersNavigationDots : MonoBehaviour
 	public void SetChapter(int chapterNumber)
 	{
 		// Chapters beyond the defined set keep the last dot highlighted.
-		int num = Mathf.Min(chapterNumber, dots.Count);
+		int highlightedDotNumber = Mathf.Min(chapterNumber, dots.Count);
 		for (int i = 0; i < dots.Count; i++)
 		{
-			dots[i].SetActive(num == i + 1);
+			dots[i].SetActive(highlightedDotNumber == i + 1);
 		}
-		bool flag = chapterNumber <= GameData.Instance.getCampaign().GetDefinedChaptersAmount();
-		NavigationDots.SetActive(flag);
-		NavigationEndless.SetActive(!flag);
+		bool isDefinedChapter = chapterNumber <= GameData.Instance.getCampaign().GetDefinedChaptersAmount();
+		NavigationDots.SetActive(isDefinedChapter);
+		NavigationEndless.SetActive(!isDefinedChapter);
 		DotsLeftArrow.SetActive(chapterNumber != 1);
 	}
 }
