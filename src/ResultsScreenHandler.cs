@@ -61,13 +61,13 @@ public class ResultsScreenHandler : MonoBehaviour
 
 	private void Update()
 	{
-		bool flag = GameData.Instance.isTutorialCompleted();
+		bool isTutorialCompleted = GameData.Instance.isTutorialCompleted();
 		if (this.successScreen.activeInHierarchy)
 		{
 			// Double is offered only before any multiply. Triple is offered only after exactly one
 			// multiply, and only when the remote TrippleCoinsEnabled attribute is true.
-			this.doubleCoinsButton.gameObject.SetActive(flag && this._wasCoinsMultipliedCount == 0 && this._totalDisplayedCoins > 0 && AdvertisementManager.Instance != null && AdvertisementManager.Instance.HasRewardedVideo());
-			this.trippleCoinsButton.gameObject.SetActive(flag && this._wasCoinsMultipliedCount == 1 && this._trippleCoinsEnabled && this._totalDisplayedCoins > 0 && AdvertisementManager.Instance != null && AdvertisementManager.Instance.HasRewardedVideo());
+			this.doubleCoinsButton.gameObject.SetActive(isTutorialCompleted && this._wasCoinsMultipliedCount == 0 && this._totalDisplayedCoins > 0 && AdvertisementManager.Instance != null && AdvertisementManager.Instance.HasRewardedVideo());
+			this.trippleCoinsButton.gameObject.SetActive(isTutorialCompleted && this._wasCoinsMultipliedCount == 1 && this._trippleCoinsEnabled && this._totalDisplayedCoins > 0 && AdvertisementManager.Instance != null && AdvertisementManager.Instance.HasRewardedVideo());
 		}
 	}
 
@@ -249,7 +249,6 @@ public class ResultsScreenHandler : MonoBehaviour
 		hashtable.Add("time", 0.5f);
 		hashtable.Add("islocal", true);
 		hashtable.Add("movetopath", false);
-		Hashtable value = hashtable;
 		this._isShown = true;
 		this._missionTimerHandler = UnityEngine.Object.FindObjectOfType<MissionTimerHandler>();
 		base.gameObject.SetActive(true);
@@ -264,7 +263,7 @@ public class ResultsScreenHandler : MonoBehaviour
 			this.victoryPanel.SetActive(true);
 			GameData.Instance.setRootWindowOnStack(this.victoryPanel.gameObject);
 			this.victoryPanel.transform.localScale = Vector3.one;
-			iTween.ScaleFrom(this.victoryPanel, value);
+			iTween.ScaleFrom(this.victoryPanel, hashtable);
 			AudioManager.Instance.playMusic(SoundIds.MUSIC_VICTORY_JINGLE);
 			// Auto-continues after 5 real seconds unless displayResults runs first and stops this
 			// routine.
@@ -276,7 +275,7 @@ public class ResultsScreenHandler : MonoBehaviour
 		{
 			this.failureScreen.showFailureScreen();
 			this.failureScreen.transform.localScale = Vector3.one;
-			iTween.ScaleFrom(this.failureScreen.gameObject, value);
+			iTween.ScaleFrom(this.failureScreen.gameObject, hashtable);
 			this.victoryPanel.SetActive(false);
 			AudioManager.Instance.playMusic(SoundIds.MUSIC_FAIL_JINGLE);
 		}
@@ -295,17 +294,17 @@ public class ResultsScreenHandler : MonoBehaviour
 		int sessionMandatoryObjectivesCoins = GameData.Instance.getSessionMandatoryObjectivesCoins();
 		int sessionOptionalObjectivesCoins = GameData.Instance.getSessionOptionalObjectivesCoins();
 		int sessionEnemyCoins = GameData.Instance.getSessionEnemyCoins();
-		int num = sessionMandatoryObjectivesCoins + sessionOptionalObjectivesCoins + sessionEnemyCoins;
-		if (num > 0)
+		int sessionCoins = sessionMandatoryObjectivesCoins + sessionOptionalObjectivesCoins + sessionEnemyCoins;
+		if (sessionCoins > 0)
 		{
-			this._totalDisplayedCoins = num;
-			GameData.Instance.addCoins(num, "Gameplay", true);
+			this._totalDisplayedCoins = sessionCoins;
+			GameData.Instance.addCoins(sessionCoins, "Gameplay", true);
 			iTween.ValueTo(base.gameObject, iTween.Hash(new object[]
 			{
 				"from",
 				0,
 				"to",
-				num,
+				sessionCoins,
 				"time",
 				1f,
 				"delay",
@@ -337,9 +336,8 @@ public class ResultsScreenHandler : MonoBehaviour
 		hashtable.Add("time", 0.5f);
 		hashtable.Add("islocal", true);
 		hashtable.Add("movetopath", false);
-		Hashtable value = hashtable;
 		screen.transform.localScale = new Vector3(targetScale, targetScale, targetScale);
-		iTween.ScaleFrom(screen, value);
+		iTween.ScaleFrom(screen, hashtable);
 		screen.gameObject.SetActive(true);
 		GameData.Instance.setRootWindowOnStack(screen.gameObject);
 		this.checkStarConditions();
@@ -374,32 +372,30 @@ public class ResultsScreenHandler : MonoBehaviour
 		base.StartCoroutine(this.startCountingSound(1.8f));
 		GalaxyCampaign campaign = GameData.Instance.getCampaign();
 		DifficultyData difficultyData = GameData.Instance.GetDifficultyData();
-		int num = GameData.Instance.getSessionLevel() + 1;
-		int num2 = GameData.Instance.getCampaign().GetMissionChapterNumber(num);
+		int missionNumber = GameData.Instance.getSessionLevel() + 1;
+		int chapterNumber = GameData.Instance.getCampaign().GetMissionChapterNumber(missionNumber);
 		// True when this 1-based mission is the last of its chapter, one before the next chapter's
 		// first planet number.
-		bool flag = campaign.GetChapterFirstPlanetNumber(num2 + 1) - 1 == num;
-		bool flag2 = false;
+		bool isLastMissionOfChapter = campaign.GetChapterFirstPlanetNumber(chapterNumber + 1) - 1 == missionNumber;
+		bool hasAnyStar = false;
 		for (int i = 0; i < 3; i++)
 		{
 			if (GameData.Instance.isMissionStarObtained(GameData.Instance.getSessionLevel(), i))
 			{
-				flag2 = true;
+				hasAnyStar = true;
 				break;
 			}
 		}
 		// The chapter trophy is granted only on first completion and with at least one star held.
-		if (flag && GameData.Instance.CompletedCurrentLevelFirstTime && flag2)
+		if (isLastMissionOfChapter && GameData.Instance.CompletedCurrentLevelFirstTime && hasAnyStar)
 		{
 			List<Trophy> finishChapterTrophies = GameData.Instance.getTrophies().FinishChapterTrophies;
-			int chapterNumber = num2;
-			Dictionary<string, string> dictionary = null;
-			TrophiesManager.SetListTrophyProgress(finishChapterTrophies, chapterNumber, dictionary);
+			TrophiesManager.SetListTrophyProgress(finishChapterTrophies, chapterNumber, null);
 		}
-		if (difficultyData.CurrentChapterNumber == num2)
+		if (difficultyData.CurrentChapterNumber == chapterNumber)
 		{
 			difficultyData.RegisterPlayerPerformance(GameData.Instance.getLowestHealthPercentage());
-			if (flag)
+			if (isLastMissionOfChapter)
 			{
 				difficultyData.RegisterChapterFinished();
 				if (!GameData.Instance.AchievementRealPioneerUnlocked)
@@ -457,8 +453,7 @@ public class ResultsScreenHandler : MonoBehaviour
 		hashtable.Add("time", 0.2f);
 		hashtable.Add("ignoretimescale", true);
 		hashtable.Add("easytype", " spring");
-		Hashtable value = hashtable;
-		iTween.ScaleFrom(item, value);
+		iTween.ScaleFrom(item, hashtable);
 		if (ElementIndex == 0)
 		{
 			AudioManager.Instance.playSound(SoundIds.SOUND_BOSS_RESULTS_PANEL_STAR_1);
@@ -482,57 +477,57 @@ public class ResultsScreenHandler : MonoBehaviour
 
 	private void checkStarConditions()
 	{
-		// num2 advances only for conditions that have a script, so star indices skip null entries.
+		// starIndex advances only for conditions that have a script, so star indices skip null entries.
 		// At most three scripted conditions fit starContainers.
 		int sessionLevel = GameData.Instance.getSessionLevel();
 		StarCounterHandler starCounterHandler = UnityEngine.Object.FindObjectOfType<StarCounterHandler>();
 		starCounterHandler.updateStarCounter();
-		float num = 1f;
-		int num2 = 0;
-		int num3 = 0;
-		int num4 = 0;
+		float starDelay = 1f;
+		int starIndex = 0;
+		int newStarsCount = 0;
+		int previousStarsCount = 0;
 		Mission currentMission = GameData.Instance.GetCurrentMission();
 		for (int i = 0; i < currentMission.starConditionsList.Count; i++)
 		{
 			StarConditionScript starConditionScript = currentMission.starConditionsList[i].starConditionScript;
 			if (starConditionScript)
 			{
-				this.starContainers[num2].description.text = starConditionScript.getDescription();
-				bool flag = GameData.Instance.isMissionStarObtained(sessionLevel, num2);
-				if (starConditionScript.getIsSuccess() && !flag)
+				this.starContainers[starIndex].description.text = starConditionScript.getDescription();
+				bool wasStarObtained = GameData.Instance.isMissionStarObtained(sessionLevel, starIndex);
+				if (starConditionScript.getIsSuccess() && !wasStarObtained)
 				{
-					GameData.Instance.setMissionStar(sessionLevel, num2);
-					this.updateFlagState(num2, true, true);
-					this.scaleInItem(this.starContainers[num2].starIconSuccess.gameObject, num, num2);
+					GameData.Instance.setMissionStar(sessionLevel, starIndex);
+					this.updateFlagState(starIndex, true, true);
+					this.scaleInItem(this.starContainers[starIndex].starIconSuccess.gameObject, starDelay, starIndex);
 					// Newly earned stars pop in 0.2 s apart, starting at 1 s. With two new stars
-					// num ends at 1.4, so the counter receives 0.4.
-					num += 0.2f;
-					num3++;
+					// starDelay ends at 1.4, so the counter receives 0.4.
+					starDelay += 0.2f;
+					newStarsCount++;
 				}
 				else
 				{
-					this.updateFlagState(num2, flag, false);
+					this.updateFlagState(starIndex, wasStarObtained, false);
 				}
-				if (!flag && starConditionScript.hasTimer())
+				if (!wasStarObtained && starConditionScript.hasTimer())
 				{
-					this.starContainers[num2].timerText.text = Utils.timeInSecondsToHMS((long)this._missionTimerHandler.getTimeElapsed(), true);
-					this.starContainers[num2].timerText.transform.parent.gameObject.SetActive(true);
+					this.starContainers[starIndex].timerText.text = Utils.timeInSecondsToHMS((long)this._missionTimerHandler.getTimeElapsed(), true);
+					this.starContainers[starIndex].timerText.transform.parent.gameObject.SetActive(true);
 				}
 				else
 				{
-					this.starContainers[num2].timerText.transform.parent.gameObject.SetActive(false);
+					this.starContainers[starIndex].timerText.transform.parent.gameObject.SetActive(false);
 				}
-				if (flag)
+				if (wasStarObtained)
 				{
-					num4++;
+					previousStarsCount++;
 				}
-				num2++;
+				starIndex++;
 			}
 		}
-		starCounterHandler.updateStarCounter(num - 1f, 1f);
+		starCounterHandler.updateStarCounter(starDelay - 1f, 1f);
 		// The perfect boss trophy needs at least one star earned in this fight and all three stars
 		// held.
-		if (num3 > 0 && num4 + num3 == 3 && currentMission.IsBossFight())
+		if (newStarsCount > 0 && previousStarsCount + newStarsCount == 3 && currentMission.IsBossFight())
 		{
 			TrophiesManager.AddListTrophyProgress(GameData.Instance.getTrophies().PerfectBossFightsTrophies, 1, null);
 		}
