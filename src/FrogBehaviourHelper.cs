@@ -56,8 +56,8 @@ public static class FrogBehaviourHelper
             var condeRaycastHits = LevelInfo.Instance.GetObjectsInConeWithHealthHandler(flameParticles.transform, coneAngle, coneLength);
             for (int i = 0; i < condeRaycastHits.Count; ++i)
             {
-                ObjectInfo obj = condeRaycastHits[i];
-                if (obj.healthHandler.type == HealthType.TYPE_FRIENDLY)
+                ObjectInfo hitInfo = condeRaycastHits[i];
+                if (hitInfo.healthHandler.type == HealthType.TYPE_FRIENDLY)
                 {
                     // Damage is scaled by the call interval so the damage per second holds
                     // whatever rate this is called at.

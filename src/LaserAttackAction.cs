@@ -88,11 +88,11 @@ public class LaserAttackAction : BossAction
 
 		var objectsInRange = LevelInfo.Instance.getObjectsInArea (explosion.transform.position, this.EndRadius);
 		for (int i = 0; i < objectsInRange.Count; i++) {
-			var obj = objectsInRange [i];
+			var objectInfo = objectsInRange [i];
 
-			if (obj.healthHandler) {
+			if (objectInfo.healthHandler) {
 				// Only friendly-type health handlers inside the radius take damage.
-				if (obj.healthHandler.type == HealthType.TYPE_FRIENDLY) {
+				if (objectInfo.healthHandler.type == HealthType.TYPE_FRIENDLY) {
 					objectsInRange [i].healthHandler.getHit (1000 * Vector3.one, this.Damage, DamageType.TYPE_DEFAULT, parent, false, string.Empty);
 				}
 			}
