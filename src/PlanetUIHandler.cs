@@ -96,13 +96,13 @@ public class PlanetUIHandler : MonoBehaviour
 		float x = UnityEngine.Random.Range(-10f, 0f) * Mathf.Sign(UnityEngine.Random.Range(float.MinValue, float.MaxValue));
 		float y = UnityEngine.Random.Range(-40f, -15f);
 		float z = UnityEngine.Random.Range(-10f, 0f) * Mathf.Sign(UnityEngine.Random.Range(float.MinValue, float.MaxValue));
-		Vector3 vector = new Vector3(x, y, z);
+		Vector3 rotationSpeed = new Vector3(x, y, z);
 		if (!available)
 		{
 			// Unavailable planets spin at a quarter of the speed.
-			vector *= 0.25f;
+			rotationSpeed *= 0.25f;
 		}
-		this.PlanetRotator.speed = vector;
+		this.PlanetRotator.speed = rotationSpeed;
 		// The random calls must stay in this order, because changing the sequence changes each
 		// planet's look under the seed.
 		this.PlanetMeshContainer.transform.localScale = Vector3.one * UnityEngine.Random.Range(8f, 13f);

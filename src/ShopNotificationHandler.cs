@@ -17,25 +17,25 @@ public class ShopNotificationHandler : MonoBehaviour
 
     protected virtual void Update()
     {
-        int num = 0;
+        int activeNotificationsCount = 0;
         for (int i = 0; i < NotificationHandlers.Count; i++)
         {
             if (NotificationHandlers[i].IsNotificationActive())
             {
-                num++;
+                activeNotificationsCount++;
             }
         }
         // The text and active state are only written when the count changes.
-        if (num != prevNumberOfNotifications)
+        if (activeNotificationsCount != prevNumberOfNotifications)
         {
             // When the count drops to zero the text keeps the old number, which does not show
             // because the badge is hidden.
-            if (num > 0)
+            if (activeNotificationsCount > 0)
             {
-                NotificationsAmountText.text = num.ToString();
+                NotificationsAmountText.text = activeNotificationsCount.ToString();
             }
-            prevNumberOfNotifications = num;
-            NotificationObject.SetActive(num > 0);
+            prevNumberOfNotifications = activeNotificationsCount;
+            NotificationObject.SetActive(activeNotificationsCount > 0);
         }
     }
 }
