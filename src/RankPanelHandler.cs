@@ -40,15 +40,15 @@ public class RankPanelHandler : MonoBehaviour
 	{
 		// Clamping keeps the index inside the list when the player is at the last rank; with no
 		// ranks the list is empty and indexing would throw.
-		int rl = Mathf.Clamp(GameData.Instance.getPlayerRankLevel() + 1, 0, flags.Count - 1);
-		flags[rl].Select();
+		int nextRankLevel = Mathf.Clamp(GameData.Instance.getPlayerRankLevel() + 1, 0, flags.Count - 1);
+		flags[nextRankLevel].Select();
 	}
 
 	private void OnEnable()
 	{
 		// Opening the panel preselects the rank the player is working toward.
-		int rl = Mathf.Clamp(GameData.Instance.getPlayerRankLevel()+1,0, flags.Count-1);
-		flags[rl].Select();
+		int nextRankLevel = Mathf.Clamp(GameData.Instance.getPlayerRankLevel()+1,0, flags.Count-1);
+		flags[nextRankLevel].Select();
 	}
 
 	void initRanks()
