@@ -172,7 +172,7 @@ public class FreeChest : MonoBehaviour
 
         for (int i = 0; i < components.Length; i++)
         {
-            MonoBehaviour.print(((UnityEngine.Object)obj).name + "对象的组件是：" + components[i].GetType());
+            MonoBehaviour.print(obj.name + "对象的组件是：" + components[i].GetType());
         }
     }
 

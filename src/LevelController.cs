@@ -584,7 +584,7 @@ public class LevelController : MonoBehaviour
             {
                 if (optionalObjectives[i].IsFinished())
                 {
-                    int objectiveIndex = MissionController.Instance.getOptionalObjectiveIndex(((MonoBehaviour)(object)optionalObjectives[i]).gameObject);
+                    int objectiveIndex = MissionController.Instance.getOptionalObjectiveIndex(((MonoBehaviour)optionalObjectives[i]).gameObject);
                     GameData.Instance.setOptionalObjectiveOnMissionAsCompleted(GameData.Instance.getSessionLevel(), objectiveIndex);
                 }
             }
