@@ -98,10 +98,10 @@ public class ResultsScreenHandler : MonoBehaviour
 		SelroVex.AppsFlyerIntegration.TrackEvent("ad_show", eventValues);
 		AdvertisementManager.Instance.ShowRewardedVideo(delegate(bool success)
 		{
-			SWRVE.EventBuilder eventBuilder2 = new SWRVE.EventBuilder();
-			eventBuilder2.AddParam("where", swrveWhereString);
-			eventBuilder2.AddParam("rewarded", (!success) ? 0 : 1);
-			SWRVE.SendEvent("ads.rewardedClose", eventBuilder2);
+			SWRVE.EventBuilder closeEventBuilder = new SWRVE.EventBuilder();
+			closeEventBuilder.AddParam("where", swrveWhereString);
+			closeEventBuilder.AddParam("rewarded", (!success) ? 0 : 1);
+			SWRVE.SendEvent("ads.rewardedClose", closeEventBuilder);
 			if (success)
 			{
 				this.multiplyPlayerCoins(multiplication);
@@ -116,13 +116,13 @@ public class ResultsScreenHandler : MonoBehaviour
 		// With 100 coins, x2 adds 100 and counts the display from 100 to 200.
 		GameData.Instance.addCoins(this._totalDisplayedCoins * (multiplication - 1), "GameplayAds", true);
 		GameData.Instance.savePlayerData();
-		iTween[] components = base.GetComponents<iTween>();
-		foreach (iTween iTween in components)
+		iTween[] tweens = base.GetComponents<iTween>();
+		foreach (iTween tween in tweens)
 		{
 			// Zero time plus a forced Update finishes any running counter, so two tweens never
 			// write totalCoins at once.
-			iTween.time = 0f;
-			iTween.SendMessage("Update");
+			tween.time = 0f;
+			tween.SendMessage("Update");
 		}
 		iTween.ValueTo(base.gameObject, iTween.Hash(new object[]
 		{
