@@ -215,13 +215,13 @@ public class CardsGivingPanelHandler : MonoBehaviour
 	{
 		yield return new WaitForSeconds (delay);
 
-		GameObject targetObjectSpecific = targetObject.gameObject;
+		GameObject scaleTarget = targetObject.gameObject;
 		Hashtable param = new Hashtable();
 		param.Add ("scale", new Vector3(1.0f, 1.0f, 1.0f));
 		param.Add ("time", 0.3f);
 		param.Add ("islocal", true);
 		param.Add ("easetype", iTween.EaseType.easeOutBack);
-		iTween.ScaleTo(targetObjectSpecific, param);
+		iTween.ScaleTo(scaleTarget, param);
 
 		// Gives -1 or +1, since the int Range excludes its upper bound; the start tilt is then 30
 		// to 45 degrees either way.
@@ -229,26 +229,26 @@ public class CardsGivingPanelHandler : MonoBehaviour
 		float angle = r * (30 + Random.Range (0.0f, 15.0f));
 		targetObject.transform.rotation = Quaternion.Euler (new Vector3 (0, 0, angle));
 
-		GameObject targetObject2 = targetObject.gameObject;
+		GameObject rotateTarget = targetObject.gameObject;
 		param = new Hashtable();
 		param.Add ("rotation", new Vector3(0, 0, 0));
 		param.Add ("time", 0.5f);
 		param.Add ("islocal", true);
 		param.Add ("easetype", iTween.EaseType.easeOutBack);
-		iTween.RotateTo(targetObject2, param);
+		iTween.RotateTo(rotateTarget, param);
 
 		// The layout position, read while the grid is off, is the target; the item then flies
 		// there from the grid centre.
 		Vector3 targetPosition = targetObject.transform.localPosition;
 		targetObject.transform.localPosition = new Vector3(0.0f, 0.0f, targetPosition.z);
 
-		GameObject targetObject3 = targetObject.gameObject;
+		GameObject moveTarget = targetObject.gameObject;
 		param = new Hashtable();
 		param.Add ("position", targetPosition);
 		param.Add ("time", 0.5f);
 		param.Add ("islocal", true);
 		param.Add ("easetype", iTween.EaseType.easeOutBack);
-		iTween.MoveTo(targetObject3, param);
+		iTween.MoveTo(moveTarget, param);
 
 		// проигрываем соответствующие партиклы над карточками
 		PriceListSpecs priceSpec = null;
