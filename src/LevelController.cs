@@ -427,11 +427,11 @@ public class LevelController : MonoBehaviour
         }
         if (chosenSpawn != -1)
         {
-            Vector3 value = levelGenerator._spawns[chosenSpawn].transform.position;
+            Vector3 spawnPosition = levelGenerator._spawns[chosenSpawn].transform.position;
             // The chosen spawn is removed from the shared generator list, so each spawn point of a
             // type is handed out at most once per level.
             levelGenerator._spawns.RemoveAt(chosenSpawn);
-            return value;
+            return spawnPosition;
         }
         // Vector3.zero means no spawn of this type was left; callers get no other signal of
         // failure.
