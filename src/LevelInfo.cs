@@ -157,8 +157,8 @@ public class LevelInfo : MonoBehaviour
             // would throw here.
             if (o.obj.activeSelf)
             {
-                ObjectInfo o2 = _objs[x];
-                if (o2.aiHandler)
+                ObjectInfo activeObject = _objs[x];
+                if (activeObject.aiHandler)
                 {
                     ObjectInfo enemyObject = _objs[x];
                     if (enemyObject.aiHandler.enemyId != EnemyIds.ENEMY_NONE)
@@ -218,9 +218,9 @@ public class LevelInfo : MonoBehaviour
         else
         {
             // Assumes the object still has a collider on re-registration; without one this throws.
-            Collider collider3 = _objs[i].obj.GetComponent<Collider>();
+            Collider existingCollider = _objs[i].obj.GetComponent<Collider>();
             ObjectInfo existing = _objs[i];
-            existing.colliderRadius = collider3.bounds.extents.x;
+            existing.colliderRadius = existingCollider.bounds.extents.x;
             // ObjectInfo is reassigned after editing the copy, as needed if it is a struct.
             _objs[i] = existing;
         }
@@ -262,7 +262,7 @@ public class LevelInfo : MonoBehaviour
     {
         // The test is 2D on X/Z, so height differences are ignored.
         Vector2 pos = new Vector2(position.x, position.z);
-        Vector2 pos2 = new Vector2(0, 0);
+        Vector2 objectPos = new Vector2(0, 0);
         List<ObjectInfo> objs = new List<ObjectInfo>();
 
         foreach (ObjectInfo o in _objs)
@@ -271,10 +271,10 @@ public class LevelInfo : MonoBehaviour
             {
                 continue;
             }
-            pos2 = new Vector2(o.obj.transform.position.x, o.obj.transform.position.z);
+            objectPos = new Vector2(o.obj.transform.position.x, o.obj.transform.position.z);
             // Squared distances avoid a square root; radius 3 with collider radius 1 accepts
             // centres under 4 units away.
-            if ((pos2 - pos).sqrMagnitude < (radius + o.colliderRadius) * (radius + o.colliderRadius))
+            if ((objectPos - pos).sqrMagnitude < (radius + o.colliderRadius) * (radius + o.colliderRadius))
             {
                 objs.Add(o);
             }
