@@ -7,10 +7,10 @@ public class LocalizeMultiple : MonoBehaviour {
 
     protected virtual void Awake() {
 
-        Text text = GetComponent<Text>();
-        if (text) {
+        Text label = GetComponent<Text>();
+        if (label) {
             // Only keys inside braces are replaced; any other text stays as written.
-            text.text = Localizer.LocalizeBracketsText(text.text);
+            label.text = Localizer.LocalizeBracketsText(label.text);
             HasBeenLocalized = true; // Set it once we are finished with replacement
         }
     }

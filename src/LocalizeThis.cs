@@ -10,13 +10,13 @@ public class LocalizeThis : MonoBehaviour {
 
     protected virtual void Awake() {
 
-        Text text = GetComponent<Text>();
-        if (text) {
+        Text label = GetComponent<Text>();
+        if (label) {
             // The Text content at load time is the key, and it is kept in StringId.
-            StringId = text.text;
-            text.text = Localizer.Instance.getLocalizedText(text.text);
+            StringId = label.text;
+            label.text = Localizer.Instance.getLocalizedText(label.text);
             // A literal backslash-N in the translation becomes a real line break.
-            text.text = text.text.Replace("\\N", "\n");
+            label.text = label.text.Replace("\\N", "\n");
             HasBeenLocalized = true; // Set it once we are finished with replacement
         }
     }

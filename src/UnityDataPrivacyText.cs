@@ -8,9 +8,9 @@ public class UnityDataPrivacyText : MonoBehaviour
 
 	void OnEnable () {
 
-		Text text = GetComponent<Text>();
+		Text label = GetComponent<Text>();
 		// Runs on every enable, so the label follows the current localisation each time it is
 		// shown.
-		text.text = Localizer.text(textID) + ": UNITY";
+		label.text = Localizer.text(textID) + ": UNITY";
 	}
 }

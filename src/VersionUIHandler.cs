@@ -5,8 +5,8 @@ using UnityEngine.UI;
 public class VersionUIHandler : MonoBehaviour {
 	
 	void Start () {
-	Text text = GetComponent<Text>();
+	Text label = GetComponent<Text>();
 	// Produces "<version> r.<revision>", for example "1.2 r.345".
-	text.text = string.Format("{0} r.{1}", Application.version, SVNRevision.GetRevision());
+	label.text = string.Format("{0} r.{1}", Application.version, SVNRevision.GetRevision());
 	}
 }
