@@ -189,10 +189,10 @@ public class RobotFriendController : AIHandler
         // Restarts the remark interval so a reset robot does not speak at once.
         _lastRandomComment = Time.time;
 
-        var text = GetComponent<IngameTextHandler>();
-        if (text)
+        var textHandler = GetComponent<IngameTextHandler>();
+        if (textHandler)
         {
-            text.hideText();
+            textHandler.hideText();
         }
     }
     
