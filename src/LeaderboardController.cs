@@ -120,9 +120,9 @@ public class LeaderboardController : MonoBehaviour
         });
     }
 
-    void consoleGetLeaderboardRecords(string obj)
+    void consoleGetLeaderboardRecords(string args)
     {
-        var split = obj.Split(' ');
+        var split = args.Split(' ');
         // Arguments are "id first last"; all three must be present and numeric.
         var ints = split.Select(int.Parse).ToArray();
 

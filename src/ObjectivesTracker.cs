@@ -196,6 +196,6 @@ public class ObjectivesTracker : MonoBehaviour { //This is the small window at t
     private bool allOptionalObjectivesFinished()
     {
         // True only for a non-empty list in which every handler reports finished.
-        return _optionalObjectives.Count > 0 && _optionalObjectives.ConvertAll(obj => obj.Handler.IsFinished()).Contains(false) == false;
+        return _optionalObjectives.Count > 0 && _optionalObjectives.ConvertAll(objective => objective.Handler.IsFinished()).Contains(false) == false;
     }
 }

@@ -28,9 +28,9 @@ public class RankUpRewardPanel : MonoBehaviour {
 	[HideInInspector]
 	public System.Action OnContinue;
     
-    public static void testRankUp(string obj)
+    public static void testRankUp(string rankText)
     {
-		int rank = Int32.Parse( obj );
+		int rank = Int32.Parse( rankText );
         // Debug helper: finds a scene instance of the panel, including inactive ones, and rewinds
         // the given-reward counter so the panel shows the reward for the requested rank.
         GameObject g=Resources.FindObjectsOfTypeAll<RankUpRewardPanel>().FirstOrDefault(x=>true && x.gameObject.scene.rootCount > 0).gameObject;        
