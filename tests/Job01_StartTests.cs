@@ -6,7 +6,7 @@ using Xunit;
 
 public class Job01_StartTests
 {
-    /// <summary>Issue 12's start: a new player loads Intro; typed coins are kept and, after skiptut, the next start loads MainMenu with them.</summary>
+    /// <summary>The start: a new player loads Intro; typed coins are kept and, after skiptut, the next start loads MainMenu with them.</summary>
     [Fact]
     public void NewPlayerLoadsIntroThenMainMenuWithTheCoinsTyped()
     {
