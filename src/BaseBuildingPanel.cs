@@ -98,10 +98,10 @@ public class BaseBuildingPanel : MonoBehaviour
 		{
 			this.TimeElements.SetActive(false);
 		}
-		GameObject gameObject = GameObject.Find("InGameTutorial");
-		if (gameObject != null)
+		GameObject tutorialObject = GameObject.Find("InGameTutorial");
+		if (tutorialObject != null)
 		{
-			this.Tutorial = gameObject.GetComponent<BaseBuildingInGameTutorial>();
+			this.Tutorial = tutorialObject.GetComponent<BaseBuildingInGameTutorial>();
 		}
 	}
 
@@ -225,19 +225,19 @@ public class BaseBuildingPanel : MonoBehaviour
 							// entry 0. With the default CurrentLevel of -1 this index is negative
 							// and throws, so callers must pass a level of 1 or more for these
 							// types.
-							GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(buildingConfig.BuildingPrefabsPaths[CurrentLevel - 1]));
-							gameObject.transform.SetParent(this.BuildingHolder.transform);
-							gameObject.transform.localPosition = Vector3.zero;
+							GameObject buildingPreview = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(buildingConfig.BuildingPrefabsPaths[CurrentLevel - 1]));
+							buildingPreview.transform.SetParent(this.BuildingHolder.transform);
+							buildingPreview.transform.localPosition = Vector3.zero;
 							this.BuildingHolder.SetActive(true);
 							// Sets the preview's "state" Animator parameter to 2. The prefab must
 							// have an Animator, or this line throws.
-							gameObject.GetComponent<Animator>().SetInteger("state", 2);
+							buildingPreview.GetComponent<Animator>().SetInteger("state", 2);
 							if (this.BaseController.BaseUpgradePanelBuildingOverrideMaterial != null)
 							{
-								SkinnedMeshRenderer componentInChildren = gameObject.GetComponentInChildren<SkinnedMeshRenderer>();
-								if (componentInChildren != null)
+								SkinnedMeshRenderer skinnedMeshRenderer = buildingPreview.GetComponentInChildren<SkinnedMeshRenderer>();
+								if (skinnedMeshRenderer != null)
 								{
-									componentInChildren.material = this.BaseController.BaseUpgradePanelBuildingOverrideMaterial;
+									skinnedMeshRenderer.material = this.BaseController.BaseUpgradePanelBuildingOverrideMaterial;
 								}
 							}
 						}
@@ -312,29 +312,29 @@ public class BaseBuildingPanel : MonoBehaviour
 	/// </summary>
 	public void SetUnlockAtLevel(int CurrentLevel)
 	{
-		int num = -1;
+		int unlockLevel = -1;
 		switch (CurrentLevel)
 		{
 		case 1:
 		case 2:
-			num = 3;
+			unlockLevel = 3;
 			break;
 		case 3:
 		case 4:
-			num = 5;
+			unlockLevel = 5;
 			break;
 		default:
-			num = 0;
+			unlockLevel = 0;
 			break;
 		}
 		if (this.UnlockAtLevelText != null)
 		{
-			if (num > 0)
+			if (unlockLevel > 0)
 			{
 				this.UnlockAtLevelText.gameObject.SetActive(true);
 				// The localized format takes the colour tags as arguments {0} and {2}, and the
 				// level as {1}.
-				this.UnlockAtLevelText.text = string.Format(Localizer.text("BASE_BUILD_UNLOCK_AT_LEVEL"), "<color=#11ff44>", num, "</color>");
+				this.UnlockAtLevelText.text = string.Format(Localizer.text("BASE_BUILD_UNLOCK_AT_LEVEL"), "<color=#11ff44>", unlockLevel, "</color>");
 			}
 			else
 			{
@@ -352,19 +352,19 @@ public class BaseBuildingPanel : MonoBehaviour
 		GameObject[] robotLevels2And = this.RobotLevels2And3;
 		for (int i = 0; i < robotLevels2And.Length; i++)
 		{
-			GameObject gameObject = robotLevels2And[i];
-			if (gameObject != null)
+			GameObject robotLevel = robotLevels2And[i];
+			if (robotLevel != null)
 			{
-				gameObject.SetActive(false);
+				robotLevel.SetActive(false);
 			}
 		}
 		GameObject[] armourLevels2And = this.ArmourLevels2And3;
 		for (int j = 0; j < armourLevels2And.Length; j++)
 		{
-			GameObject gameObject2 = armourLevels2And[j];
-			if (gameObject2 != null)
+			GameObject armourLevel = armourLevels2And[j];
+			if (armourLevel != null)
 			{
-				gameObject2.SetActive(false);
+				armourLevel.SetActive(false);
 			}
 		}
 		if (this.BuildingHolder != null)
@@ -612,12 +612,12 @@ public class BaseBuildingPanel : MonoBehaviour
 		}
 		else
 		{
-			// num is the crystal shortfall. For example, a cost of 120 with 100 held gives 20,
+			// missingCrystals is the crystal shortfall. For example, a cost of 120 with 100 held gives 20,
 			// which opens the popup. Coins are not checked here.
-			int num = this.CrystalsAmount - GameData.Instance.getCrystals();
-			if (num > 0)
+			int missingCrystals = this.CrystalsAmount - GameData.Instance.getCrystals();
+			if (missingCrystals > 0)
 			{
-				this.BaseController.ShowNotEnoughResourcesPopup(num, this.AssignedBuildingType);
+				this.BaseController.ShowNotEnoughResourcesPopup(missingCrystals, this.AssignedBuildingType);
 			}
 			else
 			{
@@ -640,10 +640,10 @@ public class BaseBuildingPanel : MonoBehaviour
 	{
 		if (this.BaseController.GetTutorialSeen())
 		{
-			int num = this.CrystalsAmount - GameData.Instance.getCrystals();
-			if (num > 0)
+			int missingCrystals = this.CrystalsAmount - GameData.Instance.getCrystals();
+			if (missingCrystals > 0)
 			{
-				this.BaseController.ShowNotEnoughResourcesForUpgradePopup(num, this.AssignedBuildingType);
+				this.BaseController.ShowNotEnoughResourcesForUpgradePopup(missingCrystals, this.AssignedBuildingType);
 			}
 			else
 			{
@@ -693,62 +693,62 @@ public class BaseBuildingPanel : MonoBehaviour
 		this.SetName(Localizer.text(BuildingCfg.Name) + " - " + string.Format(Localizer.text("BASE_BUILD_LEVEL"), CurrentLevel));
 		this.SetDescription(Localizer.text(BuildingCfg.Description));
 		this.SetUpgradeToLevel(CurrentLevel + 1);
-		string text = string.Empty;
-		string text2 = string.Empty;
+		string statsText = string.Empty;
+		string gainText = string.Empty;
 		if (BuildingCfg.Type == BaseBuildingType.BUILDING_STANDARD_A && BuildingCfg.BuildLevels != null)
 		{
-			float num = 0f;
-			float num2 = 0f;
-			int num3 = 0;
-			float num4 = 0f;
-			float num5 = 0f;
-			int num6 = 0;
+			float currentXpBoost = 0f;
+			float currentHpBoost = 0f;
+			int currentVisualTier = 0;
+			float nextXpBoost = 0f;
+			float nextHpBoost = 0f;
+			int nextVisualTier = 0;
 			foreach (BaseBuildingConfigArmoryBuildingParams baseBuildingConfigArmoryBuildingParams in BaseBuildingConfig.Instance.ArmoryIngameParams)
 			{
 				if (baseBuildingConfigArmoryBuildingParams.Level == CurrentLevel)
 				{
-					num = baseBuildingConfigArmoryBuildingParams.XPBoost;
-					num2 = baseBuildingConfigArmoryBuildingParams.HPBoost;
-					num3 = baseBuildingConfigArmoryBuildingParams.VisualTier;
+					currentXpBoost = baseBuildingConfigArmoryBuildingParams.XPBoost;
+					currentHpBoost = baseBuildingConfigArmoryBuildingParams.HPBoost;
+					currentVisualTier = baseBuildingConfigArmoryBuildingParams.VisualTier;
 				}
 				if (baseBuildingConfigArmoryBuildingParams.Level == CurrentLevel + 1)
 				{
-					num4 = baseBuildingConfigArmoryBuildingParams.XPBoost;
-					num5 = baseBuildingConfigArmoryBuildingParams.HPBoost;
-					num6 = baseBuildingConfigArmoryBuildingParams.VisualTier;
+					nextXpBoost = baseBuildingConfigArmoryBuildingParams.XPBoost;
+					nextHpBoost = baseBuildingConfigArmoryBuildingParams.HPBoost;
+					nextVisualTier = baseBuildingConfigArmoryBuildingParams.VisualTier;
 				}
 			}
-			text += string.Format(Localizer.text("BASE_BUILD_XPBONUS"), (int)(num * 100f));
+			statsText += string.Format(Localizer.text("BASE_BUILD_XPBONUS"), (int)(currentXpBoost * 100f));
 			// Boosts are fractions shown as whole percents. For example, 0.10 going to 0.25 shows
 			// 10% now and a gain of "+15%".
-			text2 = text2 + "<color=#11ff44>+" + (int)((num4 - num) * 100f) + "%</color>";
-			text = text + "\n" + string.Format(Localizer.text("BASE_BUILD_HPBONUS"), (int)(num2 * 100f));
-			text2 = text2 + "\n<color=#11ff44>+" + (int)((num5 - num2) * 100f) + "%</color>";
+			gainText = gainText + "<color=#11ff44>+" + (int)((nextXpBoost - currentXpBoost) * 100f) + "%</color>";
+			statsText = statsText + "\n" + string.Format(Localizer.text("BASE_BUILD_HPBONUS"), (int)(currentHpBoost * 100f));
+			gainText = gainText + "\n<color=#11ff44>+" + (int)((nextHpBoost - currentHpBoost) * 100f) + "%</color>";
 			// The tier line is always shown. When there is no tier gain, a bare newline keeps the
 			// gain column's rows aligned.
-			if (num6 > num3)
+			if (nextVisualTier > currentVisualTier)
 			{
-				text = text + "\n" + string.Format(Localizer.text("BASE_BUILD_VISUALTIER"), num3);
-				text2 = text2 + "\n<color=#11ff44>" + string.Format(Localizer.text("BASE_BUILD_TIER"), num6) + "</color>";
+				statsText = statsText + "\n" + string.Format(Localizer.text("BASE_BUILD_VISUALTIER"), currentVisualTier);
+				gainText = gainText + "\n<color=#11ff44>" + string.Format(Localizer.text("BASE_BUILD_TIER"), nextVisualTier) + "</color>";
 			}
 			else
 			{
-				text = text + "\n" + string.Format(Localizer.text("BASE_BUILD_VISUALTIER"), num3);
-				text2 += "\n";
+				statsText = statsText + "\n" + string.Format(Localizer.text("BASE_BUILD_VISUALTIER"), currentVisualTier);
+				gainText += "\n";
 			}
 			this.SetUnlockAtLevel(CurrentLevel);
 		}
 		else if (BuildingCfg.Type == BaseBuildingType.BUILDING_STANDARD_B && BuildingCfg.GrindLevels != null)
 		{
-			float num7 = 0f;
-			float num8 = 0f;
+			float crystalsPerHour = 0f;
+			float crystalsPerHourGain = 0f;
 			if (BuildingCfg.GrindLevels.Count > 0)
 			{
 				if (BuildingCfg.GrindLevelsAsArray.Length > 0 && CurrentLevel <= BuildingCfg.GrindLevelsAsArray.Length)
 				{
 					// Per-second output is multiplied by 3600 to show crystals per hour. For
 					// example, 0.5 per second shows as 1800.
-					num7 = this.BaseController.GrindAmountPerSecond(BuildingCfg.GrindLevelsAsArray[CurrentLevel - 1].TimeUnit, BuildingCfg.GrindLevelsAsArray[CurrentLevel - 1].TimeUnitsAmount, BuildingCfg.GrindLevelsAsArray[CurrentLevel - 1].AmountPerTime) * 60f * 60f;
+					crystalsPerHour = this.BaseController.GrindAmountPerSecond(BuildingCfg.GrindLevelsAsArray[CurrentLevel - 1].TimeUnit, BuildingCfg.GrindLevelsAsArray[CurrentLevel - 1].TimeUnitsAmount, BuildingCfg.GrindLevelsAsArray[CurrentLevel - 1].AmountPerTime) * 60f * 60f;
 				}
 				else
 				{
@@ -761,22 +761,21 @@ public class BaseBuildingPanel : MonoBehaviour
 					{
 						// Both values are truncated before subtracting, so the gain shown matches
 						// the difference between the displayed hourly numbers.
-						num8 = (float)((int)(this.BaseController.GrindAmountPerSecond(BuildingCfg.GrindLevelsAsArray[CurrentLevel].TimeUnit, BuildingCfg.GrindLevelsAsArray[CurrentLevel].TimeUnitsAmount, BuildingCfg.GrindLevelsAsArray[CurrentLevel].AmountPerTime) * 60f * 60f) - (int)num7);
+						crystalsPerHourGain = (float)((int)(this.BaseController.GrindAmountPerSecond(BuildingCfg.GrindLevelsAsArray[CurrentLevel].TimeUnit, BuildingCfg.GrindLevelsAsArray[CurrentLevel].TimeUnitsAmount, BuildingCfg.GrindLevelsAsArray[CurrentLevel].AmountPerTime) * 60f * 60f) - (int)crystalsPerHour);
 					}
 					else
 					{
 						Debug.LogError("Wrong Configuration of GrindLevels...");
 					}
 				}
-				text += string.Format(Localizer.text("BASE_BUILD_CRYSTALS_PER_HOUR"), (int)num7);
-				if (num8 > 0f)
+				statsText += string.Format(Localizer.text("BASE_BUILD_CRYSTALS_PER_HOUR"), (int)crystalsPerHour);
+				if (crystalsPerHourGain > 0f)
 				{
-					string text3 = text2;
-					text2 = string.Concat(new object[]
+					gainText = string.Concat(new object[]
 					{
-						text3,
+						gainText,
 						"<color=#11ff44>+",
-						(int)num8,
+						(int)crystalsPerHourGain,
 						"</color>"
 					});
 				}
@@ -784,58 +783,58 @@ public class BaseBuildingPanel : MonoBehaviour
 		}
 		else if (BuildingCfg.Type == BaseBuildingType.BUILDING_STANDARD_C && BuildingCfg.BuildLevels != null)
 		{
-			float num9 = 0f;
-			float num10 = 0f;
+			float currentCoinDropBonus = 0f;
+			float nextCoinDropBonus = 0f;
 			foreach (BaseBuildingConfigCoinDropBonusParams baseBuildingConfigCoinDropBonusParams in BaseBuildingConfig.Instance.CoinDropBonusIngameParams)
 			{
 				if (baseBuildingConfigCoinDropBonusParams.Level == CurrentLevel)
 				{
-					num9 = baseBuildingConfigCoinDropBonusParams.CoinDropBonus;
+					currentCoinDropBonus = baseBuildingConfigCoinDropBonusParams.CoinDropBonus;
 				}
 				if (baseBuildingConfigCoinDropBonusParams.Level == CurrentLevel + 1)
 				{
-					num10 = baseBuildingConfigCoinDropBonusParams.CoinDropBonus;
+					nextCoinDropBonus = baseBuildingConfigCoinDropBonusParams.CoinDropBonus;
 				}
 			}
-			text += string.Format(Localizer.text("BASE_BUILD_COIN_DROPRATE_BONUS"), (int)(num9 * 100f));
-			text2 = text2 + "<color=#11ff44>+" + (int)((num10 - num9) * 100f) + "%</color>";
+			statsText += string.Format(Localizer.text("BASE_BUILD_COIN_DROPRATE_BONUS"), (int)(currentCoinDropBonus * 100f));
+			gainText = gainText + "<color=#11ff44>+" + (int)((nextCoinDropBonus - currentCoinDropBonus) * 100f) + "%</color>";
 		}
 		else if (BuildingCfg.Type == BaseBuildingType.BUILDING_STANDARD_E && BuildingCfg.BuildLevels != null)
 		{
-			float num11 = 0f;
-			float num12 = 0f;
-			int num13 = 0;
-			float num14 = 0f;
-			float num15 = 0f;
-			int num16 = 0;
+			float currentDamageBoost = 0f;
+			float currentHpBoost = 0f;
+			int currentVisualTier = 0;
+			float nextDamageBoost = 0f;
+			float nextHpBoost = 0f;
+			int nextVisualTier = 0;
 			foreach (BaseBuildingConfigRobotWorkshopParams baseBuildingConfigRobotWorkshopParams in BaseBuildingConfig.Instance.RobotWorkshopIngameParams)
 			{
 				if (baseBuildingConfigRobotWorkshopParams.Level == CurrentLevel)
 				{
-					num11 = baseBuildingConfigRobotWorkshopParams.DamageBoost;
-					num12 = baseBuildingConfigRobotWorkshopParams.HPBoost;
-					num13 = baseBuildingConfigRobotWorkshopParams.VisualTier;
+					currentDamageBoost = baseBuildingConfigRobotWorkshopParams.DamageBoost;
+					currentHpBoost = baseBuildingConfigRobotWorkshopParams.HPBoost;
+					currentVisualTier = baseBuildingConfigRobotWorkshopParams.VisualTier;
 				}
 				if (baseBuildingConfigRobotWorkshopParams.Level == CurrentLevel + 1)
 				{
-					num14 = baseBuildingConfigRobotWorkshopParams.DamageBoost;
-					num15 = baseBuildingConfigRobotWorkshopParams.HPBoost;
-					num16 = baseBuildingConfigRobotWorkshopParams.VisualTier;
+					nextDamageBoost = baseBuildingConfigRobotWorkshopParams.DamageBoost;
+					nextHpBoost = baseBuildingConfigRobotWorkshopParams.HPBoost;
+					nextVisualTier = baseBuildingConfigRobotWorkshopParams.VisualTier;
 				}
 			}
-			text += string.Format(Localizer.text("BASE_BUILD_DMGBONUS"), (int)(num11 * 100f));
-			text2 = text2 + "<color=#11ff44>+" + (int)((num14 - num11) * 100f) + "%</color>";
-			text = text + "\n" + string.Format(Localizer.text("BASE_BUILD_HPBONUS"), (int)(num12 * 100f));
-			text2 = text2 + "\n<color=#11ff44>+" + (int)((num15 - num12) * 100f) + "%</color>";
-			if (num16 > num13)
+			statsText += string.Format(Localizer.text("BASE_BUILD_DMGBONUS"), (int)(currentDamageBoost * 100f));
+			gainText = gainText + "<color=#11ff44>+" + (int)((nextDamageBoost - currentDamageBoost) * 100f) + "%</color>";
+			statsText = statsText + "\n" + string.Format(Localizer.text("BASE_BUILD_HPBONUS"), (int)(currentHpBoost * 100f));
+			gainText = gainText + "\n<color=#11ff44>+" + (int)((nextHpBoost - currentHpBoost) * 100f) + "%</color>";
+			if (nextVisualTier > currentVisualTier)
 			{
-				text = text + "\n" + string.Format(Localizer.text("BASE_BUILD_VISUALTIER"), num13);
-				text2 = text2 + "\n<color=#11ff44>" + string.Format(Localizer.text("BASE_BUILD_TIER"), num16) + "</color>";
+				statsText = statsText + "\n" + string.Format(Localizer.text("BASE_BUILD_VISUALTIER"), currentVisualTier);
+				gainText = gainText + "\n<color=#11ff44>" + string.Format(Localizer.text("BASE_BUILD_TIER"), nextVisualTier) + "</color>";
 			}
 			else
 			{
-				text = text + "\n" + string.Format(Localizer.text("BASE_BUILD_VISUALTIER"), num13);
-				text2 += "\n";
+				statsText = statsText + "\n" + string.Format(Localizer.text("BASE_BUILD_VISUALTIER"), currentVisualTier);
+				gainText += "\n";
 			}
 			this.SetUnlockAtLevel(CurrentLevel);
 		}
@@ -845,42 +844,41 @@ public class BaseBuildingPanel : MonoBehaviour
 			// level's config. The gain shown is the next level's configured capacity itself, not a
 			// difference.
 			int maximumStorageCapacity = this.BaseController.GetMaximumStorageCapacity(BuildingResourceType.RESOURCE_CRYSTAL);
-			text += string.Format(Localizer.text("BASE_BUILD_CRYSTALS_CAPBONUS"), maximumStorageCapacity);
-			int num17 = 0;
+			statsText += string.Format(Localizer.text("BASE_BUILD_CRYSTALS_CAPBONUS"), maximumStorageCapacity);
+			int nextStorageCapacity = 0;
 			if (BuildingCfg.StorageLevels.Count > 0 && CurrentLevel < BuildingCfg.StorageLevelsAsArray.Length)
 			{
 				if (BuildingCfg.StorageLevelsAsArray.Length > 0 && CurrentLevel + 1 <= BuildingCfg.StorageLevelsAsArray.Length)
 				{
-					num17 = BuildingCfg.StorageLevelsAsArray[CurrentLevel].GrindStorageCapacity;
+					nextStorageCapacity = BuildingCfg.StorageLevelsAsArray[CurrentLevel].GrindStorageCapacity;
 				}
 				else
 				{
 					Debug.LogError("Wrong Configuration of Storage Levels...");
 				}
 			}
-			if (num17 > 0)
+			if (nextStorageCapacity > 0)
 			{
-				string text3 = text2;
-				text2 = string.Concat(new object[]
+				gainText = string.Concat(new object[]
 				{
-					text3,
+					gainText,
 					"<color=#11ff44>+",
-					num17,
+					nextStorageCapacity,
 					"</color>"
 				});
 			}
 		}
 		else if (BuildingCfg.Type == BaseBuildingType.BUILDING_DEFENCE_A && BuildingCfg.BuildLevels != null)
 		{
-			float num18 = 0f;
-			float num19 = 0f;
-			float num20 = 0f;
-			float num21 = 0f;
+			float currentAttack = 0f;
+			float nextAttack = 0f;
+			float currentMaxHealth = 0f;
+			float nextMaxHealth = 0f;
 			if (BuildingCfg.HealthLevels.Count > 0)
 			{
 				if (BuildingCfg.HealthLevelsAsArray.Length > 0 && CurrentLevel <= BuildingCfg.HealthLevelsAsArray.Length)
 				{
-					num20 = BuildingCfg.HealthLevelsAsArray[CurrentLevel - 1].MaxHealth;
+					currentMaxHealth = BuildingCfg.HealthLevelsAsArray[CurrentLevel - 1].MaxHealth;
 				}
 				else
 				{
@@ -892,22 +890,21 @@ public class BaseBuildingPanel : MonoBehaviour
 				{
 					if (BuildingCfg.HealthLevelsAsArray.Length > 0 && CurrentLevel + 1 <= BuildingCfg.HealthLevelsAsArray.Length)
 					{
-						num21 = BuildingCfg.HealthLevelsAsArray[CurrentLevel].MaxHealth;
+						nextMaxHealth = BuildingCfg.HealthLevelsAsArray[CurrentLevel].MaxHealth;
 					}
 					else
 					{
 						Debug.LogError("Wrong Configuration of Health Levels...");
 					}
 				}
-				text += string.Format(Localizer.text("BASE_BUILD_HP"), (int)num20);
-				if (num21 - num20 > 0f)
+				statsText += string.Format(Localizer.text("BASE_BUILD_HP"), (int)currentMaxHealth);
+				if (nextMaxHealth - currentMaxHealth > 0f)
 				{
-					string text3 = text2;
-					text2 = string.Concat(new object[]
+					gainText = string.Concat(new object[]
 					{
-						text3,
+						gainText,
 						"<color=#11ff44>+",
-						(int)(num21 - num20),
+						(int)(nextMaxHealth - currentMaxHealth),
 						"</color>"
 					});
 				}
@@ -916,7 +913,7 @@ public class BaseBuildingPanel : MonoBehaviour
 			{
 				if (BuildingCfg.AttackLevelsAsArray.Length > 0 && CurrentLevel <= BuildingCfg.AttackLevelsAsArray.Length)
 				{
-					num18 = BuildingCfg.AttackLevelsAsArray[CurrentLevel - 1].Strength;
+					currentAttack = BuildingCfg.AttackLevelsAsArray[CurrentLevel - 1].Strength;
 				}
 				else
 				{
@@ -926,31 +923,30 @@ public class BaseBuildingPanel : MonoBehaviour
 				{
 					if (BuildingCfg.AttackLevelsAsArray.Length > 0 && CurrentLevel + 1 <= BuildingCfg.AttackLevelsAsArray.Length)
 					{
-						num19 = BuildingCfg.AttackLevelsAsArray[CurrentLevel].Strength;
+						nextAttack = BuildingCfg.AttackLevelsAsArray[CurrentLevel].Strength;
 					}
 					else
 					{
 						Debug.LogError("Wrong Configuration of Attack Levels...");
 					}
 				}
-				text = text + "\n" + string.Format(Localizer.text("BASE_BUILD_DMG"), (int)num18);
-				if (num19 - num18 > 0f)
+				statsText = statsText + "\n" + string.Format(Localizer.text("BASE_BUILD_DMG"), (int)currentAttack);
+				if (nextAttack - currentAttack > 0f)
 				{
-					string text3 = text2;
 					// The damage gain starts with a newline to line up with the damage row, which
 					// sits below the HP row.
-					text2 = string.Concat(new object[]
+					gainText = string.Concat(new object[]
 					{
-						text3,
+						gainText,
 						"\n<color=#11ff44>+",
-						(int)(num19 - num18),
+						(int)(nextAttack - currentAttack),
 						"</color>"
 					});
 				}
 			}
 		}
-		this.SetUpgradeDescription(text);
-		this.SetUpgradeToDescription(text2);
+		this.SetUpgradeDescription(statsText);
+		this.SetUpgradeToDescription(gainText);
 	}
 
 	public void SetFakeButtonName(string NewName)
