@@ -25,14 +25,14 @@ public class AchievementRewardPanel : MonoBehaviour
     /// Debug helper that finds the panel even while inactive and shows a fixed reward; it throws if
     /// no instance sits in a loaded scene.
     /// </summary>
-    public static void testAchievementUnlock(string obj)
+    public static void testAchievementUnlock(string args)
     {
-        var obj2 = Resources.FindObjectsOfTypeAll<AchievementRewardPanel>()
+        var panelObject = Resources.FindObjectsOfTypeAll<AchievementRewardPanel>()
                 .FirstOrDefault(x => x is { gameObject.scene.rootCount: > 0 })
                 .gameObject;
 
-        obj2.GetComponent<AchievementRewardPanel>().SetReward(GameData.Instance.getSkills().Shotgun, "3 BRONZE BADGES");
-        obj2.GetComponent<AchievementRewardPanel>().rewardPanel.Show(obj2);
+        panelObject.GetComponent<AchievementRewardPanel>().SetReward(GameData.Instance.getSkills().Shotgun, "3 BRONZE BADGES");
+        panelObject.GetComponent<AchievementRewardPanel>().rewardPanel.Show(panelObject);
     }
 
     /// <summary>
