@@ -86,16 +86,16 @@ public class BaseBuildingInGameTutorial : InGameTutorial
 	public void SetCurrentHandRootSpecialSlideAnimationActive(bool Active)
 	{
 		GameObject handRoot = handIndicator.GetComponent<TutorialHandHandler>().handRoot;
-		Animator component = handRoot.GetComponent<Animator>();
-		if (!(component == null))
+		Animator handAnimator = handRoot.GetComponent<Animator>();
+		if (!(handAnimator == null))
 		{
 			if (!Active)
 			{
-				component.SetBool("TapHoldStateIsActive", false);
+				handAnimator.SetBool("TapHoldStateIsActive", false);
 			}
 			else
 			{
-				component.SetBool("TapHoldStateIsActive", true);
+				handAnimator.SetBool("TapHoldStateIsActive", true);
 			}
 		}
 	}
@@ -183,9 +183,9 @@ public class BaseBuildingInGameTutorial : InGameTutorial
 			SetCurrentHandRootSpecialSlideAnimationActive(true);
 			break;
 		case 205:
-			foreach (BaseSlot slot2 in BaseController.SlotList)
+			foreach (BaseSlot slot in BaseController.SlotList)
 			{
-				if (slot2.BuildingType == BaseBuildingType.BUILDING_STANDARD_A)
+				if (slot.BuildingType == BaseBuildingType.BUILDING_STANDARD_A)
 				{
 					ArmourBuildingIsAlreadyInBase = true;
 					break;
@@ -196,19 +196,19 @@ public class BaseBuildingInGameTutorial : InGameTutorial
 				BaseController.TypeToLimitTap = BaseBuildingType.BUILDING_STANDARD_A;
 				handIndicator.gameObject.SetActive(value: false);
 				BaseController.SetIsTutorialSwipeLocked(bIsLocked: true);
-				int num = BaseBuildingConfig.Instance.TutorialStandardSlotId;
-				if (num == -1)
+				int tutorialSlotId = BaseBuildingConfig.Instance.TutorialStandardSlotId;
+				if (tutorialSlotId == -1)
 				{
-					foreach (BaseSlot slot3 in BaseController.SlotList)
+					foreach (BaseSlot slot in BaseController.SlotList)
 					{
-						if (slot3.Type == BaseSlotType.SLOT_TYPE_STANDARD)
+						if (slot.Type == BaseSlotType.SLOT_TYPE_STANDARD)
 						{
-							num = slot3.Id;
+							tutorialSlotId = slot.Id;
 							break;
 						}
 					}
 				}
-				BaseBuildingPinchToZoomAndSlideToMove.MoveTutorialCameraToPosition(BaseController.SlotList[num].Position, 1.5f);
+				BaseBuildingPinchToZoomAndSlideToMove.MoveTutorialCameraToPosition(BaseController.SlotList[tutorialSlotId].Position, 1.5f);
 				// Two steps: one now into wait state 206, and one more after the 1.5 second camera
 				// move into 207. The delay must match the move time passed above.
 				AdvanceToNextState();
@@ -357,9 +357,9 @@ public class BaseBuildingInGameTutorial : InGameTutorial
 			{
 				// Without time gates the hand sits on the other side of the button at half the
 				// usual x offset, e.g. an x of 40 becomes -20.
-				Vector3 vector = ButtonHandOffset;
-				vector.x *= -0.5f;
-				SetTutorialHandOffset(vector);
+				Vector3 handOffset = ButtonHandOffset;
+				handOffset.x *= -0.5f;
+				SetTutorialHandOffset(handOffset);
 			}
 			else
 			{
@@ -610,14 +610,14 @@ public class BaseBuildingInGameTutorial : InGameTutorial
 
 	private void SendBaseTutorialEvent(string EventPostFixName)
 	{
-		string text = "basetutorial." + EventPostFixName;
+		string eventName = "basetutorial." + EventPostFixName;
 		// Each event name is sent at most once per tutorial run, so states that repeat or are
 		// reached again do not send duplicates.
-		if (!BaseTutorialSentEvents.Contains(text))
+		if (!BaseTutorialSentEvents.Contains(eventName))
 		{
-			SWRVE.SendEvent(text);
+			SWRVE.SendEvent(eventName);
 			SWRVE.SendUserAttributes();
-			BaseTutorialSentEvents.Add(text);
+			BaseTutorialSentEvents.Add(eventName);
 		}
 	}
 
