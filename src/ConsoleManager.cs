@@ -680,16 +680,16 @@ public class ConsoleManager : MonoBehaviour
     /// </summary>
     private void addStarsCmd(string args)
     {
-        int num = getIntFromArgs(args);
+        int starsToGrant = getIntFromArgs(args);
         int missionNo = 0;
-        while (num > 0)
+        while (starsToGrant > 0)
         {
-            for (int star = 0; star < 3 && num > 0; star++)
+            for (int star = 0; star < 3 && starsToGrant > 0; star++)
             {
                 if (!GameData.Instance.isMissionStarObtained(missionNo, star))
                 {
                     GameData.Instance.setMissionStar(missionNo, star);
-                    num--;
+                    starsToGrant--;
                 }
             }
             missionNo++;
@@ -734,8 +734,8 @@ public class ConsoleManager : MonoBehaviour
         if (GhostController.Instance)
         {
             // At least one ghost is always spawned, even for empty or zero input.
-            int num = Mathf.Max(getIntFromArgs(args), 1);
-            for (int i = 0; i < num; i++)
+            int ghostCount = Mathf.Max(getIntFromArgs(args), 1);
+            for (int i = 0; i < ghostCount; i++)
             {
                 GhostController.Instance.spawnDebugGhost();
             }
