@@ -61,8 +61,8 @@ public static class CPUInfo
             if (cpu.Length > "cpu".Length)
             {
                 var numStr = cpu.Substring("cpu".Length);
-                var num = 0;
-                if (int.TryParse(numStr, out num))
+                var cpuIndex = 0;
+                if (int.TryParse(numStr, out cpuIndex))
                 {
                     count++;
                 }
