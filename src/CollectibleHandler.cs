@@ -80,10 +80,10 @@ public class CollectibleHandler : MonoBehaviour, IResetable
 		// overwrite the last use.
 		GameObject floaterText = ListConfig<PoolSpecs, PoolIds>.getFromPool(PoolIds.POOLED_CANVAS_FLOATER_TEXT);
 		floaterText.transform.position = transform.position + Vector3.up;
-		TextFloatFade component = floaterText.GetComponent<TextFloatFade>();
-		component.Animate();
-		component.text.text = Localizer.Instance.getLocalizedText(currencyText) + " +" + currencyAmount;
-		component.text.color = color;
+		TextFloatFade floaterFade = floaterText.GetComponent<TextFloatFade>();
+		floaterFade.Animate();
+		floaterFade.text.text = Localizer.Instance.getLocalizedText(currencyText) + " +" + currencyAmount;
+		floaterFade.text.color = color;
 		// reset the collectible
 		if (!DestroyInstedOfDisabling)
 		{
