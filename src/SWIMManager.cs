@@ -202,8 +202,8 @@ public class SWIMManager : MonoBehaviour
         }
     }
 
-    void SocialSDKOnConnectionStateChanged(EConnectionState obj) {
-        if (obj == EConnectionState.Connected) {
+    void SocialSDKOnConnectionStateChanged(EConnectionState connectionState) {
+        if (connectionState == EConnectionState.Connected) {
             IsProfileSyncFeaturesEnabled = true;
             IsSwimInMaintenanceMode = false;
             SWIMLog("Profile Sync Features Enabled by SWRVE");
@@ -525,8 +525,8 @@ public class SWIMManager : MonoBehaviour
             } else if (stdMessage.op == "popup") {
                 MenuStateManager stateManager = GameObject.FindObjectOfType<MenuStateManager>();
                 if (stateManager != null) {
-                    string text = stdMessage.prms.text;
-                    stateManager.PopupScreen.ShowPopup("INFO", text, "SWIMPOPUP", Localizer.text("OK"), string.Empty, null, null);
+                    string popupText = stdMessage.prms.text;
+                    stateManager.PopupScreen.ShowPopup("INFO", popupText, "SWIMPOPUP", Localizer.text("OK"), string.Empty, null, null);
                 }
 
             }
