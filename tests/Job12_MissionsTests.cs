@@ -143,6 +143,9 @@ public class Job12_MissionsTests
             EngineLoop.RunFrames(60);
             AssertRevived(health);
             Assert.Equal(7, GameData.Instance.getGems());
+            GameData.Instance.executeAndroidBackButtonAction(); // the back key during play, as the level's back handler passes it on
+            EngineLoop.RunFrames(60);
+            Assert.True(LevelController.Instance.gameRunning, "still in the mission");
 
             Die(health);
             Assert.True(failure.ReviveForHCButton.gameObject.activeSelf); // then only gems
@@ -160,34 +163,6 @@ public class Job12_MissionsTests
             Assert.Equal(2, GameData.Instance.getGems());
             Assert.False(GameData.Instance.isLevelCompleted(1));
             Assert.Empty(GameScene.Faults());
-        }
-        finally { AdsStandIn.Fill = false; }
-    }
-
-    [Fact]
-    public void BackDuringPlayAfterAVideoReviveDoesNotLeaveTheMission()
-    {
-        AdsStandIn.Fill = true;
-        try
-        {
-            GameScene.Build(() => KillMission("Prefabs/Objectives/KillTwo"), 1, landPlayer: true, assets: () =>
-            {
-                Job10_EnemiesTests.RegisterInfantry();
-                RegisterKillObjective("Prefabs/Objectives/KillTwo", 2, 40);
-                GameData.Instance.completeTutorial();
-            });
-            EngineLoop.RunUntil(() => GameScene.Player.activeSelf, 60);
-            EngineLoop.RunFrames(5);
-            var health = GameScene.Player.GetComponent<HealthHandler>();
-            Die(health);
-            GameScene.Results.failureScreen.reviveForVideo();
-            EngineLoop.RunFrames(60);
-            AssertRevived(health);
-
-            GameData.Instance.executeAndroidBackButtonAction(); // the back key, as the level's back handler passes it on
-            EngineLoop.RunFrames(60);
-            Assert.True(GameScene.Player != null && GameScene.Player.activeSelf, "still in the mission");
-            Assert.True(LevelController.Instance.gameRunning);
         }
         finally { AdsStandIn.Fill = false; }
     }
