@@ -56,11 +56,9 @@ public class LaserShotAction : BossAction
 		for (i = 0; i < 90; i++)
         {
             angle = this.getParentTargetAngle(parent, target);
-            // The sweep stops once the target is more than 45 degrees off the parent's facing. In
-            // that case callActionEnded runs twice, here and after the loop.
+            // The sweep stops once the target is more than 45 degrees off the parent's facing.
             if (Mathf.Abs(angle) > 45)
             {
-                this.callActionEnded();
                 break;
             }
 

@@ -170,6 +170,55 @@ public class Job11_BossesTests
         Assert.Empty(GameScene.Faults());
     }
 
+    [Fact]
+    public void AFreezeHalvesTheBosssSpeedAndAResetGivesItBack()
+    {
+        GameScene.Build(BossPlanet, BossLevel,
+            assets: () =>
+            {
+                var elite = BossBody("DesertElite");
+                elite.AddComponent<Animation>();
+                elite.AddComponent<LinearMovementHandler>().speed = 4;
+                elite.AddComponent<StatusEffectHandler>().effects = new[] { new StatusEffect { id = StatusEffectIds.STATUS_FROZEN } };
+                Resources.Register("Prefabs/Enemies/DesertElite", elite);
+            },
+            bossFight: () =>
+            {
+                var config = ScriptableObject.CreateInstance<BossFightConfig>();
+                config.EnemyType = EnemyIds.ENEMY_DESERT_ELITE;
+                return config;
+            },
+            objectiveSpawns: new Vector3(0, 0, 20));
+        EngineLoop.RunFrames(30);
+        var boss = Object.FindObjectOfType<BossBehaviour>();
+        var move = boss.GetComponent<MovementHandler>();
+        var effects = boss.GetComponent<StatusEffectHandler>();
+
+        effects.applyStatusEffect(StatusEffectIds.STATUS_FROZEN, 5f, 0f, GameScene.Player);
+        Assert.Equal(2f, move.speed);
+        effects.reset();
+        Assert.Equal(4f, move.speed);
+        Assert.Empty(GameScene.Faults());
+    }
+
+    [Fact]
+    public void ALaserSweepWithThePioneerOffItsSideReportsItsEndOnce()
+    {
+        GameScene.Build(assets: () => Job08_WeaponsTests.Bullet("BossDesertBullet", HealthType.TYPE_HOSTILE));
+        var body = BossBody("LaserBoss");
+        new GameObject("LaserEnd_L").transform.SetParent(body.transform);
+        var boss = Object.Instantiate(body, new Vector3(0, 0, 30), Quaternion.identity); // facing away from the pioneer
+        var laser = Object.Instantiate(Resources.Load<LaserShotAction>("Config/Bosses/EliteActions/LaserShot"));
+        laser.Initialize();
+        int ends = 0;
+        laser.ActionEnded += () => ends++;
+
+        laser.StartAction(boss, GameScene.Player);
+        EngineLoop.RunFrames(60);
+        Assert.Equal(1, ends);
+        Assert.Empty(GameScene.Faults());
+    }
+
     /// <summary>Xeldar as the engine's prefab holds him, with the bones his shots leave from and the bullets they pool.</summary>
     static void RegisterXeldar()
     {
