@@ -146,13 +146,11 @@ public class OverheatHandler : MonoBehaviour {
       timeDifference = 0;
     }
 
+    float diff = timeDifference / coolingTime * 100;
+    weaponTemperature -= diff;
+
     if(CoolingIndicator)
     {
-      // Temperature only falls when CoolingIndicator is assigned; without it the weapon never
-      // cools here.
-      float diff = timeDifference / coolingTime * 100;
-      weaponTemperature -= diff;
-
       CoolingIndicator.fillAmount = Mathf.Clamp(weaponTemperature / overheatWeaponTemperature, 0, 1);
     }
 

@@ -81,6 +81,13 @@ public class Job08_WeaponsTests
         Assert.False(overheat.IsOverheat);
         Assert.Equal(0f, overheat.WeaponTemperature);
         Assert.False(overheat.IsCooling);
+
+        // A weapon with no cooling indicator overheats and cools the same way.
+        overheat.CoolingIndicator = null;
+        PioneerScene.AttackButton.OnPointerDown(null);
+        EngineLoop.RunUntil(() => overheat.IsOverheat, 150);
+        PioneerScene.AttackButton.OnPointerUp(null);
+        Assert.True(EngineLoop.RunUntil(() => !overheat.IsOverheat && overheat.WeaponTemperature == 0f && !overheat.IsCooling, 150));
     }
 
     [Fact]
