@@ -77,13 +77,12 @@ public class VFX_laserBeamSize : MonoBehaviour
 			mainCamera.shake(0.1f, 1.0f);
 		}
 		
-		// Explosion sound plays at most once per second; the flag is cleared only here, so a
-		// skipped sound leaves further impact sequences blocked.
+		// Explosion sound plays at most once per second.
 		if (Time.time - soundTimeStamp > playSoundDelay)
 		{
 			AudioManager.Instance.playSound(SoundIds.SOUND_ORBITAL_STRIKE_EXPLOSION);
 			soundTimeStamp = Time.time;
-			_coroutineStarted = false;
 		}
+		_coroutineStarted = false;
 	}
 }

@@ -219,4 +219,34 @@ public class Job14_SkillsTests
         Assert.True(UnityEngine.Object.FindObjectOfType<TurretAI>().gameObject.activeInHierarchy);
         Assert.Equal(10f, 1000 - enemy.getHealth(), 3); // one bullet of the turret's gun
     }
+
+    [Fact]
+    public void AnOrbitalStrikeBeamStartsItsImpactAgainWithinASecondOfItsLastExplosion()
+    {
+        GameScene.Build();
+        Camera.main.gameObject.AddComponent<CameraMain>();
+        VFX_laserBeamSize beam = null;
+        EngineLoop.Batch(() =>
+        {
+            var go = new GameObject("OrbitalStrikeEffect");
+            beam = go.AddComponent<VFX_laserBeamSize>();
+            beam.laserBeamEffect = GameScene.Child<ParticleSystem>(go, "Beam");
+            beam.shootEffect = GameScene.Child<ParticleSystem>(go, "Shoot");
+            beam.burnGround = GameScene.Child<ParticleSystem>(go, "BurnGround");
+            beam.spikes = GameScene.Child<ParticleSystem>(go, "Spikes");
+            beam.impact = GameScene.Child<ParticleSystem>(go, "Impact");
+            beam.impactSmall = GameScene.Child<ParticleSystem>(go, "ImpactSmall");
+            beam.explosion = GameScene.Child<ParticleSystem>(go, "Explosion");
+        });
+
+        // strikes half a second apart, each narrowing the beam to its impact 0.4 s later
+        for (int strike = 0; strike < 3; strike++)
+        {
+            beam.explosion.gameObject.SetActive(false);
+            beam.setRadiusOfEffect(0.4f, 0.4f);
+            EngineLoop.RunFrames(15);
+            Assert.True(beam.explosion.gameObject.activeSelf, "strike " + strike);
+        }
+        Assert.Empty(GameScene.Faults());
+    }
 }
