@@ -22,9 +22,12 @@ public class VignetteCameraEffect : MonoBehaviour
 
     void OnRenderImage(RenderTexture source, RenderTexture destination)
     {
-        // Skips the blit entirely at zero intensity; nothing is written to destination then.
+        // At zero intensity the image is passed through untinted.
         if (intensity == 0 || material == null)
+        {
+            Graphics.Blit(source, destination);
             return;
+        }
 
         // The sine term has a period of about 0.63 seconds and is clamped below at 0.7, so the
         // tint pulses between 70 and 100 percent of colour × alpha × intensity.
