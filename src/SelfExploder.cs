@@ -352,9 +352,6 @@ public class SelfExploder : BulletHitReaction, IResetable {
 			return;
 		}
 
-		if(explodeOnCollision) {
-            explode();
-		}
         if(triggerOnCollision && !_isActive) {
             _isActive = true;
             _lifeStart = Time.time;
@@ -376,6 +373,10 @@ public class SelfExploder : BulletHitReaction, IResetable {
 			// fires on the next Update.
 			NextTick = Time.time + NextTickGap;
 			FirstCollisionTookPlace = true;
+		}
+		// Exploding last lets explode clear the collision and tick state for the next pooled use.
+		if(explodeOnCollision) {
+            explode();
 		}
 	}
 	

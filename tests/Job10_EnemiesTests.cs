@@ -125,4 +125,39 @@ public class Job10_EnemiesTests
         Assert.InRange(Vector3.Distance(shooter.transform.position, pioneer.transform.position), 5f, 9f);
         Assert.Empty(GameScene.Faults());
     }
+
+    [Fact]
+    public void AnExploderThatBlewUpOnCollisionStartsItsNextUseWithoutTicksAndSoundsOnItsNextCollision()
+    {
+        GameScene.Build();
+        var rock = new GameObject("Rock", typeof(BoxCollider));
+        rock.transform.position = new Vector3(20, 5, 0);
+        SelfExploder bomb = null;
+        EngineLoop.Batch(() =>
+        {
+            var go = new GameObject("Bomb", typeof(SphereCollider), typeof(Rigidbody));
+            go.transform.position = new Vector3(0, 5, 0);
+            go.GetComponent<Rigidbody>().useGravity = false;
+            bomb = go.AddComponent<SelfExploder>();
+            bomb.explodeOnCollision = true;
+            bomb.lifeTime = 60;
+            bomb.targetTypes = new HealthType[0];
+            bomb.OnCollisionSoundId = SoundIds.SOUND_LEVEL_UP;
+            bomb.PreBlowUpTickingSound = SoundIds.SOUND_TYPEWRITER;
+        });
+        bool Sounds(SoundIds id) => ListConfig<SoundSpecs, SoundIds>.getSpecs(id).sources.Any(s => s.isPlaying);
+
+        for (int use = 0; use < 2; use++)
+        {
+            Assert.False(EngineLoop.RunUntil(() => Sounds(SoundIds.SOUND_TYPEWRITER), 10), "no ticks before a collision");
+            bomb.transform.position = rock.transform.position;
+            Assert.True(EngineLoop.RunUntil(() => !bomb.gameObject.activeSelf, 5));
+            Assert.True(Sounds(SoundIds.SOUND_LEVEL_UP));
+            // taken again from its pool, away from the rock
+            bomb.transform.position = new Vector3(0, 5, 0);
+            bomb.gameObject.SetActive(true);
+            bomb.reset();
+        }
+        Assert.Empty(GameScene.Faults());
+    }
 }
