@@ -244,12 +244,13 @@ public class StatusEffectHandler : MonoBehaviour, IResetable {
     /// </summary>
     public void reset() {
         foreach (var e in effects) {
-            e.end();
             e.shouldFinish = false;
             if (e.effect) {
                 e.effect.SetActive(false);
             }
+            // The undo runs before end, which clears the freeze slowdown factor it reverses.
             effectEnded(e.id);
+            e.end();
         }
     }
 }
