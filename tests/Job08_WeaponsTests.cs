@@ -85,7 +85,7 @@ public class Job08_WeaponsTests
         // A weapon with no cooling indicator overheats and cools the same way.
         overheat.CoolingIndicator = null;
         PioneerScene.AttackButton.OnPointerDown(null);
-        EngineLoop.RunUntil(() => overheat.IsOverheat, 150);
+        Assert.True(EngineLoop.RunUntil(() => overheat.IsOverheat, 150));
         PioneerScene.AttackButton.OnPointerUp(null);
         Assert.True(EngineLoop.RunUntil(() => !overheat.IsOverheat && overheat.WeaponTemperature == 0f && !overheat.IsCooling, 150));
     }
